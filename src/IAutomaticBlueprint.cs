@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Supplies an integer blueprint ID.
+/// </summary>
+public interface IAutomaticBlueprint
+{
+	int GetBlueprintID();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Newtonsoft.Json.Utilities
+{
+	/// <summary>
+	/// Parameterless factory returning T.
+	/// </summary>
+	internal delegate T Creator<T>();
+}

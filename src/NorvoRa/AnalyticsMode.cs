@@ -1,0 +1,12 @@
+namespace NorvoRa
+{
+	/// <summary>
+	/// Analytics environment; Unknown is 0.
+	/// </summary>
+	public enum AnalyticsMode
+	{
+		Unknown,
+		Debug,
+		Release
+	}
+}

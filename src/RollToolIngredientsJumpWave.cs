@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Drives a hop wave across foods by offsetting and tilting each food's mesh child based on its
+/// distance from a moving plane.
+/// </summary>
+public class RollToolIngredientsJumpWave
+{
+	private Plane _wavePlane;
+
+	private Plane _waveStartPlane;
+
+	private AnimationCurve _waveHeightCurve;
+
+	private AnimationCurve _waveRotationtCurve;
+
+	private AnimationCurve _waveStrenghtCurve;
+
+	private AnimationCurve _waveProgressAnimation;
+
+	private Vector3 _startPos;
+
+	private Vector3 _targetPos;
+
+	private float _waveTime = -1f;
+
+	private float _waveDuration;
+
+	public RollToolIngredientsJumpWave()
+	{
+		_waveHeightCurve = RootBehaviour<Game>.Instance.animationCurveHub.rollTool.waveHeightCurve;
+		_waveRotationtCurve = RootBehaviour<Game>.Instance.animationCurveHub.rollTool.waveRotationCurve;
+		_waveStrenghtCurve = RootBehaviour<Game>.Instance.animationCurveHub.rollTool.waveStrenghtCurve;
+		_waveProgressAnimation = RootBehaviour<Game>.Instance.animationCurveHub.rollTool.waveProgressAnimation;
+		_waveDuration = _waveProgressAnimation.Duration();
+	}
+
+	public void StartWave(Vector3 startPosition, Vector3 direction, float distance)
+	{
+		_startPos = startPosition;
+		_targetPos = _startPos + direction * distance;
+		// SetNormalAndPosition takes the normal first, but this overload passes the start position
+		// as the normal and the direction as the point.
+		_wavePlane.SetNormalAndPosition(_startPos, direction);
+		_waveStartPlane.SetNormalAndPosition(_startPos, direction);
+		_waveTime = 0f;
+	}
+
+	public void StartWave(Vector3 startPosition, Vector3 targetPosition)
+	{
+		_startPos = startPosition;
+		_targetPos = targetPosition;
+		// If the start and target are equal, the normalized direction is zero and the planes have
+		// no valid normal.
+		Vector3 normalized = (_targetPos - _startPos).normalized;
+		_wavePlane.SetNormalAndPosition(_startPos, normalized);
+		_waveStartPlane.SetNormalAndPosition(_startPos, normalized);
+		_waveTime = 0f;
+	}
+
+	public void WaveTick(float deltaTime, List<Food> foods)
+	{
+		if (!(_waveTime < 0f))
+		{
+			_waveTime += deltaTime;
+			float time = _waveProgressAnimation.Evaluate(_waveTime);
+			// LerpUnclamped lets the progress curve overshoot past the target or go back behind
+			// the start.
+			Vector3 vector = Vector3.LerpUnclamped(_startPos, _targetPos, time);
+			Vector3 normal = _wavePlane.normal;
+			// The tilt axis is perpendicular to both world forward and the wave normal, so foods
+			// tip toward the direction of travel.
+			Vector3 rhs = Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized;
+			_wavePlane.SetNormalAndPosition(normal, vector);
+			for (int i = 0; i < foods.Count; i++)
+			{
+				Food food = foods[i];
+				float distanceToPoint = _wavePlane.GetDistanceToPoint(food.transform.position);
+				float distanceToPoint2 = _waveStartPlane.GetDistanceToPoint(food.transform.position);
+				// The strength depends on distance from the fixed start plane. The height and
+				// angle depend on distance from the moving wave front.
+				float num = _waveStrenghtCurve.Evaluate(distanceToPoint2);
+				float z = _waveHeightCurve.Evaluate(distanceToPoint) * num;
+				Vector3 localPosition = food.meshFilter.transform.localPosition;
+				// Only the mesh child's local z changes, so the food's own transform and physics
+				// are left alone.
+				localPosition.z = z;
+				food.meshFilter.transform.localPosition = localPosition;
+				Vector3 axis = food.meshFilter.transform.InverseTransformVector(rhs);
+				float angle = _waveRotationtCurve.Evaluate(distanceToPoint) * num;
+				Quaternion localRotation = Quaternion.AngleAxis(angle, axis);
+				food.meshFilter.transform.localRotation = localRotation;
+			}
+			// The last frame is still applied before the wave stops, so foods keep whatever pose
+			// the curves give at the end.
+			if (_waveTime >= _waveDuration)
+			{
+				_waveTime = -1f;
+			}
+			Debug.DrawRay(vector, _wavePlane.normal, Color.blue);
+			Debug.DrawRay(vector, Vector3.forward, Color.blue);
+			Debug.DrawRay(vector, Vector3.Cross(_wavePlane.normal, Vector3.forward).normalized, Color.red);
+			Debug.DrawRay(vector, Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized, Color.green);
+		}
+	}
+}
