@@ -1,4 +1,3 @@
-using com.ultrarealistic.simplyaudio;
 using UnityEngine;
 using UnityEngine.Audio;
 

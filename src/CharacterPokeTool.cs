@@ -1,5 +1,4 @@
 using System;
-using CW.Common;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

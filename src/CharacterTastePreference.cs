@@ -51,12 +51,12 @@ public class CharacterTastePreference : CharacterTastePreferenceBase {
 
         int numbLove = foodNumbersForAll[(int)FoodPreferenceValue.Love];
         int numbLike = foodNumbersForAll[(int)FoodPreferenceValue.Like];
-        int numbDislike = foodNumbersForAll[(int)FoodPreferenceValue.Dislike];
-        int numHate = foodNumbersForAll[(int)FoodPreferenceValue.Hate];
+        int numbDislike = foodNumbersForAll[(int)FoodPreferenceValue.DontLike];
+        int numHate = foodNumbersForAll[(int)FoodPreferenceValue.WontEat];
         int numbToxic = foodNumbersForAll[(int)FoodPreferenceValue.Toxic];
 
         int numbPleasant = foodNumbersForAll[(int)FoodPreferenceValue.Love] + foodNumbersForAll[(int)FoodPreferenceValue.Like];
-        int numbUnpleasant = foodNumbersForAll[(int)FoodPreferenceValue.Toxic] + foodNumbersForAll[(int)FoodPreferenceValue.Hate];
+        int numbUnpleasant = foodNumbersForAll[(int)FoodPreferenceValue.Toxic] + foodNumbersForAll[(int)FoodPreferenceValue.WontEat];
         int numb = foodInstances.Count;
 
         float pleasantPart = (float)numbPleasant / (float)numb;
@@ -95,12 +95,12 @@ public class CharacterTastePreference : CharacterTastePreferenceBase {
 
         int numbLove = foodNumbersForAll[(int)FoodPreferenceValue.Love];
         int numbLike = foodNumbersForAll[(int)FoodPreferenceValue.Like];
-        int numbDislike = foodNumbersForAll[(int)FoodPreferenceValue.Dislike];
-        int numHate = foodNumbersForAll[(int)FoodPreferenceValue.Hate];
+        int numbDislike = foodNumbersForAll[(int)FoodPreferenceValue.DontLike];
+        int numHate = foodNumbersForAll[(int)FoodPreferenceValue.WontEat];
         int numbToxic = foodNumbersForAll[(int)FoodPreferenceValue.Toxic];
 
         int numbPleasant = foodNumbersForAll[(int)FoodPreferenceValue.Love] + foodNumbersForAll[(int)FoodPreferenceValue.Like];
-        int numbUnpleasant = foodNumbersForAll[(int)FoodPreferenceValue.Toxic] + foodNumbersForAll[(int)FoodPreferenceValue.Hate];
+        int numbUnpleasant = foodNumbersForAll[(int)FoodPreferenceValue.Toxic] + foodNumbersForAll[(int)FoodPreferenceValue.WontEat];
 
         CharacterFoodReactions reactions = new CharacterFoodReactions();
 

@@ -493,7 +493,7 @@ public class Condiment : MasterBehaviour, ITrayObject
 		// Start
 		if (_touch != null)
         {
-            if (_touch.State == STTouchState.Began)
+            if (_touch.State == STTouchState.Press)
             {
                 OnTouchStart(_touch);
             }

@@ -83,7 +83,7 @@ public class CondimentsTray : SubTray
 				STTouch touch = touches[i];
                 // Only a fresh, unclaimed touch that hits a condiment is taken. Any other touch
                 // over the tray is marked Used so the scene behind it ignores it.
-                if (!touch.Used && touch.State == STTouchState.Begin && IsInterestedInTouch(touch))
+                if (!touch.Used && touch.State == STTouchState.Press && IsInterestedInTouch(touch))
 				{
 					this.touches.Add(touch);
                     touch.Used = true;

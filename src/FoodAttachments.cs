@@ -90,7 +90,7 @@ public class FoodAttachmentPoint
 
     public Bounds GetBounds()
     {
-        return ownerInstance.GetCombinedBounds(localIfNoGraphics: false);
+        return ownerInstance.GetCombinedBounds(normalizeRotation: false);
     }
 
     public void DestroyFoodInstance()

@@ -281,7 +281,7 @@ public class FoodBox : MasterBehaviour
 		Quaternion randomRotation = Quaternion.AngleAxis(Random.Range(-10f, 10f), Vector3.forward);
 		Vector3 trayPosition = _foodManager.GetSpawnPosition(sceneFood, foodTransformPosition, randomRotation);
 		if (!_trayManager.IsOpen()) {
-			_trayManager.Open(animate:true, changeStation:false);
+			_trayManager.Open(animateTransition:true, ignoreIfRecentlyChanged:false);
 		}
 		// Checked again after Open. The food goes onto the tray only if the tray is now open,
 		// otherwise it lerps into the scene.

@@ -26,7 +26,7 @@ public class FoodBoxManager : ToolGUI
 				_foodBoxes[i].Refill();
 			}
 			if (!Game.Instance.trayManager.IsOpen()) {
-				Game.Instance.trayManager.Open(animate:true, changeStation:false);
+				Game.Instance.trayManager.Open(animateTransition:true, ignoreIfRecentlyChanged:false);
 			}
 		}
 	}
@@ -36,7 +36,7 @@ public class FoodBoxManager : ToolGUI
 
 		// While this station updates, a closed tray sends the player to the door station.
 		if (!Game.Instance.trayManager.IsOpen()) {
-			_stationManager.Select(StationType.Door, changeToPreferred:true);
+			_stationManager.Select(StationType.Door, animateTransition:true);
 		}
 	}
 

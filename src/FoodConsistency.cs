@@ -10,5 +10,6 @@ public enum FoodConsistency
 	SuperSquishy,
 	Hard,
 	Soft,
-	Sheet
+	Sheet,
+	Rough
 }

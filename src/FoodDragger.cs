@@ -165,9 +165,9 @@ public class FoodDragger : MonoBehaviour
 				_overBorderTime += Time.deltaTime;
 				if (_overBorderTime > 0.3f) {
 					_overBorderTime = -0.5f;
-					_stationManager.SelectStationFromHoveringTouch(touch, foodRotationAmount: 0.01f);
+					_stationManager.SelectStationFromHoveringTouch(touch, speedFactor: 0.01f);
 					if (_trayManager != null) {
-						_trayManager.Close(animate:true, changeStation:false);
+						_trayManager.Close(animateTransition:true, ignoreIfRecentlyChanged:false);
 					}
 				}
 			}
@@ -195,7 +195,7 @@ public class FoodDragger : MonoBehaviour
 			_overTrayTime += Time.deltaTime;
 
 			if (_trayManager.IsOpen() || _overTrayTime > 0.1f) {
-				_trayManager.Open(animate:true, changeStation:false);
+				_trayManager.Open(animateTransition:true, ignoreIfRecentlyChanged:false);
 				if (_draggedFoodInstance.foodGameObject != null) {
 					_foodManager.PassFoodToTray(_draggedFoodInstance.foodGameObject);
 				}

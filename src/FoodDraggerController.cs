@@ -39,7 +39,7 @@ public class FoodDraggerController : MasterBehaviour
 			STTouch touch = touches[i];
 			// Only new, unused touches start drags. All busy draggers then see every touch so they
 			// can detect releases.
-			if (!touch.Used && touch.State == STTouchState.Begin) {
+			if (!touch.Used && touch.State == STTouchState.Press) {
 				FoodInstance food = _foodManager.TouchToFoodInstance(touch);
 				if (food != null) {
 					StartFoodDragging(food, touch);

@@ -10,5 +10,6 @@ public enum FoodEffect
 	Sour,
 	Salt,
 	Warm,
-	Burnt
+	Burnt,
+	Toxic
 }

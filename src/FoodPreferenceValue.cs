@@ -9,5 +9,6 @@ public enum FoodPreferenceValue
 	Like,
 	Neutral,
 	DontLike,
-	WontEat
+	WontEat,
+	Toxic
 }

@@ -793,7 +793,7 @@ public class PresentationPlate
 			shadow.SetShadowOffset(new Vector3(0f, instanceMeshFilter.sharedMesh.bounds.center.y - instanceMeshFilter.sharedMesh.bounds.extents.y, 0.1f));
 			shadow.setShadowScale = true;
 			shadow.SetMaterial(SingleBehaviour<ShadowManager>.Instance.shadowColorOnlyMaterial);
-			shadow.EnableStencil(enable: false);
+			shadow.EnableStencil(stencil: false);
 			shadow.shadow.layer = shadowLayer;
 			shadow.AnimateShadowAppear(default(Vector3), 0.3f, 0f, null, null);
 		}

@@ -279,7 +279,7 @@ public class PlatingFoodDragger : SceneFoodDragger
 		}
 		if (!_lineGui.IsEnabled())
 		{
-			_lineGui.EnableRenderer(enabled: true, forward: true);
+			_lineGui.EnableRenderer(enable: true, resetVertices: true);
 		}
 		Vector3 vector = position;
 		// Lowest vertex of the food; num is its height above that point, added to the grounding
@@ -372,7 +372,7 @@ public class PlatingFoodDragger : SceneFoodDragger
 	{
 		if (_lineGui != null)
 		{
-			_lineGui.EnableRenderer(enabled: false, forward: true);
+			_lineGui.EnableRenderer(enable: false, resetVertices: true);
 		}
 		if (_touch != null)
 		{

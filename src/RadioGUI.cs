@@ -450,7 +450,7 @@ public class RadioGUI : ToolGUI
     {
         if(musicItem.clip != null)
         {
-            MusicPlayer.Instance.FadeOutAndStopCurrentSong();
+            MusicPlayer.Instance.FadeOutAndStopCurrentSong(1f);
 
             MusicLoop _item = MusicPlayer.Instance.SetMusicTrack(musicItem.clip);
             _item.clipTime = Random.Range(0, _item.clip.length - 10f);

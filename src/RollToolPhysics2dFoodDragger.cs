@@ -112,7 +112,7 @@ public class RollToolPhysics2DFoodDragger : Physics2DFoodDragger
         }
 
         base.ReleaseFood(foodInstance, isIntentionalReleaseByPlayer);
-        RootBehaviour<Game>.Instance.foodAudioController.PlayCollisionEffect(foodInstance, DateTime.Now);
+        RootBehaviour<Game>.Instance.foodAudioController.PlayCollisionEffect(foodInstance, DateTime.Now, 1f);
     }
 
     private Vector3 ClampTargetPos(Vector3 newtargetPos)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using AnimationCurveExtensionsMethods;
 
 public class RollingTool : Tool
 {
@@ -626,7 +625,7 @@ public class RollingTool : Tool
                 for (int i = 0; i < touches.Count; i++)
                 {
                     STTouch touch = touches[i];
-                    if (touch.State == STTouchState.Start)
+                    if (touch.State == STTouchState.Press)
                     {
                         Food f = _foodManager.TouchToFood(touch);
                         if (f != null && _holdOutTouch == null)

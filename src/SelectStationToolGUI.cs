@@ -13,7 +13,7 @@ public class SelectStationToolGUI : ToolGUI
     {
         base.Setup();
 
-        stationManager = RootBehaviour<Game>.Instance.stationManager;
+        kf = RootBehaviour<Game>.Instance.stationManager;
         // The collider stays off until the station starts, so taps are only tested while the
         // station is active.
         touchCollider.enabled = false;
@@ -53,7 +53,7 @@ public class SelectStationToolGUI : ToolGUI
 
         if (_touch != null)
         {
-            if (stationManager.stationDragging.IsDragging())
+            if (kf.stationDragging.IsDragging())
             {
                 // A station drag cancels the pending gesture, so the release does not also select.
                 _touch = null;
@@ -68,8 +68,8 @@ public class SelectStationToolGUI : ToolGUI
                 {
                     sign = Mathf.Sign(_touch.Position.x - _touch.PrevPosition.x);
 
-                    if (sign < 0 && Utils.IsLayerInMask((int)Motion.HorizontalLeft, activationMotions)
-                        || sign > 0 && Utils.IsLayerInMask((int)Motion.HorizontalRight, activationMotions))
+                    if (sign < 0 && Utils.IsLayerInMask((int)Motion.SwipeLeft, activationMotions)
+                        || sign > 0 && Utils.IsLayerInMask((int)Motion.SwipeRight, activationMotions))
                     {
                         this.Select();
                     }
@@ -78,10 +78,10 @@ public class SelectStationToolGUI : ToolGUI
                 {
                     sign = Mathf.Sign(_touch.Position.y - _touch.PrevPosition.y);
 
-                    // A downward screen move (negative sign) is matched against VerticalUp, and an
-                    // upward move against VerticalDown.
-                    if (sign < 0 && Utils.IsLayerInMask((int)Motion.VerticalUp, activationMotions)
-                        || sign > 0 && Utils.IsLayerInMask((int)Motion.VerticalDown, activationMotions))
+                    // A downward screen move (negative sign) is matched against SwipeUp, and an
+                    // upward move against SwipeDown.
+                    if (sign < 0 && Utils.IsLayerInMask((int)Motion.SwipeUp, activationMotions)
+                        || sign > 0 && Utils.IsLayerInMask((int)Motion.SwipeDown, activationMotions))
                     {
                         this.Select();
                     }
@@ -104,13 +104,13 @@ public class SelectStationToolGUI : ToolGUI
     {
         // In the fridge, when both vertical motions are enabled, selection is blocked while the
         // fridge scrolls, so a scroll swipe does not switch stations.
-        if(this.stationManager.station.type == StationType.Fridge 
-            && Utils.IsLayerInMask((int)Motion.VerticalUp, activationMotions) 
-            && Utils.IsLayerInMask((int)Motion.VerticalDown, activationMotions) && RootBehaviour<Game>.Instance.fridge.IsScrolling())
+        if(this.kf.station.type == StationType.Fridge 
+            && Utils.IsLayerInMask((int)Motion.SwipeUp, activationMotions) 
+            && Utils.IsLayerInMask((int)Motion.SwipeDown, activationMotions) && RootBehaviour<Game>.Instance.fridge.IsScrolling())
         {
             return;
         }
 
-        stationManager.Select(selectedStation);
+        kf.Select(selectedStation);
     }
 }

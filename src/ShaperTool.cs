@@ -341,7 +341,7 @@ public class ShaperTool : Tool
 			if (shapeMesh.IsShaping ())
 				return;
 			switch (touchState) {
-			case STTouchState.Start:
+			case STTouchState.Press:
 				_generatedFullShapeFromAction = false;
 				_keepPressingFullShape = false;
 				audioController.ExtrudingStart ();
@@ -361,7 +361,7 @@ public class ShaperTool : Tool
 		} else if (shapeProperty == ShapeProperty.ExtrudeShape) {
 			// Extruding cancels any pending automatic full-shape pressing.
 			_keepPressingFullShape = false;
-			if (touchState == STTouchState.Start) {
+			if (touchState == STTouchState.Press) {
 				audioController.ExtrudingStart ();
 			}
 			if (touchState == STTouchState.Release) {
@@ -375,7 +375,7 @@ public class ShaperTool : Tool
             }
         } else if (shapeProperty == ShapeProperty.SpawnRice) {
 			switch (touchState) {
-			case STTouchState.Start:
+			case STTouchState.Press:
 				_generatedRiceFromButton = false;
 				_keepPressingRiceSpawn = false;
 				audioController.RiceButtonTouchStart ();
@@ -406,7 +406,7 @@ public class ShaperTool : Tool
 	{
 		if (shapeProperty == ShapeProperty.Girth) {
 			switch (touchState) {
-			case STTouchState.Start:
+			case STTouchState.Press:
 				audioController.GirthLeverTouchStart ();
 				break;
 			case STTouchState.Hold:
@@ -418,7 +418,7 @@ public class ShaperTool : Tool
 			}
 		} else if (shapeProperty == ShapeProperty.Twist) {
 			switch (touchState) {
-			case STTouchState.Start:
+			case STTouchState.Press:
 				audioController.TwistTouchStart ();
 				break;
 			case STTouchState.Hold:
@@ -468,7 +468,7 @@ public class ShaperTool : Tool
 		Food food = _foodManager.CreateFood (foodBlueprint);
 		Transform foodPivot = shapeMachineHose.hoseEnd.foodPivot;
 		Vector3 insertRefPosition = foodPivot.position;
-		Vector3 insertTargetPosition = _foodManager.GetSpawnPosition(food, insertRefPosition, spawnStore: true);
+		Vector3 insertTargetPosition = _foodManager.GetSpawnPosition(food, insertRefPosition, clampPosition: true);
 		// The spawn height comes from the food manager, but x stays at the hose pivot.
 		insertTargetPosition.x = insertRefPosition.x;
 		_foodManager.SpawnFoodParticlesAt (food.foodInstance, shapeMachineHose.hoseEnd.holePivot.position, foodPivot.rotation, EffectType.ShapeMachineSpawnFood);
@@ -652,7 +652,7 @@ public class ShaperTool : Tool
 		newFoodInstance.UpdateDisplayMesh(mesh);
 		if (hullMesh == null)
 			hullMesh = mesh;
-		newFoodInstance.UpdateHullPaths (_foodManager.GenerateColliderHullPaths(hullMesh, meshScale, meshRotation, simpleColliderGeneration: simpleColliderGeneration));
+		newFoodInstance.UpdateHullPaths (_foodManager.GenerateColliderHullPaths(hullMesh, meshScale, meshRotation, onlyBoundsCollider: simpleColliderGeneration));
 		Food food = _foodManager.CreateFood (newFoodInstance);
 		newFoodInstance.transform.SetPositionAndRotation (pos, rot);
 		return newFoodInstance;
@@ -700,7 +700,7 @@ public class ShaperTool : Tool
 		Vector3 refShapePosition = shapeMesh.transform.position;
 		Vector3 forward = shapeMesh.transform.forward;
 		Vector3 insertRefPosition = refShapePosition + forward * 0.5f + offsetCenter;
-		Vector3 insertTargetPosition = _foodManager.GetSpawnPosition(food, insertRefPosition, pivot: shapeMachine.spawnFoodPivot);
+		Vector3 insertTargetPosition = _foodManager.GetSpawnPosition(food, insertRefPosition, spawnOnFoodTrans: shapeMachine.spawnFoodPivot);
 		var spawnPivotRotation = shapeMesh.transform.rotation;
 		if (rotateMesh) {
 			spawnPivotRotation *= Quaternion.Euler (0, 90, 0);

@@ -1,4 +1,3 @@
-using IxbeRel.Utils;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using IxbeRel.Utils;
 using UnityEngine;
 
 [CreateAssetMenu]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CW.Common;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -562,7 +561,7 @@ public class StationManager : MasterBehaviour
                 STTouch touch = touches[i];
 
                 if (touch.Used) continue;
-                if (touch.State != STTouchState.Down) continue;
+                if (touch.State != STTouchState.Press) continue;
 
                 Ray ray = touch.ToRay();
 

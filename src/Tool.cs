@@ -551,7 +551,7 @@ public class Tool : MonoBehaviour
 						toolActionLoopSound,
 						_soundSource,
 						AudioManager.GetPan(_toolAction.touch.Position.x),
-						pitch: _soundPitch);
+						volumeMultiplier: 1f, pitch: _soundPitch);
 				}
 			}
 			else
@@ -579,11 +579,11 @@ public class Tool : MonoBehaviour
 			}
 			else if (_triggerCharacterAnimationType == CharacterAnimationTriggerType.Expression)
 			{
-				// The meter splits at 0.5. For example, 0.49 gives Expression1 and 0.5 gives
-				// Expression2.
+				// The meter splits at 0.5. For example, 0.49 gives Small and 0.5 gives
+				// Big.
 				_characterManager.ToolReactionExpression(_animationExpressionMeter < 0.5f
-					? CharacterReactionExpression.Expression1
-					: CharacterReactionExpression.Expression2);
+					? CharacterReactionExpression.Small
+					: CharacterReactionExpression.Big);
 			}
 
 			// Reactions are one per trigger. A subclass must set the type again to react again.

@@ -1,5 +1,3 @@
-using Holoville.HOTween;
-using ToastFramework.Core;
 using UnityEngine;
 
 /// <summary>

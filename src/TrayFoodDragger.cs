@@ -103,7 +103,7 @@ public class TrayFoodDragger : FoodDragger
 				// A quick drag with no previous plate may only land on plates for toppers or
 				// condiments.
 				if( _trayFood.lastTrayPlate == null && Game.time - touch.StartTime < STTouch.timeForTap ) {
-					_trayManager.DropFoodOnNearestPlate(_trayFood, touch, false, false, Utils.EnumToMask(Food.Type.Topper) | Utils.EnumToMask(Food.Type.Condiment));
+					_trayManager.DropFoodOnNearestPlate(_trayFood, touch, false, false, Utils.EnumToMask(TrayPlateType.Topper) | Utils.EnumToMask(TrayPlateType.Condiment));
 				} else {
 					_trayManager.DropFoodOnNearestPlate(_trayFood, touch);
 				}
@@ -115,7 +115,7 @@ public class TrayFoodDragger : FoodDragger
 				// only when it has no plate.
 				if( touch.Tapped || !_trayManager.TryToPassTrayFoodToScene(_trayFood, touch) ) {
 					if( _trayFood.trayPlate == null ) {
-						_trayManager.DropFoodOnNearestPlate(_trayFood, touch, true, true, Utils.EnumToMask(Food.Type.Topper));
+						_trayManager.DropFoodOnNearestPlate(_trayFood, touch, true, true, Utils.EnumToMask(TrayPlateType.Topper));
 					}
 				}
 			}

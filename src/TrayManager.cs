@@ -442,7 +442,7 @@ public class TrayManager : MasterBehaviour
 			TrayPlate plate = _plates[i];
 			// Clears the hover on any plate that no touch reached this frame.
 			if (!plate.HasHoveringFood(true))
-				plate.HoveringFood(null);
+				plate.HoveringFood(null, null);
 		}
 	}
 	/// <summary>

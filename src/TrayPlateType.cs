@@ -8,5 +8,8 @@ public enum TrayPlateType
 	None,
 	Normal,
 	Temporal,
-	TrashCan
+	TrashCan,
+	Garnish,
+	Topper,
+	Condiment
 }

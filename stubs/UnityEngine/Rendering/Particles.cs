@@ -1,0 +1,335 @@
+// Stand-in for Unity's ParticleSystem: keeps its settings, emits and ages real particle records (no drawing, no physics contacts).
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+namespace UnityEngine
+{
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
+    public enum ParticleSystemCollisionMode { Collision3D = 0, Collision2D = 1 }
+    public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
+    public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
+
+    public sealed class ParticleSystem : Component
+    {
+        public struct MinMaxGradient
+        {
+            public ParticleSystemGradientMode mode;
+            public Color colorMin;
+            public Color colorMax;
+            public Gradient gradient;
+
+            public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMax = color; colorMin = color; }
+            public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
+            public MinMaxGradient(Gradient gradient) : this() { mode = ParticleSystemGradientMode.Gradient; this.gradient = gradient; }
+
+            public Color color { get { return colorMax; } set { colorMax = value; } }
+
+            // The colour a new particle gets; lerpFactor picks between the two colours (or the gradient position).
+            public Color Evaluate(float time, float lerpFactor)
+            {
+                switch (mode)
+                {
+                    case ParticleSystemGradientMode.TwoColors: return Color.Lerp(colorMin, colorMax, lerpFactor);
+                    case ParticleSystemGradientMode.Gradient:
+                    case ParticleSystemGradientMode.TwoGradients:
+                    case ParticleSystemGradientMode.RandomColor: return gradient != null ? gradient.Evaluate(time) : Color.white;
+                    default: return colorMax;
+                }
+            }
+
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient(gradient); }
+        }
+
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public float startSize { get; set; }
+            public Color32 startColor { get; set; }
+            public float startLifetime { get; set; }
+            public float remainingLifetime { get; set; }
+        }
+
+        // No per-emission overrides are modelled: Emit(EmitParams, n) emits like Emit(n).
+        public struct EmitParams {}
+
+        public struct MainModule
+        {
+            internal ParticleSystem ps;
+            public float duration { get { return ps.m_Duration; } set { ps.m_Duration = value; } }
+            public bool loop { get { return ps.m_Loop; } set { ps.m_Loop = value; } }
+            public bool playOnAwake { get { return ps.m_PlayOnAwake; } set { ps.m_PlayOnAwake = value; } }
+            public float startLifetimeMultiplier { get { return ps.m_StartLifetime; } set { ps.m_StartLifetime = value; } }
+            public float startSpeedMultiplier { get { return ps.m_StartSpeed; } set { ps.m_StartSpeed = value; } }
+            public float startSizeMultiplier { get { return ps.m_StartSize; } set { ps.m_StartSize = value; } }
+            public float gravityModifierMultiplier { get { return ps.m_GravityModifier; } set { ps.m_GravityModifier = value; } }
+            public MinMaxGradient startColor { get { return ps.m_StartColor; } set { ps.m_StartColor = value; } }
+            public ParticleSystemSimulationSpace simulationSpace { get { return ps.m_SimulationSpace; } set { ps.m_SimulationSpace = value; } }
+            public int maxParticles { get { return ps.m_MaxParticles; } set { ps.m_MaxParticles = value; } }
+            public ParticleSystemStopAction stopAction { get { return ps.m_StopAction; } set { ps.m_StopAction = value; } }
+        }
+
+        public struct EmissionModule
+        {
+            internal ParticleSystem ps;
+            public bool enabled { get { return ps.m_EmissionEnabled; } set { ps.m_EmissionEnabled = value; } }
+            public float rateOverTimeMultiplier { get { return ps.m_RateOverTime; } set { ps.m_RateOverTime = value; } }
+            public float rateOverDistanceMultiplier { get { return ps.m_RateOverDistance; } set { ps.m_RateOverDistance = value; } }
+        }
+
+        public struct ShapeModule
+        {
+            internal ParticleSystem ps;
+            public float radius { get { return ps.m_ShapeRadius; } set { ps.m_ShapeRadius = value; } }
+        }
+
+        public struct CollisionModule
+        {
+            internal ParticleSystem ps;
+            public bool enabled { get { return ps.m_CollisionEnabled; } set { ps.m_CollisionEnabled = value; } }
+            public ParticleSystemCollisionMode mode { get { return ps.m_CollisionMode; } set { ps.m_CollisionMode = value; } }
+        }
+
+        public struct TriggerModule
+        {
+            internal ParticleSystem ps;
+            public bool enabled { get { return ps.m_TriggerEnabled; } set { ps.m_TriggerEnabled = value; } }
+            // Unity's fixed number of trigger collider slots.
+            public int maxColliderCount { get { return 6; } }
+            public void SetCollider(int index, Component collider)
+            {
+                Component[] slots = (Component[])ps.m_TriggerColliders.Clone();
+                if (slots.Length < maxColliderCount) System.Array.Resize(ref slots, maxColliderCount);
+                slots[index] = collider;
+                ps.m_TriggerColliders = slots;
+            }
+            public Component GetCollider(int index) { return index < ps.m_TriggerColliders.Length ? ps.m_TriggerColliders[index] : null; }
+        }
+
+        public struct SubEmittersModule
+        {
+            internal ParticleSystem ps;
+            public bool enabled { get { return ps.m_SubEmittersEnabled; } set { ps.m_SubEmittersEnabled = value; } }
+        }
+
+        // Settings (Unity's defaults for a new system).
+        [SerializeField] private float m_Duration = 5f;
+        [SerializeField] private bool m_Loop = true;
+        [SerializeField] private bool m_PlayOnAwake = true;
+        [SerializeField] private float m_StartLifetime = 5f;
+        [SerializeField] private float m_StartSpeed = 5f;
+        [SerializeField] private float m_StartSize = 1f;
+        [SerializeField] private float m_GravityModifier;
+        [SerializeField] private MinMaxGradient m_StartColor = new MinMaxGradient(new Color(1f, 1f, 1f, 1f));
+        [SerializeField] private ParticleSystemSimulationSpace m_SimulationSpace;
+        [SerializeField] private int m_MaxParticles = 1000;
+        [SerializeField] private ParticleSystemStopAction m_StopAction;
+        [SerializeField] private bool m_EmissionEnabled = true;
+        [SerializeField] private float m_RateOverTime = 10f;
+        [SerializeField] private float m_RateOverDistance;
+        [SerializeField] private float m_ShapeRadius = 1f;
+        [SerializeField] private bool m_CollisionEnabled;
+        [SerializeField] private ParticleSystemCollisionMode m_CollisionMode;
+        [SerializeField] private bool m_TriggerEnabled;
+        [SerializeField] private Component[] m_TriggerColliders = new Component[0];
+        [SerializeField] private bool m_SubEmittersEnabled;
+
+        private enum State { Stopped, Playing, Paused }
+
+        // Live state, kept beside the component so copies made by Instantiate start fresh, as in Unity.
+        private sealed class Runtime
+        {
+            internal readonly List<Particle> particles = new List<Particle>();
+            internal State state;
+            internal float time;
+            internal float toEmit;
+            internal Vector3 lastPosition;
+            internal int lastUpdateFrame = int.MinValue;
+            internal bool stopActionPending;
+        }
+
+        private static readonly ConditionalWeakTable<ParticleSystem, Runtime> s_runtime = new ConditionalWeakTable<ParticleSystem, Runtime>();
+        private Runtime rt { get { return s_runtime.GetValue(this, _ => new Runtime()); } }
+
+        public MainModule main { get { return new MainModule { ps = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
+        public ShapeModule shape { get { return new ShapeModule { ps = this }; } }
+        public CollisionModule collision { get { return new CollisionModule { ps = this }; } }
+        public TriggerModule trigger { get { return new TriggerModule { ps = this }; } }
+        public SubEmittersModule subEmitters { get { return new SubEmittersModule { ps = this }; } }
+
+        // Unity's older shortcut to main.startColor.
+        public Color startColor { get { return m_StartColor.color; } set { m_StartColor = value; } }
+
+        public bool isPlaying { get { return rt.state == State.Playing; } }
+        public bool isPaused { get { return rt.state == State.Paused; } }
+        public bool isStopped { get { return rt.state == State.Stopped && rt.particles.Count == 0; } }
+        public bool isEmitting { get { return rt.state == State.Playing && (m_Loop || rt.time < m_Duration); } }
+        public int particleCount { get { return rt.particles.Count; } }
+        public float time { get { return rt.time; } }
+
+        public void Play(bool withChildren = true)
+        {
+            foreach (ParticleSystem ps in Family(withChildren))
+            {
+                Runtime r = ps.rt;
+                if (r.state == State.Stopped) r.time = 0f;
+                if (r.state != State.Playing) r.lastPosition = ps.transform.position;
+                r.state = State.Playing;
+                r.stopActionPending = false;
+            }
+        }
+
+        public void Pause(bool withChildren = true)
+        {
+            foreach (ParticleSystem ps in Family(withChildren)) ps.rt.state = State.Paused;
+        }
+
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+            foreach (ParticleSystem ps in Family(withChildren))
+            {
+                Runtime r = ps.rt;
+                bool wasRunning = r.state != State.Stopped;
+                r.state = State.Stopped;
+                r.toEmit = 0f;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) r.particles.Clear();
+                if (wasRunning) r.stopActionPending = true;
+                if (r.particles.Count == 0) ps.FinishStop();
+            }
+        }
+
+        public void Clear(bool withChildren = true)
+        {
+            foreach (ParticleSystem ps in Family(withChildren)) ps.rt.particles.Clear();
+        }
+
+        public void Emit(int count)
+        {
+            Runtime r = rt;
+            bool world = m_SimulationSpace == ParticleSystemSimulationSpace.World;
+            Vector3 position = world ? transform.position : Vector3.zero;
+            Vector3 velocity = (world ? transform.forward : Vector3.forward) * m_StartSpeed;
+            for (int i = 0; i < count && r.particles.Count < m_MaxParticles; i++)
+            {
+                r.particles.Add(new Particle
+                {
+                    position = position,
+                    velocity = velocity,
+                    startSize = m_StartSize,
+                    startColor = m_StartColor.Evaluate(r.time / Mathf.Max(m_Duration, 0.0001f), Random.value),
+                    startLifetime = m_StartLifetime,
+                    remainingLifetime = m_StartLifetime,
+                });
+            }
+        }
+
+        public void Emit(EmitParams emitParams, int count) { Emit(count); }
+
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Mathf.Min(particles.Length, rt.particles.Count);
+            rt.particles.CopyTo(0, particles, 0, n);
+            return n;
+        }
+
+        public void SetParticles(Particle[] particles, int size)
+        {
+            rt.particles.Clear();
+            for (int i = 0; i < size && i < particles.Length; i++) rt.particles.Add(particles[i]);
+        }
+
+        // There are no physics contacts, so no particle is ever inside a trigger.
+        public int GetTriggerParticles(ParticleSystemTriggerEventType type, List<Particle> particles)
+        {
+            particles.Clear();
+            return 0;
+        }
+
+        internal override void EngineUpdate()
+        {
+            Runtime r = rt;
+            // Not updated last frame: the object was (re)activated, which clears the system and plays it on awake.
+            if (r.lastUpdateFrame < Time.frameCount - 1)
+            {
+                r.particles.Clear();
+                r.state = State.Stopped;
+                r.stopActionPending = false;
+                if (m_PlayOnAwake) Play(false);
+            }
+            r.lastUpdateFrame = Time.frameCount;
+            if (r.state == State.Paused) return;
+            float dt = Time.deltaTime;
+
+            if (r.state == State.Playing)
+            {
+                r.time += dt;
+                if (r.time >= m_Duration && m_Loop && m_Duration > 0f) r.time %= m_Duration;
+                if (r.time > m_Duration && !m_Loop) r.time = m_Duration;
+                Vector3 position = transform.position;
+                if (m_EmissionEnabled && isEmitting)
+                {
+                    r.toEmit += m_RateOverTime * dt + m_RateOverDistance * Vector3.Distance(position, r.lastPosition);
+                    int n = (int)r.toEmit;
+                    r.toEmit -= n;
+                    Emit(n);
+                }
+                r.lastPosition = position;
+            }
+
+            Vector3 gravity = new Vector3(0f, -9.81f, 0f) * m_GravityModifier;
+            for (int i = r.particles.Count - 1; i >= 0; i--)
+            {
+                Particle p = r.particles[i];
+                p.remainingLifetime -= dt;
+                if (p.remainingLifetime <= 0f)
+                {
+                    r.particles.RemoveAt(i);
+                    continue;
+                }
+                p.velocity += gravity * dt;
+                p.position += p.velocity * dt;
+                r.particles[i] = p;
+            }
+
+            if (r.state == State.Playing && !m_Loop && r.time >= m_Duration && r.particles.Count == 0)
+            {
+                r.state = State.Stopped;
+                r.stopActionPending = true;
+            }
+            if (r.state == State.Stopped && r.particles.Count == 0) FinishStop();
+        }
+
+        private void FinishStop()
+        {
+            Runtime r = rt;
+            if (!r.stopActionPending) return;
+            r.stopActionPending = false;
+            if (m_StopAction == ParticleSystemStopAction.Disable) gameObject.SetActive(false);
+            else if (m_StopAction == ParticleSystemStopAction.Destroy) Destroy(gameObject);
+        }
+
+        private ParticleSystem[] Family(bool withChildren)
+        {
+            return withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
+        }
+    }
+
+    public struct ParticleCollisionEvent
+    {
+        internal Vector3 m_Intersection;
+        public Vector3 intersection { get { return m_Intersection; } }
+    }
+
+    public static class ParticlePhysicsExtensions
+    {
+        // There are no physics contacts, so there are never collision events.
+        public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
+        {
+            collisionEvents.Clear();
+            return 0;
+        }
+    }
+}
