@@ -264,7 +264,8 @@ public class FoodInstance
         var effects = new FoodAffectance[foodEffects.Length];
 
         // Copy value from food
-        condimentsAffectances.CopyTo(effects, 0);
+        for (int i = 0; i < effects.Length; i++)
+            effects[i] = new FoodAffectance { foodEffect = condimentsAffectances[i].foodEffect, amount = condimentsAffectances[i].amount };
 
         // Add values from food blueprint
         var foodBlueprintEffects = isWhole ? blueprint.foodAffectanceWhole : blueprint.foodAffectancePiece;
