@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
 /// Root of a scene (Game, StartGame). Runs before other scripts: in its Start it runs its own
 /// Setup, then Init, Setup and LateSetup on every MasterBehaviour of the scene, active or not,
-/// each phase finished for all masters before the next begins. Masters named by the root's fields
-/// go first, in declaration order, then the rest of the scene. Each frame it ticks itself and then
+/// each phase finished for all masters before the next begins, in the scene's order. Each frame it
+/// ticks itself and then
 /// every active and enabled master; Unsetup runs when it is destroyed.
 /// </summary>
 [DefaultExecutionOrder(-1000)]
@@ -50,14 +49,6 @@ public class RootBehaviour<T> : MonoBehaviour where T : RootBehaviour<T>
         Setup();
 
         List<MasterBehaviour> fresh = new List<MasterBehaviour>();
-        FieldInfo[] fields = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance);
-        for (int i = 0; i < fields.Length; i++)
-        {
-            if (typeof(MasterBehaviour).IsAssignableFrom(fields[i].FieldType))
-            {
-                AddMaster(fields[i].GetValue(this) as MasterBehaviour, fresh);
-            }
-        }
         MasterBehaviour[] found = FindObjectsOfType<MasterBehaviour>(true);
         for (int i = 0; i < found.Length; i++)
         {

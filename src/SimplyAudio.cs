@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+[DefaultExecutionOrder(-1100)]
 public class SimplyAudio : SingleBehaviour<SimplyAudio>
 {
     #region Inspector vars

@@ -69,12 +69,14 @@ namespace UnityEngine
 
     public class Animation : Behaviour
     {
-        // The clip list is what gets copied with the component; the play states are built from it at run time.
-        [SerializeField] List<AnimationClip> m_Clips = new List<AnimationClip>();
-        [SerializeField] List<string> m_ClipNames = new List<string>();
-        [NonSerialized] List<AnimationState> _stateList;
-        [NonSerialized] List<AnimationState> _queue;
-        [NonSerialized] bool _started;
+        // The clips are what a copy keeps; the play states are built from them by the instance that plays
+        // (an Instantiate copy has another instance id, so it builds fresh states, as in Unity).
+        List<AnimationClip> m_Clips = new List<AnimationClip>();
+        List<string> m_ClipNames = new List<string>();
+        List<AnimationState> _stateList;
+        List<string> _queue;
+        int _builtBy;
+        bool _started;
 
         public AnimationClip clip;
         public bool playAutomatically = true;
@@ -84,10 +86,12 @@ namespace UnityEngine
         {
             get
             {
-                if (_stateList == null)
+                if (_stateList == null || _builtBy != GetInstanceID())
                 {
+                    _builtBy = GetInstanceID();
+                    _started = false;
                     _stateList = new List<AnimationState>();
-                    _queue = new List<AnimationState>();
+                    _queue = new List<string>();
                     for (int i = 0; i < m_Clips.Count; i++)
                     {
                         _stateList.Add(new AnimationState { name = m_ClipNames[i], clip = m_Clips[i], wrapMode = m_Clips[i].wrapMode });
@@ -170,7 +174,7 @@ namespace UnityEngine
             }
             else
             {
-                _queue.Add(state);
+                _queue.Add(state.name);
             }
             return state;
         }
@@ -212,6 +216,7 @@ namespace UnityEngine
         // playAutomatically is applied on the component's first frame (there is no enable hook).
         internal override void EngineUpdate()
         {
+            List<AnimationState> states = States;
             if (!_started)
             {
                 _started = true;
@@ -221,7 +226,7 @@ namespace UnityEngine
                 }
             }
             float dt = Time.deltaTime;
-            foreach (AnimationState state in States.ToArray())
+            foreach (AnimationState state in states.ToArray())
             {
                 if (!state.enabled)
                 {
@@ -241,7 +246,7 @@ namespace UnityEngine
             }
             if (_queue.Count > 0 && !isPlaying)
             {
-                AnimationState next = _queue[0];
+                AnimationState next = this[_queue[0]];
                 _queue.RemoveAt(0);
                 Begin(next, PlayMode.StopSameLayer);
             }

@@ -17,7 +17,6 @@
 // Any-state transitions are checked first, then the current state's, in list order; one transition per layer and frame;
 // the triggers a transition tests are consumed. Events (time in seconds into the state) call the function by name on the
 // Animator's GameObject. Each Animator gets its own copies of the state's behaviours.
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -112,12 +111,14 @@ namespace UnityEngine
         static readonly Dictionary<string, int> _hashes = new Dictionary<string, int>();
         static readonly Dictionary<int, string> _hashNames = new Dictionary<int, string>();
 
-        // Only the controller is copied with the component; the run state is built from it (Bind).
-        [SerializeField] RuntimeAnimatorController m_Controller;
-        [NonSerialized] Dictionary<int, AnimatorControllerParameter> _paramDefs;
-        [NonSerialized] Dictionary<int, float> _values;
-        [NonSerialized] Dictionary<RuntimeAnimatorController.State, List<StateMachineBehaviour>> _behaviours;
-        [NonSerialized] LayerRun[] _layers;
+        // The run state is built from the controller by the instance that runs it (Bind): an Instantiate copy has
+        // another instance id, so it starts afresh with its own behaviours, as in Unity.
+        RuntimeAnimatorController m_Controller;
+        Dictionary<int, AnimatorControllerParameter> _paramDefs;
+        Dictionary<int, float> _values;
+        Dictionary<RuntimeAnimatorController.State, List<StateMachineBehaviour>> _behaviours;
+        LayerRun[] _layers;
+        int _boundBy;
 
         public float speed = 1f;
 
@@ -250,10 +251,11 @@ namespace UnityEngine
 
         bool Bind()
         {
-            if (m_Controller == null || _layers != null)
+            if (m_Controller == null || (_layers != null && _boundBy == GetInstanceID()))
             {
                 return m_Controller != null;
             }
+            _boundBy = GetInstanceID();
             _paramDefs = new Dictionary<int, AnimatorControllerParameter>();
             _values = new Dictionary<int, float>();
             _behaviours = new Dictionary<RuntimeAnimatorController.State, List<StateMachineBehaviour>>();

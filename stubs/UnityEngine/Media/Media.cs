@@ -1,5 +1,4 @@
 // Stand-in for Unity's audio: AudioClip, AudioSource (plays by advancing its time, no sound), AudioSettings, AudioMixer.
-using System;
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -44,9 +43,9 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        [SerializeField] AudioClip m_Clip;
-        [NonSerialized] bool _playing, _paused;
-        [NonSerialized] float _delay, _time;
+        AudioClip m_Clip;
+        bool _playing, _paused;
+        float _delay, _time;
 
         public bool playOnAwake = true;
         public bool loop;
@@ -76,7 +75,7 @@ namespace UnityEngine
             }
         }
 
-        // True from Play/PlayDelayed until Stop or the end of a non-looping clip (also while paused: false).
+        // True from Play/PlayDelayed (delay included) until Stop or the end of a non-looping clip; false while paused or disabled.
         public bool isPlaying { get { return _playing && !_paused && isActiveAndEnabled; } }
 
         public float time

@@ -9,11 +9,11 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    // Runtime listeners only (they are not copied with the component, as in Unity).
+    // Runtime listeners only: there are no persistent (inspector) calls.
     [Serializable]
     public class UnityEvent
     {
-        [NonSerialized] List<UnityAction> _list;
+        List<UnityAction> _list;
 
         List<UnityAction> _calls { get { return _list ?? (_list = new List<UnityAction>()); } }
 
@@ -33,7 +33,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0>
     {
-        [NonSerialized] List<UnityAction<T0>> _list;
+        List<UnityAction<T0>> _list;
 
         List<UnityAction<T0>> _calls { get { return _list ?? (_list = new List<UnityAction<T0>>()); } }
 
@@ -53,7 +53,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1>
     {
-        [NonSerialized] List<UnityAction<T0, T1>> _list;
+        List<UnityAction<T0, T1>> _list;
 
         List<UnityAction<T0, T1>> _calls { get { return _list ?? (_list = new List<UnityAction<T0, T1>>()); } }
 
@@ -90,7 +90,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> {}
 
-        [SerializeField] bool _isOn;
+        bool _isOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         // Setting a different value fires onValueChanged.
@@ -112,7 +112,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> {}
 
-        [SerializeField] float _value, _minValue, _maxValue = 1f;
+        float _value, _minValue, _maxValue = 1f;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float minValue { get { return _minValue; } set { _minValue = value; Set(_value); } }
@@ -143,7 +143,7 @@ namespace UnityEngine.UI
             public OptionData(string text) { this.text = text; }
         }
 
-        [SerializeField] int _value;
+        int _value;
         public List<OptionData> options = new List<OptionData>();
         public DropdownEvent onValueChanged = new DropdownEvent();
 
@@ -181,7 +181,7 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         static readonly List<EventSystem> _systems = new List<EventSystem>();
-        [NonSerialized] GameObject _selected;
+        GameObject _selected;
 
         protected virtual void OnEnable()
         {
