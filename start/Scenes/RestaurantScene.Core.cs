@@ -383,13 +383,16 @@ public static partial class RestaurantScene
 
     static void BuildBackgroundWall(RestaurantBuild b)
     {
-        // The back wall of the main stations: two joints that slide inwards while the wall's tiling grows.
-        GameObject wall = Placeholder.Child(b.root.transform, "MagicBackgroundWall", new Vector3(0f, 1f, 4f));
+        // The back wall of the main stations, behind the counters (world -z). It keeps world axes: its joints extend
+        // along local +-x, the left joint (world +x, screen left) further left and the right one further right, while
+        // the wall's tiling grows. Its surface quad is turned to face the cameras on +z.
+        GameObject wall = Placeholder.Child(b.root.transform, "MagicBackgroundWall", new Vector3(0f, 1f, -4f));
         MagicBackgroundWall mbw = wall.AddComponent<MagicBackgroundWall>();
         mbw.leftJoint = Placeholder.Child(wall.transform, "LeftJoint", new Vector3(6f, 0f, 0f)).transform;
         mbw.rightJoint = Placeholder.Child(wall.transform, "RightJoint", new Vector3(-6f, 0f, 0f)).transform;
         GameObject surface = Placeholder.Child(wall.transform, "Wall");
         surface.transform.localScale = new Vector3(12f, 4f, 1f);
+        surface.transform.localRotation = StationRotation;
         mbw.wallRenderer = Placeholder.Renderer(surface, Placeholder.QuadMesh("Wall"));
         b.magicBackgroundWall = mbw;
     }
@@ -398,19 +401,22 @@ public static partial class RestaurantScene
     static void BuildProps(RestaurantBuild b)
     {
         Transform wall = b.magicBackgroundWall.transform;
-        Clock clock = Placeholder.Child<Clock>(wall, "Clock", new Vector3(1f, 1f, -0.05f));
+        // The clock and the daruma face the cameras: their local +z looks along the cameras' view (world -z).
+        Clock clock = Placeholder.Child<Clock>(wall, "Clock", new Vector3(1f, 1f, 0.05f));
+        clock.transform.localRotation = StationRotation;
         clock.axisRotation = new Vector3(0f, 0f, 1f);
         clock.hoursTrans = Placeholder.Child(clock.transform, "Hours").transform;
         clock.minutesTrans = Placeholder.Child(clock.transform, "Minutes").transform;
         clock.secondsTrans = Placeholder.Child(clock.transform, "Seconds").transform;
 
-        Daruma daruma = Placeholder.Child<Daruma>(wall, "Daruma", new Vector3(-1f, 0.5f, -0.1f));
+        Daruma daruma = Placeholder.Child<Daruma>(wall, "Daruma", new Vector3(-1f, 0.5f, 0.1f));
+        daruma.transform.localRotation = StationRotation;
         daruma.eyes = new[] { Placeholder.Child(daruma.transform, "EyesOpen").transform, Placeholder.Child(daruma.transform, "EyesClosed").transform };
         daruma.startingEye = daruma.eyes[0];
 
         WindTrail wind = Placeholder.Child<WindTrail>(b.root.transform, "WindTrail");
         wind.trail = wind.gameObject.AddComponent<TrailRenderer>();
-        wind.startPos = new Vector3(8f, 1.5f, 6f);
+        wind.startPos = new Vector3(8f, 1.5f, -6f);
         wind.spred = new Vector2(1f, 0.5f);
         wind.windDuration = new Vector2(3f, 5f);
         wind.windRepeatWaitTime = new Vector2(4f, 8f);

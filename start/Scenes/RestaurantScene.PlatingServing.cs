@@ -2,8 +2,10 @@
 // plate switching, stickers, conveyor belt, plate stack), the photo capture, the guests with their animators, chair, door
 // and walking paths.
 // Reads from the other parts: b.root, b.game, b.mainCamera, b.guiCamera, b.guiManager, b.curves, b.restaurantAudio,
-// b.Effect/Loop. Stations run right to left 2 units apart (Door 0, Fridge -2, FoodPreparation -4): plating is at -6,
-// serving at -8; each camera sits 5 units in front (-z) of its station.
+// b.Effect/Loop. Stations sit 2 units apart at x = -2i (Door 0, Fridge -2, FoodPreparation -4): plating is at -6,
+// serving at -8, each built under its StationView (RestaurantScene.cs) with its camera 5 units in front (view -z, world
+// +z), looking along world -z. World-placed content (paths, spots, door, conveyor, photo cameras) uses world axes:
+// behind the counters (the guests' side) is world -z, towards the cameras world +z, and world +x is screen left.
 using System.Collections.Generic;
 using System.Reflection;
 using PlaygroundSplines;
@@ -23,11 +25,11 @@ static class PlatingServingBuilder
 {
     static readonly Vector3 PlatingStationPosition = new Vector3(-6f, 0f, 0f);
     static readonly Vector3 ServingStationPosition = new Vector3(-8f, 0f, 0f);
-    // Guests walk behind the counters: in through the door (right of the Door station), to the fridge, to the serving seat.
-    static readonly Vector3 DoorOutside = new Vector3(1.5f, -1f, 7f);
-    static readonly Vector3 DoorInside = new Vector3(1.5f, -1f, 4f);
-    static readonly Vector3 FridgeSpot = new Vector3(-2f, -1f, 3f);
-    static readonly Vector3 ServingSpot = new Vector3(-8f, -1f, 2.5f);
+    // Guests walk behind the counters: in through the door (screen left of the Door station), to the fridge, to the serving seat.
+    static readonly Vector3 DoorOutside = new Vector3(1.5f, -1f, -7f);
+    static readonly Vector3 DoorInside = new Vector3(1.5f, -1f, -4f);
+    static readonly Vector3 FridgeSpot = new Vector3(-2f, -1f, -3f);
+    static readonly Vector3 ServingSpot = new Vector3(-8f, -1f, -2.5f);
     const float TableHeight = -1f;
 
     public static void Build(RestaurantBuild b)
@@ -59,6 +61,7 @@ static class PlatingServingBuilder
         GameObject stationGo = Placeholder.Child(b.root.transform, "PlatingStation", PlatingStationPosition);
         PlatingStation station = stationGo.AddComponent<PlatingStation>();
         MainStation(station, StationType.PlatePresentation);
+        Transform view = RestaurantScene.StationView(station);
         // The camera looks down on the turntable from above the counter.
         station.cameraSetup.localPosition = new Vector3(0f, 2f, -4f);
         station.cameraSetup.localRotation = Quaternion.Euler(30f, 0f, 0f);
@@ -71,7 +74,7 @@ static class PlatingServingBuilder
         station.lineGuiMaterial = Placeholder.Material("PlatingLine");
         b.platingStation = station;
 
-        ToolGUI toolGui = Placeholder.Child<ToolGUI>(stationGo.transform, "PlatingToolGUI");
+        ToolGUI toolGui = Placeholder.Child<ToolGUI>(view, "PlatingToolGUI");
         toolGui.tool = ToolType.Plating;
         station.selectedToolGUI = toolGui;
         b.platingTool = stationGo.AddComponent<PlatingTool>();
@@ -79,7 +82,7 @@ static class PlatingServingBuilder
         b.platingTool.interactionPlane = station.physicsPlaneTransform;
 
         // Turntable: the root moves along the conveyor belt, the tilt pivot and the plate spin under the finger.
-        GameObject turntable = Placeholder.Child(stationGo.transform, "Turntable", new Vector3(0f, TableHeight, 0f));
+        GameObject turntable = Placeholder.Child(view, "Turntable", new Vector3(0f, TableHeight, 0f));
         SpinningPlate spinning = turntable.AddComponent<SpinningPlate>();
         spinning.tiltTransform = Placeholder.Child(turntable.transform, "Tilt").transform;
         spinning.plateTransform = Placeholder.Child(spinning.tiltTransform, "Plate").transform;
@@ -96,7 +99,7 @@ static class PlatingServingBuilder
         tilt.AddClip(b.turntableTiltClip, b.turntableTiltClip.name);
         tilt.playAutomatically = false;
 
-        PlateHolderShadow holderShadow = Placeholder.Child<PlateHolderShadow>(stationGo.transform, "PlateHolderShadow", new Vector3(0f, TableHeight + 0.01f, 0f));
+        PlateHolderShadow holderShadow = Placeholder.Child<PlateHolderShadow>(view, "PlateHolderShadow", new Vector3(0f, TableHeight + 0.01f, 0f));
         Placeholder.Renderer(holderShadow.gameObject, Placeholder.QuadMesh()).transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
         holderShadow.mainPlateTransform = spinning.plateTransform;
 
@@ -105,9 +108,9 @@ static class PlatingServingBuilder
         PlateGridSettings(mainGrid);
         station.mainFoodGrid = mainGrid;
 
-        station.plateSwitching = BuildPlateSwitching(b, stationGo.transform, spinning);
-        station.accessoryManager = BuildAccessories(b, stationGo.transform, platingFoodLayer);
-        station.rotationGui = BuildRotationGui(stationGo.transform);
+        station.plateSwitching = BuildPlateSwitching(b, view, spinning);
+        station.accessoryManager = BuildAccessories(b, view, platingFoodLayer);
+        station.rotationGui = BuildRotationGui(view);
         station.selectionGuiPrefab = SelectionGuiPrefab();
         station.prePlacementColliderPrefab = PrePlacementColliderPrefab(platingFoodLayer);
     }
@@ -131,7 +134,7 @@ static class PlatingServingBuilder
         Vector3 top = switching.plateStandTransforms[0].position;
         Vector3 table = spinning.plateTransform.position;
         switching.plateInPath = Spline(go.transform, "PlateInPath", top, (top + table) * 0.5f + Vector3.up * 0.6f, table);
-        switching.plateOutPath = Spline(go.transform, "PlateOutPath", top, top + new Vector3(-0.6f, 0.6f, 0f), top + new Vector3(-1.5f, -0.5f, -0.5f));
+        switching.plateOutPath = Spline(go.transform, "PlateOutPath", top, top + go.transform.TransformVector(new Vector3(-0.6f, 0.6f, 0f)), top + go.transform.TransformVector(new Vector3(-1.5f, -0.5f, -0.5f)));
         switching.plateInPathDir = UpDirection(switching.plateInPath);
         switching.plateOutPathDir = UpDirection(switching.plateOutPath);
 
@@ -282,27 +285,28 @@ static class PlatingServingBuilder
         GameObject stationGo = Placeholder.Child(b.root.transform, "ServingStation", ServingStationPosition);
         ServingStation station = stationGo.AddComponent<ServingStation>();
         MainStation(station, StationType.Serving);
+        Transform view = RestaurantScene.StationView(station);
         station.rightNavigationButton = StationNavigationButtonType.None;
         station.showTrayButton = false;
         station.physicsPlaneTransform.localPosition = new Vector3(0f, TableHeight, 0f);
         b.servingStation = station;
 
         // The station's own tool GUI comes first so entering selects the serving tool; the poke area over the guest is not remembered.
-        ToolGUI toolGui = Placeholder.Child<ToolGUI>(stationGo.transform, "ServingToolGUI");
+        ToolGUI toolGui = Placeholder.Child<ToolGUI>(view, "ServingToolGUI");
         toolGui.tool = ToolType.Serve;
         station.selectedToolGUI = toolGui;
         b.servingTool = stationGo.AddComponent<ServingTool>();
         b.servingTool.type = ToolType.Serve;
         b.servingTool.interactionPlane = station.physicsPlaneTransform;
-        b.pokeTool = Placeholder.Child<CharacterPokeTool>(stationGo.transform, "CharacterPokeTool");
+        b.pokeTool = Placeholder.Child<CharacterPokeTool>(view, "CharacterPokeTool");
         b.pokeTool.tool = ToolType.Serve;
         b.pokeTool.canBeRememberedAsSelectedToolGUI = false;
         BoxCollider pokeArea = b.pokeTool.gameObject.AddComponent<BoxCollider>();
-        pokeArea.center = ServingSpot - ServingStationPosition + new Vector3(0f, 1f, 0f);
+        pokeArea.center = b.pokeTool.transform.InverseTransformPoint(ServingSpot + new Vector3(0f, 1f, 0f));
         pokeArea.size = new Vector3(1.5f, 2f, 1f);
         b.pokeTool.touchCollider = pokeArea;
 
-        GameObject stackGo = Placeholder.Child(stationGo.transform, "PlateStack", new Vector3(1f, TableHeight, 1.5f));
+        GameObject stackGo = Placeholder.Child(view, "PlateStack", new Vector3(1f, TableHeight, 1.5f));
         PlateStack stack = stackGo.AddComponent<PlateStack>();
         stack.stackEndPos = Placeholder.Child(stackGo.transform, "StackEndPos", new Vector3(3f, 0f, 0f)).transform;
         stack.stackTrayTransform = Placeholder.Child(stackGo.transform, "StackTray").transform;
@@ -311,17 +315,18 @@ static class PlatingServingBuilder
         Placeholder.Renderer(stack.stackTrayShadowTransform.gameObject, Placeholder.QuadMesh()).transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
         station.plateStack = stack;
 
-        GameObject holderGo = Placeholder.Child(stationGo.transform, "ChopStickHolder", new Vector3(-0.8f, TableHeight, 1.5f));
+        GameObject holderGo = Placeholder.Child(view, "ChopStickHolder", new Vector3(-0.8f, TableHeight, 1.5f));
         Placeholder.Renderer(holderGo).transform.localScale = new Vector3(0.1f, 0.2f, 0.1f);
         Animation rattle = ClipAnimation(holderGo, Clip("chopstick_holder_rattle", 0.4f));
         rattle.clip = rattle.GetClip("chopstick_holder_rattle");
         station.chopStickHolder = holderGo.AddComponent<ChopStickHolder>();
     }
 
-    /// <summary>Common main-station settings: arrows, a camera spot 5 units in front, a physics plane and the swipe collider.</summary>
+    /// <summary>Common main-station settings: the station's view, arrows, a camera spot 5 units in front, a physics plane and
+    /// the swipe collider.</summary>
     static void MainStation(Station station, StationType type)
     {
-        Transform t = station.transform;
+        Transform t = RestaurantScene.StationView(station);
         station.type = type;
         station.setupType = StationSetupType.MainStation;
         station.leftNavigationButton = StationNavigationButtonType.Arrow;
@@ -343,11 +348,12 @@ static class PlatingServingBuilder
         belt.turntableTransform = b.turntable;
         belt.turntableAnimation = b.turntable.GetComponent<Animation>();
         belt.turntableTiltPlateClip = b.turntableTiltClip;
-        // Time 0 is the serving end, 1 the plating end (where the turntable starts).
-        Vector3 servingEnd = ServingStationPosition + new Vector3(0f, TableHeight, 0.5f);
+        // Time 0 is the serving end, 1 the plating end (where the turntable starts); the serving end is 0.5 behind the counter.
+        Vector3 servingEnd = RestaurantScene.StationView(b.servingStation).TransformPoint(new Vector3(0f, TableHeight, 0.5f));
         belt.turntableSpline = Spline(go.transform, "TurntableSpline", servingEnd, (servingEnd + b.turntable.position) * 0.5f, b.turntable.position);
-        // The delivered plate slides off the turntable towards the guest.
-        belt.plateSpline = Spline(go.transform, "PlateSpline", servingEnd, servingEnd + new Vector3(0f, 0f, 0.5f), servingEnd + new Vector3(0f, 0f, 1f));
+        // The delivered plate slides off the turntable towards the guest, further behind the counter (the view's forward).
+        Vector3 towardsGuest = RestaurantScene.StationView(b.servingStation).forward;
+        belt.plateSpline = Spline(go.transform, "PlateSpline", servingEnd, servingEnd + towardsGuest * 0.5f, servingEnd + towardsGuest);
         belt.conveyorBeltMaterial = Placeholder.Material("ConveyorBelt");
         belt.conveyorBeltMaterial.SetVector("_TilingAndOffset", new Vector4(1f, 1f, 0f, 0f));
         MeshRenderer beltRenderer = Placeholder.Renderer(Placeholder.Child(go.transform, "BeltGraphics", (servingEnd + b.turntable.position) * 0.5f + new Vector3(0f, -0.1f, 0f)));
@@ -375,7 +381,7 @@ static class PlatingServingBuilder
 
         // The plating camera looks down at the turntable; its backdrop quad follows it.
         Vector3 plating = b.turntable.position;
-        DynamicPhotoCamera platingCamera = Placeholder.Child<DynamicPhotoCamera>(go.transform, "PlatingCaptureCamera", plating + new Vector3(0f, 1.5f, -1.5f));
+        DynamicPhotoCamera platingCamera = Placeholder.Child<DynamicPhotoCamera>(go.transform, "PlatingCaptureCamera", plating + RestaurantScene.StationView(b.platingStation).TransformVector(new Vector3(0f, 1.5f, -1.5f)));
         platingCamera.transform.rotation = Quaternion.LookRotation(plating - platingCamera.transform.position);
         SetSerialized(platingCamera, "_camera", CaptureCamera(platingCamera.gameObject));
         platingCamera.plateTransform = b.platingStation.spinningPlate.plateTransform;
@@ -384,7 +390,9 @@ static class PlatingServingBuilder
         Camera background = CaptureCamera(Placeholder.Child(platingCamera.transform, "BackgroundCamera"));
         Camera dropShadow = CaptureCamera(Placeholder.Child(platingCamera.transform, "DropShadowCamera"));
 
-        PhotoCamera servingCamera = Placeholder.Child<PhotoCamera>(go.transform, "ServingCaptureCamera", ServingStationPosition + new Vector3(0f, 0f, -3f));
+        // The serving capture camera looks at the guest from the station's camera side, as the station's own view.
+        PhotoCamera servingCamera = Placeholder.Child<PhotoCamera>(go.transform, "ServingCaptureCamera", RestaurantScene.StationView(b.servingStation).TransformPoint(new Vector3(0f, 0f, -3f)));
+        servingCamera.transform.rotation = RestaurantScene.StationView(b.servingStation).rotation;
         SetSerialized(servingCamera, "_camera", CaptureCamera(servingCamera.gameObject));
 
         BackdropImage backdrop = Placeholder.Child<BackdropImage>(go.transform, "BackdropImage");
@@ -452,24 +460,26 @@ static class PlatingServingBuilder
         GameObject go = Placeholder.Child(b.root.transform, "PathManager");
         PathManager paths = go.AddComponent<PathManager>();
         paths.enterPath = NewPath(go.transform, "EnterPath", DoorOutside, DoorInside, FridgeSpot);
-        paths.walkingToServingPath = NewPath(go.transform, "WalkingToServingPath", FridgeSpot, (FridgeSpot + ServingSpot) * 0.5f + new Vector3(0f, 0f, 0.5f), ServingSpot);
-        paths.exitPath = NewPath(go.transform, "ExitPath", ServingSpot, (ServingSpot + DoorInside) * 0.5f + new Vector3(0f, 0f, 0.5f), DoorInside);
+        paths.walkingToServingPath = NewPath(go.transform, "WalkingToServingPath", FridgeSpot, (FridgeSpot + ServingSpot) * 0.5f + new Vector3(0f, 0f, -0.5f), ServingSpot);
+        paths.exitPath = NewPath(go.transform, "ExitPath", ServingSpot, (ServingSpot + DoorInside) * 0.5f + new Vector3(0f, 0f, -0.5f), DoorInside);
         paths.exitedPath = NewPath(go.transform, "ExitedPath", DoorInside, (DoorInside + DoorOutside) * 0.5f, DoorOutside);
-        paths.fridgePosition = NewPosition(go.transform, "FridgePosition", FridgeSpot, Quaternion.Euler(0f, 180f, 0f));
-        paths.servingPosition = NewPosition(go.transform, "ServingPosition", ServingSpot, Quaternion.Euler(0f, 180f, 0f));
-        paths.exitPosition = NewPosition(go.transform, "ExitPosition", DoorInside, Quaternion.identity);
+        // Waiting and seated, the guest faces the cameras (+z); leaving, it faces the door outside (-z).
+        paths.fridgePosition = NewPosition(go.transform, "FridgePosition", FridgeSpot, Quaternion.identity);
+        paths.servingPosition = NewPosition(go.transform, "ServingPosition", ServingSpot, Quaternion.identity);
+        paths.exitPosition = NewPosition(go.transform, "ExitPosition", DoorInside, Quaternion.Euler(0f, 180f, 0f));
         // The back wall's joint the positions may keep their offset to; the wall itself is not part of this builder.
-        paths.magicWallJoint = Placeholder.Child(go.transform, "MagicWallJoint", new Vector3(0f, 0f, 5f)).transform;
+        paths.magicWallJoint = Placeholder.Child(go.transform, "MagicWallJoint", new Vector3(0f, 0f, -5f)).transform;
         b.pathManager = paths;
         b.game.pathManager = paths;
 
-        GameObject doorGo = Placeholder.Child(b.root.transform, "BackgroundDoor", DoorInside + new Vector3(-0.6f, 0f, 0.5f));
+        GameObject doorGo = Placeholder.Child(b.root.transform, "BackgroundDoor", DoorInside + new Vector3(-0.6f, 0f, -0.5f));
         BackgroundDoor door = doorGo.AddComponent<BackgroundDoor>();
         door.door = Placeholder.Child(doorGo.transform, "DoorHinge").transform;
         Placeholder.Renderer(Placeholder.Child(door.door, "DoorGraphics", new Vector3(0.6f, 1f, 0f))).transform.localScale = new Vector3(1.2f, 2f, 0.1f);
         door.openDuration = 0.5f;
         door.closeDuration = 0.5f;
-        door.openAngle = 90f;
+        // Opening turns the leaf inwards, towards the cameras (+z).
+        door.openAngle = -90f;
         b.backgroundDoor = door;
     }
 
@@ -499,7 +509,8 @@ static class PlatingServingBuilder
     /// <summary>The shown chair and one animated chair per character, each with the joints the chair syncs by name.</summary>
     static ServingChair BuildServingChair(RestaurantBuild b)
     {
-        GameObject go = Placeholder.Child(b.servingStation.transform, "ServingChair", ServingSpot - ServingStationPosition);
+        Transform view = RestaurantScene.StationView(b.servingStation);
+        GameObject go = Placeholder.Child(view, "ServingChair", view.InverseTransformPoint(ServingSpot));
         ServingChair chair = go.AddComponent<ServingChair>();
         chair.renderedChair = ChairJointsUnder(go.transform, "RenderedChair");
         Placeholder.Renderer(Placeholder.Child(chair.renderedChair.FindRecursively("chairSeat_JNT"), "SeatGraphics")).transform.localScale = new Vector3(0.6f, 0.1f, 0.6f);

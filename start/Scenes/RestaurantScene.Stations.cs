@@ -1,9 +1,10 @@
 // The restaurant builder's stations part: the Door and FoodPreparation main stations, and the Cutting, RollMat,
 // FoodShaping and HotPlate sub-stations with their tools.
 // Layout: main station i sits at x = -2i (Door 0, FoodPreparation 2); sub-stations sit in a row at y = -10.
-// Each station's camera pose (cameraSetup) is 1.5 in front of its plane on -z, looking along +z, as in the other
-// parts; the physics plane is the station's own transform plane (forward +z, up +y). "Up" from a table towards the
-// camera is -z. The open tray covers the lowest quarter of the screen, so controls sit above it.
+// Everything of a station is built under its StationView (RestaurantScene.cs) and placed in the view's space: the
+// camera pose (cameraSetup) is 1.5 in front of the view plane on local -z, looking along local +z (world -z), local +x
+// is screen right (world -x); the physics plane is the view plane (forward local +z, up +y). "Up" from a table towards
+// the camera is local -z. The open tray covers the lowest quarter of the screen, so controls sit above it.
 // Reads from the core part: root, mainCamera, toolManager, curves, Blueprint(), Effect(), Loop().
 using PlaygroundSplines;
 using Collider2DOptimization;
@@ -32,13 +33,13 @@ public static partial class RestaurantScene
 
     // ---- shared pieces ----
 
-    /// <summary>A station object at a world position with its camera pose and physics plane.</summary>
+    /// <summary>A station object at a world position with its view (StationView), camera pose and physics plane.</summary>
     static T NewStation<T>(RestaurantBuild b, string name, StationType type, StationSetupType setup, Vector3 position, float cameraDistance = CameraDistance) where T : Station
     {
         T station = Placeholder.Child<T>(b.root.transform, name, position);
         station.type = type;
         station.setupType = setup;
-        Transform t = station.transform;
+        Transform t = StationView(station);
         station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -cameraDistance)).transform;
         station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane").transform;
         station.foodSpawnTransform = Placeholder.Child(t, "FoodSpawn", new Vector3(0f, 0.3f, 0f)).transform;
@@ -208,9 +209,8 @@ public static partial class RestaurantScene
     {
         DoorStation door = NewStation<DoorStation>(b, "DoorStation", StationType.Door, StationSetupType.MainStation, new Vector3(0f, 0f, 0f));
         door.gravity = new Vector3(0f, -9.81f, 0f);
-        // The starting station is entered in LateSetup, before SimplyAudio's Start has made its sources.
-        door.stationIntroSound = null;
-        Visual(door.transform, "Door", new Vector3(0f, 0.2f, 0.3f), new Vector3(0.8f, 1.4f, 0.05f));
+        door.rightNavigationButton = StationNavigationButtonType.Arrow;
+        Visual(StationView(door), "Door", new Vector3(0f, 0.2f, 0.3f), new Vector3(0.8f, 1.4f, 0.05f));
         return door;
     }
 
@@ -219,10 +219,12 @@ public static partial class RestaurantScene
     static FoodPreparationStation BuildFoodPreparationStation(RestaurantBuild b)
     {
         FoodPreparationStation prep = NewStation<FoodPreparationStation>(b, "FoodPreparationStation", StationType.FoodPreparation, StationSetupType.MainStation, new Vector3(-4f, 0f, 0f));
-        Transform t = prep.transform;
+        Transform t = StationView(prep);
         prep.toolMaterial = Placeholder.Material("ToolMaterial");
         prep.fridgeWheelMaterial = Placeholder.Material("FridgeWheelMaterial");
         prep.gravity = new Vector3(0f, -9.81f, 0f);
+        prep.leftNavigationButton = StationNavigationButtonType.Arrow;
+        prep.rightNavigationButton = StationNavigationButtonType.Arrow;
 
         // The tool manager's fallback tool (ToolType.None): selected when no tool applies, e.g. by the select-station buttons.
         ToolEmpty none = Placeholder.Child<ToolEmpty>(t, "ToolNone");
@@ -262,7 +264,7 @@ public static partial class RestaurantScene
     static Station BuildCuttingStation(RestaurantBuild b)
     {
         Station cutting = NewStation<Station>(b, "CuttingStation", StationType.Cutting, StationSetupType.SubStation, new Vector3(0f, -10f, 0f));
-        Transform t = cutting.transform;
+        Transform t = StationView(cutting);
         cutting.gravity = new Vector3(0f, -9.81f, 0f);
         cutting.createPhysicalFoodLimit = true;
         Visual(t, "Board", new Vector3(0f, -0.55f, 0.05f), new Vector3(1.8f, 0.1f, 0.3f));
@@ -356,7 +358,7 @@ public static partial class RestaurantScene
     static Station BuildRollMatStation(RestaurantBuild b)
     {
         RollingStation station = NewStation<RollingStation>(b, "RollMatStation", StationType.RollMat, StationSetupType.SubStation, new Vector3(-3f, -10f, 0f), 2.2f);
-        Transform t = station.transform;
+        Transform t = StationView(station);
         station.gravity = Vector3.zero;
         station.linearDrag = 5f;
         station.angularDrag = 5f;
@@ -375,9 +377,9 @@ public static partial class RestaurantScene
         RollLayerBlueprint rice = LayerBlueprint(b, FoodType.RICE, sheetMesh, 0.01f);
         b.rollLayerBlueprints = new RollLayerBlueprint[] { nori, leaf, bread, tofu, rice };
 
-        // The mat: its surface up (rollRoot.up) points at the camera, -z; layers stack along it.
+        // The mat: its surface up (rollRoot.up) points at the camera, local -z; layers stack along it.
         // The open tray covers the lowest quarter of the screen, so the mat sits above it.
-        RollingArea area = Placeholder.Child<RollingArea>(t, "RollingArea", new Vector3(-0.1f, 0.15f, 0f));
+        RollingArea area = Placeholder.Child<RollingArea>(t, "RollingArea", new Vector3(0.1f, 0.15f, 0f));
         Transform a = area.transform;
         area.tool = ToolType.RollTool;
         area.touchCollider = Box(a, "TouchCollider", Vector3.zero, new Vector3(1.4f, 1.3f, 0.05f));
@@ -395,8 +397,8 @@ public static partial class RestaurantScene
         area.rollHidingFoodRoll = hidingRoll.GetComponent<MeshFilter>();
         area.rollHidingFoodRollRenderer = hidingRoll;
         area.rollRenderer = Visual(a, "Mat", new Vector3(0f, 0f, 0.01f), new Vector3(1.3f, 1.2f, 0.01f));
-        area.waveStartPos = Node(a, "WaveStart", new Vector3(0.65f, 0f, 0f));
-        area.waveEndPos = Node(a, "WaveEnd", new Vector3(-0.65f, 0f, 0f));
+        area.waveStartPos = Node(a, "WaveStart", new Vector3(-0.65f, 0f, 0f));
+        area.waveEndPos = Node(a, "WaveEnd", new Vector3(0.65f, 0f, 0f));
 
         GameObject layerPrefab = new GameObject("RollLayer");
         RollLayerObject layerObject = layerPrefab.AddComponent<RollLayerObject>();
@@ -407,8 +409,8 @@ public static partial class RestaurantScene
         Host.MakePrefab(layerPrefab);
         area.rollLayerPrefab = layerObject;
 
-        // The sheet dispenser, on the right of the mat (+x): pulling a sheet goes along world -x onto the mat.
-        RollingToolSheetDispenser dispenser = Placeholder.Child<RollingToolSheetDispenser>(t, "SheetDispenser", new Vector3(1.05f, -0.1f, 0f));
+        // The sheet dispenser, on the left of the mat (local -x): pulling a sheet goes along world -x (screen right) onto the mat.
+        RollingToolSheetDispenser dispenser = Placeholder.Child<RollingToolSheetDispenser>(t, "SheetDispenser", new Vector3(-1.05f, -0.1f, 0f));
         Transform d = dispenser.transform;
         dispenser.tool = ToolType.RollTool;
         dispenser.rollLayerBlueprints = new RollLayerBlueprint[] { nori, leaf, bread, tofu };
@@ -434,14 +436,14 @@ public static partial class RestaurantScene
         dispenser.shadowPivot = Node(d, "Shadow", new Vector3(0f, 0f, 0.03f));
 
         // The rice hose above the rice button, driven by the button rather than the shaping machine.
-        ShapeMachineHose riceHose = BuildHose(t, "RiceHose", new Vector3(-1.05f, 0.55f, -0.05f), false);
+        ShapeMachineHose riceHose = BuildHose(t, "RiceHose", new Vector3(1.05f, 0.55f, -0.05f), false);
         riceHose.foodToSpawnBlueprint = rice;
 
         RollingToolRiceSplash splash = Placeholder.Child<RollingToolRiceSplash>(a, "RiceSplash");
         splash.topPivot = Node(splash.transform, "TopPivot");
         splash.blender = Skinned(splash.topPivot, "RiceBlend");
 
-        RollingToolRiceButton riceButton = Placeholder.Child<RollingToolRiceButton>(t, "RiceButton", new Vector3(-1.05f, 0.15f, -0.05f));
+        RollingToolRiceButton riceButton = Placeholder.Child<RollingToolRiceButton>(t, "RiceButton", new Vector3(1.05f, 0.15f, -0.05f));
         Transform r = riceButton.transform;
         riceButton.isRollToolRiceButton = true;
         riceButton.touchCollider = Box(r, "TouchCollider", Vector3.zero, new Vector3(0.25f, 0.25f, 0.1f));
@@ -621,7 +623,7 @@ public static partial class RestaurantScene
     static Station BuildFoodShapingStation(RestaurantBuild b)
     {
         ShapingStation station = NewStation<ShapingStation>(b, "FoodShapingStation", StationType.FoodShaping, StationSetupType.SubStation, new Vector3(-6f, -10f, 0f));
-        Transform t = station.transform;
+        Transform t = StationView(station);
         station.gravity = new Vector3(0f, -9.81f, 0f);
 
         ToolGUI gui = Placeholder.Child<ToolGUI>(t, "ShaperToolGUI");
@@ -664,7 +666,7 @@ public static partial class RestaurantScene
         creator.optimization = creator.gameObject.AddComponent<PolygonColliderOptimizer>();
         tool.shapeCreator = creator;
 
-        // The machine: a suction box on the left (-x) takes food; the extruder's mouth is above the middle of the table.
+        // The machine: a suction box on the left (local -x) takes food; the extruder's mouth is above the middle of the table.
         ShapeMachine machine = Placeholder.Child<ShapeMachine>(t, "ShapeMachine", new Vector3(-0.6f, 0.1f, 0f));
         Transform mt = machine.transform;
         machine.bodyPivot = Node(mt, "BodyPivot");
@@ -745,7 +747,7 @@ public static partial class RestaurantScene
         tool.shapeMesh = BuildShapeMesh(t, "ShapeMesh", new Vector3(0f, 0.2f, 0f));
         tool.rollingShapeMesh = BuildShapeMesh(t, "RollingShapeMesh", new Vector3(0f, 0f, 0.5f));
 
-        // The control panel on the right (+x): levers, buttons, the shape selector and the flag; the canvas below the mouth.
+        // The control panel on the right (local +x): levers, buttons, the shape selector and the flag; the canvas below the mouth.
         ShapeMachineControlPanel panel = Placeholder.Child<ShapeMachineControlPanel>(t, "ControlPanel", new Vector3(0.6f, 0f, -0.05f));
         Transform p0 = panel.transform;
         panel.vibrationGroup = Node(p0, "VibrationGroup");
@@ -810,7 +812,7 @@ public static partial class RestaurantScene
     static Station BuildHotPlateStation(RestaurantBuild b)
     {
         FryingStation station = NewStation<FryingStation>(b, "HotPlateStation", StationType.HotPlate, StationSetupType.SubStation, new Vector3(-9f, -10f, 0f));
-        Transform t = station.transform;
+        Transform t = StationView(station);
         station.gravity = Vector3.zero;
         station.linearDrag = 2f;
         station.tableRenderer = Visual(t, "Table", new Vector3(0f, 0f, 0.1f), new Vector3(2.2f, 1.6f, 0.05f));

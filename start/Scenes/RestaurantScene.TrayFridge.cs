@@ -1,5 +1,7 @@
 // The restaurant builder's tray and fridge part: the TrayManager rig with its cameras, plates, trash can and
 // condiments, and the Fridge main station with its drum of rows, compartments and food boxes.
+// The fridge station's objects are built under its StationView like every station's (RestaurantScene.cs), in the view's
+// space: camera pose on local -z looking along local +z (world -z). The tray rig keeps world axes.
 // Reads from the other parts: b.root, b.game, b.cameraManager, b.curves, b.restaurantAudio, b.Blueprint/Effect/Loop.
 using System.Reflection;
 using UnityEngine;
@@ -9,7 +11,7 @@ public static partial class RestaurantScene
     // The tray rig sits far beside the restaurant, its cameras only see the tray layers. It stays at world y 0 and
     // unrotated: TrayManager reads the tray camera's local y and writes it back as its world y.
     static readonly Vector3 TrayRigPosition = new Vector3(100f, 0f, 0f);
-    // Fridge station origin: second main station (Door is first), stations run right to left 2 units apart.
+    // Fridge station origin: second main station (Door is first), at x = -2i, so each next station is to the screen right.
     static readonly Vector3 FridgeStationPosition = new Vector3(-2f, 0f, 0f);
 
     static readonly FoodType[][] FridgeNonVeganRows =
@@ -349,17 +351,18 @@ public static partial class RestaurantScene
     {
         GameObject stationGo = Placeholder.Child(b.root.transform, "FridgeStation", FridgeStationPosition);
         Station station = stationGo.AddComponent<Station>();
+        Transform view = StationView(station);
         station.type = StationType.Fridge;
         station.setupType = StationSetupType.MainStation;
         station.leftNavigationButton = StationNavigationButtonType.Arrow;
         station.rightNavigationButton = StationNavigationButtonType.Arrow;
         // Tray food released over the fridge goes back into its box instead of into the scene.
         station.foodCanBeSpawned = false;
-        // The main camera lands on cameraSetup and looks down +z at the boxes 4 units ahead.
-        station.cameraSetup = Placeholder.Child(stationGo.transform, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
-        station.physicsPlaneTransform = Placeholder.Child(stationGo.transform, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
+        // The main camera lands on cameraSetup and looks along local +z (world -z) at the boxes 4 units ahead.
+        station.cameraSetup = Placeholder.Child(view, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
+        station.physicsPlaneTransform = Placeholder.Child(view, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
         station.foodSpawnTransform = station.physicsPlaneTransform;
-        BoxCollider stationTouch = Placeholder.Child<BoxCollider>(stationGo.transform, "StationTouchCollider", new Vector3(0f, 0f, -1f));
+        BoxCollider stationTouch = Placeholder.Child<BoxCollider>(view, "StationTouchCollider", new Vector3(0f, 0f, -1f));
         stationTouch.size = new Vector3(8f, 6f, 0.1f);
         station.touchCollider = stationTouch;
         b.fridgeStation = station;
@@ -371,7 +374,7 @@ public static partial class RestaurantScene
         b.foodSpawnerTool.interactionPlane = station.physicsPlaneTransform;
         b.foodBoxManager = stationGo.AddComponent<FoodBoxManager>();
 
-        GameObject fridgeGo = Placeholder.Child(stationGo.transform, "Fridge");
+        GameObject fridgeGo = Placeholder.Child(view, "Fridge");
         Fridge fridge = fridgeGo.AddComponent<Fridge>();
         fridge.tool = ToolType.FoodSpawner;
         BoxCollider fridgeTouch = Placeholder.Child<BoxCollider>(fridgeGo.transform, "TouchCollider", new Vector3(0f, 0f, -1f));

@@ -1,9 +1,32 @@
 // The restaurant scene's builder: the Game root and everything it reaches. Each part lives in its own file.
+// Convention (the game's touch code passes "camera z minus plane z" as a depth, so every restaurant camera looks along
+// world -z): main station i sits at x = -2i, sub-stations in a row at y = -10. Station roots keep world axes
+// (StationDragging moves the camera along the station's right, world +x, which is screen left); everything of a station
+// is built under its StationView, turned half round about y, so in view space the camera pose is on local -z looking
+// along local +z and local +x is screen right. In world space the cameras sit on +z looking along -z, screen right is
+// world -x (the next station), "behind the counter" is world -z and "towards the camera" world +z; world-placed content
+// follows this too.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class RestaurantScene
 {
+    /// <summary>Half a turn about y: a station view's rotation, so its cameraSetup (on its local -z side) looks along world -z.</summary>
+    internal static readonly Quaternion StationRotation = Quaternion.Euler(0f, 180f, 0f);
+
+    /// <summary>The child of a station root that all of the station's objects are built under (made on first use),
+    /// turned by StationRotation at the station's origin.</summary>
+    internal static Transform StationView(Component station)
+    {
+        Transform view = station.transform.Find("View");
+        if (view == null)
+        {
+            view = Placeholder.Child(station.transform, "View").transform;
+            view.localRotation = StationRotation;
+        }
+        return view;
+    }
+
     public static void Build()
     {
         RestaurantBuild b = new RestaurantBuild();
