@@ -739,7 +739,7 @@ public class FoodManager : MasterBehaviour
 
     public FoodInstance CreateFoodInstance(FoodBlueprint blueprint, bool createTrashObjects = false)
     {
-        FoodInstance newFoodInstance = new FoodInstance(blueprint, createTrashObjects);
+        FoodInstance newFoodInstance = new FoodInstance(blueprint, true);
         newFoodInstance.instanceID = _foodIDs++;
         newFoodInstance.cutPiecesGroupID = newFoodInstance.instanceID;
         newFoodInstance.shapeType = FoodExtrusionFoodShapeType.None;

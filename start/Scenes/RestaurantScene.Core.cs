@@ -405,6 +405,9 @@ public static partial class RestaurantScene
         Clock clock = Placeholder.Child<Clock>(wall, "Clock", new Vector3(1f, 1f, 0.05f));
         clock.transform.localRotation = StationRotation;
         clock.axisRotation = new Vector3(0f, 0f, 1f);
+        // The second and minute hands ease to the time over these curves; empty ones would keep them at twelve.
+        clock.secondsCurve = AnimationCurve.EaseInOut(0f, 0f, 0.3f, 1f);
+        clock.minutesCurve = AnimationCurve.EaseInOut(0f, 0f, 0.3f, 1f);
         clock.hoursTrans = Placeholder.Child(clock.transform, "Hours").transform;
         clock.minutesTrans = Placeholder.Child(clock.transform, "Minutes").transform;
         clock.secondsTrans = Placeholder.Child(clock.transform, "Seconds").transform;
@@ -545,9 +548,7 @@ public partial class RestaurantBuild
         SAEffect e;
         if (!_effects.TryGetValue(name, out e))
         {
-            e = ScriptableObject.CreateInstance<SAEffect>();
-            e.name = name;
-            e.Clips = new[] { Placeholder.Clip(name, 0.2f) };
+            e = Placeholder.Effect(name);
             _effects[name] = e;
         }
         return e;
@@ -559,9 +560,7 @@ public partial class RestaurantBuild
         SALoop l;
         if (!_loops.TryGetValue(name, out l))
         {
-            l = ScriptableObject.CreateInstance<SALoop>();
-            l.name = name;
-            l.Clips = new[] { Placeholder.Clip(name, 1f) };
+            l = Placeholder.Loop(name);
             _loops[name] = l;
         }
         return l;

@@ -30,7 +30,9 @@ static class PlatingServingBuilder
     static readonly Vector3 DoorInside = new Vector3(1.5f, -1f, -4f);
     static readonly Vector3 FridgeSpot = new Vector3(-2f, -1f, -3f);
     static readonly Vector3 ServingSpot = new Vector3(-8f, -1f, -2.5f);
-    const float TableHeight = -1f;
+    // The counter top is at world y 0: the plating code's heights are world heights (PlatingTool.MinVertical 0 lifts plated
+    // food, also on its ride to serving, up to y 0; FoodGrid's stack limit 0.5 and PlatingTool.MaxStackHeight 1.1).
+    const float TableHeight = 0f;
 
     public static void Build(RestaurantBuild b)
     {
@@ -40,6 +42,44 @@ static class PlatingServingBuilder
         if (b.curves.plating.plateSwitchLiftDragCurve.length == 0)
         {
             b.curves.plating.plateSwitchLiftDragCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        }
+        // Plated food moves to a new target (the new plate's grid, a free cell) along this curve; empty, it never leaves the old one.
+        if (b.curves.plating.plateSwitchFoodGridLerpCurve.length == 0)
+        {
+            b.curves.plating.plateSwitchFoodGridLerpCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        }
+        // A sticker grows in its box along this curve and a dragged copy keeps that size; empty, stickers have no size.
+        if (b.curves.accessories.appearScaleCurve.length == 0)
+        {
+            b.curves.accessories.appearScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        }
+        // The served plate counts as delivered at 1 s before the end of this curve (ConveyorBelt.MiddleDelivery); empty or up
+        // to 1 s long, the guest never gets the plate.
+        if (b.curves.conveyorBelt.plateConveyorCurve.length == 0)
+        {
+            b.curves.conveyorBelt.plateConveyorCurve = AnimationCurve.Linear(0f, 0f, 2f, 1f);
+        }
+        // The turntable rides the belt by these curves (belt time over seconds); empty, it never leaves the plating end and the
+        // plate is handed over at once, under a plate still switching in.
+        AnimationCurveHub.ConveyorBelt belt = b.curves.conveyorBelt;
+        if (belt.toServingStationCurve.length == 0 && belt.toPlatingStationCurve.length == 0 && belt.turntableDeliveredCurve.length == 0)
+        {
+            belt.toServingStationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            belt.toPlatingStationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            belt.turntableDeliveredCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        }
+
+        // Food taken from the tray grows its graphics (which carry the plated food's stacking and sticker parent) from the
+        // tray's size to its own along these curves; empty, they stay at a tenth and food stacks and stickers sink into it.
+        foreach (NormalizedVector3AnimationCurve lerp in new[] { b.curves.food.lerpGraphicsToSceneFromTrayTRSCurve, b.curves.food.lerpGraphicsToSceneFromTrayWithTouchTRSCurve })
+        {
+            if (lerp.timeCurve.length == 0)
+            {
+                lerp.timeCurve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
+                lerp.x = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                lerp.y = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                lerp.z = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            }
         }
 
         BuildPlatingStation(b);
@@ -65,13 +105,14 @@ static class PlatingServingBuilder
         // The camera looks down on the turntable from above the counter.
         station.cameraSetup.localPosition = new Vector3(0f, 2f, -4f);
         station.cameraSetup.localRotation = Quaternion.Euler(30f, 0f, 0f);
-        // Food lies on the table: the physics plane faces up at table height.
+        // The physics plane faces the camera at the turntable's depth, as at every station (GetSpawnPosition takes its z as the
+        // spawn depth); the plating draggers turn its normal a quarter about x, which makes the drag plane the horizontal y 0.
         station.physicsPlaneTransform.localPosition = new Vector3(0f, TableHeight, 0f);
-        station.physicsPlaneTransform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
         station.platingFoodMask = 1 << platingFoodLayer;
         station.draggedPlatingFoodMask = 1 << LayerMask.NameToLayer("DraggedPlatingFood");
         station.prePlatingMask = 1 << platingFoodLayer;
         station.lineGuiMaterial = Placeholder.Material("PlatingLine");
+        station.foodDraggerPrefab = b.foodDraggerController.platingFoodDraggerPrefab;
         b.platingStation = station;
 
         ToolGUI toolGui = Placeholder.Child<ToolGUI>(view, "PlatingToolGUI");
@@ -79,6 +120,8 @@ static class PlatingServingBuilder
         station.selectedToolGUI = toolGui;
         b.platingTool = stationGo.AddComponent<PlatingTool>();
         b.platingTool.type = ToolType.Plating;
+        // Its touch code takes a second finger (rotating the dragged food, stickers) and ends each finger on its own.
+        b.platingTool.multiTouchTool = true;
         b.platingTool.interactionPlane = station.physicsPlaneTransform;
 
         // Turntable: the root moves along the conveyor belt, the tilt pivot and the plate spin under the finger.
@@ -89,9 +132,15 @@ static class PlatingServingBuilder
         MeshRenderer disc = Placeholder.Renderer(Placeholder.Child(spinning.plateTransform, "TurntableGraphics", new Vector3(0f, -0.05f, 0f)));
         disc.transform.localScale = new Vector3(1.4f, 0.1f, 1.4f);
         BoxCollider plateCollider = spinning.plateTransform.gameObject.AddComponent<BoxCollider>();
-        plateCollider.size = new Vector3(1.4f, 0.2f, 1.4f);
+        // The turntable's touch area covers the dish up to the stack height limit (PlatingTool.MaxStackHeight 1.1), so touches on
+        // the plated dish that miss the food reach the plating tool (the plate turns, a sticker is taken).
+        plateCollider.center = new Vector3(0f, 0.5f, 0f);
+        plateCollider.size = new Vector3(1.4f, 1.2f, 1.4f);
         spinning.plateCollider = plateCollider;
         spinning.foodParent = Placeholder.Child(spinning.plateTransform, "FoodParent").transform;
+        // A finger's turn (and a flick's spin) is scaled by this curve of the touch's viewport distance from the plate; empty, the
+        // plate never turns.
+        spinning.touchDistMultiplierCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         station.spinningPlate = spinning;
         b.turntable = turntable.transform;
         Animation tilt = turntable.AddComponent<Animation>();
@@ -175,6 +224,8 @@ static class PlatingServingBuilder
         grid.gridZ = 5;
         grid.gridSize = new Vector3(1f, 0.2f, 1f);
         grid.gridOffset = new Vector3(0f, 0.1f, 0f);
+        // Thrown-in food takes the cells in the placement order (its default 25 entries fit 5 x 5), reversed: centre first.
+        grid.placementOrderType = FoodGrid.PlacementOrderType.PlacementArrayReverse;
     }
 
     static PlatingFoodAccessoryManager BuildAccessories(RestaurantBuild b, Transform station, int platingFoodLayer)
@@ -218,11 +269,16 @@ static class PlatingServingBuilder
         return manager;
     }
 
-    /// <summary>A sticker: a small quad whose collider sits on the graphic (its layer is switched to Accessory when placed).</summary>
+    /// <summary>A sticker: a small quad whose collider sits on the graphic (its layer is switched to Accessory when placed). Hits on
+    /// it are read on the root (hit.transform: a kinematic body there), whose layer the placement compares with Accessory.</summary>
     static PlatingFoodAccessory StickerPrefab(string name, int accessoryLayer)
     {
         GameObject sticker = new GameObject(name);
+        sticker.layer = accessoryLayer;
         PlatingFoodAccessory accessory = sticker.AddComponent<PlatingFoodAccessory>();
+        Rigidbody body = sticker.AddComponent<Rigidbody>();
+        body.isKinematic = true;
+        body.useGravity = false;
         GameObject graphic = Placeholder.Child(sticker.transform, "Graphic");
         Placeholder.Renderer(graphic, Placeholder.QuadMesh());
         graphic.transform.localScale = new Vector3(0.2f, 0.2f, 1f);
@@ -411,7 +467,16 @@ static class PlatingServingBuilder
         SetSerialized(photo, "_dropShadowBlitMaterial", Placeholder.Material("PhotoDropShadowBlit"));
         SetSerialized(photo, "_previewCamera", CaptureCamera(Placeholder.Child(go.transform, "PreviewCamera")));
         SetSerialized(photo, "_photoMaterial", Placeholder.Material("Photo"));
-        SetSerialized(photo, "_watermarkTexture", Texture("Watermark", 64, 16));
+        // The watermark is a plain opaque white strip (a fresh texture is transparent, which would draw nothing).
+        Texture2D watermark = Texture("Watermark", 64, 16);
+        Color32[] white = new Color32[64 * 16];
+        for (int i = 0; i < white.Length; i++)
+        {
+            white[i] = new Color32(255, 255, 255, 255);
+        }
+        watermark.SetPixels32(white);
+        watermark.Apply();
+        SetSerialized(photo, "_watermarkTexture", watermark);
         SetSerialized(photo, "_audioMixer", new AudioMixer { name = "PhotoMixer" });
         SetSerialized(photo, "_animator", PhotoAnimator(go));
 
@@ -577,7 +642,7 @@ static class PlatingServingBuilder
         Placeholder.Renderer(Placeholder.Child(model.transform, "Body", new Vector3(0f, 0.8f, 0f))).transform.localScale = new Vector3(0.6f, 1.6f, 0.4f);
         Transform head = Placeholder.Child(model.transform, "Head", new Vector3(0f, 1.8f, 0f)).transform;
         Placeholder.Renderer(head.gameObject).transform.localScale = new Vector3(0.4f, 0.4f, 0.4f);
-        Transform hand = Placeholder.Child(model.transform, "Hand", new Vector3(0.3f, 1f, -0.3f)).transform;
+        Transform hand = Placeholder.Child(model.transform, "Hand", new Vector3(0.3f, 1f, 0.3f)).transform;
         Renderer chopsticks = Placeholder.Renderer(Placeholder.Child(hand, "Chopsticks"));
         chopsticks.transform.localScale = new Vector3(0.02f, 0.02f, 0.3f);
 
@@ -587,9 +652,9 @@ static class PlatingServingBuilder
             earSmokePivots = new List<Transform> { Placeholder.Child(head, "EarSmokeL", new Vector3(-0.25f, 0f, 0f)).transform, Placeholder.Child(head, "EarSmokeR", new Vector3(0.25f, 0f, 0f)).transform },
             sweatPivots = new List<Transform> { Placeholder.Child(head, "Sweat", new Vector3(0f, 0.2f, 0f)).transform },
             characterPivot = Placeholder.Child(model.transform, "CharacterPivot", new Vector3(0f, 1f, 0f)).transform,
-            mouthPivot = Placeholder.Child(head, "MouthPivot", new Vector3(0f, -0.1f, -0.2f)).transform,
+            mouthPivot = Placeholder.Child(head, "MouthPivot", new Vector3(0f, -0.1f, 0.2f)).transform,
             foodPivot = Placeholder.Child(hand, "FoodPivot").transform,
-            platePivot = Placeholder.Child(model.transform, "PlatePivot", new Vector3(0f, 0.8f, -0.5f)).transform,
+            platePivot = Placeholder.Child(model.transform, "PlatePivot", new Vector3(0f, 0.8f, 0.5f)).transform,
             phoneFlashPivot = hasPhone ? Placeholder.Child(hand, "PhoneFlashPivot").transform : null,
         };
         character.characterRenderer = new CharacterRenderer
@@ -731,7 +796,15 @@ static class PlatingServingBuilder
         l.states.Add(State("react_plate_unsure", 1.5f, "PlateUnsure", 0.2f));
         l.states.Add(State("react_plate_indifferent", 1.5f, "PlateIndiffrent", 0.2f));
         l.states.Add(State("react_plate_happy", 1.5f, "PlateHappy", 0.2f));
-        l.states.Add(State("pick_up_food", 1.5f, "PickingUpChopsticksFromPocket", 0.1f, "PickUpFoodStarted", 0.3f, "RattleChopstickHolder", 0.4f, "PickUpFoodFromPlate", 0.8f));
+        RuntimeAnimatorController.State pickUp = State("pick_up_food", 1.5f, "PickingUpChopsticksFromPocket", 0.1f, "PickUpFoodStarted", 0.3f, "RattleChopstickHolder", 0.4f, "PickUpFoodFromPlate", 0.8f);
+        // The bite goes into the mouth: the food pivot (the picked-up food's scale) shrinks to nothing, which is when
+        // CharacterAnimator.LateTick counts the bite eaten; the next state brings the pivot back to its default scale.
+        foreach (string axis in new[] { "x", "y", "z" })
+        {
+            pickUp.curves.Add(new RuntimeAnimatorController.CurveBinding { path = "Hand/FoodPivot", propertyName = "m_LocalScale." + axis,
+                curve = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1.2f, 1f), new Keyframe(1.4f, 0f)) });
+        }
+        l.states.Add(pickUp);
         RuntimeAnimatorController.State chewing = Looping(State("chewing_loop", 1f, "Chewing", 0.5f));
         chewing.speedParameter = "chewingSpeedMultiplier";
         l.states.Add(chewing);

@@ -256,6 +256,7 @@ public static partial class RestaurantScene
         wheel.touchCollider = Box(wheel.transform, "TouchCollider", Vector3.zero, new Vector3(0.6f, 0.25f, 0.1f));
         MeshRenderer wheelRenderer = Visual(wheel.transform, "Graphics", Vector3.zero, new Vector3(0.6f, 0.2f, 0.1f));
         wheelRenderer.sharedMaterial = prep.fridgeWheelMaterial;
+        BuildRadio(b, t);                     // RestaurantScene.Misc.cs
         return prep;
     }
 
@@ -367,6 +368,18 @@ public static partial class RestaurantScene
         // The spawn pivot turns with it, as FoodManager.GetSpawnPosition maps x from the plane's space into the pivot's.
         station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);
         station.foodSpawnTransform.localRotation = station.physicsPlaneTransform.localRotation;
+
+        // Roll tool curves the jobs can't run without (empty ones have length 0 and value 0): a sheet commits after a
+        // pull of half a unit; the rice hose's down, loop and up phases need lengths to drop rice (flat: it does not
+        // move); the rice splash needs a length to end; the roll follows the finger one to one at any completion.
+        AnimationCurveHub.RollTool rollCurves = b.curves.rollTool;
+        rollCurves.distanceToPullCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+        rollCurves.ricePooperGoDownCurve = AnimationCurve.Linear(0f, 0f, 0.25f, 0f);
+        rollCurves.ricePooperDownLoopCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 0f);
+        rollCurves.ricePooperGoUpCurve = AnimationCurve.Linear(0f, 0f, 0.25f, 0f);
+        rollCurves.riceSplashAnimationCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+        rollCurves.rollingProgressCurve = AnimationCurve.Linear(0f, 0f, 3f, 3f);
+        rollCurves.rollingProgressionCompletionCurve = AnimationCurve.Constant(0f, 1f, 1f);
 
         // A roll completes after travelling 1 unit (CylinderRollShape), so the sheet is a little deeper than that.
         Mesh sheetMesh = SheetMesh("RollSheet", 1.3f, 1.2f, 13, 12);
@@ -811,7 +824,9 @@ public static partial class RestaurantScene
 
     static Station BuildHotPlateStation(RestaurantBuild b)
     {
-        FryingStation station = NewStation<FryingStation>(b, "HotPlateStation", StationType.HotPlate, StationSetupType.SubStation, new Vector3(-9f, -10f, 0f));
+        // A touch grabs any food within 1 unit of it (FoodManager.grabbingRadius), so the knob sits farther than that from
+        // food in the pan, and the camera stands back to see both.
+        FryingStation station = NewStation<FryingStation>(b, "HotPlateStation", StationType.HotPlate, StationSetupType.SubStation, new Vector3(-9f, -10f, 0f), 3f);
         Transform t = StationView(station);
         station.gravity = Vector3.zero;
         station.linearDrag = 2f;
@@ -861,9 +876,14 @@ public static partial class RestaurantScene
         pan.butter.butterPhysics = butterPhysics;
         pan.audioController = pan.gameObject.AddComponent<FryingPanAudioController>();
         station.fryingPan = pan;
+        // The pan's reach is its own radius (graphics and collider); the serialized default, 3, is wider than the view.
+        pan.panRadius = 0.5f;
+        // Pan steam and food steam follow the fire and the food's warmth; empty curves would keep them at zero.
+        b.curves.fryingPan.fryingPanFireToBubblesEmissionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        b.curves.heat.heatToSteamFrequencyCurve = AnimationCurve.Linear(0f, 0f, 20f, 10f);
 
         // The fire knob on the left, above the open tray: a lever on its own touch plane.
-        FryingPanFireKnob knob = (FryingPanFireKnob)Lever<FryingPanFireKnob>(t, "FireKnob", new Vector3(-0.85f, -0.2f, -0.05f), ShapeProperty.None);
+        FryingPanFireKnob knob = (FryingPanFireKnob)Lever<FryingPanFireKnob>(t, "FireKnob", new Vector3(-1.9f, -0.2f, -0.05f), ShapeProperty.None);
         knob.fryingPan = pan;
         knob.offsetPivot = Node(knob.leverPivot, "OffsetPivot");
         return station;

@@ -12,7 +12,9 @@ public static partial class RestaurantScene
     // unrotated: TrayManager reads the tray camera's local y and writes it back as its world y.
     static readonly Vector3 TrayRigPosition = new Vector3(100f, 0f, 0f);
     // Fridge station origin: second main station (Door is first), at x = -2i, so each next station is to the screen right.
-    static readonly Vector3 FridgeStationPosition = new Vector3(-2f, 0f, 0f);
+    // Moved 1 towards the cameras: its wide touch collider (world z 2) then lies behind the Door's and FoodPreparation's
+    // cameras (z 1.5) instead of in front of their tools, which the tool raycast would otherwise never reach.
+    static readonly Vector3 FridgeStationPosition = new Vector3(-2f, 0f, 1f);
 
     static readonly FoodType[][] FridgeNonVeganRows =
     {
@@ -61,6 +63,12 @@ public static partial class RestaurantScene
         if (curves.hideTemporalPlateCurve.length == 0)
         {
             curves.hideTemporalPlateCurve = AnimationCurve.EaseInOut(0f, 0f, 0.2f, 1f);
+        }
+        // A shake lasts its time curve's length and squeezes out the particles at 65% of it; an empty one never does.
+        NormalizedVector3AnimationCurve shake = b.curves.condiments.shakeCondimentCurve;
+        if (shake.timeCurve.length == 0)
+        {
+            shake.timeCurve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
         }
     }
 
@@ -113,9 +121,10 @@ public static partial class RestaurantScene
         tm.highlightMesh.material = Placeholder.Material("TrayHighlight");
         ring.SetActive(false);
 
-        // Tray button on the right of the screen, just above the bottom edge while closed; switcher beside it.
+        // Tray button on the right of the screen, just above the bottom edge while closed; the switcher above it at the
+        // top of the open tray, by the flap (lower, the open tray's button, raised 0.2, would cover it).
         tm.trayButton = TrayButton(content, "TrayButton", new Vector3(-2.8f, -2.1f, trayZ), trayLayer, "OpenTrayButtonAnimation", "CloseTrayButtonAnimation");
-        tm.traySwitcherButton = TrayButton(content, "TraySwitcherButton", new Vector3(-2.8f, -3.25f, trayZ), trayLayer);
+        tm.traySwitcherButton = TrayButton(content, "TraySwitcherButton", new Vector3(-2.8f, -2.75f, trayZ), trayLayer);
 
         // Throw-into-tray (magic) button, anchored to the bottom centre of the plates camera.
         GameObject throwGo = Placeholder.Child(content, "ThrowIntoTrayButton", new Vector3(0f, -2.1f, trayZ));
@@ -165,7 +174,9 @@ public static partial class RestaurantScene
                 ? TemporalPlate(platesGroup, "TemporalTrayPlate" + i, position, tm.plateMaterial)
                 : (TrayPlate)TrayPlateObject<TrayPlate>(platesGroup, "TrayPlate" + i, position);
             plate.plateType = plateTypes[i];
-            plate.isDinamicallyPositioned = i > 0;
+            // Every plate follows the one before it (TrayPlate itself skips index 0); food parked on a temporal plate is
+            // brought back to its station only from such plates, the always-shown first one included.
+            plate.isDinamicallyPositioned = true;
             if (i == 0)
             {
                 ((TemporalTrayPlate)plate).isAllwaysVisible = true;
@@ -315,6 +326,19 @@ public static partial class RestaurantScene
         ParticleSystem particles = go.AddComponent<ParticleSystem>();
         go.AddComponent<ParticleSystemRenderer>().sharedMaterial = Placeholder.Material("CondimentParticle");
         go.AddComponent<CondimentCollisionDetection>().particles = particles;
+        // Emitted only by CondimentsTray.Emit, in world space where it is aimed; each particle that hits a food dies and
+        // reports the hit (CondimentCollisionDetection.OnParticleCollision).
+        ParticleSystem.MainModule main = particles.main;
+        main.simulationSpace = ParticleSystemSimulationSpace.World;
+        main.startSizeMultiplier = 0.05f;
+        main.startLifetimeMultiplier = 1f;
+        ParticleSystem.EmissionModule emission = particles.emission;
+        emission.rateOverTimeMultiplier = 0f;
+        ParticleSystem.CollisionModule collision = particles.collision;
+        collision.enabled = true;
+        collision.collidesWith = LayerMask.GetMask("Food");
+        collision.lifetimeLossMultiplier = 1f;
+        collision.sendCollisionMessages = true;
         Host.MakePrefab(go);
         return particles;
     }
@@ -345,6 +369,10 @@ public static partial class RestaurantScene
         condiment.particles.emitSpeed.type = MutableValueType.Float;
         condiment.particles.emitSpeed.floatValue = 1f;
         condiment.particles.emitRadius = 0.05f;
+        // What one particle hit adds to a food, after the condiment's kind.
+        FoodEffect effect = type == Condiment.CondimentType.Pepper || type == Condiment.CondimentType.Wasabi ? FoodEffect.Spicy
+            : type == Condiment.CondimentType.Lemon || type == Condiment.CondimentType.Ketchup ? FoodEffect.Sour : FoodEffect.Salt;
+        condiment.foodAffectances = new[] { new FoodAffectance { foodEffect = effect, amount = 0.5f } };
     }
 
     static void BuildFridge(RestaurantBuild b)

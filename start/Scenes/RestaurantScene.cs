@@ -35,6 +35,8 @@ public static partial class RestaurantScene
         BuildTrayAndFridge(b);                // RestaurantScene.TrayFridge.cs
         BuildPlatingServingCharacters(b);     // RestaurantScene.PlatingServing.cs
         FinishCore(b);                        // RestaurantScene.Core.cs: the station manager and groups, last wiring
+        BuildDebugMenu(b);                    // RestaurantScene.Misc.cs
+        BuildMiscProps(b);                    // RestaurantScene.Misc.cs
     }
 }
 

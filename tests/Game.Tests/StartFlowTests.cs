@@ -38,4 +38,32 @@ public class StartFlowTests
         Assert.Equal(new[] { "Loader", "Start" }, loaded);
         Assert.False(StartScreenLogic.IsComingFromRestaurant);
     }
+
+    // At the door (tutorial done) the home button shows after 1 s; its tap or the back key leaves the restaurant.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheHomeButtonOrTheBackKeyAtTheDoorLeavesForTheStartScreen(bool backKey)
+    {
+        UnityEngine.PlayerPrefs.SetInt(Game.TUTORIAL_COUNT, 3);
+        GameRunner.Load("Restaurant");
+        List<string> loaded = new List<string>();
+        SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+        Game game = RootBehaviour<Game>.Instance;
+        UiAnimationCurveButton home = game.guiManager.exitToStartButton;
+        Assert.True(GameRunner.Until(() => home.IsEnabled() && !game.guiManager.fadeQuad.IsFading(), 300));
+
+        if (backKey)
+        {
+            GameRunner.Key(UnityEngine.KeyCode.Escape);
+        }
+        else
+        {
+            UnityEngine.Vector3 p = game.cameraManager.guiCamera.WorldToScreenPoint(home.transform.position);
+            GameRunner.Tap(p.x, p.y);
+        }
+        Assert.True(game.stationManager.IsExitingRestaurant());
+        Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().buildIndex == 1, 600));
+        Assert.Equal(new[] { "Loader", "Start" }, loaded);
+    }
 }

@@ -6,7 +6,8 @@
 //       it is loaded at the end of the next RunFrame.
 //   Host.RunFrame()            runs one frame of 1/60 s: Input.BeginFrame, Time, fixed steps (FixedUpdate messages, then
 //       Component.EngineFixedUpdate), Start of new scripts, Update, due Invokes and coroutines, Component.EngineUpdate,
-//       LateUpdate, OnGUI, WaitForEndOfFrame coroutines, end-of-frame Destroy, pending scene loads.
+//       LateUpdate, OnGUI, WaitForEndOfFrame coroutines, end-of-frame Destroy, pending scene loads. Destroy also runs
+//       after the Update phase (coroutines included), so what Update destroyed gets no LateUpdate.
 //   Host.MakePrefab(GameObject root)  turns a tree into a prefab asset: in no scene (not found by Find or
 //       FindObjectsOfType, never destroyed by scene loads), gets no messages; Instantiate copies it into the scene.
 //       Build it inside a scene builder, or add components only after MakePrefab, so no Awake runs on it.
@@ -82,6 +83,8 @@ namespace UnityEngine
                 if (Runs(mb))
                     Call(mb, mb.m_Info.update, null);
             Coroutines.RunUpdatePhase();
+            // As in Unity, objects destroyed during Update go after the Update phase, before LateUpdate.
+            ProcessDestroys();
             foreach (Component c in EngineComponents())
             {
                 if (EngineRuns(c) && ScriptInfo.Get(c.GetType()).engineUpdate)
@@ -93,6 +96,7 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Scripts())
                 if (Runs(mb))
                     Call(mb, mb.m_Info.lateUpdate, null);
+            GUI.labelsDrawn.Clear();
             foreach (MonoBehaviour mb in Scripts())
                 if (Runs(mb))
                     Call(mb, mb.m_Info.onGUI, null);

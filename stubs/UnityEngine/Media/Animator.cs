@@ -16,7 +16,9 @@
 //   animator.runtimeAnimatorController = c;
 // Any-state transitions are checked first, then the current state's, in list order; one transition per layer and frame;
 // the triggers a transition tests are consumed. Events (time in seconds into the state) call the function by name on the
-// Animator's GameObject. Each Animator gets its own copies of the state's behaviours.
+// Animator's GameObject. Each Animator gets its own copies of the state's behaviours. State curves (Transform local
+// position/scale) are sampled each frame before LateUpdate; as with Write Defaults, a property the current state does not
+// animate returns to its value when the Animator was bound.
 using System.Collections.Generic;
 using System.Text;
 
@@ -64,6 +66,16 @@ namespace UnityEngine
             public string speedParameter;               // optional float parameter multiplying the speed
             public List<AnimationEvent> events = new List<AnimationEvent>();
             public List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+            public List<CurveBinding> curves = new List<CurveBinding>();
+        }
+
+        // A clip curve: path of the Transform below the Animator ("" for its own), property as Unity serializes it
+        // ("m_LocalPosition.x", "m_LocalScale.z"), the value over seconds into the state.
+        public class CurveBinding
+        {
+            public string path = "";
+            public string propertyName = "";
+            public AnimationCurve curve;
         }
 
         public class Layer
@@ -119,6 +131,7 @@ namespace UnityEngine
         Dictionary<RuntimeAnimatorController.State, List<StateMachineBehaviour>> _behaviours;
         LayerRun[] _layers;
         int _boundBy;
+        Dictionary<string, float> _curveDefaults;
 
         public float speed = 1f;
 
@@ -247,6 +260,68 @@ namespace UnityEngine
                     Enter(i, run.data.states.Find(s => s.name == t.to), 0f);
                 }
             }
+            SampleCurves();
+        }
+
+        // Each curve-bound property takes the value of the first layer whose current state animates it, else its default.
+        void SampleCurves()
+        {
+            if (_curveDefaults == null)
+            {
+                _curveDefaults = new Dictionary<string, float>();
+                foreach (RuntimeAnimatorController.Layer layer in m_Controller.layers)
+                {
+                    foreach (RuntimeAnimatorController.State state in layer.states)
+                    {
+                        foreach (RuntimeAnimatorController.CurveBinding c in state.curves)
+                        {
+                            _curveDefaults[c.path + "|" + c.propertyName] = CurveProperty(c.path, c.propertyName, float.NaN);
+                        }
+                    }
+                }
+            }
+            foreach (KeyValuePair<string, float> d in _curveDefaults)
+            {
+                float value = d.Value;
+                foreach (LayerRun run in _layers)
+                {
+                    RuntimeAnimatorController.CurveBinding c = run.state == null ? null : run.state.curves.Find(x => x.path + "|" + x.propertyName == d.Key);
+                    if (c != null)
+                    {
+                        value = c.curve.Evaluate(run.state.loop && run.state.length > 0f ? Mathf.Repeat(run.time, run.state.length) : run.time);
+                        break;
+                    }
+                }
+                string[] key = d.Key.Split('|');
+                CurveProperty(key[0], key[1], value);
+            }
+        }
+
+        // Reads (value NaN) or writes a Transform's m_LocalPosition.x/y/z or m_LocalScale.x/y/z; returns the value before.
+        float CurveProperty(string path, string propertyName, float value)
+        {
+            Transform t = path == "" ? transform : transform.Find(path);
+            int axis = propertyName.Length > 2 ? "xyz".IndexOf(propertyName[propertyName.Length - 1]) : -1;
+            bool scale = propertyName.StartsWith("m_LocalScale.");
+            if (t == null || axis < 0 || (!scale && !propertyName.StartsWith("m_LocalPosition.")))
+            {
+                return 0f;
+            }
+            Vector3 v = scale ? t.localScale : t.localPosition;
+            float old = v[axis];
+            if (!float.IsNaN(value))
+            {
+                v[axis] = value;
+                if (scale)
+                {
+                    t.localScale = v;
+                }
+                else
+                {
+                    t.localPosition = v;
+                }
+            }
+            return old;
         }
 
         bool Bind()
@@ -259,6 +334,7 @@ namespace UnityEngine
             _paramDefs = new Dictionary<int, AnimatorControllerParameter>();
             _values = new Dictionary<int, float>();
             _behaviours = new Dictionary<RuntimeAnimatorController.State, List<StateMachineBehaviour>>();
+            _curveDefaults = null;
             foreach (AnimatorControllerParameter p in m_Controller.parameters)
             {
                 _paramDefs[p.nameHash] = p;

@@ -1,4 +1,11 @@
-// Stand-in for Unity's ParticleSystem: keeps its settings, emits and ages real particle records (no drawing, no physics contacts).
+// Stand-in for Unity's ParticleSystem: keeps its settings, emits, moves and ages real particle records (no drawing).
+// World collisions (collision module enabled): each frame a live particle's path (as a point) is cast against the colliders of
+// the collidesWith layers that are not triggers, 2D ones with Physics2D in the x,y plane in Collision2D mode, else 3D ones with
+// Physics.Raycast. On the first hit the particle loses lifetimeLossMultiplier of its start lifetime (dies at 0), or else is
+// reflected off the surface (Unity's default bounce 1, dampen 0). With sendCollisionMessages, the hit is recorded as a
+// ParticleCollisionEvent for that collider's GameObject (GetCollisionEvents returns the current frame's ones), and once per
+// frame per hit GameObject OnParticleCollision is sent to the system's GameObject (argument: the hit GameObject) and to the
+// hit GameObject (argument: the system's GameObject), as in Unity. No trigger contacts.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 namespace UnityEngine
@@ -90,6 +97,9 @@ namespace UnityEngine
             internal ParticleSystem ps;
             public bool enabled { get { return ps.m_CollisionEnabled; } set { ps.m_CollisionEnabled = value; } }
             public ParticleSystemCollisionMode mode { get { return ps.m_CollisionMode; } set { ps.m_CollisionMode = value; } }
+            public LayerMask collidesWith { get { return ps.m_CollidesWith; } set { ps.m_CollidesWith = value; } }
+            public float lifetimeLossMultiplier { get { return ps.m_LifetimeLoss; } set { ps.m_LifetimeLoss = value; } }
+            public bool sendCollisionMessages { get { return ps.m_SendCollisionMessages; } set { ps.m_SendCollisionMessages = value; } }
         }
 
         public struct TriggerModule
@@ -132,6 +142,9 @@ namespace UnityEngine
         [SerializeField] private float m_ShapeRadius = 1f;
         [SerializeField] private bool m_CollisionEnabled;
         [SerializeField] private ParticleSystemCollisionMode m_CollisionMode;
+        [SerializeField] private LayerMask m_CollidesWith = -1;
+        [SerializeField] private float m_LifetimeLoss;
+        [SerializeField] private bool m_SendCollisionMessages;
         [SerializeField] private bool m_TriggerEnabled;
         [SerializeField] private Component[] m_TriggerColliders = new Component[0];
         [SerializeField] private bool m_SubEmittersEnabled;
@@ -148,6 +161,7 @@ namespace UnityEngine
             internal Vector3 lastPosition;
             internal int lastUpdateFrame = int.MinValue;
             internal bool stopActionPending;
+            internal readonly List<ParticleCollisionEvent> collisions = new List<ParticleCollisionEvent>();
         }
 
         private static readonly ConditionalWeakTable<ParticleSystem, Runtime> s_runtime = new ConditionalWeakTable<ParticleSystem, Runtime>();
@@ -251,12 +265,16 @@ namespace UnityEngine
         internal override void EngineUpdate()
         {
             Runtime r = rt;
-            // Not updated last frame: the object was (re)activated, which clears the system and plays it on awake.
+            // Not updated last frame: the object was (re)activated, which clears the system and plays it on awake. A new
+            // system keeps what was emitted into it before its first update.
             if (r.lastUpdateFrame < Time.frameCount - 1)
             {
-                r.particles.Clear();
-                r.state = State.Stopped;
-                r.stopActionPending = false;
+                if (r.lastUpdateFrame != int.MinValue)
+                {
+                    r.particles.Clear();
+                    r.state = State.Stopped;
+                    r.stopActionPending = false;
+                }
                 if (m_PlayOnAwake) Play(false);
             }
             r.lastUpdateFrame = Time.frameCount;
@@ -280,6 +298,7 @@ namespace UnityEngine
             }
 
             Vector3 gravity = new Vector3(0f, -9.81f, 0f) * m_GravityModifier;
+            r.collisions.Clear();
             for (int i = r.particles.Count - 1; i >= 0; i--)
             {
                 Particle p = r.particles[i];
@@ -290,9 +309,16 @@ namespace UnityEngine
                     continue;
                 }
                 p.velocity += gravity * dt;
+                Vector3 from = p.position;
                 p.position += p.velocity * dt;
+                if (m_CollisionEnabled && !Collide(from, ref p))
+                {
+                    r.particles.RemoveAt(i);
+                    continue;
+                }
                 r.particles[i] = p;
             }
+            SendCollisionMessages();
 
             if (r.state == State.Playing && !m_Loop && r.time >= m_Duration && r.particles.Count == 0)
             {
@@ -300,6 +326,75 @@ namespace UnityEngine
                 r.stopActionPending = true;
             }
             if (r.state == State.Stopped && r.particles.Count == 0) FinishStop();
+        }
+
+        // Casts the particle's step from 'from' to its position; false when the hit ends its life.
+        private bool Collide(Vector3 from, ref Particle p)
+        {
+            bool local = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
+            Vector3 a = local ? transform.TransformPoint(from) : from;
+            Vector3 b = local ? transform.TransformPoint(p.position) : p.position;
+            Vector3 step = b - a;
+            Component collider = null;
+            Vector3 point = Vector3.zero, normal = Vector3.zero;
+            if (m_CollisionMode == ParticleSystemCollisionMode.Collision2D)
+            {
+                Vector2 step2 = new Vector2(step.x, step.y);
+                foreach (RaycastHit2D hit in Physics2D.RaycastAll(new Vector2(a.x, a.y), step2, step2.magnitude, m_CollidesWith))
+                {
+                    if (hit.collider.isTrigger) continue;
+                    collider = hit.collider;
+                    // The hit in the x,y plane, at the depth the particle had there.
+                    float f = step2.sqrMagnitude > 0f ? hit.distance / step2.magnitude : 0f;
+                    point = new Vector3(hit.point.x, hit.point.y, a.z + step.z * f);
+                    normal = new Vector3(hit.normal.x, hit.normal.y, 0f);
+                    break;
+                }
+            }
+            else if (Physics.Raycast(a, step, out RaycastHit hit3, step.magnitude, m_CollidesWith, QueryTriggerInteraction.Ignore))
+            {
+                collider = hit3.collider;
+                point = hit3.point;
+                normal = hit3.normal;
+            }
+            if (collider == null) return true;
+            // A start inside the collider has no surface normal: take the one against the motion.
+            if (normal == Vector3.zero) normal = -step.normalized;
+            Vector3 velocity = local ? transform.TransformDirection(p.velocity) : p.velocity;
+            if (m_SendCollisionMessages)
+            {
+                rt.collisions.Add(new ParticleCollisionEvent { m_Intersection = point, m_Normal = normal, m_Velocity = velocity, m_ColliderComponent = collider });
+            }
+            p.remainingLifetime -= p.startLifetime * m_LifetimeLoss;
+            if (p.remainingLifetime <= 0f) return false;
+            velocity = Vector3.Reflect(velocity, normal);
+            p.velocity = local ? transform.InverseTransformDirection(velocity) : velocity;
+            p.position = local ? transform.InverseTransformPoint(point) : point;
+            return true;
+        }
+
+        private void SendCollisionMessages()
+        {
+            List<GameObject> hit = new List<GameObject>();
+            foreach (ParticleCollisionEvent e in rt.collisions)
+            {
+                GameObject other = e.colliderComponent.gameObject;
+                if (hit.Contains(other)) continue;
+                hit.Add(other);
+                gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+                other.SendMessage("OnParticleCollision", gameObject, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        // The collision events of the current frame against the given GameObject.
+        internal int CollisionEvents(GameObject go, List<ParticleCollisionEvent> events)
+        {
+            events.Clear();
+            foreach (ParticleCollisionEvent e in rt.collisions)
+            {
+                if (e.colliderComponent != null && e.colliderComponent.gameObject == go) events.Add(e);
+            }
+            return events.Count;
         }
 
         private void FinishStop()
@@ -320,16 +415,20 @@ namespace UnityEngine
     public struct ParticleCollisionEvent
     {
         internal Vector3 m_Intersection;
+        internal Vector3 m_Normal;
+        internal Vector3 m_Velocity;
+        internal Component m_ColliderComponent;
         public Vector3 intersection { get { return m_Intersection; } }
+        public Vector3 normal { get { return m_Normal; } }
+        public Vector3 velocity { get { return m_Velocity; } }
+        public Component colliderComponent { get { return m_ColliderComponent; } }
     }
 
     public static class ParticlePhysicsExtensions
     {
-        // There are no physics contacts, so there are never collision events.
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
-            collisionEvents.Clear();
-            return 0;
+            return ps.CollisionEvents(go, collisionEvents);
         }
     }
 }

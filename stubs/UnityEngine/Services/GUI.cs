@@ -18,7 +18,9 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
         public static void Box(Rect position, string text) {}
-        public static void Label(Rect position, string text, GUIStyle style) {}
+        // Stand-in API: the texts of the labels drawn in the last OnGUI pass (the host clears it before each pass).
+        public static readonly System.Collections.Generic.List<string> labelsDrawn = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, string text, GUIStyle style) { labelsDrawn.Add(text); }
     }
 
     public static class Gizmos

@@ -1,0 +1,334 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The presentation station's jobs: arranging food on the plate (J18), switching and scrapping plates (J19), stickers (J20) and
+// the photo (J25), reached by swiping from the Door station; food reaches the tray by FoodManager.PassFoodToTray as set-up.
+public class PlatingJobTests
+{
+    static Game G { get { return RootBehaviour<Game>.Instance; } }
+
+    static PlatingStation Station { get { return (PlatingStation)G.stationManager.GetStation(StationType.PlatePresentation); } }
+
+    static Camera Main { get { return G.cameraManager.mainCamera; } }
+
+    static Vector2 OnScreen(Camera camera, Vector3 world)
+    {
+        Vector3 p = camera.WorldToScreenPoint(world);
+        return new Vector2(p.x, p.y);
+    }
+
+    /// <summary>From the Door, two swipes to the left reach the presentation station; the tray holds the given foods.</summary>
+    static void LoadAtPlating(int foodsInTray)
+    {
+        GameRunner.Load("Restaurant");
+        GameRunner.Frames(30);
+        for (int i = 0; i < 2; i++)
+        {
+            GameRunner.Drag(new Vector2(1500, 900), new Vector2(500, 900), 6);
+            GameRunner.Frames(90);
+        }
+        Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
+        FoodBlueprint tuna = Object.FindObjectsOfType<FoodLoader>(true).First(l => l.foodBlueprint != null && l.foodBlueprint.Type == FoodType.TUNA).foodBlueprint;
+        for (int i = 0; i < foodsInTray; i++)
+        {
+            G.foodManager.PassFoodToTray(G.foodManager.CreateFood(tuna, true));
+        }
+        GameRunner.Frames(60);
+    }
+
+    /// <summary>A finger held still for a few frames, then lifted (a tap the station hands on to the plating tool).</summary>
+    static void Press(Vector2 at, int finger = 0)
+    {
+        Input.SimulateTouch(finger, TouchPhase.Began, at);
+        GameRunner.Frames(4);
+        Input.SimulateTouch(finger, TouchPhase.Ended, at);
+        GameRunner.Frames(1);
+    }
+
+    /// <summary>Down, a move in steps, held still at the end, up.</summary>
+    static void DragAndHold(Vector2 from, Vector2 to, int steps = 20, int hold = 20)
+    {
+        Input.SimulateTouch(0, TouchPhase.Began, from);
+        GameRunner.Frames(1);
+        for (int i = 1; i <= steps; i++)
+        {
+            Input.SimulateTouch(0, TouchPhase.Moved, Vector2.Lerp(from, to, (float)i / steps));
+            GameRunner.Frames(1);
+        }
+        for (int i = 0; i < hold; i++)
+        {
+            Input.SimulateTouch(0, TouchPhase.Moved, to);
+            GameRunner.Frames(1);
+        }
+        Input.SimulateTouch(0, TouchPhase.Ended, to);
+        GameRunner.Frames(1);
+    }
+
+    /// <summary>Drags the first tray food to the table point under a cell of the plate's grid and lets it settle.</summary>
+    static PlatingFood PlateTrayFood(int cell)
+    {
+        TrayFood trayFood = G.foodManager.trayFoods[0];
+        FoodGridCell target = Station.mainFoodGrid.gridCells[cell];
+        target.UpdatePositionData(true);
+        Vector3 table = new Vector3(target.position.x, Station.spinningPlate.plateTransform.position.y, target.position.z);
+        DragAndHold(OnScreen(G.trayManager.GetTrayCamera(trayFood.gameObject.layer), trayFood.transform.position), OnScreen(Main, table));
+        GameRunner.Frames(60);
+        return G.foodManager.platingFoods.Last();
+    }
+
+    // ---------------------------------------------------------------- J18
+
+    [Fact]
+    public void TrayFoodDraggedOntoThePlateLandsInTheCellUnderTheFingerAndASecondOneStacksOnIt()
+    {
+        LoadAtPlating(2);
+
+        PlatingFood first = PlateTrayFood(18);
+        PlatingFood second = PlateTrayFood(18);
+
+        FoodGrid grid = Station.mainFoodGrid;
+        Assert.Empty(G.foodManager.trayFoods);
+        Assert.Equal(new[] { first, second }, grid.gridCells[18].platingFoodStack);
+        Assert.Equal(1, grid.GridCellsWithFoodCount());
+        Assert.Same(first, second.stackedOntoFood);
+        Assert.Equal(1, second.stackIndex);
+        // It rests on top of the first: one food height (0.3) higher.
+        Assert.InRange(second.transform.position.y - first.transform.position.y, 0.25f, 0.35f);
+        Assert.Equal(2, Station.platingTool.GetPlatingFoodsCount());
+    }
+
+    [Fact]
+    public void ASecondFingerTurnsTheLiftedFoodAndAFlickSpinsThePlate()
+    {
+        LoadAtPlating(1);
+        PlatingFood food = PlateTrayFood(12);
+        Quaternion before = food.transform.rotation;
+
+        // Finger 0 lifts the food, finger 1 slides sideways over the upper screen.
+        Vector2 onFood = OnScreen(Main, food.transform.position);
+        Input.SimulateTouch(0, TouchPhase.Began, onFood);
+        GameRunner.Frames(10);
+        Input.SimulateTouch(1, TouchPhase.Began, new Vector2(1400, 1200));
+        GameRunner.Frames(1);
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.SimulateTouch(1, TouchPhase.Moved, new Vector2(1400 + 30 * i, 1200));
+            GameRunner.Frames(1);
+        }
+        Assert.True(food.IsRotating());
+        Input.SimulateTouch(1, TouchPhase.Ended, new Vector2(1700, 1200));
+        GameRunner.Frames(1);
+        Input.SimulateTouch(0, TouchPhase.Ended, onFood);
+        GameRunner.Frames(60);
+
+        Assert.False(food.IsRotating());
+        Assert.True(Quaternion.Angle(before, food.transform.rotation) > 10f);
+        Assert.Contains(food, Station.platingTool.platingFoodsOnPlate);
+
+        // A quick sideways swipe over the front of the plate leaves it turning after the finger is gone.
+        Transform plate = Station.spinningPlate.plateTransform;
+        GameRunner.Drag(OnScreen(Main, plate.position + new Vector3(0.5f, 0f, 0.55f)), OnScreen(Main, plate.position + new Vector3(-0.5f, 0f, 0.55f)), 4);
+        Quaternion released = plate.localRotation;
+        GameRunner.Frames(10);
+        Assert.True(Quaternion.Angle(released, plate.localRotation) > 1f);
+        Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
+    }
+
+    // ---------------------------------------------------------------- J19
+
+    [Fact]
+    public void DraggingTheTopPlateSwitchesThePlateAndItsGridAndATapScrapsTheTopPlate()
+    {
+        LoadAtPlating(1);
+        PlatingFood food = PlateTrayFood(18);
+        PlateSwitching switching = Station.plateSwitching;
+        FoodGrid porcelain = switching.GetCurrentFoodGrid();
+        Assert.StartsWith("PorcelainPlate", porcelain.name);
+        Vector2 stack = OnScreen(Main, switching.plateSwitchingCollider.bounds.center);
+
+        GameRunner.Drag(stack, stack + new Vector2(300, -300), 10);
+        Assert.True(switching.IsSwitchingPlate());
+        GameRunner.Frames(90);
+
+        FoodGrid wood = switching.GetCurrentFoodGrid();
+        Assert.StartsWith("WoodPlate", wood.name);
+        Assert.Same(wood.transform, Station.mainFoodGrid.gridTransform);
+        Assert.False(porcelain.gameObject.activeSelf);
+        // The food kept its cell and moved to that cell of the new plate's grid.
+        FoodGridCell cell = Station.mainFoodGrid.gridCells[18];
+        cell.UpdatePositionData(true);
+        Assert.Same(cell, food.foodGridCell);
+        Assert.True(Vector2.Distance(new Vector2(cell.position.x, cell.position.z), new Vector2(food.transform.position.x, food.transform.position.z)) < 0.02f);
+
+        // A tap on the stack flicks its top plate away; the next one comes up and the plate on the turntable stays.
+        FoodGrid top = switching.GetNextFoodGrid();
+        Press(stack);
+        GameRunner.Frames(60);
+        Assert.False(top.gameObject.activeSelf);
+        Assert.NotSame(top, switching.GetNextFoodGrid());
+        Assert.Same(wood, switching.GetCurrentFoodGrid());
+    }
+
+    // ---------------------------------------------------------------- J20
+
+    static PlatingFoodAccessory ShownSticker(PlatingFoodAccessoryBox box)
+    {
+        return box.GetComponentsInChildren<PlatingFoodAccessory>(false).FirstOrDefault(a => a.IsIdlingInBox());
+    }
+
+    /// <summary>Drags the box's sticker so that it lands on the point: the sticker is held 0.22 above the finger (camera up).</summary>
+    static void DragSticker(PlatingFoodAccessoryBox box, Vector3 onto)
+    {
+        Assert.True(GameRunner.Until(() => ShownSticker(box) != null, 120));
+        DragAndHold(OnScreen(Main, box.colliderRef.bounds.center), OnScreen(Main, onto - Main.transform.up * 0.22f), 15, 10);
+        GameRunner.Frames(30);
+    }
+
+    [Fact]
+    public void ATapOnAStickerBoxCyclesItAndADraggedCopyStaysOnTheFoodOrStickerItIsDroppedOn()
+    {
+        LoadAtPlating(1);
+        PlatingFood food = PlateTrayFood(12);
+        PlatingFoodAccessoryBox box = Station.accessoryManager.accessoryBoxes[0];
+        Assert.True(GameRunner.Until(() => ShownSticker(box) != null, 120));
+        string shown = ShownSticker(box).name;
+
+        Press(OnScreen(Main, box.colliderRef.bounds.center));
+        Assert.True(GameRunner.Until(() => ShownSticker(box) != null, 120));
+        Assert.NotEqual(shown, ShownSticker(box).name);
+
+        // A copy dropped near the side of the food's top sticks to the food and moves with it.
+        Vector3 top = food.transform.position + new Vector3(0f, 0.15f, 0f);
+        DragSticker(box, top + new Vector3(0.12f, 0f, 0f));
+        PlatingFoodAccessory onFood = Object.FindObjectsOfType<PlatingFoodAccessory>().Single(a => a.isInstance);
+        Assert.Same(food, onFood.attachedToFood);
+        Assert.True(onFood.transform.IsChildOf(food.transform));
+        Assert.Equal(1, food.GetAccessoriesCount());
+
+        // A tap on the part that hangs over the plate sends it off.
+        Bounds bounds = onFood.colliderRef.bounds;
+        Press(OnScreen(Main, bounds.center + new Vector3(bounds.extents.x * 0.8f, 0f, 0f)));
+        GameRunner.Frames(60);
+        Assert.True(onFood == null);
+        Assert.Equal(0, food.GetAccessoriesCount());
+        Assert.Equal(0, Station.accessoryManager.GetAccessoriesInSceneCount());
+
+        // A copy dropped on a sticker hangs on that sticker and counts for its food.
+        DragSticker(box, top);
+        PlatingFoodAccessory lower = Object.FindObjectsOfType<PlatingFoodAccessory>().Single(a => a.isInstance);
+        DragSticker(box, lower.colliderRef.bounds.center);
+        PlatingFoodAccessory upper = Object.FindObjectsOfType<PlatingFoodAccessory>().Single(a => a.isInstance && a != lower);
+        Assert.Same(lower, upper.attachedToAccessory);
+        Assert.Same(food, upper.attachedToFood);
+        Assert.True(upper.transform.IsChildOf(lower.transform));
+        Assert.Equal(2, food.GetAccessoriesCount());
+    }
+
+    [Fact]
+    public void ThePlateKeepsAtMostFiftyStickersAndAFoodTen()
+    {
+        LoadAtPlating(6);
+        // Back row first, then the front row (towards the camera), so no stack stands in front of the food being decorated.
+        int[] cells = { 0, 2, 4, 20, 22, 24 };
+        PlatingFood[] foods = cells.Select(PlateTrayFood).ToArray();
+        PlatingFoodAccessoryBox box = Station.accessoryManager.accessoryBoxes[0];
+        PlatingFoodAccessoryManager manager = Station.accessoryManager;
+
+        // Ten on each of five foods (each dropped on the one before, on top of the food): fifty on the plate.
+        for (int f = 0; f < 5; f++)
+        {
+            for (int i = 0; i < PlatingTool.MaxAccessoriesOnFood; i++)
+            {
+                DragSticker(box, foods[f].transform.position + new Vector3(0f, 0.15f, 0f));
+            }
+            Assert.Equal(PlatingTool.MaxAccessoriesOnFood, foods[f].GetAccessoriesCount());
+        }
+        Assert.Equal(PlatingTool.MaxAccessoriesOnPlate, manager.GetAccessoriesInSceneCount());
+
+        // One more on the sixth food: the plate's oldest sticker goes, with the stickers stacked on it.
+        DragSticker(box, foods[5].transform.position + new Vector3(0f, 0.15f, 0f));
+        GameRunner.Frames(60);
+        Assert.Equal(1, foods[5].GetAccessoriesCount());
+        Assert.Equal(0, foods[0].GetAccessoriesCount());
+        Assert.InRange(manager.GetAccessoriesInSceneCount(), 1, PlatingTool.MaxAccessoriesOnPlate);
+
+        // An eleventh on a full food is laid on the food itself and the food's oldest sticker goes.
+        PlatingFoodAccessory oldest = foods[4].GetBottomAccessory();
+        DragSticker(box, foods[4].transform.position + new Vector3(0f, 0.15f, 0f));
+        GameRunner.Frames(60);
+        Assert.True(oldest == null);
+        PlatingFoodAccessory eleventh = foods[4].GetBottomAccessory();
+        Assert.NotNull(eleventh);
+        Assert.Null(eleventh.attachedToAccessory);
+        Assert.InRange(foods[4].GetAccessoriesCount(), 1, PlatingTool.MaxAccessoriesOnFood);
+    }
+
+    // ---------------------------------------------------------------- J25
+
+    static string Album { get { return Path.Combine(Application.persistentDataPath, "Album", "Telvelix Kitchen Sushi"); } }
+
+    static int PhotosInAlbum()
+    {
+        return Directory.Exists(Album) ? Directory.GetFiles(Album, "*.png").Length : 0;
+    }
+
+    static void TapPhotoButton()
+    {
+        Vector2 button = OnScreen(G.cameraManager.guiCamera, G.guiManager.photoButton.transform.position);
+        GameRunner.Tap(button.x, button.y);
+    }
+
+    [Fact]
+    public void ThePhotoButtonSlowsTimeAndCapturesTheDishWithTheWatermarkIntoTheAlbumAndATapPutsItAway()
+    {
+        LoadAtPlating(1);
+        PlayerPrefs.DeleteKey("save_snapshots_enabled");
+        PlateTrayFood(12);
+        PhotoCaptureController photo = G.photoCaptureController;
+        int saved = PhotosInAlbum();
+
+        TapPhotoButton();
+        Assert.True(photo.IsTakingPhoto);
+        Assert.True(GameRunner.Until(() => Time.timeScale == 0f, 300));
+
+        Texture2D shot = photo.Screenshot;
+        Assert.Equal(1024, shot.width);
+        Assert.Equal(1024, shot.height);
+        // The white watermark sits 42 px from the right and 6 px from the bottom; the rest is the plating camera's picture.
+        Assert.Equal(Color.white, shot.GetPixel(1024 - 64 - 42 + 10, 6 + 8));
+        Camera dish = photo.GetComponentsInChildren<DynamicPhotoCamera>()[0].GetCamera();
+        Color32 background = dish.backgroundColor, middle = shot.GetPixel(512, 512);
+        Assert.Equal(new[] { background.r, background.g, background.b }, new[] { middle.r, middle.g, middle.b });
+        Assert.Equal(saved + 1, PhotosInAlbum());
+        Assert.Equal(shot.EncodeToPNG(), File.ReadAllBytes(Directory.GetFiles(Album, "*.png").OrderBy(File.GetLastWriteTimeUtc).Last()));
+
+        GameRunner.Tap(1000, 700);
+        Assert.True(GameRunner.Until(() => !photo.IsPresentingPhoto && Time.timeScale == 1f, 300));
+        Assert.False(photo.IsTakingPhoto);
+    }
+
+    [Fact]
+    public void WithSavingSwitchedOffThePhotoIsNotSavedAndTheBackKeyPutsItAway()
+    {
+        try
+        {
+            LoadAtPlating(0);
+            PlayerPrefs.SetInt("save_snapshots_enabled", 0);
+            PhotoCaptureController photo = G.photoCaptureController;
+            int saved = PhotosInAlbum();
+
+            TapPhotoButton();
+            Assert.True(GameRunner.Until(() => Time.timeScale == 0f, 300));
+            Assert.Equal(saved, PhotosInAlbum());
+
+            GameRunner.Key(KeyCode.Escape);
+            Assert.True(GameRunner.Until(() => !photo.IsPresentingPhoto && Time.timeScale == 1f, 300));
+        }
+        finally
+        {
+            PlayerPrefs.DeleteKey("save_snapshots_enabled");
+        }
+    }
+}
