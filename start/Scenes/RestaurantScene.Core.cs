@@ -147,6 +147,10 @@ public static partial class RestaurantScene
 
         b.limits = ScriptableObject.CreateInstance<StationLimitsHub>();
         b.limits.name = "StationLimitsHub";
+        // A food's area is its collider's (auto mass). The 0.3 placeholder square (0.09) stands for a game food of
+        // ~0.6, so the area limits are 0.15 of the code's defaults (also RollingArea.ingredientsAreaLimit): a cut in
+        // half leaves two pieces that stay, a thin sliver is thrown away.
+        b.limits.minFoodArea = 0.015f;
 
         b.transitions = ScriptableObject.CreateInstance<TransitionsHub>();
         b.transitions.name = "TransitionsHub";
@@ -220,6 +224,8 @@ public static partial class RestaurantScene
         foodScript.meshFilter = foodGraphics.AddComponent<MeshFilter>();
         foodScript.meshRenderer = foodGraphics.AddComponent<MeshRenderer>();
         foodScript.foodRigidbody = food.AddComponent<Rigidbody2D>();
+        // Food.UpdatePhysics takes the food's area from its mass: the body's mass is its collider's area.
+        foodScript.foodRigidbody.useAutoMass = true;
         foodScript.polygonCollider = food.AddComponent<PolygonCollider2D>();
         food.AddComponent<TargetJoint2D>().enabled = false;
         fm.foodPrefab = Host.MakePrefab(food).GetComponent<Food>();

@@ -395,6 +395,7 @@ public static partial class RestaurantScene
         RollingArea area = Placeholder.Child<RollingArea>(t, "RollingArea", new Vector3(0.1f, 0.15f, 0f));
         Transform a = area.transform;
         area.tool = ToolType.RollTool;
+        area.ingredientsAreaLimit = 0.15f;   // scaled to the placeholder food's area, see StationLimitsHub in BuildHubs
         area.touchCollider = Box(a, "TouchCollider", Vector3.zero, new Vector3(1.4f, 1.3f, 0.05f));
         area.rollBounds = Box(a, "RollBounds", Vector3.zero, new Vector3(1.3f, 1.2f, 0.02f));
         area.rollAreaPivot = Node(a, "RollAreaPivot");
@@ -610,6 +611,8 @@ public static partial class RestaurantScene
         ShapeMesh shapeMesh = Placeholder.Child<ShapeMesh>(parent, name, localPosition);
         Transform m = shapeMesh.transform;
         shapeMesh.meshRenderer = Skinned(m, "Renderer");
+        // The girth factor along the extruded length: an empty curve (0) would collapse every face to a point.
+        shapeMesh.girthCurve = AnimationCurve.Constant(0f, 1f, 1f);
         Transform bones = Node(m, "Faces");
         shapeMesh.faces = new Transform[20];
         for (int i = 0; i < shapeMesh.faces.Length; i++)
@@ -637,6 +640,10 @@ public static partial class RestaurantScene
     {
         ShapingStation station = NewStation<ShapingStation>(b, "FoodShapingStation", StationType.FoodShaping, StationSetupType.SubStation, new Vector3(-6f, -10f, 0f));
         Transform t = StationView(station);
+        // The game's distances here are units (a dragged food rides 2 above the finger, FoodManager.grabbingVerticalOffset;
+        // the suction draws a food 1 unit through the hole), so this view is built 4 times larger, camera pose included:
+        // the screen layout stays the same.
+        t.localScale = Vector3.one * 4f;
         station.gravity = new Vector3(0f, -9.81f, 0f);
 
         ToolGUI gui = Placeholder.Child<ToolGUI>(t, "ShaperToolGUI");
@@ -695,6 +702,9 @@ public static partial class RestaurantScene
         machine.spawnFullFoodPivot = Node(mt, "SpawnFullFood", new Vector3(0.3f, -0.1f, 0f));
         machine.vibrationPivot = machine.bodyPivot;
         tool.shapeMachine = machine;
+        // The suction pulls a taken food from where it was onto its path through the hole over the 0.1 intro; an empty
+        // curve would leave it above the hole, where the cut that shortens it on release misses it.
+        b.curves.shapeMachine.suctionFoodVerticalDisplacementCurve = AnimationCurve.Linear(0f, 0f, 0.1f, 1f);
 
         ShapeMachineExtruder extruder = Placeholder.Child<ShapeMachineExtruder>(t, "ShapeMachineExtruder", new Vector3(0f, 0.35f, 0f));
         Transform et = extruder.transform;

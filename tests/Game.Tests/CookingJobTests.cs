@@ -230,4 +230,40 @@ public class CookingJobTests
         Assert.True(food.GetFoodAffectance(FoodEffect.Salt) > saltBefore);
         Assert.Equal(food.displayMesh.vertexCount, food.displayMesh.colors32.Length);
     }
+
+    // J11/J10: a cut piece whose area (its collider's, read from its body's auto mass) is below
+    // StationLimitsHub.minFoodArea is thrown away by SlicingTool.CheckMinArea; the larger piece stays.
+    [Fact]
+    public void SwipingTheKnifeNearAFoodsEdgeThrowsTheThinSliverAway()
+    {
+        GameRunner.Load("Restaurant");
+        Station cutting = null;
+        foreach (Station s in Object.FindObjectsOfType<Station>())
+        {
+            if (s.type == StationType.Cutting)
+            {
+                cutting = s;
+            }
+        }
+        Food food = BringFoodFromTheFridge(StationType.Cutting, cutting.physicsPlaneTransform.position);
+        float minArea = G.limitsHub.minFoodArea;
+        Assert.Equal(0.3f * 0.3f, food.polygonArea, 3);   // the whole food's area: its square collider's
+        int instances = G.foodManager.GetFoodCount();
+        int cuts = Tracking.ingredientsCuts;
+
+        // The swipe passes 0.06 inside the food's right edge (half width 0.15). It starts near the food, so the food
+        // is grabbed and follows the finger a little before the knife gets the swipe: the sliver is thinner still.
+        Vector3 centre = food.transform.position;
+        SwipeDown(G.cameraManager.mainCamera, centre + new Vector3(0.09f, 0f, 0f));
+        GameRunner.Frames(2);
+
+        Assert.Equal(cuts + 1, Tracking.ingredientsCuts);
+        Food piece = Assert.Single(G.foodManager.sceneFoods);
+        Assert.False(piece.foodInstance.isWhole);
+        Assert.Single(piece.foodInstance.hullPaths);
+        Assert.True(piece.polygonArea >= minArea);
+        Assert.True(piece.polygonArea > 0.8f * 0.3f * 0.3f && piece.polygonArea < 0.3f * 0.3f, "area " + piece.polygonArea);
+        // The sliver was made and then destroyed: as many food instances as before the cut.
+        Assert.Equal(instances, G.foodManager.GetFoodCount());
+    }
 }

@@ -15,6 +15,8 @@ public static class GameRunner
     public static void Load(string sceneName)
     {
         Host.Reset();
+        // The game's random choices (guest order, tilts) are the same in every run.
+        UnityEngine.Random.InitState(1);
         Screen.SetSize(2048, 1536, 264f);
         StartScreenLogic.IsComingFromRestaurant = false;
         FadeQuad.lastFadeColor = Color.white;

@@ -1,12 +1,19 @@
 // Jobs J4-J6 of the restaurant: stepping between the main stations, zooming into a tool station and back, and the
 // door's first-visit tutorial with its fridge reminders, driven by touches and keys as a player gives them.
+using System;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class NavigationJobTests
+public class NavigationJobTests : IDisposable
 {
     static Game G { get { return RootBehaviour<Game>.Instance; } }
+
+    /// <summary>PlayerPrefs outlive a test: the tutorial count goes back to unset, as on a new install.</summary>
+    public void Dispose()
+    {
+        PlayerPrefs.DeleteKey(Game.TUTORIAL_COUNT);
+    }
 
     static Vector2 On(Camera camera, Vector3 world)
     {
@@ -50,7 +57,7 @@ public class NavigationJobTests
         // The box in front: nearest the camera and the middle of the screen.
         FoodBox front = null;
         float best = float.MaxValue;
-        foreach (FoodBox box in Object.FindObjectsOfType<FoodBox>())
+        foreach (FoodBox box in UnityEngine.Object.FindObjectsOfType<FoodBox>())
         {
             Vector3 p = main.WorldToScreenPoint(box.transform.position);
             float score = Mathf.Abs(p.x - 1024f) + p.z * 100f;

@@ -150,4 +150,119 @@ public class RollShapeJobTests
         Assert.Equal(FoodType.RICE, food.foodInstance.blueprint.Type);
         Assert.All(food.foodInstance.displayMesh.colors32, c => Assert.Equal(new Color32(0, 0, 0, 0), c));
     }
+
+
+    /// <summary>A held finger moves so that the food it drags shows over a screen point, as a player steers what
+    /// he sees (a dragged food rises above the finger as the touch goes on).</summary>
+    static Vector2 Steer(Vector2 finger, Food held, Vector2 target)
+    {
+        finger += (target - Screen(held.transform.position)) * 0.3f;
+        Input.SimulateTouch(0, TouchPhase.Moved, finger);
+        return finger;
+    }
+
+    [Fact]
+    public void AFoodHeldOverTheSuctionBoxIsExtrudedByTheLeverInTheSelectedShapeAndComesOutShorter()
+    {
+        List<string> exceptions = CollectExceptions();
+        // From the Door the tray button opens the fridge; a tap on the tuna box, a swipe to the counter, its
+        // shaping icon, and the tray opened there.
+        GameRunner.Load("Restaurant");
+        GameRunner.Frames(30);
+        TrayManager tray = Game.trayManager;
+        StationManager stations = Game.stationManager;
+        Vector3 trayButton = tray.trayCamera.WorldToScreenPoint(tray.trayButton.transform.position);
+        GameRunner.Tap(trayButton.x, trayButton.y);
+        Assert.True(GameRunner.Until(() => stations.station.type == StationType.Fridge && !stations.IsTransitioning(), 240));
+        GameRunner.Frames(30);
+        Vector2 box = Screen(GameObject.Find("FoodBox_TUNA").transform.position);
+        GameRunner.Tap(box.x, box.y);
+        GameRunner.Frames(10);
+        GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
+        Assert.True(GameRunner.Until(() => stations.station.type == StationType.FoodPreparation && !stations.IsTransitioning(), 240));
+        Vector2 icon = Screen(GameObject.Find("SelectFoodShaping").transform.position);
+        GameRunner.Tap(icon.x, icon.y);
+        Assert.True(GameRunner.Until(() => stations.station.type == StationType.FoodShaping && !stations.IsTransitioning(), 240));
+        GameRunner.Frames(30);
+        if (!tray.IsOpen())
+        {
+            GameRunner.Tap(trayButton.x, trayButton.y);
+            GameRunner.Frames(30);
+        }
+        ShaperTool tool = (ShaperTool)Game.toolManager.ToolTypeToTool(ToolType.ShaperTool);
+        ShapeMachine machine = tool.shapeMachine;
+
+        // A tap on the upper half of the shape drum turns it to the next shape.
+        ShapePanelShapeSelector selector = (ShapePanelShapeSelector)Array.Find(tool.controlPanel.panelControls, c => c is ShapePanelShapeSelector);
+        Vector2 upper = Screen(selector.transform.position) + new Vector2(0f, 40f);
+        GameRunner.Tap(upper.x, upper.y);
+        GameRunner.Frames(30);
+        Assert.Equal(FoodExtrusionFoodShapeType.Square, tool.GetSelectedShape().shapeType);
+
+        // One finger pulls the tuna out of the tray and holds it over the suction box.
+        TrayFood tuna = Assert.Single(Game.foodManager.trayFoods);
+        Vector2 from = tray.GetTrayCamera(tuna.gameObject.layer).WorldToScreenPoint(tuna.trayPlate.transform.position);
+        Vector2 suctionBox = Screen(machine.suctionCollider.bounds.center);
+        Input.SimulateTouch(0, TouchPhase.Began, from);
+        GameRunner.Frames(1);
+        for (int i = 1; i <= 30; i++)
+        {
+            Input.SimulateTouch(0, TouchPhase.Moved, Vector2.Lerp(from, suctionBox, i / 30f));
+            GameRunner.Frames(1);
+        }
+        Food source = Assert.Single(Game.foodManager.sceneFoods);
+        Bounds sourceBounds = source.foodInstance.displayMesh.bounds;
+        Vector2 finger = suctionBox;
+        for (int i = 0; i < 90; i++)
+        {
+            finger = Steer(finger, source, suctionBox);
+            GameRunner.Frames(1);
+        }
+
+        // A second finger pulls the extrude lever to the right: the machine takes the food from the finger and
+        // extrudes part of it.
+        ShapePanelControlLever lever = (ShapePanelControlLever)Array.Find(tool.controlPanel.panelControls,
+            c => c is ShapePanelControlLever l && l.shapeProperty == ShapeProperty.ExtrudeShape);
+        Vector2 leverPoint = Screen(lever.transform.position);
+        Input.SimulateTouch(1, TouchPhase.Began, leverPoint);
+        GameRunner.Frames(1);
+        float fullLength = -1f;
+        for (int i = 1; i <= 25; i++)
+        {
+            Input.SimulateTouch(1, TouchPhase.Moved, leverPoint + new Vector2(i * 10f, 0f));
+            if (!machine.HasFood(source.foodInstance))
+            {
+                finger = Steer(finger, source, suctionBox);
+            }
+            GameRunner.Frames(1);
+            if (fullLength < 0f && machine.HasFood(source.foodInstance))
+            {
+                fullLength = machine.GetFoodMaxLength();
+            }
+        }
+        Assert.True(machine.HasFood(source.foodInstance));
+        Assert.False(source.HasDragger());
+
+        // Letting go of the lever cuts the extruded part off: a new food of the selected shape; the rest of the
+        // tuna stays in the machine.
+        Input.SimulateTouch(0, TouchPhase.Ended, finger);
+        Input.SimulateTouch(1, TouchPhase.Ended, leverPoint + new Vector2(250f, 0f));
+        GameRunner.Frames(2);
+        Food shaped = Assert.Single(Game.foodManager.sceneFoods, f => f != source);
+        Assert.Equal(FoodExtrusionFoodShapeType.Square, shaped.foodInstance.shapeType);
+        Assert.Equal(FoodType.TUNA, shaped.foodInstance.blueprint.Type);
+        Assert.True(machine.HasFood(source.foodInstance));
+        Assert.InRange(machine.GetFoodMaxLength(), 0.01f, fullLength - 0.05f);
+
+        // Dragging the rest out of the machine: it is cut at the hole and comes out shorter.
+        GameRunner.Frames(30);
+        Vector2 held = Screen(source.transform.position);
+        GameRunner.Drag(held, held + new Vector2(400f, 0f), 20);
+        GameRunner.Frames(5);
+        Assert.False(machine.HasFood(source.foodInstance));
+        Bounds rest = source.foodInstance.displayMesh.bounds;
+        Assert.True(rest.size.x * rest.size.y * rest.size.z < sourceBounds.size.x * sourceBounds.size.y * sourceBounds.size.z * 0.9f);
+        Assert.Equal(2, Game.foodManager.sceneFoods.Count);
+        Assert.Empty(exceptions);
+    }
 }

@@ -46,6 +46,18 @@ public class StartFlowTests
     public void TheHomeButtonOrTheBackKeyAtTheDoorLeavesForTheStartScreen(bool backKey)
     {
         UnityEngine.PlayerPrefs.SetInt(Game.TUTORIAL_COUNT, 3);
+        try
+        {
+            LeaveFromTheDoor(backKey);
+        }
+        finally
+        {
+            UnityEngine.PlayerPrefs.DeleteKey(Game.TUTORIAL_COUNT);
+        }
+    }
+
+    static void LeaveFromTheDoor(bool backKey)
+    {
         GameRunner.Load("Restaurant");
         List<string> loaded = new List<string>();
         SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);

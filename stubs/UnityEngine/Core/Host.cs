@@ -14,7 +14,7 @@
 //   Host.SendApplicationPause(bool) / Host.SendApplicationQuit()  send OnApplicationPause / OnApplicationQuit to the
 //       scripts of active objects.
 //   Host.quitRequested         true once the game called Application.Quit.
-//   Host.Reset()               destroys everything (DontDestroyOnLoad and prefabs too), forgets the scenes, resets Time.
+//   Host.Reset()               destroys everything (DontDestroyOnLoad and prefabs too), forgets the scenes, resets Time and Input.
 // Exceptions thrown by scripts' messages and coroutines are logged (Debug.LogException) and the frame goes on, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -177,6 +177,7 @@ namespace UnityEngine
             Coroutines.Reset();
             SceneManager.Reset();
             Time.Reset();
+            Input.Reset();
             Application.quitRequested = false;
         }
 

@@ -80,6 +80,7 @@ namespace UnityEngine
         public bool isTrigger;
         public bool usedByComposite;
         public Vector2 offset;
+        public float density = 1f;
 
         internal bool IsQueryable
         {
@@ -663,6 +664,20 @@ namespace UnityEngine
             float ee = e.sqrMagnitude;
             float s = ee > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, e) / ee) : 0f;
             return a + e * s;
+        }
+
+        internal static float Area(Shape2D s)
+        {
+            if (s.poly == null)
+            {
+                return Mathf.PI * s.radius * s.radius;
+            }
+            float a = 0f;
+            for (int i = 0, j = s.poly.Length - 1; i < s.poly.Length; j = i++)
+            {
+                a += Cross(s.poly[j], s.poly[i]);
+            }
+            return Mathf.Abs(a) * 0.5f;
         }
 
         internal static bool Contains(Shape2D s, Vector2 p)

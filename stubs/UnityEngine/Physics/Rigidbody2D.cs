@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public bool simulated = true;
-        public float mass = 1f;
+        public bool useAutoMass;
         public float drag;
         public float angularDrag = 0.05f;
         public float gravityScale = 1f;
@@ -22,6 +22,37 @@ namespace UnityEngine
         float _torque;
         bool _sleeping;
         float _sleepTime;
+
+        float _mass = 1f;
+
+        // With useAutoMass the mass is the attached shapes' areas times their colliders' density, always current
+        // (Box2D gives a dynamic body without area a mass of 1); otherwise the mass set by hand.
+        public float mass
+        {
+            get
+            {
+                if (!useAutoMass)
+                {
+                    return _mass;
+                }
+                float m = 0f;
+                List<Shape2D> shapes = new List<Shape2D>();
+                foreach (Collider2D c in AttachedColliders())
+                {
+                    if (!c.usedByComposite)
+                    {
+                        shapes.Clear();
+                        c.AddWorldShapes(shapes);
+                        foreach (Shape2D s in shapes)
+                        {
+                            m += Geometry2D.Area(s) * c.density;
+                        }
+                    }
+                }
+                return m > 0f ? m : 1f;
+            }
+            set { _mass = value; }
+        }
 
         public bool isKinematic
         {

@@ -65,6 +65,16 @@ namespace UnityEngine
         }
 
         // Called by the frame loop at the start of every frame (advances touch phases).
+        // Called by Host.Reset: no finger or key is down any more.
+        internal static void Reset()
+        {
+            fed.Clear();
+            active.Clear();
+            held.Clear();
+            pressed.Clear();
+            released.Clear();
+        }
+
         internal static void BeginFrame()
         {
             Screen.BeginFrame();
