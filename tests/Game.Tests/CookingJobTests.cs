@@ -116,6 +116,21 @@ public class CookingJobTests
         Assert.Same(instance, G.foodManager.trayFoods[0].foodInstance);
     }
 
+    /// <summary>The restaurant loaded and a food brought from the fridge onto the cutting board.</summary>
+    Food FoodOnTheCuttingBoard(out Station cutting)
+    {
+        GameRunner.Load("Restaurant");
+        cutting = null;
+        foreach (Station s in Object.FindObjectsOfType<Station>())
+        {
+            if (s.type == StationType.Cutting)
+            {
+                cutting = s;
+            }
+        }
+        return BringFoodFromTheFridge(StationType.Cutting, cutting.physicsPlaneTransform.position);
+    }
+
     /// <summary>A fast downward swipe of one finger from 0.4 above to 0.4 below the point (world), in four frames.</summary>
     static void SwipeDown(Camera camera, Vector3 point)
     {
@@ -125,16 +140,7 @@ public class CookingJobTests
     [Fact]
     public void SwipingTheKnifeAcrossAFoodCutsItIntoTwoPiecesOnEitherSideOfTheCut()
     {
-        GameRunner.Load("Restaurant");
-        Station cutting = null;
-        foreach (Station s in Object.FindObjectsOfType<Station>())
-        {
-            if (s.type == StationType.Cutting)
-            {
-                cutting = s;
-            }
-        }
-        Food food = BringFoodFromTheFridge(StationType.Cutting, cutting.physicsPlaneTransform.position);
+        Food food = FoodOnTheCuttingBoard(out Station cutting);
         Camera main = G.cameraManager.mainCamera;
         int vertexCount = food.foodInstance.displayMesh.vertexCount;
 
@@ -236,16 +242,7 @@ public class CookingJobTests
     [Fact]
     public void SwipingTheKnifeNearAFoodsEdgeThrowsTheThinSliverAway()
     {
-        GameRunner.Load("Restaurant");
-        Station cutting = null;
-        foreach (Station s in Object.FindObjectsOfType<Station>())
-        {
-            if (s.type == StationType.Cutting)
-            {
-                cutting = s;
-            }
-        }
-        Food food = BringFoodFromTheFridge(StationType.Cutting, cutting.physicsPlaneTransform.position);
+        Food food = FoodOnTheCuttingBoard(out Station cutting);
         float minArea = G.limitsHub.minFoodArea;
         Assert.Equal(0.3f * 0.3f, food.polygonArea, 3);   // the whole food's area: its square collider's
         int instances = G.foodManager.GetFoodCount();
