@@ -888,6 +888,12 @@ public static partial class RestaurantScene
         station.fryingPan = pan;
         // The pan's reach is its own radius (graphics and collider); the serialized default, 3, is wider than the view.
         pan.panRadius = 0.5f;
+        // The pan's volume: condiment drops entering it oil the pan (FryingStation.OnCondimentParticleEnter).
+        BoxCollider oilTrigger = Box(pan.fryingPanGraphics, "OilTrigger", Vector3.zero, new Vector3(1f, 1f, 1f));
+        oilTrigger.isTrigger = true;
+        station.particleColliders = new Collider[] { oilTrigger };
+        // The oil's size follows its amount (0..2, FryingPanOil's cap); an empty curve would keep it at size zero.
+        b.curves.fryingPan.fryingPanLiquidToOilAmountCurve = AnimationCurve.Linear(0f, 0f, 2f, 1f);
         // Pan steam and food steam follow the fire and the food's warmth; empty curves would keep them at zero.
         b.curves.fryingPan.fryingPanFireToBubblesEmissionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         b.curves.heat.heatToSteamFrequencyCurve = AnimationCurve.Linear(0f, 0f, 20f, 10f);

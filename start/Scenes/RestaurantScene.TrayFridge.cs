@@ -339,6 +339,11 @@ public static partial class RestaurantScene
         collision.collidesWith = LayerMask.GetMask("Food");
         collision.lifetimeLossMultiplier = 1f;
         collision.sendCollisionMessages = true;
+        // A particle entering one of the station's particle colliders (CondimentsTray.Emit sets them) is reported
+        // (CondimentCollisionDetection.OnParticleTrigger) and goes on.
+        ParticleSystem.TriggerModule trigger = particles.trigger;
+        trigger.enter = ParticleSystemOverlapAction.Callback;
+        trigger.inside = ParticleSystemOverlapAction.Ignore;
         Host.MakePrefab(go);
         return particles;
     }

@@ -12,71 +12,33 @@ public class CookingJobTests
         return new Vector2(s.x, s.y);
     }
 
-    /// <summary>From the door: opens the tray (the door then shows the fridge), drags a piece down out of the front
-    /// row's middle box into the tray, steps right to the tool counter with the corner arrow and taps the sub-station's
-    /// tool there. Then the piece leaves the tray at dropPoint (on the station's physics plane).
-    /// The tray currently never puts the piece on a plate nor lets a finger take it out again (the fridge/tray job is
-    /// being mended elsewhere), so the hand-off is made with the tray's own call, FoodManager.PassTrayFoodToScene,
-    /// and the piece is laid where the finger would have let it go.</summary>
-    Food BringFoodFromTheFridge(StationType subStation, Vector3 dropPoint)
+    /// <summary>From the door: a piece of salmon tapped out of the fridge into the tray (which stays open), a swipe on
+    /// to the counter and a tap on the sub-station's tool. Returns the piece waiting in the tray there.</summary>
+    TrayFood BringFoodFromTheFridge(StationType subStation)
     {
-        StationManager sm = G.stationManager;
         GameRunner.Frames(60);
-        Assert.Equal(StationType.Door, sm.type);
-        Vector2 trayButton = Screen2(G.trayManager.trayCamera, G.trayManager.trayButton.transform.position);
-        GameRunner.Tap(trayButton.x, trayButton.y);
-        Assert.True(GameRunner.Until(() => sm.type == StationType.Fridge && !sm.IsTransitioning(), 300));
-        GameRunner.Frames(30);
+        GameRunner.TakeFromFridge(FoodType.SALMON);
+        TrayFood trayFood = Assert.Single(G.foodManager.trayFoods);
+        GameRunner.GoToSubStation(subStation);
+        return trayFood;
+    }
 
-        Camera main = G.cameraManager.mainCamera;
-        FoodBox box = null;
-        float best = float.MaxValue;
-        foreach (FoodBox b in Object.FindObjectsOfType<FoodBox>())
-        {
-            Vector3 s = main.WorldToScreenPoint(b.transform.position);
-            float score = Mathf.Abs(s.x - 1024f) + s.z * 100f;
-            if (b.gameObject.activeInHierarchy && score < best)
-            {
-                best = score;
-                box = b;
-            }
-        }
-        Vector2 boxPoint = Screen2(main, box.transform.position);
-        GameRunner.Drag(boxPoint, new Vector2(boxPoint.x, 200f), 10);
-        GameRunner.Frames(30);
-        Assert.Single(G.foodManager.trayFoods);
-        TrayFood trayFood = G.foodManager.trayFoods[0];
-
-        Vector2 right = Screen2(G.cameraManager.guiCamera, G.guiManager.stationNavigationCornerButtons.rightButton.transform.position);
-        GameRunner.Tap(right.x, right.y);
-        Assert.True(GameRunner.Until(() => sm.type == StationType.FoodPreparation && !sm.IsTransitioning(), 300));
-        GameRunner.Frames(10);
-        foreach (ToolGUISelectStation select in Object.FindObjectsOfType<ToolGUISelectStation>())
-        {
-            if (select.stationType == subStation)
-            {
-                Vector2 p = Screen2(main, select.transform.position);
-                GameRunner.Tap(p.x, p.y);
-            }
-        }
-        Assert.True(GameRunner.Until(() => sm.type == subStation && !sm.IsTransitioning(), 300));
-        GameRunner.Frames(10);
-
-        Food food = G.foodManager.PassTrayFoodToScene(trayFood);
-        Assert.NotNull(food);
-        food.transform.position = dropPoint;
-        food.foodRigidbody.velocity = Vector2.zero;
-        GameRunner.Frames(1);
+    /// <summary>The restaurant loaded and a food brought from the fridge and dragged out of the tray into the pan.</summary>
+    Food FoodInThePan(out FryingPan pan)
+    {
+        GameRunner.Load("Restaurant");
+        pan = Object.FindObjectOfType<FryingPan>();
+        TrayFood trayFood = BringFoodFromTheFridge(StationType.HotPlate);
+        Food food = GameRunner.DragOutOfTray(trayFood, Screen2(G.cameraManager.mainCamera, pan.transform.position));
+        Assert.Same(food, Assert.Single(G.foodManager.sceneFoods));
         return food;
     }
 
     [Fact]
     public void FryingAFoodInThePanBrownsItToBurntAndWarmsItAsTheKnobSetsTheHeat()
     {
-        GameRunner.Load("Restaurant");
+        Food food = FoodInThePan(out FryingPan pan);
         FryingTool tool = (FryingTool)G.toolManager.ToolTypeToTool(ToolType.FryingTool);
-        FryingPan pan = Object.FindObjectOfType<FryingPan>();
-        Food food = BringFoodFromTheFridge(StationType.HotPlate, pan.transform.position);
         Camera main = G.cameraManager.mainCamera;
         ParticleSystem.EmissionModule steam = pan.particles.fryingPanSteamParticles.emission;
 
@@ -116,7 +78,10 @@ public class CookingJobTests
         Assert.Same(instance, G.foodManager.trayFoods[0].foodInstance);
     }
 
-    /// <summary>The restaurant loaded and a food brought from the fridge onto the cutting board.</summary>
+    /// <summary>The restaurant loaded and a food brought from the fridge and tapped out of the tray: it comes in just above
+    /// the cutting board's middle. (A drag cannot set it down here: at a station with gravity a held food rises within a
+    /// second to 2 units above the finger, FoodManager.grabbingVerticalOffset, more than this view's height.) There is no contact solver to stop it on the board, so it starts to
+    /// fall at once: the tests act on it right away.</summary>
     Food FoodOnTheCuttingBoard(out Station cutting)
     {
         GameRunner.Load("Restaurant");
@@ -128,7 +93,10 @@ public class CookingJobTests
                 cutting = s;
             }
         }
-        return BringFoodFromTheFridge(StationType.Cutting, cutting.physicsPlaneTransform.position);
+        TrayFood trayFood = BringFoodFromTheFridge(StationType.Cutting);
+        Vector3 plate = G.trayManager.GetTrayCamera(trayFood.trayPlate.gameObject.layer).WorldToScreenPoint(trayFood.trayPlate.transform.position);
+        GameRunner.Tap(plate.x, plate.y);
+        return Assert.Single(G.foodManager.sceneFoods);
     }
 
     /// <summary>A fast downward swipe of one finger from 0.4 above to 0.4 below the point (world), in four frames.</summary>
@@ -184,35 +152,28 @@ public class CookingJobTests
         Assert.True(sides[0] * sides[1] < 0f, "both pieces on the same side");
     }
 
-    [Fact]
-    public void ShakingSaltOverAFoodInThePanSaltsItAndSplatsItsColour()
+    /// <summary>The open tray's switcher shows the condiments; the condiment of that type.</summary>
+    Condiment ShowCondiment(Condiment.CondimentType type)
     {
-        GameRunner.Load("Restaurant");
-        FryingPan pan = Object.FindObjectOfType<FryingPan>();
-        FoodInstance food = BringFoodFromTheFridge(StationType.HotPlate, pan.transform.position).foodInstance;
         TrayManager tray = G.trayManager;
-
-        // The tray is still open: its switcher shows the condiments instead of the plates.
         Assert.True(tray.IsOpen());
         Vector2 switcher = Screen2(tray.trayCamera, tray.traySwitcherButton.transform.position);
         GameRunner.Tap(switcher.x, switcher.y);
         GameRunner.Frames(30);
         Assert.True(tray.condimentsTray.IsShowing());
-
-        Condiment salt = null;
         foreach (Condiment c in Object.FindObjectsOfType<Condiment>())
         {
-            if (c.type == Condiment.CondimentType.Salt)
+            if (c.type == type)
             {
-                salt = c;
+                return c;
             }
         }
-        float saltBefore = food.GetFoodAffectance(FoodEffect.Salt);
-        Assert.Empty(food.displayMesh.colors32);
+        return null;
+    }
 
-        // The salt is lifted out of the tray to over the food, held there, then shaken with a jerk down and up.
-        Vector2 from = Screen2(tray.condimentsTray.camera, salt.touchCollider.transform.position);
-        Vector2 over = Screen2(G.cameraManager.mainCamera, food.transform.position);
+    /// <summary>A finger down on from, moved to over in 20 frames and held there half a second.</summary>
+    static void LiftAndHold(Vector2 from, Vector2 over)
+    {
         Input.SimulateTouch(0, TouchPhase.Began, from);
         GameRunner.Frames(1);
         for (int i = 1; i <= 20; i++)
@@ -221,13 +182,34 @@ public class CookingJobTests
             GameRunner.Frames(1);
         }
         GameRunner.Frames(30);
-        Assert.Equal(saltBefore, food.GetFoodAffectance(FoodEffect.Salt));
+    }
+
+    /// <summary>The held finger jerks down and back up (the condiment's shake), then waits half a second.</summary>
+    static void Shake(Vector2 over)
+    {
         foreach (Vector2 p in new[] { over - new Vector2(0f, 40f), over - new Vector2(0f, 80f), over })
         {
             Input.SimulateTouch(0, TouchPhase.Moved, p);
             GameRunner.Frames(1);
         }
         GameRunner.Frames(30);
+    }
+
+    [Fact]
+    public void ShakingSaltOverAFoodInThePanSaltsItAndSplatsItsColour()
+    {
+        FoodInstance food = FoodInThePan(out FryingPan pan).foodInstance;
+        TrayManager tray = G.trayManager;
+        Condiment salt = ShowCondiment(Condiment.CondimentType.Salt);
+        float saltBefore = food.GetFoodAffectance(FoodEffect.Salt);
+        Assert.Empty(food.displayMesh.colors32);
+
+        // The salt is lifted out of the tray to over the food, held there, then shaken with a jerk down and up.
+        Vector2 from = Screen2(tray.condimentsTray.camera, salt.touchCollider.transform.position);
+        Vector2 over = Screen2(G.cameraManager.mainCamera, food.transform.position);
+        LiftAndHold(from, over);
+        Assert.Equal(saltBefore, food.GetFoodAffectance(FoodEffect.Salt));
+        Shake(over);
         Input.SimulateTouch(0, TouchPhase.Ended, over);
         GameRunner.Frames(1);
 
@@ -262,5 +244,36 @@ public class CookingJobTests
         Assert.True(piece.polygonArea > 0.8f * 0.3f * 0.3f && piece.polygonArea < 0.3f * 0.3f, "area " + piece.polygonArea);
         // The sliver was made and then destroyed: as many food instances as before the cut.
         Assert.Equal(instances, G.foodManager.GetFoodCount());
+    }
+
+    [Fact]
+    public void ShakingSoySauceOverTheFryingPanOilsThePan()
+    {
+        Food food = FoodInThePan(out FryingPan pan);
+        TrayManager tray = G.trayManager;
+        Condiment soy = ShowCondiment(Condiment.CondimentType.SoySauce);
+
+        // The pan's first film of oil has gone at once: the oil mesh (scaled by the amount) is hidden.
+        Transform oil = pan.oil.fryingPanOilRenderer.transform;
+        float oilSizeBefore = oil.localScale.x;
+        Color oilColorBefore = pan.oil.oilColor;
+        Assert.False(oil.gameObject.activeSelf);
+        Assert.True(oilSizeBefore < 0.05f);
+
+        // The bottle is lifted out of the tray to over the pan beside the food, held there, then shaken down and up.
+        Vector2 from = Screen2(tray.condimentsTray.camera, soy.touchCollider.transform.position);
+        Vector3 beside = pan.fryingPanGraphics.position + (food.transform.position.x > pan.fryingPanGraphics.position.x ? -1f : 1f) * new Vector3(0.35f, 0f, 0f);
+        Vector2 over = Screen2(G.cameraManager.mainCamera, beside);
+        LiftAndHold(from, over);
+        Assert.Equal(oilSizeBefore, oil.localScale.x, 4);
+        Shake(over);
+        Input.SimulateTouch(0, TouchPhase.Ended, over);
+        GameRunner.Frames(1);
+
+        // The drops that fell into the pan added to its oil, which shows again, grew and took on some of the sauce's colour.
+        Assert.True(oil.gameObject.activeSelf);
+        Assert.True(oil.localScale.x > oilSizeBefore + 0.1f, "oil size " + oil.localScale.x);
+        Color sauce = soy.particles.color;
+        Assert.True(Mathf.Abs(pan.oil.oilColor.b - sauce.b) < Mathf.Abs(oilColorBefore.b - sauce.b));
     }
 }

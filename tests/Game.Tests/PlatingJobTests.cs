@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // The presentation station's jobs: arranging food on the plate (J18), switching and scrapping plates (J19), stickers (J20) and
-// the photo (J25), reached by swiping from the Door station; food reaches the tray by FoodManager.PassFoodToTray as set-up.
+// the photo (J25), reached by swiping on from the fridge, where the player has tapped the food into the tray.
 public class PlatingJobTests
 {
     static Game G { get { return RootBehaviour<Game>.Instance; } }
@@ -19,21 +19,23 @@ public class PlatingJobTests
         return new Vector2(p.x, p.y);
     }
 
-    /// <summary>From the Door, two swipes to the left reach the presentation station; the tray holds the given foods.</summary>
-    static void LoadAtPlating(int foodsInTray)
+    /// <summary>From the Door the player takes the foods from the fridge into the tray, swipes above the boxes on to the
+    /// counter and once more to the left to the presentation station, and opens the tray if it is closed.</summary>
+    static void LoadAtPlating(params FoodType[] foods)
     {
         GameRunner.Load("Restaurant");
         GameRunner.Frames(30);
-        for (int i = 0; i < 2; i++)
-        {
-            GameRunner.Drag(new Vector2(1500, 900), new Vector2(500, 900), 6);
-            GameRunner.Frames(90);
-        }
+        GameRunner.TakeFromFridge(foods);
+        Assert.Equal(foods.Length, G.foodManager.trayFoods.Count);
+        GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
+        GameRunner.Frames(90);
+        GameRunner.Drag(new Vector2(1500, 900), new Vector2(500, 900), 6);
+        GameRunner.Frames(90);
         Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
-        FoodBlueprint tuna = Object.FindObjectsOfType<FoodLoader>(true).First(l => l.foodBlueprint != null && l.foodBlueprint.Type == FoodType.TUNA).foodBlueprint;
-        for (int i = 0; i < foodsInTray; i++)
+        if (!G.trayManager.IsOpen())
         {
-            G.foodManager.PassFoodToTray(G.foodManager.CreateFood(tuna, true));
+            Vector2 button = OnScreen(G.trayManager.trayCamera, G.trayManager.trayButton.transform.position);
+            GameRunner.Tap(button.x, button.y);
         }
         GameRunner.Frames(60);
     }
@@ -47,46 +49,15 @@ public class PlatingJobTests
         GameRunner.Frames(1);
     }
 
-    /// <summary>Down, a move in steps, held still at the end, up.</summary>
-    static void DragAndHold(Vector2 from, Vector2 to, int steps = 20, int hold = 20)
-    {
-        Input.SimulateTouch(0, TouchPhase.Began, from);
-        GameRunner.Frames(1);
-        for (int i = 1; i <= steps; i++)
-        {
-            Input.SimulateTouch(0, TouchPhase.Moved, Vector2.Lerp(from, to, (float)i / steps));
-            GameRunner.Frames(1);
-        }
-        for (int i = 0; i < hold; i++)
-        {
-            Input.SimulateTouch(0, TouchPhase.Moved, to);
-            GameRunner.Frames(1);
-        }
-        Input.SimulateTouch(0, TouchPhase.Ended, to);
-        GameRunner.Frames(1);
-    }
-
-    /// <summary>Drags the first tray food to the table point under a cell of the plate's grid and lets it settle.</summary>
-    static PlatingFood PlateTrayFood(int cell)
-    {
-        TrayFood trayFood = G.foodManager.trayFoods[0];
-        FoodGridCell target = Station.mainFoodGrid.gridCells[cell];
-        target.UpdatePositionData(true);
-        Vector3 table = new Vector3(target.position.x, Station.spinningPlate.plateTransform.position.y, target.position.z);
-        DragAndHold(OnScreen(G.trayManager.GetTrayCamera(trayFood.gameObject.layer), trayFood.transform.position), OnScreen(Main, table));
-        GameRunner.Frames(60);
-        return G.foodManager.platingFoods.Last();
-    }
-
     // ---------------------------------------------------------------- J18
 
     [Fact]
     public void TrayFoodDraggedOntoThePlateLandsInTheCellUnderTheFingerAndASecondOneStacksOnIt()
     {
-        LoadAtPlating(2);
+        LoadAtPlating(FoodType.TUNA, FoodType.TUNA);
 
-        PlatingFood first = PlateTrayFood(18);
-        PlatingFood second = PlateTrayFood(18);
+        PlatingFood first = GameRunner.DragTrayFoodOntoPlate(18);
+        PlatingFood second = GameRunner.DragTrayFoodOntoPlate(18);
 
         FoodGrid grid = Station.mainFoodGrid;
         Assert.Empty(G.foodManager.trayFoods);
@@ -102,8 +73,8 @@ public class PlatingJobTests
     [Fact]
     public void ASecondFingerTurnsTheLiftedFoodAndAFlickSpinsThePlate()
     {
-        LoadAtPlating(1);
-        PlatingFood food = PlateTrayFood(12);
+        LoadAtPlating(FoodType.TUNA);
+        PlatingFood food = GameRunner.DragTrayFoodOntoPlate(12);
         Quaternion before = food.transform.rotation;
 
         // Finger 0 lifts the food, finger 1 slides sideways over the upper screen.
@@ -141,8 +112,8 @@ public class PlatingJobTests
     [Fact]
     public void DraggingTheTopPlateSwitchesThePlateAndItsGridAndATapScrapsTheTopPlate()
     {
-        LoadAtPlating(1);
-        PlatingFood food = PlateTrayFood(18);
+        LoadAtPlating(FoodType.TUNA);
+        PlatingFood food = GameRunner.DragTrayFoodOntoPlate(18);
         PlateSwitching switching = Station.plateSwitching;
         FoodGrid porcelain = switching.GetCurrentFoodGrid();
         Assert.StartsWith("PorcelainPlate", porcelain.name);
@@ -182,15 +153,15 @@ public class PlatingJobTests
     static void DragSticker(PlatingFoodAccessoryBox box, Vector3 onto)
     {
         Assert.True(GameRunner.Until(() => ShownSticker(box) != null, 120));
-        DragAndHold(OnScreen(Main, box.colliderRef.bounds.center), OnScreen(Main, onto - Main.transform.up * 0.22f), 15, 10);
+        GameRunner.DragAndHold(OnScreen(Main, box.colliderRef.bounds.center), OnScreen(Main, onto - Main.transform.up * 0.22f), 15, 10);
         GameRunner.Frames(30);
     }
 
     [Fact]
     public void ATapOnAStickerBoxCyclesItAndADraggedCopyStaysOnTheFoodOrStickerItIsDroppedOn()
     {
-        LoadAtPlating(1);
-        PlatingFood food = PlateTrayFood(12);
+        LoadAtPlating(FoodType.TUNA);
+        PlatingFood food = GameRunner.DragTrayFoodOntoPlate(12);
         PlatingFoodAccessoryBox box = Station.accessoryManager.accessoryBoxes[0];
         Assert.True(GameRunner.Until(() => ShownSticker(box) != null, 120));
         string shown = ShownSticker(box).name;
@@ -229,10 +200,10 @@ public class PlatingJobTests
     [Fact]
     public void ThePlateKeepsAtMostFiftyStickersAndAFoodTen()
     {
-        LoadAtPlating(6);
+        LoadAtPlating(FoodType.TUNA, FoodType.TUNA, FoodType.TUNA, FoodType.SALMON, FoodType.SALMON, FoodType.SALMON);
         // Back row first, then the front row (towards the camera), so no stack stands in front of the food being decorated.
         int[] cells = { 0, 2, 4, 20, 22, 24 };
-        PlatingFood[] foods = cells.Select(PlateTrayFood).ToArray();
+        PlatingFood[] foods = cells.Select(GameRunner.DragTrayFoodOntoPlate).ToArray();
         PlatingFoodAccessoryBox box = Station.accessoryManager.accessoryBoxes[0];
         PlatingFoodAccessoryManager manager = Station.accessoryManager;
 
@@ -283,9 +254,9 @@ public class PlatingJobTests
     [Fact]
     public void ThePhotoButtonSlowsTimeAndCapturesTheDishWithTheWatermarkIntoTheAlbumAndATapPutsItAway()
     {
-        LoadAtPlating(1);
+        LoadAtPlating(FoodType.TUNA);
         PlayerPrefs.DeleteKey("save_snapshots_enabled");
-        PlateTrayFood(12);
+        GameRunner.DragTrayFoodOntoPlate(12);
         PhotoCaptureController photo = G.photoCaptureController;
         int saved = PhotosInAlbum();
 
@@ -314,7 +285,7 @@ public class PlatingJobTests
     {
         try
         {
-            LoadAtPlating(0);
+            LoadAtPlating();
             PlayerPrefs.SetInt("save_snapshots_enabled", 0);
             PhotoCaptureController photo = G.photoCaptureController;
             int saved = PhotosInAlbum();

@@ -8,31 +8,32 @@ public class RollShapeJobTests
 {
     static Game Game { get { return RootBehaviour<Game>.Instance; } }
 
-    static bool CameraAt(Station station)
-    {
-        return Vector3.Distance(Camera.main.transform.position, station.cameraSetup.position) < 0.001f;
-    }
-
     static Vector2 Screen(Vector3 world)
     {
         Vector3 p = Camera.main.WorldToScreenPoint(world);
         return new Vector2(p.x, p.y);
     }
 
-    /// <summary>From the restaurant's start: to the tool counter (the station the swipe selects), then a tap on the
-    /// sub-station's icon there.</summary>
+    /// <summary>From the restaurant's start: a swipe from the Door on to the tool counter, then a tap on the
+    /// sub-station's tool there.</summary>
     static void GoTo(StationType subStation)
     {
         GameRunner.Load("Restaurant");
         StationManager stations = Game.stationManager;
         Assert.True(GameRunner.Until(() => stations.station != null && !stations.IsTransitioning(), 600));
-        stations.Select(StationType.FoodPreparation);
-        Assert.True(GameRunner.Until(() => CameraAt(stations.station), 600));
-        ToolGUISelectStation icon = Array.Find(UnityEngine.Object.FindObjectsOfType<ToolGUISelectStation>(), x => x.stationType == subStation);
-        Vector2 p = Screen(icon.transform.position);
-        GameRunner.Tap(p.x, p.y);
-        Assert.True(GameRunner.Until(() => stations.station.type == subStation && CameraAt(stations.station), 600));
-        GameRunner.Frames(10);
+        Assert.True(GameRunner.Until(() => !Game.guiManager.fadeQuad.IsFading(), 300));
+        GameRunner.GoToSubStation(subStation);
+    }
+
+    /// <summary>From the restaurant's start: pieces tapped out of the fridge boxes into the tray (which stays open), then
+    /// on to the sub-station.</summary>
+    static void TakeFoodTo(StationType subStation, params FoodType[] types)
+    {
+        GameRunner.Load("Restaurant");
+        GameRunner.Frames(30);
+        GameRunner.TakeFromFridge(types);
+        GameRunner.GoToSubStation(subStation);
+        Assert.True(Game.trayManager.IsOpen());
     }
 
     static List<RollLayerObject> Layers(RollingArea area)
@@ -85,19 +86,35 @@ public class RollShapeJobTests
         Assert.True(GameRunner.Until(() => Layers(area).Count == 2, 300));
         Assert.Equal(FoodType.RICE, Layers(area)[1].rollLayerBlueprint.foodBlueprint.Type);
         Assert.Equal(0.015f, area.GetCurrentHeight(), 4);
+
+        // More rice goes onto the rice layer up to the mat's height (maxHeight 0.05); past it the oldest layer, the
+        // sheet at the bottom, is dropped.
+        for (int i = 1; i <= 3; i++)
+        {
+            GameRunner.Tap(rice.x, rice.y);
+            Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+            Assert.Equal(0.015f + 0.01f * i, area.GetCurrentHeight(), 4);
+        }
+        Assert.Equal(2, Layers(area).Count);
+        GameRunner.Tap(rice.x, rice.y);
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing() && Layers(area).Count == 1, 300));
+        RollLayerObject riceLayer = Layers(area)[0];
+        Assert.Equal(FoodType.RICE, riceLayer.rollLayerBlueprint.foodBlueprint.Type);
+        Assert.Equal(5, riceLayer.numberOfLayers);
+        Assert.Equal(area.maxHeight, area.GetCurrentHeight(), 4);
     }
 
     [Fact]
     public void DraggingAcrossTheMatRollsTheSheetAndItsFoodIntoOneCylinderRoll()
     {
         List<string> exceptions = CollectExceptions();
-        GoTo(StationType.RollMat);
+        TakeFoodTo(StationType.RollMat, FoodType.CUCUMBER);
         RollingArea area = PullSheetAndAddRice();
 
-        // Set-up: a cucumber made as the fridge's box makes one, laid on the middle of the mat.
-        FoodBlueprint cucumberBlueprint = Array.Find(UnityEngine.Object.FindObjectsOfType<FoodLoader>(true), l => l.foodBlueprint.Type == FoodType.CUCUMBER).foodBlueprint;
-        Food cucumber = Game.foodManager.CreateFood(cucumberBlueprint, true);
-        cucumber.transform.position = area.rollRoot.position + area.rollRoot.up * 0.05f;
+        // The cucumber is dragged out of the tray onto the middle of the mat.
+        TrayFood piece = Assert.Single(Game.foodManager.trayFoods);
+        Food cucumber = GameRunner.DragOutOfTray(piece, Screen(area.rollRoot.position + area.rollRoot.up * 0.05f));
+        Assert.Equal(FoodType.CUCUMBER, Assert.Single(Game.foodManager.sceneFoods).foodInstance.blueprint.Type);
         GameRunner.Frames(10);
 
         // From the near edge of the mat, away from its corners, across it.
@@ -166,29 +183,9 @@ public class RollShapeJobTests
     {
         List<string> exceptions = CollectExceptions();
         // From the Door the tray button opens the fridge; a tap on the tuna box, a swipe to the counter, its
-        // shaping icon, and the tray opened there.
-        GameRunner.Load("Restaurant");
-        GameRunner.Frames(30);
+        // shaping tool, and the tray opened there.
+        TakeFoodTo(StationType.FoodShaping, FoodType.TUNA);
         TrayManager tray = Game.trayManager;
-        StationManager stations = Game.stationManager;
-        Vector3 trayButton = tray.trayCamera.WorldToScreenPoint(tray.trayButton.transform.position);
-        GameRunner.Tap(trayButton.x, trayButton.y);
-        Assert.True(GameRunner.Until(() => stations.station.type == StationType.Fridge && !stations.IsTransitioning(), 240));
-        GameRunner.Frames(30);
-        Vector2 box = Screen(GameObject.Find("FoodBox_TUNA").transform.position);
-        GameRunner.Tap(box.x, box.y);
-        GameRunner.Frames(10);
-        GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
-        Assert.True(GameRunner.Until(() => stations.station.type == StationType.FoodPreparation && !stations.IsTransitioning(), 240));
-        Vector2 icon = Screen(GameObject.Find("SelectFoodShaping").transform.position);
-        GameRunner.Tap(icon.x, icon.y);
-        Assert.True(GameRunner.Until(() => stations.station.type == StationType.FoodShaping && !stations.IsTransitioning(), 240));
-        GameRunner.Frames(30);
-        if (!tray.IsOpen())
-        {
-            GameRunner.Tap(trayButton.x, trayButton.y);
-            GameRunner.Frames(30);
-        }
         ShaperTool tool = (ShaperTool)Game.toolManager.ToolTypeToTool(ToolType.ShaperTool);
         ShapeMachine machine = tool.shapeMachine;
 

@@ -54,21 +54,6 @@ public class ServingJobTests
         return guests.GetActiveCharacter();
     }
 
-    /// <summary>
-    /// A food of the type, made as the fridge makes it and put on the plate with the calls the plating code makes when a
-    /// food lands on the plate (FoodManager.PassFoodToPlating, then PlatingTool.AddFoodToPlate once it has started).
-    /// </summary>
-    static void PlateFood(FoodType type)
-    {
-        FoodBlueprint blueprint = UnityEngine.Object.FindObjectsOfType<FoodLoader>(true).First(l => l.foodBlueprint.Type == type).foodBlueprint;
-        PlatingStation plating = (PlatingStation)G.stationManager.GetStation(StationType.PlatePresentation);
-        PlatingFood food = G.foodManager.PassFoodToPlating(G.foodManager.CreateFood(blueprint, true));
-        food.transform.position = plating.spinningPlate.plateTransform.position + Vector3.up;
-        GameRunner.Frames(1);
-        plating.platingTool.AddFoodToPlate(food);
-        GameRunner.Frames(10);
-    }
-
     [Fact]
     public void AGuestEntersWaitsAtTheFridgeThenWalksToTheServingSeatAndSits()
     {
@@ -106,12 +91,22 @@ public class ServingJobTests
         Meal meal = ((PlatingStation)G.stationManager.GetStation(StationType.PlatePresentation)).meal;
         PlateStack plateStack = ((ServingStation)G.stationManager.GetStation(StationType.Serving)).plateStack;
 
+        // The player taps three of the guest's loved foods from the fridge into the tray, steps on to the presentation
+        // station and drags them onto the plate.
+        GameRunner.TakeFromFridge(Enumerable.Range(0, 3).Select(i => loved[i % loved.Length]).ToArray());
+        Assert.Equal(3, G.foodManager.trayFoods.Count);
         TapRightArrow();
         TapRightArrow();
         Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
-        for (int i = 0; i < 3; i++)
+        if (!G.trayManager.IsOpen())
         {
-            PlateFood(loved[i % loved.Length]);
+            TapOn(G.trayManager.trayCamera, G.trayManager.trayButton.transform.position);
+        }
+        // The pieces settle on the tray's plates.
+        GameRunner.Frames(60);
+        foreach (int cell in new[] { 11, 12, 13 })
+        {
+            GameRunner.DragTrayFoodOntoPlate(cell);
         }
         Assert.Equal(3, ((PlatingTool)G.toolManager.ToolTypeToTool(ToolType.Plating)).platingFoodsOnPlate.Count);
 

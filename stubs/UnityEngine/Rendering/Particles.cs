@@ -5,7 +5,11 @@
 // reflected off the surface (Unity's default bounce 1, dampen 0). With sendCollisionMessages, the hit is recorded as a
 // ParticleCollisionEvent for that collider's GameObject (GetCollisionEvents returns the current frame's ones), and once per
 // frame per hit GameObject OnParticleCollision is sent to the system's GameObject (argument: the hit GameObject) and to the
-// hit GameObject (argument: the system's GameObject), as in Unity. No trigger contacts.
+// hit GameObject (argument: the system's GameObject), as in Unity.
+// Triggers (trigger module enabled): after the move and collisions, each live particle (a sphere of half its start size) is
+// tested against the module's 3-D colliders (Box/Sphere/Mesh shapes, via ClosestPoint); being inside any of them is its
+// trigger state. Inside/Outside apply every frame, Enter/Exit on a change; Kill removes the particle, Callback records it
+// for GetTriggerParticles (that frame) and sends OnParticleTrigger to the system's GameObject once that frame.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 namespace UnityEngine
@@ -15,6 +19,7 @@ namespace UnityEngine
     public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
     public enum ParticleSystemCollisionMode { Collision3D = 0, Collision2D = 1 }
     public enum ParticleSystemTriggerEventType { Inside = 0, Outside = 1, Enter = 2, Exit = 3 }
+    public enum ParticleSystemOverlapAction { Ignore = 0, Kill = 1, Callback = 2 }
     public enum ParticleSystemGradientMode { Color = 0, Gradient = 1, TwoColors = 2, TwoGradients = 3, RandomColor = 4 }
 
     public sealed class ParticleSystem : Component
@@ -57,6 +62,7 @@ namespace UnityEngine
             public Color32 startColor { get; set; }
             public float startLifetime { get; set; }
             public float remainingLifetime { get; set; }
+            internal bool m_InTrigger;
         }
 
         // No per-emission overrides are modelled: Emit(EmitParams, n) emits like Emit(n).
@@ -116,6 +122,10 @@ namespace UnityEngine
                 ps.m_TriggerColliders = slots;
             }
             public Component GetCollider(int index) { return index < ps.m_TriggerColliders.Length ? ps.m_TriggerColliders[index] : null; }
+            public ParticleSystemOverlapAction inside { get { return ps.m_TriggerInside; } set { ps.m_TriggerInside = value; } }
+            public ParticleSystemOverlapAction outside { get { return ps.m_TriggerOutside; } set { ps.m_TriggerOutside = value; } }
+            public ParticleSystemOverlapAction enter { get { return ps.m_TriggerEnter; } set { ps.m_TriggerEnter = value; } }
+            public ParticleSystemOverlapAction exit { get { return ps.m_TriggerExit; } set { ps.m_TriggerExit = value; } }
         }
 
         public struct SubEmittersModule
@@ -147,6 +157,10 @@ namespace UnityEngine
         [SerializeField] private bool m_SendCollisionMessages;
         [SerializeField] private bool m_TriggerEnabled;
         [SerializeField] private Component[] m_TriggerColliders = new Component[0];
+        [SerializeField] private ParticleSystemOverlapAction m_TriggerInside = ParticleSystemOverlapAction.Kill;
+        [SerializeField] private ParticleSystemOverlapAction m_TriggerOutside;
+        [SerializeField] private ParticleSystemOverlapAction m_TriggerEnter;
+        [SerializeField] private ParticleSystemOverlapAction m_TriggerExit;
         [SerializeField] private bool m_SubEmittersEnabled;
 
         private enum State { Stopped, Playing, Paused }
@@ -162,6 +176,7 @@ namespace UnityEngine
             internal int lastUpdateFrame = int.MinValue;
             internal bool stopActionPending;
             internal readonly List<ParticleCollisionEvent> collisions = new List<ParticleCollisionEvent>();
+            internal readonly List<Particle>[] triggered = { new List<Particle>(), new List<Particle>(), new List<Particle>(), new List<Particle>() };
         }
 
         private static readonly ConditionalWeakTable<ParticleSystem, Runtime> s_runtime = new ConditionalWeakTable<ParticleSystem, Runtime>();
@@ -255,11 +270,12 @@ namespace UnityEngine
             for (int i = 0; i < size && i < particles.Length; i++) rt.particles.Add(particles[i]);
         }
 
-        // There are no physics contacts, so no particle is ever inside a trigger.
+        // The particles of this frame's trigger pass that met the event type, when its action is Callback.
         public int GetTriggerParticles(ParticleSystemTriggerEventType type, List<Particle> particles)
         {
             particles.Clear();
-            return 0;
+            particles.AddRange(rt.triggered[(int)type]);
+            return particles.Count;
         }
 
         internal override void EngineUpdate()
@@ -319,6 +335,7 @@ namespace UnityEngine
                 r.particles[i] = p;
             }
             SendCollisionMessages();
+            Trigger();
 
             if (r.state == State.Playing && !m_Loop && r.time >= m_Duration && r.particles.Count == 0)
             {
@@ -371,6 +388,53 @@ namespace UnityEngine
             p.velocity = local ? transform.InverseTransformDirection(velocity) : velocity;
             p.position = local ? transform.InverseTransformPoint(point) : point;
             return true;
+        }
+
+        private void Trigger()
+        {
+            Runtime r = rt;
+            foreach (List<Particle> list in r.triggered) list.Clear();
+            if (!m_TriggerEnabled) return;
+            bool local = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
+            bool callback = false;
+            int kept = 0;
+            for (int i = 0; i < r.particles.Count; i++)
+            {
+                Particle p = r.particles[i];
+                bool was = p.m_InTrigger;
+                p.m_InTrigger = InsideTrigger(local ? transform.TransformPoint(p.position) : p.position, p.startSize * 0.5f);
+                bool kill = TriggerAction(p.m_InTrigger ? ParticleSystemTriggerEventType.Inside : ParticleSystemTriggerEventType.Outside, p, ref callback);
+                if (p.m_InTrigger != was)
+                {
+                    kill |= TriggerAction(p.m_InTrigger ? ParticleSystemTriggerEventType.Enter : ParticleSystemTriggerEventType.Exit, p, ref callback);
+                }
+                if (!kill) r.particles[kept++] = p;
+            }
+            r.particles.RemoveRange(kept, r.particles.Count - kept);
+            if (callback) gameObject.SendMessage("OnParticleTrigger", SendMessageOptions.DontRequireReceiver);
+        }
+
+        // Applies the action of the event to the particle; true when it kills it.
+        private bool TriggerAction(ParticleSystemTriggerEventType type, Particle p, ref bool callback)
+        {
+            ParticleSystemOverlapAction action = type == ParticleSystemTriggerEventType.Inside ? m_TriggerInside
+                : type == ParticleSystemTriggerEventType.Outside ? m_TriggerOutside : type == ParticleSystemTriggerEventType.Enter ? m_TriggerEnter : m_TriggerExit;
+            if (action == ParticleSystemOverlapAction.Callback)
+            {
+                rt.triggered[(int)type].Add(p);
+                callback = true;
+            }
+            return action == ParticleSystemOverlapAction.Kill;
+        }
+
+        private bool InsideTrigger(Vector3 point, float radius)
+        {
+            foreach (Component c in m_TriggerColliders)
+            {
+                Collider collider = c as Collider;
+                if (collider != null && collider.IsQueryable && (collider.ClosestPoint(point) - point).sqrMagnitude <= radius * radius) return true;
+            }
+            return false;
         }
 
         private void SendCollisionMessages()
