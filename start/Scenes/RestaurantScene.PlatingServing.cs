@@ -389,6 +389,7 @@ static class PlatingServingBuilder
         station.rightNavigationButton = StationNavigationButtonType.Arrow;
         station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
         station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
+        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera
         station.foodSpawnTransform = station.physicsPlaneTransform;
         BoxCollider touch = Placeholder.Child<BoxCollider>(t, "StationTouchCollider", new Vector3(0f, 0f, -1f));
         touch.size = new Vector3(8f, 6f, 0.1f);

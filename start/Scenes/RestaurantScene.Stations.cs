@@ -41,8 +41,11 @@ public static partial class RestaurantScene
         station.setupType = setup;
         Transform t = StationView(station);
         station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -cameraDistance)).transform;
+        // The physics plane faces the camera: food is lifted and layers rise along its forward.
         station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane").transform;
+        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);
         station.foodSpawnTransform = Placeholder.Child(t, "FoodSpawn", new Vector3(0f, 0.3f, 0f)).transform;
+        station.foodSpawnTransform.localRotation = station.physicsPlaneTransform.localRotation;
         station.touchCollider = Box(t, "StationTouch", Vector3.zero, new Vector3(2f, 1.6f, 0.01f));
         station.stationIntroSound = b.Effect(name + "Intro");
         return station;

@@ -394,6 +394,7 @@ public static partial class RestaurantScene
         // The main camera lands on cameraSetup and looks along local +z (world -z) at the boxes 4 units ahead.
         station.cameraSetup = Placeholder.Child(view, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
         station.physicsPlaneTransform = Placeholder.Child(view, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
+        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera
         station.foodSpawnTransform = station.physicsPlaneTransform;
         BoxCollider stationTouch = Placeholder.Child<BoxCollider>(view, "StationTouchCollider", new Vector3(0f, 0f, -1f));
         stationTouch.size = new Vector3(8f, 6f, 0.1f);
