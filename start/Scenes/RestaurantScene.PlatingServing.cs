@@ -387,6 +387,7 @@ static class PlatingServingBuilder
         station.setupType = StationSetupType.MainStation;
         station.leftNavigationButton = StationNavigationButtonType.Arrow;
         station.rightNavigationButton = StationNavigationButtonType.Arrow;
+        station.moveFoodBetweenStations = true;
         station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
         station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
         station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera

@@ -213,6 +213,7 @@ public static partial class RestaurantScene
         DoorStation door = NewStation<DoorStation>(b, "DoorStation", StationType.Door, StationSetupType.MainStation, new Vector3(0f, 0f, 0f));
         door.gravity = new Vector3(0f, -9.81f, 0f);
         door.rightNavigationButton = StationNavigationButtonType.Arrow;
+        door.moveFoodBetweenStations = true;
         Visual(StationView(door), "Door", new Vector3(0f, 0.2f, 0.3f), new Vector3(0.8f, 1.4f, 0.05f));
         return door;
     }
@@ -228,6 +229,7 @@ public static partial class RestaurantScene
         prep.gravity = new Vector3(0f, -9.81f, 0f);
         prep.leftNavigationButton = StationNavigationButtonType.Arrow;
         prep.rightNavigationButton = StationNavigationButtonType.Arrow;
+        prep.moveFoodBetweenStations = true;
 
         // The tool manager's fallback tool (ToolType.None): selected when no tool applies, e.g. by the select-station buttons.
         ToolEmpty none = Placeholder.Child<ToolEmpty>(t, "ToolNone");

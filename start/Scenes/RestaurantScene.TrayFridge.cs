@@ -391,6 +391,7 @@ public static partial class RestaurantScene
         station.rightNavigationButton = StationNavigationButtonType.Arrow;
         // Tray food released over the fridge goes back into its box instead of into the scene.
         station.foodCanBeSpawned = false;
+        station.moveFoodBetweenStations = true;
         // The main camera lands on cameraSetup and looks along local +z (world -z) at the boxes 4 units ahead.
         station.cameraSetup = Placeholder.Child(view, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
         station.physicsPlaneTransform = Placeholder.Child(view, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;

@@ -168,6 +168,36 @@ public class NavigationJobTests : IDisposable
         Assert.True(Reached(StationType.FoodPreparation));
     }
 
+    // J4: food lying untouched at the counter (here tapped out of the tray; food the player has touched since the last
+    // zoom stays, by the game's rule) is parked on a temporal tray plate when the player steps to the next station,
+    // and comes back where it was parked when he returns. (With no contact physics the food keeps falling meanwhile.)
+    [Fact]
+    public void FoodLeftAtAStationIsParkedOnTheTrayAndComesBackOnReturn()
+    {
+        LoadRestaurantAfterTutorial();
+        StationNavigationCornerButtons arrows = G.guiManager.stationNavigationCornerButtons;
+        TakePiecesToTheCounter(1);
+        FoodInstance food = G.foodManager.trayFoods[0].foodInstance;
+        Tap(On(G.trayManager.GetTrayCamera(food.trayFood.trayPlate.gameObject.layer), food.trayFood.trayPlate.transform.position));
+        GameRunner.Frames(60);
+        Assert.Equal(new[] { food.foodGameObject }, G.foodManager.sceneFoods.ToArray());
+        float x = food.transform.position.x;
+
+        TapArrow(arrows.rightButton);
+        Assert.True(Reached(StationType.PlatePresentation));
+        Assert.Empty(G.foodManager.sceneFoods);
+        Assert.Equal(StationType.FoodPreparation, food.trayFood.originalStation);
+        Assert.Equal(TrayPlateType.Temporal, food.trayFood.trayPlate.plateType);
+        Vector3 parked = food.trayFood.originalStationPosition;
+        Assert.Equal(x, parked.x, 3);
+
+        GameRunner.Frames(10);
+        TapArrow(arrows.leftButton);
+        Assert.True(GameRunner.Until(() => G.stationManager.type == StationType.FoodPreparation, 60));
+        Assert.Equal(new[] { food.foodGameObject }, G.foodManager.sceneFoods.ToArray());
+        Assert.True(Vector3.Distance(parked, food.transform.position) < 0.01f);
+    }
+
     // J5: food dropped on a tool of the counter fades and zooms into its station with that food, while the food left
     // lying on the counter is parked on the tray; the back button returns, the tool's food going onto the tray and the
     // parked food coming back. A tap on a tool opens its station too.
