@@ -6,11 +6,8 @@ using UnityEngine;
 /// </summary>
 public class EnumMaskAttribute : PropertyAttribute
 {
-	public Type enumType;
-
 	public EnumMaskAttribute(Type enumType)
 	{
-		this.enumType = enumType;
 	}
 
 	public static bool EnumInMaskedAttribute(int enumValue, int mask)

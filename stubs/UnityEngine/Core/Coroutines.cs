@@ -44,7 +44,6 @@ namespace UnityEngine
             allowSceneActivation = true;
         }
 
-        public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_Progress; } }
         public bool allowSceneActivation { get; set; }
     }
@@ -210,14 +209,6 @@ namespace UnityEngine
             foreach (InvokeCall call in s_Invokes)
                 if (ReferenceEquals(call.owner, owner) && (methodName == null || call.methodName == methodName))
                     call.cancelled = true;
-        }
-
-        public static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            foreach (InvokeCall call in s_Invokes)
-                if (!call.cancelled && ReferenceEquals(call.owner, owner) && (methodName == null || call.methodName == methodName))
-                    return true;
-            return false;
         }
 
         public static void Compact()

@@ -146,11 +146,6 @@ namespace UnityEngine
             Host.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            Host.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
@@ -176,11 +171,6 @@ namespace UnityEngine
             return (T)FindObjectOfType(typeof(T), includeInactive);
         }
 
-        public static Object FindObjectOfType(Type type)
-        {
-            return FindObjectOfType(type, false);
-        }
-
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
             List<Object> found = Host.FindObjects(type, includeInactive, true);
@@ -199,16 +189,6 @@ namespace UnityEngine
             for (int i = 0; i < result.Length; i++)
                 result[i] = (T)found[i];
             return result;
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return FindObjectsOfType(type, false);
-        }
-
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-        {
-            return Host.FindObjects(type, includeInactive, false).ToArray();
         }
     }
 

@@ -17,10 +17,8 @@ namespace UnityEngine
         public static float unscaledTime { get { return (float)s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
         public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
-        public static float fixedTime { get { return (float)s_FixedTime; } }
         public static int frameCount { get { return s_FrameCount; } }
         public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(timeAsDouble - s_LevelLoadTime); } }
 
         public static float timeScale
         {

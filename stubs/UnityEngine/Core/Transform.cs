@@ -196,27 +196,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void DetachChildren()
-        {
-            while (m_Children.Count > 0)
-                m_Children[m_Children.Count - 1].SetParent(null, true);
-        }
-
-        // Roots have no siblings here (scenes keep no root order).
-        public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null)
-                return;
-            List<Transform> list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(index < 0 ? 0 : index > list.Count ? list.Count : index, this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
         public IEnumerator GetEnumerator()
         {
             for (int i = 0; i < m_Children.Count; i++)

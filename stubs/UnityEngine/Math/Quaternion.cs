@@ -70,22 +70,6 @@ namespace UnityEngine
             this = Normalize(this);
         }
 
-        public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-        public void SetLookRotation(Vector3 view) { this = LookRotation(view, Vector3.up); }
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            double cw = Math.Max(-1.0, Math.Min(1.0, (double)q.w));
-            angle = (float)(2.0 * Math.Acos(cw) * (180.0 / Math.PI));
-            double s = Math.Sqrt(1.0 - cw * cw);
-            if (s < 0.00001)
-                axis = new Vector3(1f, 0f, 0f);
-            else
-                axis = new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
-        }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static Quaternion Normalize(Quaternion q)
@@ -272,14 +256,6 @@ namespace UnityEngine
             double wa = Math.Sin((1 - t) * theta) / sin;
             double wb = Math.Sin(t * theta) / sin;
             return Normalize(new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb)));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f)
-                return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)

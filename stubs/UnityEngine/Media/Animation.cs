@@ -38,12 +38,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddEvent(AnimationEvent evt)
-        {
-            _events.Add(evt);
-            _events.Sort((a, b) => a.time.CompareTo(b.time));
-        }
-
         internal List<AnimationEvent> eventList { get { return _events; } }
     }
 

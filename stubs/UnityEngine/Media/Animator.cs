@@ -94,7 +94,6 @@ namespace UnityEngine
     {
         public int fullPathHash { get; internal set; }
         public int shortNameHash { get; internal set; }
-        public int nameHash { get { return fullPathHash; } }
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
@@ -165,8 +164,6 @@ namespace UnityEngine
         public void ResetTrigger(int id) { SetValue(id, 0f); }
         public void SetBool(string name, bool value) { SetValue(StringToHash(name), value ? 1f : 0f); }
         public void SetBool(int id, bool value) { SetValue(id, value ? 1f : 0f); }
-        public bool GetBool(string name) { return GetValue(StringToHash(name)) != 0f; }
-        public bool GetBool(int id) { return GetValue(id) != 0f; }
         public void SetInteger(string name, int value) { SetValue(StringToHash(name), value); }
         public void SetInteger(int id, int value) { SetValue(id, value); }
         public int GetInteger(string name) { return (int)GetValue(StringToHash(name)); }

@@ -124,19 +124,6 @@ namespace UnityEngine
             _time = 0f;
         }
 
-        public void Pause()
-        {
-            if (_playing)
-            {
-                _paused = true;
-            }
-        }
-
-        public void UnPause()
-        {
-            _paused = false;
-        }
-
         // Audio runs on the audio clock: it is not slowed by Time.timeScale.
         internal override void EngineUpdate()
         {
@@ -194,11 +181,6 @@ namespace UnityEngine.Audio
         public bool GetFloat(string name, out float value)
         {
             return _values.TryGetValue(name, out value);
-        }
-
-        public bool ClearFloat(string name)
-        {
-            return _values.Remove(name);
         }
     }
 

@@ -18,8 +18,6 @@ namespace UnityEngine.Events
         List<UnityAction> _calls { get { return _list ?? (_list = new List<UnityAction>()); } }
 
         public void AddListener(UnityAction call) { _calls.Add(call); }
-        public void RemoveListener(UnityAction call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
 
         public void Invoke()
         {
@@ -38,8 +36,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> _calls { get { return _list ?? (_list = new List<UnityAction<T0>>()); } }
 
         public void AddListener(UnityAction<T0> call) { _calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -58,8 +54,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0, T1>> _calls { get { return _list ?? (_list = new List<UnityAction<T0, T1>>()); } }
 
         public void AddListener(UnityAction<T0, T1> call) { _calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { _calls.Remove(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -78,7 +72,6 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent {}
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        public bool interactable = true;
     }
 
     public class Text : MonoBehaviour
@@ -181,7 +174,6 @@ namespace UnityEngine.EventSystems
     public class EventSystem : MonoBehaviour
     {
         static readonly List<EventSystem> _systems = new List<EventSystem>();
-        GameObject _selected;
 
         protected virtual void OnEnable()
         {
@@ -206,11 +198,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject { get { return _selected; } }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            _selected = selected;
-        }
+        // Nothing draws or selects UI here, so no object is ever selected.
+        public GameObject currentSelectedGameObject { get { return null; } }
     }
 }

@@ -28,14 +28,12 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
         public Vector2 normal { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
-        public float separation { get; internal set; }
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
     }
 
     public struct ContactFilter2D
     {
-        public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
 
@@ -53,11 +51,9 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Rigidbody2D otherRigidbody { get { return otherCollider != null ? otherCollider.attachedRigidbody : null; } }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Vector2 relativeVelocity { get; internal set; }
-        public int contactCount { get { return m_Contacts.Length; } }
 
         public int GetContacts(ContactPoint2D[] contacts)
         {
@@ -138,24 +134,6 @@ namespace UnityEngine
                 Vector2 c = (min + max) * 0.5f, size = max - min;
                 return new Bounds(new Vector3(c.x, c.y, z), new Vector3(size.x, size.y, 0f));
             }
-        }
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            if (this == null || !enabled || !gameObject.activeInHierarchy)
-            {
-                return false;
-            }
-            List<Shape2D> shapes = new List<Shape2D>();
-            AddWorldShapes(shapes);
-            foreach (Shape2D s in shapes)
-            {
-                if (Geometry2D.Contains(s, point))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         internal virtual void AddWorldShapes(List<Shape2D> shapes)
@@ -272,16 +250,6 @@ namespace UnityEngine
             SetPath(index, points != null ? points.ToArray() : null);
         }
 
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (Vector2[] p in _paths)
-            {
-                n += p.Length;
-            }
-            return n;
-        }
-
         internal override void AddWorldShapes(List<Shape2D> shapes)
         {
             foreach (Vector2[] p in _paths)
@@ -352,7 +320,6 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         public static bool queriesHitTriggers = true;
@@ -379,11 +346,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2)
-        {
-            return ignoredPairs.Contains((collider1, collider2));
-        }
-
         // ---- ray and circle casts ----
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -401,30 +363,9 @@ namespace UnityEngine
             return Copy(Cast(origin, direction, 0f, distance, layerMask), results);
         }
 
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return First(Cast(origin, direction, radius, distance, layerMask));
-        }
-
-        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Cast(origin, direction, radius, distance, layerMask).ToArray();
-        }
-
         public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             return Copy(Cast(origin, direction, radius, distance, layerMask), results);
-        }
-
-        // A 3D ray against the 2D shapes, each in the z plane of its transform; nearest first.
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return First(RayIntersection(ray, distance, layerMask));
-        }
-
-        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RayIntersection(ray, distance, layerMask).ToArray();
         }
 
         public static int GetRayIntersectionNonAlloc(Ray ray, RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -434,46 +375,9 @@ namespace UnityEngine
 
         // ---- overlaps ----
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            return First(Overlap(s => Geometry2D.Contains(s, point), layerMask));
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            return Overlap(s => Geometry2D.Contains(s, point), layerMask).ToArray();
-        }
-
-        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers)
-        {
-            return Copy(Overlap(s => Geometry2D.Contains(s, point), layerMask), results);
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            return First(Overlap(s => Geometry2D.OverlapsCircle(s, point, radius), layerMask));
-        }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            return Overlap(s => Geometry2D.OverlapsCircle(s, point, radius), layerMask).ToArray();
-        }
-
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers)
         {
             return Copy(Overlap(s => Geometry2D.OverlapsCircle(s, point, radius), layerMask), results);
-        }
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        {
-            Vector2[] box = Geometry2D.Box(point, size, angle);
-            return First(Overlap(s => Geometry2D.OverlapsPolygon(s, box), layerMask));
-        }
-
-        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
-        {
-            Vector2[] box = Geometry2D.Box(point, size, angle);
-            return Overlap(s => Geometry2D.OverlapsPolygon(s, box), layerMask).ToArray();
         }
 
         public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers)

@@ -97,11 +97,6 @@ namespace UnityEngine
             get { return WorldCenterOfMass(); }
         }
 
-        public bool IsSleeping()
-        {
-            return _sleeping;
-        }
-
         public void Sleep()
         {
             _sleeping = true;
@@ -113,16 +108,6 @@ namespace UnityEngine
         {
             _sleeping = false;
             _sleepTime = 0f;
-        }
-
-        public void MovePosition(Vector2 position)
-        {
-            this.position = position;
-        }
-
-        public void MoveRotation(float angle)
-        {
-            rotation = angle;
         }
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
@@ -428,20 +413,6 @@ namespace UnityEngine
         {
             get { return _targetSet ? _target : WorldPoint(anchor); }
             set { _target = value; _targetSet = true; _autoConfigureTarget = false; }
-        }
-
-        public bool autoConfigureTarget
-        {
-            get { return _autoConfigureTarget; }
-            set
-            {
-                _autoConfigureTarget = value;
-                if (value)
-                {
-                    _target = WorldPoint(anchor);
-                    _targetSet = true;
-                }
-            }
         }
 
         internal override void Solve(Rigidbody2D body, float dt)

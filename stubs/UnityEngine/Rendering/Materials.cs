@@ -156,7 +156,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
 
         public bool SetPass(int pass) { return true; }
     }

@@ -121,7 +121,6 @@ namespace UnityEngine
                 slots[index] = collider;
                 ps.m_TriggerColliders = slots;
             }
-            public Component GetCollider(int index) { return index < ps.m_TriggerColliders.Length ? ps.m_TriggerColliders[index] : null; }
             public ParticleSystemOverlapAction inside { get { return ps.m_TriggerInside; } set { ps.m_TriggerInside = value; } }
             public ParticleSystemOverlapAction outside { get { return ps.m_TriggerOutside; } set { ps.m_TriggerOutside = value; } }
             public ParticleSystemOverlapAction enter { get { return ps.m_TriggerEnter; } set { ps.m_TriggerEnter = value; } }
@@ -193,8 +192,6 @@ namespace UnityEngine
         public Color startColor { get { return m_StartColor.color; } set { m_StartColor = value; } }
 
         public bool isPlaying { get { return rt.state == State.Playing; } }
-        public bool isPaused { get { return rt.state == State.Paused; } }
-        public bool isStopped { get { return rt.state == State.Stopped && rt.particles.Count == 0; } }
         public bool isEmitting { get { return rt.state == State.Playing && (m_Loop || rt.time < m_Duration); } }
         public int particleCount { get { return rt.particles.Count; } }
         public float time { get { return rt.time; } }
@@ -209,11 +206,6 @@ namespace UnityEngine
                 r.state = State.Playing;
                 r.stopActionPending = false;
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem ps in Family(withChildren)) ps.rt.state = State.Paused;
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)

@@ -92,7 +92,6 @@ namespace UnityEngine
         public Transform[] bones { get { return (Transform[])m_Bones.Clone(); } set { m_Bones = value != null ? (Transform[])value.Clone() : new Transform[0]; } }
 
         public void SetBlendShapeWeight(int index, float value) { _blendShapeWeights[index] = value; }
-        public float GetBlendShapeWeight(int index) { float w; _blendShapeWeights.TryGetValue(index, out w); return w; }
 
         // Skins the shared mesh with the current bone poses into `mesh`, in this renderer's space without its scale.
         // A mesh without bone weights (or a renderer without bones) is copied unchanged. Blend shapes are not modelled.
@@ -203,7 +202,6 @@ namespace UnityEngine
         [SerializeField] private Mesh[] m_Meshes = new Mesh[0];
 
         public Material trailMaterial { get { return m_TrailMaterial; } set { m_TrailMaterial = value; } }
-        public int meshCount { get { return m_Meshes.Length; } }
 
         public void SetMeshes(Mesh[] meshes) { SetMeshes(meshes, meshes.Length); }
 

@@ -58,20 +58,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) { return pixels[Index(x, y)]; }
 
-        public void SetPixel(int x, int y, Color color) { pixels[Index(x, y)] = Store(color); }
-
-        public Color[] GetPixels()
-        {
-            Color[] result = new Color[pixels.Length];
-            for (int i = 0; i < pixels.Length; i++) result[i] = pixels[i];
-            return result;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]);
-        }
-
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 
         public void SetPixels32(Color32[] colors)
@@ -80,7 +66,6 @@ namespace UnityEngine
         }
 
         public void Apply() {}
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) {}
 
         // Copies from the active render target (RenderTexture.active, or the screen when null); source rect origin bottom-left.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

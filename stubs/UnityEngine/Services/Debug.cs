@@ -19,9 +19,7 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(LogType.Log, "", Text(message), ""); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, "Warning: ", Text(message), ""); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, "Error: ", Text(message), ""); }
         public static void LogError(object message, Object context) { LogError(message); }
 
@@ -29,8 +27,6 @@ namespace UnityEngine
         {
             Write(LogType.Exception, "Exception: ", exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         public static void DrawLine(Vector3 start, Vector3 end) {}
         public static void DrawLine(Vector3 start, Vector3 end, Color color) {}

@@ -51,7 +51,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return active[index]; }
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return pressed.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return released.Contains(key); }
         public static Gyroscope gyro { get { return gyroscope; } }
 
         public static void SimulateTouch(int fingerId, TouchPhase action, Vector2 position)
