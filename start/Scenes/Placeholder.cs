@@ -48,23 +48,27 @@ public static class Placeholder
                 triangles[f * 6 + i] = f * 4 + quad[i];
             }
         }
-        Mesh mesh = new Mesh { name = name };
-        mesh.vertices = vertices;
-        mesh.normals = normals;
-        mesh.uv = uvs;
-        mesh.triangles = triangles;
-        mesh.RecalculateBounds();
-        return mesh;
+        return BuildMesh(name, vertices, normals, uvs, triangles);
     }
 
     /// <summary>A unit quad in the XY plane facing -Z (towards a camera looking down +Z).</summary>
     public static Mesh QuadMesh(string name = "Quad")
     {
+        return BuildMesh(name,
+            new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(-0.5f, 0.5f, 0) },
+            new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+            new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) },
+            new[] { 0, 2, 1, 0, 3, 2 });
+    }
+
+    /// <summary>A mesh of the given data with its bounds computed.</summary>
+    public static Mesh BuildMesh(string name, Vector3[] vertices, Vector3[] normals, Vector2[] uvs, int[] triangles)
+    {
         Mesh mesh = new Mesh { name = name };
-        mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
-        mesh.normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back };
-        mesh.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) };
-        mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+        mesh.vertices = vertices;
+        mesh.normals = normals;
+        mesh.uv = uvs;
+        mesh.triangles = triangles;
         mesh.RecalculateBounds();
         return mesh;
     }

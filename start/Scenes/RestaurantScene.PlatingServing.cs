@@ -100,7 +100,7 @@ static class PlatingServingBuilder
         int platingFoodLayer = LayerMask.NameToLayer("PlatingFood");
         GameObject stationGo = Placeholder.Child(b.root.transform, "PlatingStation", PlatingStationPosition);
         PlatingStation station = stationGo.AddComponent<PlatingStation>();
-        MainStation(station, StationType.PlatePresentation);
+        RestaurantScene.MainStation(station, StationType.PlatePresentation);
         Transform view = RestaurantScene.StationView(station);
         // The camera looks down on the turntable from above the counter.
         station.cameraSetup.localPosition = new Vector3(0f, 2f, -4f);
@@ -340,7 +340,7 @@ static class PlatingServingBuilder
     {
         GameObject stationGo = Placeholder.Child(b.root.transform, "ServingStation", ServingStationPosition);
         ServingStation station = stationGo.AddComponent<ServingStation>();
-        MainStation(station, StationType.Serving);
+        RestaurantScene.MainStation(station, StationType.Serving);
         Transform view = RestaurantScene.StationView(station);
         station.rightNavigationButton = StationNavigationButtonType.None;
         station.showTrayButton = false;
@@ -376,25 +376,6 @@ static class PlatingServingBuilder
         Animation rattle = ClipAnimation(holderGo, Clip("chopstick_holder_rattle", 0.4f));
         rattle.clip = rattle.GetClip("chopstick_holder_rattle");
         station.chopStickHolder = holderGo.AddComponent<ChopStickHolder>();
-    }
-
-    /// <summary>Common main-station settings: the station's view, arrows, a camera spot 5 units in front, a physics plane and
-    /// the swipe collider.</summary>
-    static void MainStation(Station station, StationType type)
-    {
-        Transform t = RestaurantScene.StationView(station);
-        station.type = type;
-        station.setupType = StationSetupType.MainStation;
-        station.leftNavigationButton = StationNavigationButtonType.Arrow;
-        station.rightNavigationButton = StationNavigationButtonType.Arrow;
-        station.moveFoodBetweenStations = true;
-        station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
-        station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
-        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera
-        station.foodSpawnTransform = station.physicsPlaneTransform;
-        BoxCollider touch = Placeholder.Child<BoxCollider>(t, "StationTouchCollider", new Vector3(0f, 0f, -1f));
-        touch.size = new Vector3(8f, 6f, 0.1f);
-        station.touchCollider = touch;
     }
 
     // ---------------------------------------------------------------- conveyor belt and meal

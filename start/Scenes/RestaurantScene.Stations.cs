@@ -151,13 +151,7 @@ public static partial class RestaurantScene
                 triangles[t + 3] = i + 1; triangles[t + 4] = i + columns + 1; triangles[t + 5] = i + columns + 2;
             }
         }
-        Mesh mesh = new Mesh { name = name };
-        mesh.vertices = vertices;
-        mesh.normals = normals;
-        mesh.uv = uvs;
-        mesh.triangles = triangles;
-        mesh.RecalculateBounds();
-        return mesh;
+        return Placeholder.BuildMesh(name, vertices, normals, uvs, triangles);
     }
 
     /// <summary>A flat polygon in the XY plane facing -Z (a fan around its centre), uvs spanning its bounds.</summary>
@@ -180,13 +174,7 @@ public static partial class RestaurantScene
         {
             normals[i] = Vector3.back;
         }
-        Mesh mesh = new Mesh { name = name };
-        mesh.vertices = vertices;
-        mesh.normals = normals;
-        mesh.uv = uvs;
-        mesh.triangles = triangles;
-        mesh.RecalculateBounds();
-        return mesh;
+        return Placeholder.BuildMesh(name, vertices, normals, uvs, triangles);
     }
 
     /// <summary>A regular polygon outline of the given radius, counter-clockwise.</summary>

@@ -384,22 +384,10 @@ public static partial class RestaurantScene
     {
         GameObject stationGo = Placeholder.Child(b.root.transform, "FridgeStation", FridgeStationPosition);
         Station station = stationGo.AddComponent<Station>();
-        Transform view = StationView(station);
-        station.type = StationType.Fridge;
-        station.setupType = StationSetupType.MainStation;
-        station.leftNavigationButton = StationNavigationButtonType.Arrow;
-        station.rightNavigationButton = StationNavigationButtonType.Arrow;
+        // The main camera lands on cameraSetup and looks along local +z (world -z) at the boxes 4 units ahead.
+        Transform view = MainStation(station, StationType.Fridge);
         // Tray food released over the fridge goes back into its box instead of into the scene.
         station.foodCanBeSpawned = false;
-        station.moveFoodBetweenStations = true;
-        // The main camera lands on cameraSetup and looks along local +z (world -z) at the boxes 4 units ahead.
-        station.cameraSetup = Placeholder.Child(view, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
-        station.physicsPlaneTransform = Placeholder.Child(view, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
-        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera
-        station.foodSpawnTransform = station.physicsPlaneTransform;
-        BoxCollider stationTouch = Placeholder.Child<BoxCollider>(view, "StationTouchCollider", new Vector3(0f, 0f, -1f));
-        stationTouch.size = new Vector3(8f, 6f, 0.1f);
-        station.touchCollider = stationTouch;
         b.fridgeStation = station;
         b.mainStations.Add(station);
 

@@ -27,6 +27,26 @@ public static partial class RestaurantScene
         return view;
     }
 
+    /// <summary>Common main-station settings: the station's view, arrows, a camera spot 5 units in front, a physics plane and
+    /// the swipe collider. Returns the view.</summary>
+    internal static Transform MainStation(Station station, StationType type)
+    {
+        Transform t = StationView(station);
+        station.type = type;
+        station.setupType = StationSetupType.MainStation;
+        station.leftNavigationButton = StationNavigationButtonType.Arrow;
+        station.rightNavigationButton = StationNavigationButtonType.Arrow;
+        station.moveFoodBetweenStations = true;
+        station.cameraSetup = Placeholder.Child(t, "CameraSetup", new Vector3(0f, 0f, -5f)).transform;
+        station.physicsPlaneTransform = Placeholder.Child(t, "PhysicsPlane", new Vector3(0f, 0f, -1.5f)).transform;
+        station.physicsPlaneTransform.localRotation = Quaternion.Euler(0f, 180f, 0f);   // facing the camera
+        station.foodSpawnTransform = station.physicsPlaneTransform;
+        BoxCollider touch = Placeholder.Child<BoxCollider>(t, "StationTouchCollider", new Vector3(0f, 0f, -1f));
+        touch.size = new Vector3(8f, 6f, 0.1f);
+        station.touchCollider = touch;
+        return t;
+    }
+
     public static void Build()
     {
         RestaurantBuild b = new RestaurantBuild();
