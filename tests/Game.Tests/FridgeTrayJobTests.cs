@@ -115,20 +115,14 @@ public class FridgeTrayJobTests : System.IDisposable
 
     /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps its roll-mat button and
     /// opens the tray there if it is closed.</summary>
-    static Game TakeFoodToRollMat(params string[] boxes)
+    static Game TakeFoodToRollMat(params FoodType[] boxes)
     {
-        Game g = EnterFridge();
-        Camera main = g.cameraManager.mainCamera;
-        foreach (string box in boxes)
-        {
-            TapAt(main, Box(box).transform.position);
-            GameRunner.Frames(10);
-        }
-        GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
-        Assert.True(GameRunner.Until(() => g.stationManager.station.type == StationType.FoodPreparation && !g.stationManager.IsTransitioning(), 240));
-        TapAt(main, GameObject.Find("SelectRollMat").transform.position);
-        Assert.True(GameRunner.Until(() => g.stationManager.station.type == StationType.RollMat && !g.stationManager.IsTransitioning(), 240));
+        GameRunner.Load("Restaurant");
         GameRunner.Frames(30);
+        Game g = RootBehaviour<Game>.Instance;
+        GameRunner.TakeFromFridge(boxes);
+        GameRunner.GoToSubStation(StationType.RollMat);
+        GameRunner.Frames(20);
         if (!g.trayManager.IsOpen())
         {
             TapAt(g.trayManager.trayCamera, g.trayManager.trayButton.transform.position);
@@ -147,7 +141,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void FoodIsDraggedOnTheMatAndTappedBackIntoTheTray()
     {
-        Game g = TakeFoodToRollMat("TUNA");
+        Game g = TakeFoodToRollMat(FoodType.TUNA);
         Camera main = g.cameraManager.mainCamera;
         TrayFood tuna = g.foodManager.trayFoods[0];
         GameRunner.Drag(PlateOnScreen(g.trayManager, tuna.trayPlate), new Vector2(1024, 900), 30);
@@ -185,7 +179,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrayOpensClosesSwitchesAndLetsFoodOut()
     {
-        Game g = TakeFoodToRollMat("SALMON");
+        Game g = TakeFoodToRollMat(FoodType.SALMON);
         TrayManager tm = g.trayManager;
         Assert.True(tm.IsOpen());
         GameRunner.Drag(new Vector2(1024, 200), new Vector2(1024, 20), 4);
@@ -227,7 +221,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrashCanTakesTappedAndDroppedFood()
     {
-        Game g = TakeFoodToRollMat("TUNA", "SALMON", "SHRIMP");
+        Game g = TakeFoodToRollMat(FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP);
         TrayManager tm = g.trayManager;
         TrayTrashCan can = tm.trayTrashCan;
         int foods = g.foodManager.GetFoodCount();
@@ -255,7 +249,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void MatSendsItsOldestFoodBackToTheTrayPastItsLimit()
     {
-        Game g = TakeFoodToRollMat("SALMON", "SHRIMP");
+        Game g = TakeFoodToRollMat(FoodType.SALMON, FoodType.SHRIMP);
         TrayPlate plate = g.foodManager.trayFoods[0].trayPlate;
         Vector3 at = PlateOnScreen(g.trayManager, plate);
         GameRunner.Tap(at.x, at.y);
