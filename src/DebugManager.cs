@@ -40,6 +40,8 @@ using UnityEngine.SceneManagement;
 		{
 			_instance = this;
 
+			// The marketing panel is added while the HUD is still shown: a hidden panel's grid is not found again.
+			Marketing.Setup();
 			// Starts hidden. Sets the static isHudActive that every ImGUI call checks.
 			SetHudActive(false);
 

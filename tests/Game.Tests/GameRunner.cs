@@ -81,6 +81,13 @@ public static class GameRunner
         Frames(1);
     }
 
+    /// <summary>A click on the shown uGUI control of that label, as the start's click line (a dropdown set to option): one frame.</summary>
+    public static void Click(string label, int option = -1)
+    {
+        Assert.True(Program.Click(label, option), "No control " + label);
+        Frames(1);
+    }
+
     static Vector2 ScreenPoint(Camera camera, Vector3 world)
     {
         Vector3 p = camera.WorldToScreenPoint(world);

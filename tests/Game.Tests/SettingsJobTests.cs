@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 public class SettingsJobTests
@@ -130,7 +129,7 @@ public class SettingsJobTests
     }
 
     // J29: a five-finger hold shows the HUD; its buttons toggle the FPS counter (with FoodManager's counts drawn) and
-    // the logger; Q and A held together hide it again.
+    // the logger, the marketing panel's toggle renders the guests alone on green; Q and A held together hide it again.
     [Fact]
     public void FiveFingerHoldShowsTheDebugHudWhoseButtonsToggleWhatTheyName()
     {
@@ -152,19 +151,27 @@ public class SettingsJobTests
         Assert.True(DebugManager.isHudActive);
         Assert.True(debug.HUD.activeSelf);
 
-        // uGUI is not drawn here: a click is the button's onClick, as the event system would send it.
-        Click(debug, "Toggle FPS Counter");
-        GameRunner.Frames(1);
+        GameRunner.Click("Toggle FPS Counter");
         Assert.True(debug.FPSCounter.activeSelf);
         FoodManager foods = RootBehaviour<Game>.Instance.foodManager;
         Assert.Contains(" Food Instances #" + foods.GetFoodCount(), GUI.labelsDrawn);
         Assert.Contains(" Scene foods     #" + foods.sceneFoods.Count, GUI.labelsDrawn);
-        Click(debug, "Toggle Logger");
+        GameRunner.Click("Toggle Logger");
         Assert.True(debug.Logger.activeSelf);
-        Click(debug, "Toggle FPS Counter");
-        GameRunner.Frames(1);
+        GameRunner.Click("Toggle FPS Counter");
         Assert.False(debug.FPSCounter.activeSelf);
         Assert.Empty(GUI.labelsDrawn);
+
+        Camera main = Camera.main;
+        int mask = main.cullingMask;
+        Character guest = RootBehaviour<Game>.Instance.characterManager.characters[0];
+        GameRunner.Click("Toggle Chroma");
+        Assert.Equal(1 << 31, main.cullingMask);
+        Assert.Equal(Color.green, main.backgroundColor);
+        Assert.Equal(31, guest.gameObject.layer);
+        GameRunner.Click("Toggle Chroma");
+        Assert.Equal(mask, main.cullingMask);
+        Assert.Equal(LayerMask.NameToLayer("Default"), guest.gameObject.layer);
 
         Input.SimulateKey(KeyCode.Q, true);
         Input.SimulateKey(KeyCode.A, true);
@@ -197,7 +204,7 @@ public class SettingsJobTests
         Assert.Equal(2, QualitySettings.antiAliasing);
     }
 
-    // J30: a proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1 of 987 MB).
+    // J30: a proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1).
     [Theory]
     [InlineData("iPad4", "iPad", "high")]
     [InlineData("iPad5", "iPad4", "medium")]
@@ -252,18 +259,5 @@ public class SettingsJobTests
         GameRunner.Tap(onScreen.x, onScreen.y);
         Assert.True(GameRunner.Until(() => game.stationManager.station.type == StationType.FoodPreparation, 120));
         GameRunner.Frames(90);
-    }
-
-    static void Click(DebugManager debug, string label)
-    {
-        foreach (Button button in debug.HUD.GetComponentsInChildren<Button>(true))
-        {
-            if (button.name == label)
-            {
-                button.onClick.Invoke();
-                return;
-            }
-        }
-        Assert.Fail("No debug button " + label);
     }
 }
