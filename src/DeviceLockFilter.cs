@@ -12,12 +12,6 @@ public class DeviceLockFilter : ScriptableObject
     /// Device models that pass; an entry matches when SystemInfo.deviceModel contains it, ignoring case.
     /// </summary>
     public string[] deviceModels;
-    /// <summary>
-    /// Devices whose memory in MB lies in [minSystemMemory, maxSystemMemory] pass. 0 leaves that end
-    /// open; both 0 turn the memory check off.
-    /// </summary>
-    public int minSystemMemory;
-    public int maxSystemMemory;
 
     [NonSerialized] private bool _evaluated;
     [NonSerialized] private bool _passed;
@@ -42,23 +36,12 @@ public class DeviceLockFilter : ScriptableObject
 
     protected bool HasDeviceCriteria
     {
-        get { return (deviceModels != null && deviceModels.Length > 0) || minSystemMemory > 0 || maxSystemMemory > 0; }
+        get { return deviceModels != null && deviceModels.Length > 0; }
     }
 
     protected bool MatchesDevice()
     {
-        if (ContainsIgnoreCase(deviceModels, SystemInfo.deviceModel))
-        {
-            return true;
-        }
-
-        if (minSystemMemory <= 0 && maxSystemMemory <= 0)
-        {
-            return false;
-        }
-
-        int memory = SystemInfo.systemMemorySize;
-        return (minSystemMemory <= 0 || memory >= minSystemMemory) && (maxSystemMemory <= 0 || memory <= maxSystemMemory);
+        return ContainsIgnoreCase(deviceModels, SystemInfo.deviceModel);
     }
 
     protected static bool ContainsIgnoreCase(string[] entries, string value)

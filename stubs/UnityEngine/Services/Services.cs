@@ -104,7 +104,6 @@ namespace UnityEngine
         public static DeviceType deviceType { get { return DeviceType.Handheld; } }
         public static string deviceModel { get { return "iPad4,1"; } }
         public static string graphicsDeviceName { get { return "Apple A7 GPU"; } }
-        public static int systemMemorySize { get { return 987; } }
     }
 
     public static class QualitySettings
