@@ -22,21 +22,23 @@ public class StartFlowTests
         Assert.True(RootBehaviour<Game>.Instance != null);
     }
 
-    [Fact]
-    public void LeavingTheRestaurantGoesThroughTheLoaderBackToTheStartScreen()
+    // J2: the back key on the start screen quits the game, but not once play was tapped and the screen fades out.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheBackKeyQuitsFromTheStartScreenButNotDuringTheFadeOut(bool afterPlay)
     {
-        GameRunner.Load("Restaurant");
-        GameRunner.Frames(2);
-        List<string> loaded = new List<string>();
-        SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
-
-        RootBehaviour<Game>.Instance.LoadStartScene();
-        Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().buildIndex == 1, 600));
+        GameRunner.Load("Start");
         StartScreenLogic logic = RootBehaviour<StartGame>.Instance.startScreenLogic;
         Assert.True(GameRunner.Until(() => logic.playButton.IsEnabled(), 200));
+        if (afterPlay)
+        {
+            GameRunner.Tap(1024, 384);
+            Assert.True(GameRunner.Until(() => logic.fadeQuad.IsFading(), 200));
+        }
 
-        Assert.Equal(new[] { "Loader", "Start" }, loaded);
-        Assert.False(StartScreenLogic.IsComingFromRestaurant);
+        GameRunner.Key(UnityEngine.KeyCode.Escape);
+        Assert.Equal(!afterPlay, UnityEngine.Host.quitRequested);
     }
 
     // At the door (tutorial done) the home button shows after 1 s; its tap or the back key leaves the restaurant.
@@ -77,5 +79,7 @@ public class StartFlowTests
         Assert.True(game.stationManager.IsExitingRestaurant());
         Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().buildIndex == 1, 600));
         Assert.Equal(new[] { "Loader", "Start" }, loaded);
+        StartScreenLogic logic = RootBehaviour<StartGame>.Instance.startScreenLogic;
+        Assert.True(GameRunner.Until(() => logic.playButton.IsEnabled(), 200));
     }
 }
