@@ -159,13 +159,16 @@ public static partial class RestaurantScene
         tm.trayFlap.selectCondiments = tm.trayFlap.trayAnimation.GetClip("SelectCondiments");
 
         // Plates: 0 is the right-most on screen, the next ones follow to the left (growing x). The trash can is last.
-        // The first temporal plate is always shown, so food passed to a temporal plate always finds one.
+        // The first temporal plate is always shown, so food passed to a temporal plate always finds one. The topper and
+        // condiment plates take what has no plate yet: a quick drag into the tray lands on either, food the scene
+        // refuses goes to the topper plate (TrayFoodDragger).
         Transform platesGroup = Placeholder.Child(content, "TrayPlates").transform;
         tm.trayPlatesGroup = platesGroup;
         TrayPlateType[] plateTypes =
         {
             TrayPlateType.Temporal, TrayPlateType.Temporal, TrayPlateType.Temporal, TrayPlateType.Normal,
             TrayPlateType.Normal, TrayPlateType.Normal, TrayPlateType.Normal, TrayPlateType.Normal,
+            TrayPlateType.Topper, TrayPlateType.Condiment,
         };
         for (int i = 0; i < plateTypes.Length; i++)
         {

@@ -113,6 +113,23 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(3, Count(avocado));
     }
 
+    // J9: a piece flicked from its box has had no plate. Released over the tray it lands on the nearer of the topper and
+    // condiment plates (here the condiment plate); released short of the tray, where the scene and the fridge refuse
+    // it, on the topper plate.
+    [Theory]
+    [InlineData(150f, TrayPlateType.Condiment)]
+    [InlineData(500f, TrayPlateType.Topper)]
+    public void APieceFlickedFromItsBoxLandsOnATopperOrCondimentPlate(float releaseY, TrayPlateType plate)
+    {
+        Game g = EnterFridge();
+        FoodBox tuna = Box("TUNA");
+        Assert.True(tuna.isInteractable);
+        Vector3 at = g.cameraManager.mainCamera.WorldToScreenPoint(tuna.transform.position);
+        GameRunner.Drag(at, new Vector2(at.x, releaseY), 4);
+        TrayFood piece = Assert.Single(g.foodManager.trayFoods);
+        Assert.Equal(plate, piece.trayPlate.plateType);
+    }
+
     /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps its roll-mat button and
     /// opens the tray there if it is closed.</summary>
     static Game TakeFoodToRollMat(params FoodType[] boxes)
