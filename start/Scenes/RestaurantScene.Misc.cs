@@ -27,6 +27,9 @@ public static partial class RestaurantScene
         radio.wheelSideTransform = Visual(group, "WheelSide", new Vector3(0.16f, 0f, 0f), new Vector3(0.02f, 0.06f, 0.06f)).transform;
         radio.wheelFrontTransform = Visual(group, "WheelFront", new Vector3(0.08f, -0.05f, -0.065f), new Vector3(0.04f, 0.04f, 0.01f)).transform;
         radio.noteParticles = Particles(radio.transform, "NoteParticles");
+        // No stream of its own: the radio emits a note on the music's beats.
+        ParticleSystem.EmissionModule notes = radio.noteParticles.emission;
+        notes.enabled = false;
         radio.stationMinMax = new Vector2(0f, 0.1f);
         radio.volumeMinMax = new Vector2(0f, 120f);
 

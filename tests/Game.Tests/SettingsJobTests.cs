@@ -55,6 +55,11 @@ public class SettingsJobTests
         Game game = RootBehaviour<Game>.Instance;
         MusicList radioList = AudioHub.restaurant.musicList;
         RadioGUI radio = Object.FindObjectOfType<RadioGUI>();
+        int beats = 0;
+        foreach (MusicItem item in radioList.music)
+        {
+            item.markerData.OnMarkerTrigger += () => beats++;
+        }
         Assert.Equal(0, radioList.GetCurrentIndex());
         Assert.True(PlaysClip(radioList.music[0].clip));
 
@@ -68,7 +73,8 @@ public class SettingsJobTests
         Assert.False(PlaysClip(radioList.music[0].clip));
         // Station 1 of 3 sits in the middle of the dial.
         Assert.Equal(Mathf.Lerp(radio.stationMinMax.x, radio.stationMinMax.y, 0.5f), radio.channelTransform.localPosition.x, 3);
-        Assert.True(radio.noteParticles.particleCount > 0);
+        // Notes come on the beats (at most one each half second), none between them.
+        Assert.InRange(radio.noteParticles.particleCount, 1, beats);
     }
 
     // J28: with music_enabled 0 the start screen stays silent, and the restaurant's radio is hidden and ignores taps.
@@ -91,6 +97,8 @@ public class SettingsJobTests
             Assert.False(radio.radioGroupGameObject.activeSelf);
             Assert.False(MusicPlayer.Instance.IsPlaying());
             Assert.Equal(-1, AudioHub.restaurant.musicList.GetCurrentIndex());
+            GameRunner.Frames(60);
+            Assert.Equal(0, radio.noteParticles.particleCount);
         }
         finally
         {
