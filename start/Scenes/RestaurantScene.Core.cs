@@ -152,11 +152,7 @@ public static partial class RestaurantScene
         // half leaves two pieces that stay, a thin sliver is thrown away.
         b.limits.minFoodArea = 0.015f;
 
-        b.transitions = ScriptableObject.CreateInstance<TransitionsHub>();
-        b.transitions.name = "TransitionsHub";
-        b.transitions.toRestaurantFromTitleColor = Color.black;
-        b.transitions.toTitlefromRestaurantColor = Color.black;
-        b.transitions.defaultColor = Color.white;
+        b.transitions = StartScene.Transitions();
 
         Transform t = b.root.transform;
         b.restaurantAudio = Placeholder.Child<AudioHubRestaurant>(t, "RestaurantAudioHub");

@@ -9,6 +9,7 @@ public static class StartScene
     public static readonly Vector3 CameraRestPosition = new Vector3(0f, 2f, -10f);
 
     static MusicPlayer s_MusicPlayerPrefab;
+    static TransitionsHub s_TransitionsHub;
 
     /// <summary>Resources/DeviceLockFilterManager: the device filters, none of which match this device.</summary>
     public static void RegisterResources()
@@ -44,6 +45,20 @@ public static class StartScene
         return s_MusicPlayerPrefab;
     }
 
+    /// <summary>The transitions asset (a project asset) the start screen and the restaurant both read, made on first use.</summary>
+    public static TransitionsHub Transitions()
+    {
+        if (s_TransitionsHub == null)
+        {
+            s_TransitionsHub = ScriptableObject.CreateInstance<TransitionsHub>();
+            s_TransitionsHub.name = "TransitionsHub";
+            s_TransitionsHub.toRestaurantFromTitleColor = Color.white;
+            s_TransitionsHub.toTitlefromRestaurantColor = Color.white;
+            s_TransitionsHub.defaultColor = Color.white;
+        }
+        return s_TransitionsHub;
+    }
+
     public static void Build()
     {
         // Camera: pans down from the sky on entry; the fade quad draws over it.
@@ -60,6 +75,9 @@ public static class StartScene
         pan.introPanDuration = 2f;
         pan.panStartPos = CameraRestPosition;
         pan.panTargetPos = new Vector3(0f, 1f, 6f);
+        // The pan towards the door and the return from it (the curves read backwards); empty, the camera would not move.
+        pan.panPosCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        pan.panRotCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 
         Transform sun = Placeholder.Child(null, "Sun", new Vector3(8f, 12f, 40f)).transform;
         Placeholder.Renderer(sun.gameObject, Placeholder.QuadMesh("Sun"));
@@ -92,18 +110,13 @@ public static class StartScene
         audioHub.logoAppear = Placeholder.Effect("LogoAppear", 1f);
         startGame.startAudioHub = audioHub;
 
-        TransitionsHub transitions = ScriptableObject.CreateInstance<TransitionsHub>();
-        transitions.name = "TransitionsHub";
-        transitions.toRestaurantFromTitleColor = Color.white;
-        transitions.toTitlefromRestaurantColor = Color.white;
-
         StartScreenLogic logic = Placeholder.Child<StartScreenLogic>(root.transform, "StartScreenLogic");
         logic.musicPlayerPrefab = MusicPlayerPrefab();
         logic.fadeQuad = fadeQuad;
         logic.playButton = playButton;
         logic.startScreenCameraPan = pan;
         logic.sunTransform = sun;
-        logic.transitionsHub = transitions;
+        logic.transitionsHub = Transitions();
         startGame.startScreenLogic = logic;
 
         SimplyTouch touch = Placeholder.Child<SimplyTouch>(root.transform, "SimplyTouch");

@@ -4,7 +4,8 @@ using Xunit;
 
 public class StartFlowTests
 {
-    // The play button rests at (1024, 384) on the 2048x1536 screen once the intro pan and fade are done.
+    // The play button rests at (1024, 384) on the 2048x1536 screen once the intro pan and fade are done. Its tap pans
+    // the camera towards the restaurant while the screen fades to the colour the restaurant then fades in from.
     [Fact]
     public void TappingPlayGoesThroughTheLoaderToTheRestaurant()
     {
@@ -12,14 +13,17 @@ public class StartFlowTests
         List<string> loaded = new List<string>();
         SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
         StartScreenLogic logic = RootBehaviour<StartGame>.Instance.startScreenLogic;
+        UnityEngine.Transform camera = logic.startScreenCameraPan.transform;
 
         Assert.True(GameRunner.Until(() => logic.playButton.IsEnabled(), 200));
         GameRunner.Tap(1024, 384);
+        Assert.True(GameRunner.Until(() => (camera.localPosition - StartScene.CameraRestPosition).magnitude > 1f, 120));
         GameRunner.Until(() => SceneManager.GetActiveScene().buildIndex == 3, 600);
 
         Assert.Equal(new[] { "Loader", "Restaurant" }, loaded);
         Assert.Equal("Restaurant", SceneManager.GetActiveScene().name);
         Assert.True(RootBehaviour<Game>.Instance != null);
+        Assert.Same(logic.transitionsHub, RootBehaviour<Game>.Instance.transitionsHub);
     }
 
     [Fact]
@@ -33,7 +37,11 @@ public class StartFlowTests
         RootBehaviour<Game>.Instance.LoadStartScene();
         Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().buildIndex == 1, 600));
         StartScreenLogic logic = RootBehaviour<StartGame>.Instance.startScreenLogic;
+        // The camera comes back from half way to the restaurant to its rest.
+        UnityEngine.Transform camera = logic.startScreenCameraPan.transform;
+        Assert.True(GameRunner.Until(() => (camera.localPosition - StartScene.CameraRestPosition).magnitude > 1f, 30));
         Assert.True(GameRunner.Until(() => logic.playButton.IsEnabled(), 200));
+        Assert.Equal(StartScene.CameraRestPosition, camera.localPosition);
 
         Assert.Equal(new[] { "Loader", "Start" }, loaded);
         Assert.False(StartScreenLogic.IsComingFromRestaurant);
