@@ -417,8 +417,9 @@ public static partial class RestaurantScene
 
         fridge.touchTopArea = Placeholder.Child<BoxCollider>(fridgeGo.transform, "TouchTopArea", new Vector3(0f, 1.5f, -1f));
         fridge.touchTopArea.size = new Vector3(4f, 1f, 0.2f);
-        fridge.touchBottomArea = Placeholder.Child<BoxCollider>(fridgeGo.transform, "TouchBottomArea", new Vector3(0f, -1.5f, -1f));
-        fridge.touchBottomArea.size = new Vector3(4f, 1f, 0.2f);
+        // Between the boxes and the open tray, which takes the touches over it (the lowest ~0.3 of the screen).
+        fridge.touchBottomArea = Placeholder.Child<BoxCollider>(fridgeGo.transform, "TouchBottomArea", new Vector3(0f, -0.8f, -1f));
+        fridge.touchBottomArea.size = new Vector3(4f, 0.6f, 0.2f);
         fridge.touchLeftWheelArea = FridgeWheel(fridgeGo.transform, "TouchLeftWheelArea", new Vector3(-2.7f, 0f, -1f));
         fridge.touchRightWheelArea = FridgeWheel(fridgeGo.transform, "TouchRightWheelArea", new Vector3(2.7f, 0f, -1f));
 
@@ -427,6 +428,15 @@ public static partial class RestaurantScene
         filter.nonVeganMode = FridgeRows(b, filter.transform, "NonVegan", FridgeNonVeganRows);
         filter.veganMode = FridgeRows(b, filter.transform, "Vegan", FridgeVeganRows);
         fridge.fridgeTypeFilter = filter;
+
+        // A piece put back from the tray flies into its box over these curves (the time curve in seconds, the vertical hop
+        // over the flight's 0..1, added to its height); empty, it would stay where it was dropped.
+        NormalizedVector3AnimationCurve toBox = b.curves.food.lerpToBoxFromTrayTRSCurve;
+        toBox.timeCurve = AnimationCurve.Linear(0f, 0f, 0.3f, 1f);
+        toBox.x = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        toBox.y = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        toBox.z = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        b.curves.food.lerpToBoxFromTrayVerticalCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 0.2f), new Keyframe(1f, 0f));
     }
 
     static MeshCollider FridgeWheel(Transform parent, string name, Vector3 position)

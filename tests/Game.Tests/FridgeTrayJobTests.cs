@@ -64,7 +64,8 @@ public class FridgeTrayJobTests : System.IDisposable
     }
 
     // J7: from the Door the tray button opens the fridge; a swipe turns the drum, taps take pieces, a drag from the
-    // tray back onto the fridge returns one, and the emptied box refills once the player has gone on to the counter.
+    // tray back onto the fridge returns one, a tap under the boxes turns the drum, and the emptied box refills once the
+    // player has gone on to the counter.
     [Fact]
     public void FridgeGivesFoodTakesItBackAndRefillsEmptyBoxes()
     {
@@ -73,6 +74,8 @@ public class FridgeTrayJobTests : System.IDisposable
         Camera main = g.cameraManager.mainCamera;
         FoodBox cucumber = Box("CUCUMBER"), avocado = Box("AVOCADO");
         Assert.False(cucumber.isInteractable);
+        FoodLoader[] avocadoPieces = avocado.GetComponentsInChildren<FoodLoader>(true);
+        Vector3[] places = System.Array.ConvertAll(avocadoPieces, p => p.transform.localPosition);
 
         // Swipe up over the drum: the next row (cucumber, avocado, carrot) comes round to the front.
         GameRunner.Drag(new Vector2(1024, 700), new Vector2(1024, 1100), 8);
@@ -96,7 +99,7 @@ public class FridgeTrayJobTests : System.IDisposable
             Assert.Equal(TrayPlateType.Temporal, food.trayPlate.plateType);
         }
 
-        // The avocado lies on top of the temporal plate; dragged up onto the fridge it goes back into its box.
+        // The avocado lies on top of the temporal plate; dragged up onto the fridge it flies back into its place in its box.
         TrayFood avocadoPiece = g.foodManager.trayFoods.Find(f => f.foodInstance.blueprint.Type == FoodType.AVOCADO);
         Vector3 from = g.trayManager.GetTrayCamera(avocadoPiece.gameObject.layer).WorldToScreenPoint(avocadoPiece.trayPlate.transform.position);
         Vector3 to = main.WorldToScreenPoint(avocado.transform.position);
@@ -105,6 +108,16 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(3, Count(avocado));
         Assert.Equal(3, g.foodManager.trayFoods.Count);
         Assert.True(avocadoPiece == null);
+        GameRunner.Frames(20);
+        for (int i = 0; i < avocadoPieces.Length; i++)
+        {
+            Assert.True(avocadoPieces[i].gameObject.activeSelf && (avocadoPieces[i].transform.localPosition - places[i]).magnitude < 0.01f);
+        }
+
+        // A tap under the boxes, above the open tray, turns the drum on by a row.
+        TapAt(main, fridge.touchBottomArea.bounds.center);
+        Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
+        Assert.Equal(2, (int)Field(fridge, "_selectedRow"));
 
         // A sideways swipe above the boxes passes the touch on: the counter comes in and the empty box refills.
         GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
