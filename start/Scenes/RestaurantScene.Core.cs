@@ -151,6 +151,13 @@ public static partial class RestaurantScene
         // ~0.6, so the area limits are 0.15 of the code's defaults (also RollingArea.ingredientsAreaLimit): a cut in
         // half leaves two pieces that stay, a thin sliver is thrown away.
         b.limits.minFoodArea = 0.015f;
+        // The stations where food lies whole or cut send their oldest food to the tray once their food covers a full
+        // screen (fullScreenAreaCoverage, scaled likewise: more than three whole foods) or passes 20 pieces. The roll mat
+        // and the shaper keep their own limits: what they make (a roll with its fillings, the food in the machine with
+        // its extruded part) can cover more than that and would be sent off as it is made.
+        b.limits.fullScreenAreaCoverage = 0.3f;
+        b.limits.stationLimits = Array.ConvertAll(new[] { StationType.FoodPreparation, StationType.Cutting, StationType.HotPlate },
+            type => new StationLimitsHub.StationLimit { station = type, maxSceneFoodAreaCoverage = 1f, maxSceneFoodCount = 20 });
 
         b.transitions = StartScene.Transitions();
 

@@ -126,15 +126,15 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(3, Count(avocado));
     }
 
-    /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps its roll-mat button and
-    /// opens the tray there if it is closed.</summary>
-    static Game TakeFoodToRollMat(params FoodType[] boxes)
+    /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps the sub-station's button
+    /// and opens the tray there if it is closed.</summary>
+    static Game TakeFoodTo(StationType subStation, params FoodType[] boxes)
     {
         GameRunner.Load("Restaurant");
         GameRunner.Frames(30);
         Game g = RootBehaviour<Game>.Instance;
         GameRunner.TakeFromFridge(boxes);
-        GameRunner.GoToSubStation(StationType.RollMat);
+        GameRunner.GoToSubStation(subStation);
         GameRunner.Frames(20);
         if (!g.trayManager.IsOpen())
         {
@@ -154,7 +154,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void FoodIsDraggedOnTheMatAndTappedBackIntoTheTray()
     {
-        Game g = TakeFoodToRollMat(FoodType.TUNA);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.TUNA);
         Camera main = g.cameraManager.mainCamera;
         TrayFood tuna = g.foodManager.trayFoods[0];
         GameRunner.Drag(PlateOnScreen(g.trayManager, tuna.trayPlate), new Vector2(1024, 900), 30);
@@ -192,7 +192,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrayOpensClosesSwitchesAndLetsFoodOut()
     {
-        Game g = TakeFoodToRollMat(FoodType.SALMON);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.SALMON);
         TrayManager tm = g.trayManager;
         Assert.True(tm.IsOpen());
         GameRunner.Drag(new Vector2(1024, 200), new Vector2(1024, 20), 4);
@@ -234,7 +234,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrashCanTakesTappedAndDroppedFood()
     {
-        Game g = TakeFoodToRollMat(FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP);
         TrayManager tm = g.trayManager;
         TrayTrashCan can = tm.trayTrashCan;
         int foods = g.foodManager.GetFoodCount();
@@ -262,7 +262,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void MatSendsItsOldestFoodBackToTheTrayPastItsLimit()
     {
-        Game g = TakeFoodToRollMat(FoodType.SALMON, FoodType.SHRIMP);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.SALMON, FoodType.SHRIMP);
         TrayPlate plate = g.foodManager.trayFoods[0].trayPlate;
         Vector3 at = PlateOnScreen(g.trayManager, plate);
         GameRunner.Tap(at.x, at.y);
@@ -272,6 +272,27 @@ public class FridgeTrayJobTests : System.IDisposable
         GameRunner.Frames(30);
         Assert.Equal(FoodType.SALMON, Assert.Single(g.foodManager.sceneFoods).foodInstance.blueprint.Type);
         Assert.Equal(FoodType.SHRIMP, Assert.Single(g.foodManager.trayFoods).foodInstance.blueprint.Type);
+    }
+
+    // J8's station limit: the food in the pan may cover one screen (StationLimitsHub); the fourth piece dragged out of
+    // the tray into it passes that and sends the oldest piece in the pan back to the temporal plate.
+    [Fact]
+    public void StationSendsItsOldestFoodBackToTheTrayPastItsLimit()
+    {
+        Game g = TakeFoodTo(StationType.HotPlate, FoodType.TUNA, FoodType.CUCUMBER, FoodType.OCTOPUS, FoodType.NORI_SHEET);
+        Vector3 pan = g.cameraManager.mainCamera.WorldToScreenPoint(Object.FindObjectOfType<FryingPan>().transform.position);
+        List<FoodInstance> dragged = new List<FoodInstance>();
+        for (int i = 0; i < 4; i++)
+        {
+            TrayFood trayFood = g.foodManager.trayFoods[g.foodManager.trayFoods.Count - 1];
+            dragged.Add(trayFood.foodInstance);
+            GameRunner.DragOutOfTray(trayFood, pan);
+            Assert.Equal(i < 3 ? i + 1 : 3, g.foodManager.sceneFoods.Count);
+        }
+        Assert.Equal(dragged.GetRange(1, 3), g.foodManager.sceneFoods.ConvertAll(f => f.foodInstance));
+        TrayFood back = Assert.Single(g.foodManager.trayFoods);
+        Assert.Same(dragged[0], back.foodInstance);
+        Assert.Equal(TrayPlateType.Temporal, back.trayPlate.plateType);
     }
 
     // J9's limit: past maxTrayFoodCount (100) tray foods the first one of the fullest temporal plate is scaled away.
