@@ -230,7 +230,6 @@ public static partial class RestaurantScene
         // Food.UpdatePhysics takes the food's area from its mass: the body's mass is its collider's area.
         foodScript.foodRigidbody.useAutoMass = true;
         foodScript.polygonCollider = food.AddComponent<PolygonCollider2D>();
-        food.AddComponent<TargetJoint2D>().enabled = false;
         fm.foodPrefab = Host.MakePrefab(food).GetComponent<Food>();
 
         GameObject trayFood = new GameObject("TrayFood");

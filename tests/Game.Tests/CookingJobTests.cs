@@ -43,11 +43,12 @@ public class CookingJobTests
         ParticleSystem.EmissionModule steam = pan.particles.fryingPanSteamParticles.emission;
 
         // The fire starts off: the food browns slowly in the pan and the pan does not steam.
+        float warmStart = food.foodInstance.GetFoodAffectance(FoodEffect.Warm);
         GameRunner.Frames(30);
         Assert.Equal(0f, tool.fireProperty.value);
         Assert.Equal(0f, steam.rateOverTimeMultiplier);
         float friedCold = food.foodInstance.friedFactor;
-        float warmCold = food.foodInstance.GetFoodAffectance(FoodEffect.Warm);
+        float warmCold = food.foodInstance.GetFoodAffectance(FoodEffect.Warm) - warmStart;
         Assert.True(friedCold > 0f);
         Assert.True(warmCold > 0f);
 

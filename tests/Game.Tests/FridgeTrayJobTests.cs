@@ -149,8 +149,8 @@ public class FridgeTrayJobTests : System.IDisposable
         return tm.GetTrayCamera(plate.gameObject.layer).WorldToScreenPoint(plate.transform.position);
     }
 
-    // J8: on the roll mat a drag moves the food with the dragger's target joint; a tap with the tray open throws it
-    // into the tray.
+    // J8: on the roll mat a drag moves the food with the target joint the dragger adds with its own settings; a tap
+    // with the tray open throws it into the tray.
     [Fact]
     public void FoodIsDraggedOnTheMatAndTappedBackIntoTheTray()
     {
@@ -165,14 +165,14 @@ public class FridgeTrayJobTests : System.IDisposable
         Vector3 end = start + new Vector3(400f, 0f, 0f);
         Input.SimulateTouch(0, TouchPhase.Began, start);
         GameRunner.Frames(1);
-        for (int i = 1; i <= 40; i++)
+        for (int i = 1; i <= 60; i++)
         {
-            Input.SimulateTouch(0, TouchPhase.Moved, Vector3.Lerp(start, end, i / 40f));
+            Input.SimulateTouch(0, TouchPhase.Moved, Vector3.Lerp(start, end, i / 60f));
             GameRunner.Frames(1);
         }
         TargetJoint2D joint = food.GetComponent<TargetJoint2D>();
         Assert.NotNull(food.dragger);
-        Assert.True(joint != null && joint.enabled);
+        Assert.True(joint != null && joint.enabled && joint.maxForce == 500f);
         Assert.True(main.WorldToScreenPoint(food.transform.position).x > start.x + 300f);
         Input.SimulateTouch(0, TouchPhase.Ended, end);
         GameRunner.Frames(30);

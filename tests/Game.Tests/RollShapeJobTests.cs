@@ -173,7 +173,7 @@ public class RollShapeJobTests
     /// he sees (a dragged food rises above the finger as the touch goes on).</summary>
     static Vector2 Steer(Vector2 finger, Food held, Vector2 target)
     {
-        finger += (target - Screen(held.transform.position)) * 0.3f;
+        finger += (target - Screen(held.transform.position)) * 0.1f;
         Input.SimulateTouch(0, TouchPhase.Moved, finger);
         return finger;
     }
