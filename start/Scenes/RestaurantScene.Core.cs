@@ -229,6 +229,8 @@ public static partial class RestaurantScene
         foodScript.foodRigidbody = food.AddComponent<Rigidbody2D>();
         // Food.UpdatePhysics takes the food's area from its mass: the body's mass is its collider's area.
         foodScript.foodRigidbody.useAutoMass = true;
+        // The low-quality physics filter turns this down to Discrete (Food.SetFoodInstance).
+        foodScript.foodRigidbody.collisionDetectionMode = CollisionDetectionMode2D.Continuous;
         foodScript.polygonCollider = food.AddComponent<PolygonCollider2D>();
         fm.foodPrefab = Host.MakePrefab(food).GetComponent<Food>();
 
