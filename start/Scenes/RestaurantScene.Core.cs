@@ -151,12 +151,15 @@ public static partial class RestaurantScene
         // ~0.6, so the area limits are 0.15 of the code's defaults (also RollingArea.ingredientsAreaLimit): a cut in
         // half leaves two pieces that stay, a thin sliver is thrown away.
         b.limits.minFoodArea = 0.015f;
+        // The stations where food lies whole or cut send their oldest food to the tray once their food covers a full
+        // screen (fullScreenAreaCoverage, scaled likewise: more than three whole foods) or passes 20 pieces. The roll mat
+        // and the shaper keep their own limits: what they make (a roll with its fillings, the food in the machine with
+        // its extruded part) can cover more than that and would be sent off as it is made.
+        b.limits.fullScreenAreaCoverage = 0.3f;
+        b.limits.stationLimits = Array.ConvertAll(new[] { StationType.FoodPreparation, StationType.Cutting, StationType.HotPlate },
+            type => new StationLimitsHub.StationLimit { station = type, maxSceneFoodAreaCoverage = 1f, maxSceneFoodCount = 20 });
 
-        b.transitions = ScriptableObject.CreateInstance<TransitionsHub>();
-        b.transitions.name = "TransitionsHub";
-        b.transitions.toRestaurantFromTitleColor = Color.black;
-        b.transitions.toTitlefromRestaurantColor = Color.black;
-        b.transitions.defaultColor = Color.white;
+        b.transitions = StartScene.Transitions();
 
         Transform t = b.root.transform;
         b.restaurantAudio = Placeholder.Child<AudioHubRestaurant>(t, "RestaurantAudioHub");
@@ -226,8 +229,9 @@ public static partial class RestaurantScene
         foodScript.foodRigidbody = food.AddComponent<Rigidbody2D>();
         // Food.UpdatePhysics takes the food's area from its mass: the body's mass is its collider's area.
         foodScript.foodRigidbody.useAutoMass = true;
+        // The low-quality physics filter turns this down to Discrete (Food.SetFoodInstance).
+        foodScript.foodRigidbody.collisionDetectionMode = CollisionDetectionMode2D.Continuous;
         foodScript.polygonCollider = food.AddComponent<PolygonCollider2D>();
-        food.AddComponent<TargetJoint2D>().enabled = false;
         fm.foodPrefab = Host.MakePrefab(food).GetComponent<Food>();
 
         GameObject trayFood = new GameObject("TrayFood");

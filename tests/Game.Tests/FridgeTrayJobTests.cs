@@ -64,7 +64,8 @@ public class FridgeTrayJobTests : System.IDisposable
     }
 
     // J7: from the Door the tray button opens the fridge; a swipe turns the drum, taps take pieces, a drag from the
-    // tray back onto the fridge returns one, and the emptied box refills once the player has gone on to the counter.
+    // tray back onto the fridge returns one, a tap under the boxes turns the drum, and the emptied box refills once the
+    // player has gone on to the counter.
     [Fact]
     public void FridgeGivesFoodTakesItBackAndRefillsEmptyBoxes()
     {
@@ -73,6 +74,8 @@ public class FridgeTrayJobTests : System.IDisposable
         Camera main = g.cameraManager.mainCamera;
         FoodBox cucumber = Box("CUCUMBER"), avocado = Box("AVOCADO");
         Assert.False(cucumber.isInteractable);
+        FoodLoader[] avocadoPieces = avocado.GetComponentsInChildren<FoodLoader>(true);
+        Vector3[] places = System.Array.ConvertAll(avocadoPieces, p => p.transform.localPosition);
 
         // Swipe up over the drum: the next row (cucumber, avocado, carrot) comes round to the front.
         GameRunner.Drag(new Vector2(1024, 700), new Vector2(1024, 1100), 8);
@@ -96,7 +99,7 @@ public class FridgeTrayJobTests : System.IDisposable
             Assert.Equal(TrayPlateType.Temporal, food.trayPlate.plateType);
         }
 
-        // The avocado lies on top of the temporal plate; dragged up onto the fridge it goes back into its box.
+        // The avocado lies on top of the temporal plate; dragged up onto the fridge it flies back into its place in its box.
         TrayFood avocadoPiece = g.foodManager.trayFoods.Find(f => f.foodInstance.blueprint.Type == FoodType.AVOCADO);
         Vector3 from = g.trayManager.GetTrayCamera(avocadoPiece.gameObject.layer).WorldToScreenPoint(avocadoPiece.trayPlate.transform.position);
         Vector3 to = main.WorldToScreenPoint(avocado.transform.position);
@@ -105,6 +108,16 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(3, Count(avocado));
         Assert.Equal(3, g.foodManager.trayFoods.Count);
         Assert.True(avocadoPiece == null);
+        GameRunner.Frames(20);
+        for (int i = 0; i < avocadoPieces.Length; i++)
+        {
+            Assert.True(avocadoPieces[i].gameObject.activeSelf && (avocadoPieces[i].transform.localPosition - places[i]).magnitude < 0.01f);
+        }
+
+        // A tap under the boxes, above the open tray, turns the drum on by a row.
+        TapAt(main, fridge.touchBottomArea.bounds.center);
+        Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
+        Assert.Equal(2, (int)Field(fridge, "_selectedRow"));
 
         // A sideways swipe above the boxes passes the touch on: the counter comes in and the empty box refills.
         GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
@@ -130,15 +143,15 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(plate, piece.trayPlate.plateType);
     }
 
-    /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps its roll-mat button and
-    /// opens the tray there if it is closed.</summary>
-    static Game TakeFoodToRollMat(params FoodType[] boxes)
+    /// <summary>From the fridge the player taps the named boxes, swipes on to the counter, taps the sub-station's button
+    /// and opens the tray there if it is closed.</summary>
+    static Game TakeFoodTo(StationType subStation, params FoodType[] boxes)
     {
         GameRunner.Load("Restaurant");
         GameRunner.Frames(30);
         Game g = RootBehaviour<Game>.Instance;
         GameRunner.TakeFromFridge(boxes);
-        GameRunner.GoToSubStation(StationType.RollMat);
+        GameRunner.GoToSubStation(subStation);
         GameRunner.Frames(20);
         if (!g.trayManager.IsOpen())
         {
@@ -153,12 +166,12 @@ public class FridgeTrayJobTests : System.IDisposable
         return tm.GetTrayCamera(plate.gameObject.layer).WorldToScreenPoint(plate.transform.position);
     }
 
-    // J8: on the roll mat a drag moves the food with the dragger's target joint; a tap with the tray open throws it
-    // into the tray.
+    // J8: on the roll mat a drag moves the food with the target joint the dragger adds with its own settings; a tap
+    // with the tray open throws it into the tray.
     [Fact]
     public void FoodIsDraggedOnTheMatAndTappedBackIntoTheTray()
     {
-        Game g = TakeFoodToRollMat(FoodType.TUNA);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.TUNA);
         Camera main = g.cameraManager.mainCamera;
         TrayFood tuna = g.foodManager.trayFoods[0];
         GameRunner.Drag(PlateOnScreen(g.trayManager, tuna.trayPlate), new Vector2(1024, 900), 30);
@@ -169,14 +182,14 @@ public class FridgeTrayJobTests : System.IDisposable
         Vector3 end = start + new Vector3(400f, 0f, 0f);
         Input.SimulateTouch(0, TouchPhase.Began, start);
         GameRunner.Frames(1);
-        for (int i = 1; i <= 40; i++)
+        for (int i = 1; i <= 60; i++)
         {
-            Input.SimulateTouch(0, TouchPhase.Moved, Vector3.Lerp(start, end, i / 40f));
+            Input.SimulateTouch(0, TouchPhase.Moved, Vector3.Lerp(start, end, i / 60f));
             GameRunner.Frames(1);
         }
         TargetJoint2D joint = food.GetComponent<TargetJoint2D>();
         Assert.NotNull(food.dragger);
-        Assert.True(joint != null && joint.enabled);
+        Assert.True(joint != null && joint.enabled && joint.maxForce == 500f);
         Assert.True(main.WorldToScreenPoint(food.transform.position).x > start.x + 300f);
         Input.SimulateTouch(0, TouchPhase.Ended, end);
         GameRunner.Frames(30);
@@ -196,7 +209,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrayOpensClosesSwitchesAndLetsFoodOut()
     {
-        Game g = TakeFoodToRollMat(FoodType.SALMON);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.SALMON);
         TrayManager tm = g.trayManager;
         Assert.True(tm.IsOpen());
         GameRunner.Drag(new Vector2(1024, 200), new Vector2(1024, 20), 4);
@@ -238,7 +251,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void TrashCanTakesTappedAndDroppedFood()
     {
-        Game g = TakeFoodToRollMat(FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP);
         TrayManager tm = g.trayManager;
         TrayTrashCan can = tm.trayTrashCan;
         int foods = g.foodManager.GetFoodCount();
@@ -266,7 +279,7 @@ public class FridgeTrayJobTests : System.IDisposable
     [Fact]
     public void MatSendsItsOldestFoodBackToTheTrayPastItsLimit()
     {
-        Game g = TakeFoodToRollMat(FoodType.SALMON, FoodType.SHRIMP);
+        Game g = TakeFoodTo(StationType.RollMat, FoodType.SALMON, FoodType.SHRIMP);
         TrayPlate plate = g.foodManager.trayFoods[0].trayPlate;
         Vector3 at = PlateOnScreen(g.trayManager, plate);
         GameRunner.Tap(at.x, at.y);
@@ -276,6 +289,27 @@ public class FridgeTrayJobTests : System.IDisposable
         GameRunner.Frames(30);
         Assert.Equal(FoodType.SALMON, Assert.Single(g.foodManager.sceneFoods).foodInstance.blueprint.Type);
         Assert.Equal(FoodType.SHRIMP, Assert.Single(g.foodManager.trayFoods).foodInstance.blueprint.Type);
+    }
+
+    // J8's station limit: the food in the pan may cover one screen (StationLimitsHub); the fourth piece dragged out of
+    // the tray into it passes that and sends the oldest piece in the pan back to the temporal plate.
+    [Fact]
+    public void StationSendsItsOldestFoodBackToTheTrayPastItsLimit()
+    {
+        Game g = TakeFoodTo(StationType.HotPlate, FoodType.TUNA, FoodType.CUCUMBER, FoodType.OCTOPUS, FoodType.NORI_SHEET);
+        Vector3 pan = g.cameraManager.mainCamera.WorldToScreenPoint(Object.FindObjectOfType<FryingPan>().transform.position);
+        List<FoodInstance> dragged = new List<FoodInstance>();
+        for (int i = 0; i < 4; i++)
+        {
+            TrayFood trayFood = g.foodManager.trayFoods[g.foodManager.trayFoods.Count - 1];
+            dragged.Add(trayFood.foodInstance);
+            GameRunner.DragOutOfTray(trayFood, pan);
+            Assert.Equal(i < 3 ? i + 1 : 3, g.foodManager.sceneFoods.Count);
+        }
+        Assert.Equal(dragged.GetRange(1, 3), g.foodManager.sceneFoods.ConvertAll(f => f.foodInstance));
+        TrayFood back = Assert.Single(g.foodManager.trayFoods);
+        Assert.Same(dragged[0], back.foodInstance);
+        Assert.Equal(TrayPlateType.Temporal, back.trayPlate.plateType);
     }
 
     // J9's limit: past maxTrayFoodCount (100) tray foods the first one of the fullest temporal plate is scaled away.
