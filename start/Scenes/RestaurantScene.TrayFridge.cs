@@ -427,6 +427,12 @@ public static partial class RestaurantScene
         filter.nonVeganMode = FridgeRows(b, filter.transform, "NonVegan", FridgeNonVeganRows);
         filter.veganMode = FridgeRows(b, filter.transform, "Vegan", FridgeVeganRows);
         fridge.fridgeTypeFilter = filter;
+
+        // The sign above the drum shows what the fridge holds: a fish, swapped for a leaf in vegan mode.
+        MeshRenderer sign = Placeholder.Renderer(Placeholder.Child(fridgeGo.transform, "Sign", new Vector3(0f, 2.1f, 0f)), Placeholder.QuadMesh("FishSign"));
+        VeganModeMeshFilter signFilter = sign.gameObject.AddComponent<VeganModeMeshFilter>();
+        signFilter.targetMeshFilter = sign.GetComponent<MeshFilter>();
+        signFilter.veganMesh = Placeholder.QuadMesh("LeafSign");
     }
 
     static MeshCollider FridgeWheel(Transform parent, string name, Vector3 position)

@@ -99,7 +99,7 @@ public class SettingsJobTests
     }
 
     // J27: the fridge's filter keeps one content set by the setting and destroys the other; the foods the fridge
-    // offers are the kept set's.
+    // offers are the kept set's, and its sign's mesh is swapped for the vegan one.
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -122,6 +122,9 @@ public class SettingsJobTests
             Assert.Equal(vegan, offered.Contains(FoodType.LEAF_SHEET));
             Assert.Equal(!vegan, offered.Contains(FoodType.TUNA));
             Assert.Contains(FoodType.CUCUMBER, offered);
+            // The fridge's sign shows the vegan mesh only in vegan mode.
+            VeganModeMeshFilter sign = fridge.GetComponentInChildren<VeganModeMeshFilter>();
+            Assert.Equal(vegan ? "LeafSign" : "FishSign", sign.targetMeshFilter.sharedMesh.name);
         }
         finally
         {
