@@ -116,6 +116,8 @@ public static partial class RestaurantScene
 
         List<Material> materials = new List<Material>(b.foodMaterials);
         b.foodManager.normalMaterials = materials.ToArray();
+        // Every food texture's proxy, for TextureController.Load (no code calls it: each proxy loads on first use).
+        Placeholder.Child<TextureController>(b.root.transform, "TextureController").Textures = b.foodTextures.ToArray();
     }
 
     static int MainStationRank(StationType type)
@@ -297,6 +299,22 @@ public static partial class RestaurantScene
             Host.MakePrefab(go);
             pem.particleFx[(int)types[i]] = new ParticleFx { effectType = types[i], prefab = go, poolAmount = 1 };
         }
+
+        // Messy particles: one system per messy food (rice grains), instantiated at the manager's Setup. Its particles
+        // come only from MessyParticles.Emit (BlueprintToMessyParticles, the way to it, has no caller), so the system
+        // neither plays on awake nor emits by itself.
+        MessyParticleManager messy = Placeholder.Child<MessyParticleManager>(b.root.transform, "MessyParticleManager");
+        GameObject riceGrains = Host.MakePrefab(new GameObject("MessyRiceParticles"));
+        ParticleSystem grains = riceGrains.AddComponent<ParticleSystem>();
+        ParticleSystem.MainModule main = grains.main;
+        main.playOnAwake = false;
+        ParticleSystem.EmissionModule emission = grains.emission;
+        emission.enabled = false;
+        riceGrains.AddComponent<ParticleSystemRenderer>().sharedMaterial = Placeholder.Material("MessyRiceParticles");
+        messy.messyParticles = new[]
+        {
+            new MessyParticleManager.MessyParticleItem { messyParticlePrefab = riceGrains.AddComponent<MessyParticles>(), foodBlueprint = b.Blueprint(FoodType.RICE) },
+        };
     }
 
     // ---- GUI ----
@@ -310,7 +328,21 @@ public static partial class RestaurantScene
         // Each button: collider, animation and button script on the root; the scaled graphics are its first child.
         gm.backButton = CurveButton<UiAnimationCurveButton>(b, gui, "BackButton", new Vector3(-5.8f, 4f, 10f));
         gm.exitToStartButton = CurveButton<UiAnimationCurveButton>(b, gui, "ExitToStartButton", new Vector3(-5.8f, 2.6f, 10f));
-        gm.changeCustomerButton = CurveButton<UiAnimationCurveButton>(b, gui, "ChangeCustomerButton", new Vector3(5.8f, 4f, 10f));
+        // The change-customer button tilts while pressed and spins its arrows half a turn when released.
+        UiAnimationCurveRotationButton changeCustomer = CurveButton<UiAnimationCurveRotationButton>(b, gui, "ChangeCustomerButton", new Vector3(5.8f, 4f, 10f));
+        changeCustomer.pressRotationTarget = changeCustomer.buttonTransform;
+        GameObject arrows = Placeholder.Child(changeCustomer.buttonTransform, "Arrows", new Vector3(0f, 0f, -0.01f));
+        arrows.layer = changeCustomer.gameObject.layer;
+        Placeholder.Renderer(arrows, Placeholder.QuadMesh("Arrows"));
+        changeCustomer.spinTarget = arrows.transform;
+        changeCustomer.rotationCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        changeCustomer.pressedLoopSound = b.Loop("ChangeCustomerPressedLoop");
+        changeCustomer.rotationLoopSound = b.Loop("ChangeCustomerRotationLoop");
+        changeCustomer.rotationLoopStopSound = b.Effect("ChangeCustomerRotationStop");
+        // Its tilt (degrees) eases in on press and back out when the finger leaves; no wobble while held.
+        b.curves.gui.pressRotationCurve = AnimationCurve.EaseInOut(0f, 0f, 0.2f, -15f);
+        b.curves.gui.releaseOutRotationCurve = AnimationCurve.EaseInOut(0f, 1f, 0.2f, 0f);
+        gm.changeCustomerButton = changeCustomer;
         // The photo button is built with the photo capture (RestaurantScene.PlatingServing.cs).
 
         // The fade draws over the GUI camera's image.
@@ -490,6 +522,8 @@ public partial class RestaurantBuild
 
     /// <summary>One plain material per food type blueprint made so far; FinishCore gives them to FoodManager.</summary>
     public readonly List<Material> foodMaterials = new List<Material>();
+    /// <summary>The texture proxy of each food type blueprint made so far, for the TextureController (FinishCore).</summary>
+    public readonly List<ProxyTexture> foodTextures = new List<ProxyTexture>();
 
     readonly Dictionary<FoodType, FoodBlueprint> _blueprints = new Dictionary<FoodType, FoodBlueprint>();
     readonly Dictionary<string, SAEffect> _effects = new Dictionary<string, SAEffect>();
@@ -543,6 +577,7 @@ public partial class RestaurantBuild
             Material material = Placeholder.Material("food_" + name);
             material.mainTexture = new Texture2D(2, 2) { name = textureName };
             foodMaterials.Add(material);
+            foodTextures.Add(bp.Texture);
             _blueprints[type] = bp;
         }
         return bp;

@@ -1,7 +1,9 @@
 // The restaurant builder's radio, debug menu and the remaining props: the radio on the FoodPreparation counter (a
 // ToolGUI with its ToolRadio), the beat markers of the radio's music, the developer's debug HUD, and decoration no code
-// references (a pulsing lantern glow, a blob shadow under the daruma, a GUI badge over the clock, a corner anchor).
-// Reads from the other parts: b.root, b.curves, b.restaurantAudio, b.mainCamera, b.guiCamera, b.magicBackgroundWall.
+// references (a pulsing lantern glow, a blob shadow under the daruma, a GUI badge over the clock, a corner anchor, the
+// table colour every shader reads).
+// Reads from the other parts: b.root, b.curves, b.restaurantAudio, b.mainCamera, b.guiCamera, b.magicBackgroundWall,
+// b.hotPlateStation.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -103,7 +105,8 @@ public static partial class RestaurantScene
     }
 
     /// <summary>Decoration no code references: a pulsing glow on the back wall's lantern, a blob shadow under the
-    /// daruma, a GUI badge that follows the clock on screen, and a badge anchored to the GUI view's top-right corner.</summary>
+    /// daruma, a GUI badge that follows the clock on screen, a badge anchored to the GUI view's top-right corner, and
+    /// the RenderingManager that makes the table material's colour tweak a global shader colour.</summary>
     static void BuildMiscProps(RestaurantBuild b)
     {
         Transform wall = b.magicBackgroundWall.transform;
@@ -150,5 +153,9 @@ public static partial class RestaurantScene
         anchor.XAnchor = 2;
         anchor.YAnchor = 2;
         anchor.Anchor = new Vector2(-0.5f, -0.5f);
+
+        RenderingManager rendering = Placeholder.Child<RenderingManager>(b.root.transform, "RenderingManager");
+        rendering.tableMaterial = ((FryingStation)b.hotPlateStation).tableRenderer.sharedMaterial;
+        rendering.tableMaterial.SetColor("_ColorTweak", Color.white);
     }
 }

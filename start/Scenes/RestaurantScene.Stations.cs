@@ -550,11 +550,19 @@ public static partial class RestaurantScene
 
         Transform fixedPart = Node(h, "FixedHose");
         body.fakePhysicsPath = NodeSpline(fixedPart, "Path", Vector3.zero, new Vector3(0f, 0.8f, 0.1f), new Vector3(0f, 0.6f, 0.05f), new Vector3(0f, 0.4f, 0f));
-        body.fakePhysicsPivot = Node(fixedPart, "Segments");
-        Transform segment = Node(body.fakePhysicsPivot, "Segment");
-        Visual(segment, "Middle", Vector3.zero, new Vector3(0.04f, 0.07f, 0.04f));
-        Node(segment, "End");
+        body.fakePhysicsPivot = HoseSegments(fixedPart, 0.07f);
         return hose;
+    }
+
+    /// <summary>The pivot of a hose's segments, holding the one segment the hose copies along its path: a middle
+    /// (child 0, length along y) and an end (child 1).</summary>
+    static Transform HoseSegments(Transform parent, float segmentLength)
+    {
+        Transform pivot = Node(parent, "Segments");
+        Transform segment = Node(pivot, "Segment");
+        Visual(segment, "Middle", Vector3.zero, new Vector3(0.04f, segmentLength, 0.04f));
+        Node(segment, "End");
+        return pivot;
     }
 
     // ---- Food shaping ----
@@ -810,6 +818,13 @@ public static partial class RestaurantScene
         ShapeMachineHose hose = BuildHose(t, "RiceHose", new Vector3(-0.2f, 0.3f, -0.05f), true);
         hose.foodToSpawnBlueprint = b.rollLayerBlueprints[4];
 
+        // The hose from the suction box over to the extruder: segments laid along its path, stretched between
+        // neighbours each tick (its bulge, AnimateBulge, has no caller).
+        FoodShaperHose shaperHose = Placeholder.Child<FoodShaperHose>(t, "FoodShaperHose");
+        shaperHose.path = NodeSpline(shaperHose.transform, "Path", Vector3.zero, new Vector3(-0.6f, 0.4f, 0.05f), new Vector3(-0.35f, 0.6f, 0.05f), new Vector3(-0.1f, 0.45f, 0.05f));
+        shaperHose.hosePivot = HoseSegments(shaperHose.transform, 0.1f);
+        shaperHose.bulgeAnimationCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+
         panel.panelControls = new ShapeToolGUI[] { extrudeLever, girthLever, twistLever, fullShapeButton, riceButton, flag, selector };
         tool.controlPanel = panel;
         tool.shapeCanvas = canvas;
@@ -834,6 +849,9 @@ public static partial class RestaurantScene
         station.gravity = Vector3.zero;
         station.linearDrag = 2f;
         station.tableRenderer = Visual(t, "Table", new Vector3(0f, 0f, 0.1f), new Vector3(2.2f, 1.6f, 0.05f));
+        // Drawn before the geometry queue so food renders over it, as RollingStation sets its tables (FryingStation only
+        // pushes this table's depth).
+        station.tableRenderer.gameObject.AddComponent<SetRenderQueue>().renderQueue = 1997;
 
         FryingTool tool = Placeholder.Child<FryingTool>(t, "FryingTool");
         tool.type = ToolType.FryingTool;
