@@ -440,6 +440,12 @@ public static partial class RestaurantScene
         toBox.y = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         toBox.z = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         b.curves.food.lerpToBoxFromTrayVerticalCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 0.2f), new Keyframe(1f, 0f));
+
+        // The sign above the drum shows what the fridge holds: a fish, swapped for a leaf in vegan mode.
+        MeshRenderer sign = Placeholder.Renderer(Placeholder.Child(fridgeGo.transform, "Sign", new Vector3(0f, 2.1f, 0f)), Placeholder.QuadMesh("FishSign"));
+        VeganModeMeshFilter signFilter = sign.gameObject.AddComponent<VeganModeMeshFilter>();
+        signFilter.targetMeshFilter = sign.GetComponent<MeshFilter>();
+        signFilter.veganMesh = Placeholder.QuadMesh("LeafSign");
     }
 
     static MeshCollider FridgeWheel(Transform parent, string name, Vector3 position)
