@@ -42,7 +42,7 @@ public static class Placeholder
                 normals[f * 4 + i] = n;
                 uvs[f * 4 + i] = new Vector2(i == 1 || i == 2 ? 1 : 0, i >= 2 ? 1 : 0);
             }
-            int[] quad = { 0, 2, 1, 0, 3, 2 };
+            int[] quad = { 0, 1, 2, 0, 2, 3 };
             for (int i = 0; i < 6; i++)
             {
                 triangles[f * 6 + i] = f * 4 + quad[i];

@@ -130,15 +130,15 @@ public static class GameRunner
     }
 
     /// <summary>At the presentation station: drags the first tray food to the table point under a cell of the plate's grid
-    /// and lets it settle.</summary>
-    public static PlatingFood DragTrayFoodOntoPlate(int cell)
+    /// (moved by an offset from the cell's centre, if given) and lets it settle.</summary>
+    public static PlatingFood DragTrayFoodOntoPlate(int cell, Vector3 offset = default(Vector3))
     {
         Game g = RootBehaviour<Game>.Instance;
         PlatingStation station = (PlatingStation)g.stationManager.GetStation(StationType.PlatePresentation);
         TrayFood trayFood = g.foodManager.trayFoods[0];
         FoodGridCell target = station.mainFoodGrid.gridCells[cell];
         target.UpdatePositionData(true);
-        Vector3 table = new Vector3(target.position.x, station.spinningPlate.plateTransform.position.y, target.position.z);
+        Vector3 table = new Vector3(target.position.x, station.spinningPlate.plateTransform.position.y, target.position.z) + offset;
         DragAndHold(ScreenPoint(g.trayManager.GetTrayCamera(trayFood.gameObject.layer), trayFood.transform.position), ScreenPoint(g.cameraManager.mainCamera, table));
         Frames(60);
         return g.foodManager.platingFoods[g.foodManager.platingFoods.Count - 1];

@@ -52,22 +52,36 @@ public class PlatingJobTests
     // ---------------------------------------------------------------- J18
 
     [Fact]
-    public void TrayFoodDraggedOntoThePlateLandsInTheCellUnderTheFingerAndASecondOneStacksOnIt()
+    public void TrayFoodDraggedOntoThePlateLandsInTheCellUnderTheFingerAndOthersStackOnItUpToTheStackHeight()
     {
-        LoadAtPlating(FoodType.TUNA, FoodType.TUNA);
+        LoadAtPlating(FoodType.TUNA, FoodType.TUNA, FoodType.TUNA, FoodType.SALMON, FoodType.SALMON);
 
         PlatingFood first = GameRunner.DragTrayFoodOntoPlate(18);
-        PlatingFood second = GameRunner.DragTrayFoodOntoPlate(18);
+        // Dropped off the cell's centre, still over the first food (half width 0.15).
+        PlatingFood second = GameRunner.DragTrayFoodOntoPlate(18, new Vector3(0.08f, 0f, 0.05f));
 
         FoodGrid grid = Station.mainFoodGrid;
-        Assert.Empty(G.foodManager.trayFoods);
         Assert.Equal(new[] { first, second }, grid.gridCells[18].platingFoodStack);
         Assert.Equal(1, grid.GridCellsWithFoodCount());
         Assert.Same(first, second.stackedOntoFood);
         Assert.Equal(1, second.stackIndex);
         // It rests on top of the first: one food height (0.3) higher.
         Assert.InRange(second.transform.position.y - first.transform.position.y, 0.25f, 0.35f);
-        Assert.Equal(2, Station.platingTool.GetPlatingFoodsCount());
+
+        // Each one more on that cell rests on the one before, until the stack's top reaches PlatingTool.MaxStackHeight
+        // (1.1; the plate stands at height 0): the fifth goes to a free cell.
+        PlatingFood third = GameRunner.DragTrayFoodOntoPlate(18);
+        PlatingFood fourth = GameRunner.DragTrayFoodOntoPlate(18);
+        PlatingFood fifth = GameRunner.DragTrayFoodOntoPlate(18);
+        Assert.Empty(G.foodManager.trayFoods);
+        Assert.Equal(new[] { first, second, third, fourth }, grid.gridCells[18].platingFoodStack);
+        Assert.Equal(3, fourth.stackIndex);
+        Assert.InRange(fourth.transform.position.y - third.transform.position.y, 0.25f, 0.35f);
+        Assert.NotSame(grid.gridCells[18], fifth.foodGridCell);
+        Assert.Equal(new[] { fifth }, fifth.foodGridCell.platingFoodStack);
+        Assert.Null(fifth.stackedOntoFood);
+        Assert.Equal(2, grid.GridCellsWithFoodCount());
+        Assert.Equal(5, Station.platingTool.GetPlatingFoodsCount());
     }
 
     [Fact]
@@ -203,7 +217,7 @@ public class PlatingJobTests
         LoadAtPlating(FoodType.TUNA, FoodType.TUNA, FoodType.TUNA, FoodType.SALMON, FoodType.SALMON, FoodType.SALMON);
         // Back row first, then the front row (towards the camera), so no stack stands in front of the food being decorated.
         int[] cells = { 0, 2, 4, 20, 22, 24 };
-        PlatingFood[] foods = cells.Select(GameRunner.DragTrayFoodOntoPlate).ToArray();
+        PlatingFood[] foods = cells.Select(c => GameRunner.DragTrayFoodOntoPlate(c)).ToArray();
         PlatingFoodAccessoryBox box = Station.accessoryManager.accessoryBoxes[0];
         PlatingFoodAccessoryManager manager = Station.accessoryManager;
 

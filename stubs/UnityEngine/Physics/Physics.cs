@@ -655,8 +655,9 @@ namespace UnityEngine
             return true;
         }
 
-        // Sweeps a sphere against a triangle's face (front side only), edges and corners. When index < 0 the face
-        // normal is oriented away from 'inside' instead of by winding.
+        // Sweeps a sphere against a triangle's face, edges and corners; a triangle facing away from the sweep is not
+        // hit at all (back faces culled, as Unity does). When index < 0 the face normal is oriented away from 'inside'
+        // instead of by winding.
         internal static bool SweepSphereTriangle(Vector3 o, Vector3 d, float r, Vector3 a, Vector3 b, Vector3 c, Vector3 inside, int index, ref float best, ref RaycastHit hit)
         {
             bool found = false;
@@ -666,8 +667,12 @@ namespace UnityEngine
                 n = -n;
             }
             float dn = Vector3.Dot(d, n);
+            if (dn >= 0f)
+            {
+                return false;
+            }
             float dist0 = Vector3.Dot(o - a, n);
-            if (dn < 0f && dist0 >= r)
+            if (dist0 >= r)
             {
                 float t = (dist0 - r) / -dn;
                 Vector3 contact = o + d * t - n * r;
