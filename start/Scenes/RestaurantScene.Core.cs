@@ -42,6 +42,8 @@ public static partial class RestaurantScene
         BuildGui(b);
 
         b.heatManager = Placeholder.Child<HeatManager>(t, "HeatManager");
+        // The scene's interaction settings (grab radius 0.5, a dragged food's rise), written into FoodManager at Start.
+        Placeholder.Child<SceneConfiguration>(t, "SceneConfiguration");
         BuildBackgroundWall(b);
         BuildProps(b);
 

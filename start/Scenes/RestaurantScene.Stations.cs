@@ -827,7 +827,7 @@ public static partial class RestaurantScene
 
     static Station BuildHotPlateStation(RestaurantBuild b)
     {
-        // A touch grabs any food within 1 unit of it (FoodManager.grabbingRadius), so the knob sits farther than that from
+        // A touch grabs any food within 0.5 of it (FoodManager.grabbingRadius), so the knob sits farther than that from
         // food in the pan, and the camera stands back to see both.
         FryingStation station = NewStation<FryingStation>(b, "HotPlateStation", StationType.HotPlate, StationSetupType.SubStation, new Vector3(-9f, -10f, 0f), 3f);
         Transform t = StationView(station);

@@ -117,6 +117,13 @@ public class RollShapeJobTests
         Assert.Equal(FoodType.CUCUMBER, Assert.Single(Game.foodManager.sceneFoods).foodInstance.blueprint.Type);
         GameRunner.Frames(10);
 
+        // With the cucumber in the middle of the mat a tap on the rice button pours more rice; the cucumber stays.
+        Vector2 rice = Screen(area.riceButton.transform.position);
+        GameRunner.Tap(rice.x, rice.y);
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+        Assert.Equal(0.025f, area.GetCurrentHeight(), 4);
+        Assert.Same(cucumber, Assert.Single(Game.foodManager.sceneFoods));
+
         // From the near edge of the mat, away from its corners, across it.
         Vector2 from = Screen(area.transform.TransformPoint(new Vector3(0f, -0.55f, 0f)));
         Vector2 to = Screen(area.transform.TransformPoint(new Vector3(0f, 0.6f, 0f)));
