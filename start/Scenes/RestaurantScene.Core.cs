@@ -215,7 +215,12 @@ public static partial class RestaurantScene
         fm.defaultFoodBehaviour.collisionEffect = b.Effect("foodCollision");
         fm.defaultFoodBitMesh = new[] { Placeholder.CubeMesh("FoodBit") };
         fm.defaultFoodBitColors = new[] { Color.white };
-        fm.bakedHullDatas = new FoodManager.BakedHullData[0];
+        // The cone roll's ready-made outline (a cylinder roll's is computed from its mesh): seen from the side, its tip at
+        // the roll's pivot and its mouth a sheet's width (1.2) along +y; a clockwise roll gets it mirrored.
+        HullData coneHull = ScriptableObject.CreateInstance<HullData>();
+        coneHull.name = "ConeRollHull";
+        coneHull.paths = new[] { new HullPath(new[] { Vector2.zero, new Vector2(0.3f, 1.2f), new Vector2(-0.3f, 1.2f) }) };
+        fm.bakedHullDatas = new[] { new FoodManager.BakedHullData { rollShape = RollingTool.RollShape.Cone, hullData = coneHull } };
 
         // Scene food: a 2D body and collider on the root, the mesh on a graphics child (the pivot SceneFood lerps).
         GameObject food = new GameObject("Food");

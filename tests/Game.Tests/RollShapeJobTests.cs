@@ -143,6 +143,25 @@ public class RollShapeJobTests
     }
 
     [Fact]
+    public void DraggingFromACornerOfTheMatRollsAConeWithAnOutlineAndAnArea()
+    {
+        GoTo(StationType.RollMat);
+        RollingArea area = PullSheetAndAddRice();
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+
+        // From near the mat's near left corner across it.
+        Vector2 from = Screen(area.transform.TransformPoint(new Vector3(-0.6f, -0.5f, 0f)));
+        Vector2 to = Screen(area.transform.TransformPoint(new Vector3(0.6f, 0.6f, 0f)));
+        GameRunner.Drag(from, to, 30);
+        Assert.True(GameRunner.Until(() => Game.foodManager.sceneFoods.Exists(f => f.foodInstance.isRoll), 120));
+
+        Food roll = Game.foodManager.sceneFoods.Find(f => f.foodInstance.isRoll);
+        Assert.Equal(RollingTool.RollShape.Cone, roll.foodInstance.rollShape);
+        Assert.True(Assert.Single(roll.foodInstance.hullPaths).Length >= 3);
+        Assert.True(roll.polygonArea > 0.1f, "area " + roll.polygonArea);
+    }
+
+    [Fact]
     public void AShortRollBackDragLeavesTheLayersAndMakesNoRoll()
     {
         GoTo(StationType.RollMat);
