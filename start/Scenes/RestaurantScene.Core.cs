@@ -507,8 +507,8 @@ public partial class RestaurantBuild
     /// <summary>Half the edge of the food cube (its display mesh is a 0.3 cube).</summary>
     public const float FoodHalfSize = 0.15f;
 
-    /// <summary>The blueprint of a food type, made on first use: a 0.3 cube display mesh with a matching square
-    /// hull, a texture proxy whose name matches its own plain food material, no trash pieces.</summary>
+    /// <summary>The blueprint of a food type, made on first use: a 0.3 cube display mesh (rice's with vertex colours)
+    /// with a matching square hull, a texture proxy whose name matches its own plain food material, no trash pieces.</summary>
     public FoodBlueprint Blueprint(FoodType type)
     {
         FoodBlueprint bp;
@@ -534,6 +534,18 @@ public partial class RestaurantBuild
             bp.name = name + "_blueprint";
             bp.Type = type;
             bp.DisplayMesh = _foodCube;
+            if (type == FoodType.RICE)
+            {
+                // The rice mesh carries vertex colours (white), which every new rice food clears (FoodInstance).
+                bp.DisplayMesh = UnityEngine.Object.Instantiate(_foodCube);
+                bp.DisplayMesh.name = "RiceCube";
+                Color32[] colors = new Color32[_foodCube.vertexCount];
+                for (int i = 0; i < colors.Length; i++)
+                {
+                    colors[i] = Color.white;
+                }
+                bp.DisplayMesh.colors32 = colors;
+            }
             bp.HullData = _foodHull;
             bp.particleBits = new[] { _foodCube };
             bp.particleColors = new[] { Color.white };

@@ -191,6 +191,8 @@ public class RollShapeJobTests
 
         Food food = Game.foodManager.sceneFoods[0];
         Assert.Equal(FoodType.RICE, food.foodInstance.blueprint.Type);
+        // The rice mesh's vertex colours are all cleared.
+        Assert.Equal(food.foodInstance.displayMesh.vertexCount, food.foodInstance.displayMesh.colors32.Length);
         Assert.All(food.foodInstance.displayMesh.colors32, c => Assert.Equal(new Color32(0, 0, 0, 0), c));
     }
 
