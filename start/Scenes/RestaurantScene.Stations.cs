@@ -277,6 +277,8 @@ public static partial class RestaurantScene
         audio.cuttingBoardHitEffect = b.Effect("CuttingBoardHit");
         knife.audioController = audio;
         b.slicingTool = knife;
+        // A faster cut pushes the two pieces apart harder; empty, every cut would have strength 0.
+        b.curves.tools.cuttingSpeedToStrengthCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         return cutting;
     }
 
@@ -890,6 +892,8 @@ public static partial class RestaurantScene
         // Pan steam and food steam follow the fire and the food's warmth; empty curves would keep them at zero.
         b.curves.fryingPan.fryingPanFireToBubblesEmissionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         b.curves.heat.heatToSteamFrequencyCurve = AnimationCurve.Linear(0f, 0f, 20f, 10f);
+        // Away from the pan food loses this much warmth a second, hot food (20) faster; empty, it would never cool.
+        b.curves.heat.heatToDissipationSpeedCurve = AnimationCurve.Linear(0f, 1f, 20f, 2f);
 
         // The fire knob on the left, above the open tray: a lever on its own touch plane.
         FryingPanFireKnob knob = (FryingPanFireKnob)Lever<FryingPanFireKnob>(t, "FireKnob", new Vector3(-1.9f, -0.2f, -0.05f), ShapeProperty.None);

@@ -35,7 +35,7 @@ public class CookingJobTests
     }
 
     [Fact]
-    public void FryingAFoodInThePanBrownsItToBurntAndWarmsItAsTheKnobSetsTheHeat()
+    public void FryingAFoodInThePanBrownsItToBurntAndWarmsItAsTheKnobSetsTheHeatAndAwayFromThePanItCools()
     {
         Food food = FoodInThePan(out FryingPan pan);
         FryingTool tool = (FryingTool)G.toolManager.ToolTypeToTool(ToolType.FryingTool);
@@ -76,26 +76,31 @@ public class CookingJobTests
         Assert.True(GameRunner.Until(() => G.foodManager.sceneFoods.Count == 0, 120));
         Assert.Single(G.foodManager.trayFoods);
         Assert.Same(instance, G.foodManager.trayFoods[0].foodInstance);
+
+        // Back at the counter and tapped out of the tray, away from the pan, it cools.
+        GameRunner.Key(KeyCode.Escape);
+        Assert.True(GameRunner.Until(() => G.stationManager.type == StationType.FoodPreparation && !G.stationManager.IsTransitioning(), 300));
+        float warm = instance.GetFoodAffectance(FoodEffect.Warm);
+        TapOutOfTray(G.foodManager.trayFoods[0]);
+        GameRunner.Frames(60);
+        Assert.True(instance.GetFoodAffectance(FoodEffect.Warm) < warm - 0.5f, "warm " + instance.GetFoodAffectance(FoodEffect.Warm) + " of " + warm);
+    }
+
+    /// <summary>A tap on the tray food's plate: the food comes into the station above its spawn point.</summary>
+    static void TapOutOfTray(TrayFood trayFood)
+    {
+        Vector3 plate = G.trayManager.GetTrayCamera(trayFood.trayPlate.gameObject.layer).WorldToScreenPoint(trayFood.trayPlate.transform.position);
+        GameRunner.Tap(plate.x, plate.y);
     }
 
     /// <summary>The restaurant loaded and a food brought from the fridge and tapped out of the tray: it comes in just above
     /// the cutting board's middle. (A drag cannot set it down here: at a station with gravity a held food rises within a
     /// second to 2 units above the finger, FoodManager.grabbingVerticalOffset, more than this view's height.) There is no contact solver to stop it on the board, so it starts to
     /// fall at once: the tests act on it right away.</summary>
-    Food FoodOnTheCuttingBoard(out Station cutting)
+    Food FoodOnTheCuttingBoard()
     {
         GameRunner.Load("Restaurant");
-        cutting = null;
-        foreach (Station s in Object.FindObjectsOfType<Station>())
-        {
-            if (s.type == StationType.Cutting)
-            {
-                cutting = s;
-            }
-        }
-        TrayFood trayFood = BringFoodFromTheFridge(StationType.Cutting);
-        Vector3 plate = G.trayManager.GetTrayCamera(trayFood.trayPlate.gameObject.layer).WorldToScreenPoint(trayFood.trayPlate.transform.position);
-        GameRunner.Tap(plate.x, plate.y);
+        TapOutOfTray(BringFoodFromTheFridge(StationType.Cutting));
         return Assert.Single(G.foodManager.sceneFoods);
     }
 
@@ -108,7 +113,7 @@ public class CookingJobTests
     [Fact]
     public void SwipingTheKnifeAcrossAFoodCutsItIntoTwoPiecesOnEitherSideOfTheCut()
     {
-        Food food = FoodOnTheCuttingBoard(out Station cutting);
+        Food food = FoodOnTheCuttingBoard();
         Camera main = G.cameraManager.mainCamera;
         int vertexCount = food.foodInstance.displayMesh.vertexCount;
 
@@ -118,9 +123,12 @@ public class CookingJobTests
         Assert.Equal(vertexCount, food.foodInstance.displayMesh.vertexCount);
         Assert.True(food.foodInstance.isWhole);
 
-        // A swipe through it, a little right of its middle, cuts it in two along the swipe.
-        food.transform.position = cutting.physicsPlaneTransform.position;   // the board would have held it there
-        food.foodRigidbody.velocity = Vector2.zero;
+        // It has fallen meanwhile: a tap on it (the tray is open) puts it back into the tray, and a tap on its plate
+        // brings it in again. A swipe through it, a little right of its middle, cuts it in two along the swipe.
+        Vector2 fallen = Screen2(main, food.transform.position);
+        GameRunner.Tap(fallen.x, fallen.y);
+        TapOutOfTray(Assert.Single(G.foodManager.trayFoods));
+        food = Assert.Single(G.foodManager.sceneFoods);
         float cutX = food.transform.position.x + 0.02f;
         SwipeDown(main, new Vector3(cutX, food.transform.position.y, food.transform.position.z));
         Assert.Equal(2, G.foodManager.sceneFoods.Count);
@@ -224,7 +232,7 @@ public class CookingJobTests
     [Fact]
     public void SwipingTheKnifeNearAFoodsEdgeThrowsTheThinSliverAway()
     {
-        Food food = FoodOnTheCuttingBoard(out Station cutting);
+        Food food = FoodOnTheCuttingBoard();
         float minArea = G.limitsHub.minFoodArea;
         Assert.Equal(0.3f * 0.3f, food.polygonArea, 3);   // the whole food's area: its square collider's
         int instances = G.foodManager.GetFoodCount();
