@@ -42,6 +42,8 @@ public static partial class RestaurantScene
         BuildGui(b);
 
         b.heatManager = Placeholder.Child<HeatManager>(t, "HeatManager");
+        // The scene's interaction settings (grab radius 0.5, a dragged food's rise), written into FoodManager at Start.
+        Placeholder.Child<SceneConfiguration>(t, "SceneConfiguration");
         BuildBackgroundWall(b);
         BuildProps(b);
 
@@ -218,7 +220,12 @@ public static partial class RestaurantScene
         fm.defaultFoodBehaviour.collisionEffect = b.Effect("foodCollision");
         fm.defaultFoodBitMesh = new[] { Placeholder.CubeMesh("FoodBit") };
         fm.defaultFoodBitColors = new[] { Color.white };
-        fm.bakedHullDatas = new FoodManager.BakedHullData[0];
+        // The cone roll's ready-made outline (a cylinder roll's is computed from its mesh): seen from the side, its tip at
+        // the roll's pivot and its mouth a sheet's width (1.2) along +y; a clockwise roll gets it mirrored.
+        HullData coneHull = ScriptableObject.CreateInstance<HullData>();
+        coneHull.name = "ConeRollHull";
+        coneHull.paths = new[] { new HullPath(new[] { Vector2.zero, new Vector2(0.3f, 1.2f), new Vector2(-0.3f, 1.2f) }) };
+        fm.bakedHullDatas = new[] { new FoodManager.BakedHullData { rollShape = RollingTool.RollShape.Cone, hullData = coneHull } };
 
         // Scene food: a 2D body and collider on the root, the mesh on a graphics child (the pivot SceneFood lerps).
         GameObject food = new GameObject("Food");
@@ -538,8 +545,8 @@ public partial class RestaurantBuild
     /// <summary>Half the edge of the food cube (its display mesh is a 0.3 cube).</summary>
     public const float FoodHalfSize = 0.15f;
 
-    /// <summary>The blueprint of a food type, made on first use: a 0.3 cube display mesh with a matching square
-    /// hull, a texture proxy whose name matches its own plain food material, no trash pieces.</summary>
+    /// <summary>The blueprint of a food type, made on first use: a 0.3 cube display mesh (rice's with vertex colours)
+    /// with a matching square hull, a texture proxy whose name matches its own plain food material, no trash pieces.</summary>
     public FoodBlueprint Blueprint(FoodType type)
     {
         FoodBlueprint bp;
@@ -565,6 +572,18 @@ public partial class RestaurantBuild
             bp.name = name + "_blueprint";
             bp.Type = type;
             bp.DisplayMesh = _foodCube;
+            if (type == FoodType.RICE)
+            {
+                // The rice mesh carries vertex colours (white), which every new rice food clears (FoodInstance).
+                bp.DisplayMesh = UnityEngine.Object.Instantiate(_foodCube);
+                bp.DisplayMesh.name = "RiceCube";
+                Color32[] colors = new Color32[_foodCube.vertexCount];
+                for (int i = 0; i < colors.Length; i++)
+                {
+                    colors[i] = Color.white;
+                }
+                bp.DisplayMesh.colors32 = colors;
+            }
             bp.HullData = _foodHull;
             bp.particleBits = new[] { _foodCube };
             bp.particleColors = new[] { Color.white };

@@ -117,6 +117,13 @@ public class RollShapeJobTests
         Assert.Equal(FoodType.CUCUMBER, Assert.Single(Game.foodManager.sceneFoods).foodInstance.blueprint.Type);
         GameRunner.Frames(10);
 
+        // With the cucumber in the middle of the mat a tap on the rice button pours more rice; the cucumber stays.
+        Vector2 rice = Screen(area.riceButton.transform.position);
+        GameRunner.Tap(rice.x, rice.y);
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+        Assert.Equal(0.025f, area.GetCurrentHeight(), 4);
+        Assert.Same(cucumber, Assert.Single(Game.foodManager.sceneFoods));
+
         // From the near edge of the mat, away from its corners, across it.
         Vector2 from = Screen(area.transform.TransformPoint(new Vector3(0f, -0.55f, 0f)));
         Vector2 to = Screen(area.transform.TransformPoint(new Vector3(0f, 0.6f, 0f)));
@@ -133,6 +140,25 @@ public class RollShapeJobTests
         Assert.False(area.HaveLayers());
         Assert.Single(Game.foodManager.sceneFoods);
         Assert.Empty(exceptions);
+    }
+
+    [Fact]
+    public void DraggingFromACornerOfTheMatRollsAConeWithAnOutlineAndAnArea()
+    {
+        GoTo(StationType.RollMat);
+        RollingArea area = PullSheetAndAddRice();
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+
+        // From near the mat's near left corner across it.
+        Vector2 from = Screen(area.transform.TransformPoint(new Vector3(-0.6f, -0.5f, 0f)));
+        Vector2 to = Screen(area.transform.TransformPoint(new Vector3(0.6f, 0.6f, 0f)));
+        GameRunner.Drag(from, to, 30);
+        Assert.True(GameRunner.Until(() => Game.foodManager.sceneFoods.Exists(f => f.foodInstance.isRoll), 120));
+
+        Food roll = Game.foodManager.sceneFoods.Find(f => f.foodInstance.isRoll);
+        Assert.Equal(RollingTool.RollShape.Cone, roll.foodInstance.rollShape);
+        Assert.True(Assert.Single(roll.foodInstance.hullPaths).Length >= 3);
+        Assert.True(roll.polygonArea > 0.1f, "area " + roll.polygonArea);
     }
 
     [Fact]
@@ -165,6 +191,8 @@ public class RollShapeJobTests
 
         Food food = Game.foodManager.sceneFoods[0];
         Assert.Equal(FoodType.RICE, food.foodInstance.blueprint.Type);
+        // The rice mesh's vertex colours are all cleared.
+        Assert.Equal(food.foodInstance.displayMesh.vertexCount, food.foodInstance.displayMesh.colors32.Length);
         Assert.All(food.foodInstance.displayMesh.colors32, c => Assert.Equal(new Color32(0, 0, 0, 0), c));
     }
 
