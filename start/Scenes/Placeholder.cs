@@ -24,6 +24,12 @@ public static class Placeholder
     /// <summary>A unit cube centred on the origin, 24 vertices with normals and uvs.</summary>
     public static Mesh CubeMesh(string name = "Cube")
     {
+        return CubeMesh(name, Vector3.one);
+    }
+
+    /// <summary>A box of the given size centred on the origin, 24 vertices with normals and uvs.</summary>
+    public static Mesh CubeMesh(string name, Vector3 size)
+    {
         Vector3[] faceNormals = { Vector3.up, Vector3.down, Vector3.right, Vector3.left, Vector3.forward, Vector3.back };
         Vector3[] vertices = new Vector3[24];
         Vector3[] normals = new Vector3[24];
@@ -38,7 +44,7 @@ public static class Placeholder
             Vector3[] corners = { c - u * 0.5f - v * 0.5f, c + u * 0.5f - v * 0.5f, c + u * 0.5f + v * 0.5f, c - u * 0.5f + v * 0.5f };
             for (int i = 0; i < 4; i++)
             {
-                vertices[f * 4 + i] = corners[i];
+                vertices[f * 4 + i] = Vector3.Scale(corners[i], size);
                 normals[f * 4 + i] = n;
                 uvs[f * 4 + i] = new Vector2(i == 1 || i == 2 ? 1 : 0, i >= 2 ? 1 : 0);
             }

@@ -203,7 +203,8 @@ static class PlatingServingBuilder
         return switching;
     }
 
-    /// <summary>A presentation plate: the FoodGrid on the root, a flat cube for graphics.</summary>
+    /// <summary>A presentation plate: the FoodGrid on the root, a flat cube mesh for graphics (PlateStack sums the plates' mesh
+    /// heights against its stackMaxHeight).</summary>
     static GameObject PlatePrefab(string name)
     {
         GameObject plate = new GameObject(name);
@@ -211,8 +212,7 @@ static class PlatingServingBuilder
         PlateGridSettings(grid);
         grid.turntableOffset = new Vector3(0f, 0.02f, 0f);
         grid.conveyorBeltOffset = new Vector3(0f, 0.02f, 0f);
-        MeshRenderer graphics = Placeholder.Renderer(Placeholder.Child(plate.transform, "Graphics", new Vector3(0f, 0.025f, 0f)));
-        graphics.transform.localScale = new Vector3(1.2f, 0.05f, 1.2f);
+        MeshRenderer graphics = Placeholder.Renderer(Placeholder.Child(plate.transform, "Graphics", new Vector3(0f, 0.025f, 0f)), Placeholder.CubeMesh(name, new Vector3(1.2f, 0.05f, 1.2f)));
         graphics.gameObject.layer = LayerMask.NameToLayer("DoNotShowOnPhoto");
         return Host.MakePrefab(plate);
     }
@@ -596,11 +596,11 @@ static class PlatingServingBuilder
         manager.characters = new[]
         {
             BuildCharacter(b, go.transform, Character.CharacterID.Character_A,
-                new[] { FoodType.SALMON, FoodType.TUNA }, new[] { FoodType.RICE, FoodType.CUCUMBER, FoodType.AVOCADO }, new[] { FoodType.RED_CHILI, FoodType.MUSHROOM }),
+                new[] { FoodType.SALMON, FoodType.TUNA }, new[] { FoodType.RICE, FoodType.CUCUMBER, FoodType.AVOCADO }, new[] { FoodType.RED_CHILI, FoodType.MUSHROOM }, new[] { FoodType.TOMATO }),
             BuildCharacter(b, go.transform, Character.CharacterID.Character_B,
-                new[] { FoodType.STRAWBERRY, FoodType.WATERMELON }, new[] { FoodType.RICE, FoodType.TOFU, FoodType.CARROT }, new[] { FoodType.OCTOPUS, FoodType.SQUID }),
+                new[] { FoodType.STRAWBERRY, FoodType.WATERMELON }, new[] { FoodType.RICE, FoodType.TOFU, FoodType.CARROT }, new[] { FoodType.OCTOPUS, FoodType.SQUID }, new[] { FoodType.SPRING_ONION }),
             BuildCharacter(b, go.transform, Character.CharacterID.Character_C,
-                new[] { FoodType.RED_CHILI, FoodType.BEEF }, new[] { FoodType.SHRIMP, FoodType.RICE, FoodType.SALAMI }, new[] { FoodType.PLUM, FoodType.GINGER }),
+                new[] { FoodType.RED_CHILI, FoodType.BEEF }, new[] { FoodType.SHRIMP, FoodType.RICE, FoodType.SALAMI }, new[] { FoodType.PLUM, FoodType.GINGER }, new[] { FoodType.TOFU }),
         };
         b.characterManager = manager;
         b.game.characterManager = manager;
@@ -610,7 +610,7 @@ static class PlatingServingBuilder
     /// A guest: the Character root (moved along the paths) with its six sub-components, and a Model child holding the
     /// Animator and both animation-event receivers, the pivots the animator code reads and a box body.
     /// </summary>
-    static Character BuildCharacter(RestaurantBuild b, Transform parent, Character.CharacterID id, FoodType[] loves, FoodType[] likes, FoodType[] dislikes)
+    static Character BuildCharacter(RestaurantBuild b, Transform parent, Character.CharacterID id, FoodType[] loves, FoodType[] likes, FoodType[] dislikes, FoodType[] wontEat)
     {
         bool hasPhone = id == Character.CharacterID.Character_C;
         GameObject go = Placeholder.Child(parent, id.ToString(), DoorOutside);
@@ -649,7 +649,7 @@ static class PlatingServingBuilder
         character.characterAudio = new CharacterAudio { audioPack = AudioPack(b, id.ToString()) };
         character.characterBehavior = new CharacterBehavior();
         character.characterLocoMotion = new CharacterLocoMotion();
-        character.characterTasteReactions = new CharacterTasteReactions { characterTastePreference = TastePreference(id.ToString(), loves, likes, dislikes) };
+        character.characterTasteReactions = new CharacterTasteReactions { characterTastePreference = TastePreference(id.ToString(), loves, likes, dislikes, wontEat) };
         return character;
     }
 
@@ -672,10 +672,10 @@ static class PlatingServingBuilder
     }
 
     /// <summary>
-    /// Sample taste data: a few loved, liked and disliked foods (others count as neutral), and one limit row per FoodEffect
-    /// in enum order, each at the declared maximum amount.
+    /// Sample taste data: a few loved, liked and disliked foods, a fridge food and TRASH it won't eat (others count as
+    /// neutral), and one limit row per FoodEffect in enum order, each at the declared maximum amount.
     /// </summary>
-    static CharacterTastePreference TastePreference(string characterName, FoodType[] loves, FoodType[] likes, FoodType[] dislikes)
+    static CharacterTastePreference TastePreference(string characterName, FoodType[] loves, FoodType[] likes, FoodType[] dislikes, FoodType[] wontEat)
     {
         CharacterTastePreference taste = ScriptableObject.CreateInstance<CharacterTastePreference>();
         taste.name = characterName + "_TastePreference";
@@ -683,6 +683,7 @@ static class PlatingServingBuilder
         AddPreferences(taste, loves, FoodPreferenceValue.Love);
         AddPreferences(taste, likes, FoodPreferenceValue.Like);
         AddPreferences(taste, dislikes, FoodPreferenceValue.DontLike);
+        AddPreferences(taste, wontEat, FoodPreferenceValue.WontEat);
         AddPreferences(taste, new[] { FoodType.TRASH }, FoodPreferenceValue.WontEat);
         taste.foodAffectanceLimits = new List<FoodAffectance>();
         foreach (FoodEffect effect in System.Enum.GetValues(typeof(FoodEffect)))
@@ -750,7 +751,7 @@ static class PlatingServingBuilder
     /// food reactions and swallow, which carry the remaining events. Walk: Idle -> walk_loop (isWalking) or idle_to_walk;
     /// walk_loop -> enter_greet_stop_to_idle / walk_sit_down / exit_restaurant_a by trigger. Eating: plate reaction ->
     /// pick_up_food -> chewing_loop -> food reaction -> back to chewing_loop (waits for a poke) while food is left, else
-    /// put_plate_pile (its behaviour grabs and drops the plate).
+    /// put_plate_pile (its behaviour grabs and drops the plate), as is chewing_loop when the guest is sent away.
     /// </summary>
     static RuntimeAnimatorController CharacterController(string characterName, bool hasPhone)
     {
@@ -835,6 +836,9 @@ static class PlatingServingBuilder
         Go(l, "walk_loop", "Idle_default_loop", IfNot("isWalking"));
 
         Go(l, "pick_up_food", "chewing_loop", Exit());
+        // Sent away while eating (isLeaving), the guest puts its plate, with the food left on it, on the stack (PlatePickUpDrop),
+        // which starts the leave.
+        Go(l, "chewing_loop", "put_plate_pile", If("isLeaving"));
         Go(l, "chewing_loop", "Idle_default_loop", If("chewingFinnishedTrigger"), If("isSkippingReaction"));
         Go(l, "chewing_loop", "react_food_spicy", If("chewingFinnishedTrigger"), IsEqual("physicalReactionSelection", (int)CharacterFoodPhysicallReaction.Spicy));
         Go(l, "chewing_loop", "react_food_sunset", If("chewingFinnishedTrigger"), IsEqual("superReactionSelection", (int)CharacterFoodSuperReaction.Sunset));
