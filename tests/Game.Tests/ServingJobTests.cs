@@ -32,10 +32,11 @@ public class ServingJobTests
         GameRunner.Tap(p.x, p.y);
     }
 
-    /// <summary>The right corner arrow, as the player taps it, then the camera's move to the next station.</summary>
-    static void TapRightArrow()
+    /// <summary>A corner arrow (the right one by default), as the player taps it, then the camera's move to the next station.</summary>
+    static void TapArrow(bool right = true)
     {
-        TapOn(G.cameraManager.guiCamera, G.guiManager.stationNavigationCornerButtons.rightButton.transform.position);
+        StationNavigationCornerButtons arrows = G.guiManager.stationNavigationCornerButtons;
+        TapOn(G.cameraManager.guiCamera, (right ? arrows.rightButton : arrows.leftButton).transform.position);
         Assert.True(GameRunner.Until(() => !G.stationManager.IsTransitioning(), 300));
     }
 
@@ -80,23 +81,26 @@ public class ServingJobTests
         Assert.Equal(1, guests.GetNumberOfCharactersInside());
     }
 
-    [Fact]
-    public void AServedDishIsEatenBiteByBiteWithReactionsAndThePlateGoesOnTheStack()
+    static PlateStack Stack { get { return ((ServingStation)G.stationManager.GetStation(StationType.Serving)).plateStack; } }
+    static Meal ServedMeal { get { return ((PlatingStation)G.stationManager.GetStation(StationType.PlatePresentation)).meal; } }
+
+    static int PlatesOnStack()
     {
-        Character guest = SeatedGuest();
-        Animator animator = guest.characterAnimator.animator;
+        return ((List<PresentationPlate>)Private(Stack, "_plateStack")).Count;
+    }
+
+    /// <summary>The guest's fridge foods of one taste.</summary>
+    static FoodType[] FridgeFoods(Character guest, FoodPreferenceValue value)
+    {
         CharacterTastePreference taste = (CharacterTastePreference)guest.characterTasteReactions.characterTastePreference;
         HashSet<FoodType> inFridge = new HashSet<FoodType>(UnityEngine.Object.FindObjectsOfType<FoodLoader>(true).Select(l => l.foodBlueprint.Type));
-        FoodType[] loved = taste.foodPreferences.Where(p => p.preferenceValue == FoodPreferenceValue.Love && inFridge.Contains(p.foodType)).Select(p => p.foodType).ToArray();
-        Meal meal = ((PlatingStation)G.stationManager.GetStation(StationType.PlatePresentation)).meal;
-        PlateStack plateStack = ((ServingStation)G.stationManager.GetStation(StationType.Serving)).plateStack;
+        return taste.foodPreferences.Where(p => p.preferenceValue == value && inFridge.Contains(p.foodType)).Select(p => p.foodType).ToArray();
+    }
 
-        // The player taps three of the guest's loved foods from the fridge into the tray, steps on to the presentation
-        // station and drags them onto the plate.
-        GameRunner.TakeFromFridge(Enumerable.Range(0, 3).Select(i => loved[i % loved.Length]).ToArray());
-        Assert.Equal(3, G.foodManager.trayFoods.Count);
-        TapRightArrow();
-        TapRightArrow();
+    /// <summary>At the presentation station: the first tray foods dragged onto the plate, one a cell, then on to serving,
+    /// where the plate rides to the guest.</summary>
+    static void PlateAndServe(int count)
+    {
         Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
         if (!G.trayManager.IsOpen())
         {
@@ -104,23 +108,27 @@ public class ServingJobTests
         }
         // The pieces settle on the tray's plates.
         GameRunner.Frames(60);
-        foreach (int cell in new[] { 11, 12, 13 })
+        for (int i = 0; i < count; i++)
         {
-            GameRunner.DragTrayFoodOntoPlate(cell);
+            GameRunner.DragTrayFoodOntoPlate(11 + i);
         }
-        Assert.Equal(3, ((PlatingTool)G.toolManager.ToolTypeToTool(ToolType.Plating)).platingFoodsOnPlate.Count);
-
-        TapRightArrow();
+        Assert.Equal(count, ((PlatingTool)G.toolManager.ToolTypeToTool(ToolType.Plating)).platingFoodsOnPlate.Count);
+        TapArrow();
         Assert.Equal(StationType.Serving, G.stationManager.type);
-        Assert.True(GameRunner.Until(() => guest.IsEating(), 300));
-        Assert.Equal(3, meal.GetFoodCount());
-        // All loved foods: the plate pleases the guest.
-        Assert.Equal((int)CharacterPlateReaction.Happy, animator.GetInteger("plateReactionSelection"));
+    }
 
+    /// <summary>The served dish eaten bite by bite, the player poking for each next bite, until its plate is on the stack.
+    /// Returns the plate reaction and each bite's reaction.</summary>
+    static List<int> EatDish(Character guest, out int plateReaction)
+    {
+        Animator animator = guest.characterAnimator.animator;
+        int plates = PlatesOnStack();
+        Assert.True(GameRunner.Until(() => guest.IsEating(), 300));
+        plateReaction = animator.GetInteger("plateReactionSelection");
         List<int> reactions = new List<int>();
         int frame = 0, chewStart = -1;
         bool reacting = false;
-        for (; frame < 60 * 60 && plateStack.GetCurrentHeight() == 0f; frame++)
+        for (; frame < 60 * 60 && PlatesOnStack() == plates; frame++)
         {
             GameRunner.Frames(1);
             bool chewing = InAnimation(guest, "chewing_loop");
@@ -142,20 +150,55 @@ public class ServingJobTests
                 // Back to chewing after the reaction with food left: the player pokes for the next bite.
                 reacting = false;
                 chewStart = -1;
-                if (meal.GetFoodCount() > 0)
+                if (ServedMeal.GetFoodCount() > 0)
                 {
                     PokeGuest(guest);
                 }
             }
         }
+        Assert.Equal(plates + 1, PlatesOnStack());
+        Assert.Equal(0, ServedMeal.GetFoodCount());
+        Assert.False(ServedMeal.ServingHasPresentationPlate());
+        return reactions;
+    }
 
-        Assert.Equal(3, reactions.Count);
-        Assert.All(reactions, r => Assert.True(r == (int)CharacterFoodNormalReaction.Like || r == (int)CharacterFoodNormalReaction.Love));
-        Assert.Equal(0, meal.GetFoodCount());
-        Assert.Equal(3, (int)Private(guest.characterTasteReactions, "_itemsInBelly"));
-        Assert.False(meal.ServingHasPresentationPlate());
-        Assert.True(plateStack.GetCurrentHeight() > 0f);
+    // J21: one guest served three dishes: one of foods it loves, one of a fridge food it won't eat, and a third; the plate
+    // reaction and the bites' reactions follow its tastes, and its stack holds the three plates while it stays seated.
+    [Fact]
+    public void AGuestReactsToADishItLovesAndOneItWontEatAndItsStackHoldsThreePlates()
+    {
+        Character guest = SeatedGuest();
+        FoodType[] loved = FridgeFoods(guest, FoodPreferenceValue.Love);
+        FoodType wontEat = FridgeFoods(guest, FoodPreferenceValue.WontEat)[0];
+        int plateReaction;
+
+        // The player taps five foods from the fridge into the tray, where they pile up (the last one on top, dragged out
+        // first), and steps on to the presentation station.
+        GameRunner.TakeFromFridge(loved[0], wontEat, wontEat, loved[1 % loved.Length], loved[0]);
+        Assert.Equal(5, G.foodManager.trayFoods.Count);
+        TapArrow();
+        TapArrow();
+
+        PlateAndServe(2);
+        List<int> lovedBites = EatDish(guest, out plateReaction);
+        Assert.Equal((int)CharacterPlateReaction.Happy, plateReaction);
+        Assert.Equal(2, lovedBites.Count);
+        Assert.All(lovedBites, r => Assert.True(r == (int)CharacterFoodNormalReaction.Like || r == (int)CharacterFoodNormalReaction.Love));
+
+        TapArrow(false);
+        PlateAndServe(2);
+        List<int> wontEatBites = EatDish(guest, out plateReaction);
+        Assert.Equal((int)CharacterPlateReaction.Unsure, plateReaction);
+        Assert.Equal(new[] { (int)CharacterFoodNormalReaction.Dislike, (int)CharacterFoodNormalReaction.Dislike }, wontEatBites);
+
+        TapArrow(false);
+        PlateAndServe(1);
+        EatDish(guest, out plateReaction);
+        Assert.Equal(5, (int)Private(guest.characterTasteReactions, "_itemsInBelly"));
+        Assert.False(Stack.IsStackFull());
         Assert.True(GameRunner.Until(() => StateOf(guest) == CharacterBehavior.CharacterSate.WaitingForFood && guest.characterAnimator.IsIdeling(), 300));
+        Assert.False(guest.IsLeavingRestaurant());
+        Assert.Equal(3, PlatesOnStack());
     }
 
     [Fact]
@@ -165,9 +208,9 @@ public class ServingJobTests
         CharacterManager guests = G.characterManager;
         int index = Array.IndexOf(guests.characters, guest);
         UiAnimationCurveButton button = G.guiManager.changeCustomerButton;
-        TapRightArrow();
-        TapRightArrow();
-        TapRightArrow();
+        TapArrow();
+        TapArrow();
+        TapArrow();
         Assert.Equal(StationType.Serving, G.stationManager.type);
         Assert.True(GameRunner.Until(() => button.IsEnabled(), 120));
 
@@ -186,13 +229,51 @@ public class ServingJobTests
         Assert.True(next.IsInRestaurant());
     }
 
+    // J23: the change-customer button pressed while the guest chews between bites: it puts its plate, the food left on it,
+    // away on the stack, leaves, and the next guest comes, sits and is served.
+    [Fact]
+    public void ChangingTheGuestBetweenBitesPutsThePlateAwayAndTheNextGuestIsServed()
+    {
+        Character guest = SeatedGuest();
+        CharacterManager guests = G.characterManager;
+        Animator animator = guest.characterAnimator.animator;
+        UiAnimationCurveButton button = G.guiManager.changeCustomerButton;
+        FoodType[] loved = FridgeFoods(guest, FoodPreferenceValue.Love);
+        GameRunner.TakeFromFridge(loved[0], loved[0], loved[0]);
+        TapArrow();
+        TapArrow();
+        PlateAndServe(2);
+
+        // The first bite's reaction over, the guest chews on and waits for a poke.
+        Assert.True(GameRunner.Until(() => guest.IsEating(), 300));
+        Assert.True(GameRunner.Until(() => animator.GetInteger("normalReactionSelection") >= 0, 60 * 10));
+        Assert.True(GameRunner.Until(() => InAnimation(guest, "chewing_loop"), 60 * 3));
+        Assert.Equal(1, ServedMeal.GetFoodCount());
+        Assert.True(GameRunner.Until(() => button.IsEnabled(), 120));
+
+        TapOn(G.cameraManager.guiCamera, button.transform.position);
+        Assert.True(guest.IsLeavingRestaurant());
+        Assert.True(GameRunner.Until(() => InAnimation(guest, "put_plate_pile"), 3));
+        Assert.True(GameRunner.Until(() => InAnimation(guest, "stand_up"), 120));
+        Assert.False(ServedMeal.ServingHasPresentationPlate());
+        Assert.Equal(0, ServedMeal.GetFoodCount());
+        Assert.True(GameRunner.Until(() => guests.GetActiveCharacter() != guest, 60));
+        Character next = guests.GetActiveCharacter();
+
+        // The player plates the last piece; the next guest sits down and eats it.
+        TapArrow(false);
+        PlateAndServe(1);
+        Assert.True(GameRunner.Until(() => next.IsEating(), 60 * 30));
+        Assert.True(GameRunner.Until(() => !guest.gameObject.activeSelf, 60 * 20));
+    }
+
     [Fact]
     public void PokingTheIdleGuestPlaysTheIdlePoke()
     {
         Character guest = SeatedGuest();
-        TapRightArrow();
-        TapRightArrow();
-        TapRightArrow();
+        TapArrow();
+        TapArrow();
+        TapArrow();
         Assert.Equal(StationType.Serving, G.stationManager.type);
         Assert.True(GameRunner.Until(() => guest.characterAnimator.IsIdeling(), 600));
 
