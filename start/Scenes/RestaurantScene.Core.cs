@@ -554,14 +554,7 @@ public partial class RestaurantBuild
         {
             if (_foodCube == null)
             {
-                _foodCube = Placeholder.CubeMesh("FoodCube");
-                Vector3[] vertices = _foodCube.vertices;
-                for (int i = 0; i < vertices.Length; i++)
-                {
-                    vertices[i] *= FoodHalfSize * 2f;
-                }
-                _foodCube.vertices = vertices;
-                _foodCube.RecalculateBounds();
+                _foodCube = Placeholder.CubeMesh("FoodCube", Vector3.one * (FoodHalfSize * 2f));
                 _foodHull = ScriptableObject.CreateInstance<HullData>();
                 _foodHull.name = "FoodCubeHull";
                 float h = FoodHalfSize;
