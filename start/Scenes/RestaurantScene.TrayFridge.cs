@@ -159,16 +159,17 @@ public static partial class RestaurantScene
         tm.trayFlap.selectCondiments = tm.trayFlap.trayAnimation.GetClip("SelectCondiments");
 
         // Plates: 0 is the right-most on screen, the next ones follow to the left (growing x). The trash can is last.
-        // The first temporal plate is always shown, so food passed to a temporal plate always finds one. The topper and
-        // condiment plates take what has no plate yet: a quick drag into the tray lands on either, food the scene
-        // refuses goes to the topper plate (TrayFoodDragger).
+        // The temporal plates come last, so the tray's left end, which it scrolls to when going back from a tool station
+        // parks the scene's food on them (TrayManager.FocusMostLeftUsedPlate), shows them. The last one is always shown,
+        // so food passed to a temporal plate always finds one. The topper and condiment plates take what has no plate
+        // yet: a quick drag into the tray lands on either, food the scene refuses goes to the topper plate (TrayFoodDragger).
         Transform platesGroup = Placeholder.Child(content, "TrayPlates").transform;
         tm.trayPlatesGroup = platesGroup;
         TrayPlateType[] plateTypes =
         {
-            TrayPlateType.Temporal, TrayPlateType.Temporal, TrayPlateType.Temporal, TrayPlateType.Normal,
             TrayPlateType.Normal, TrayPlateType.Normal, TrayPlateType.Normal, TrayPlateType.Normal,
-            TrayPlateType.Topper, TrayPlateType.Condiment,
+            TrayPlateType.Normal, TrayPlateType.Topper, TrayPlateType.Condiment,
+            TrayPlateType.Temporal, TrayPlateType.Temporal, TrayPlateType.Temporal,
         };
         for (int i = 0; i < plateTypes.Length; i++)
         {
@@ -178,9 +179,9 @@ public static partial class RestaurantScene
                 : (TrayPlate)TrayPlateObject<TrayPlate>(platesGroup, "TrayPlate" + i, position);
             plate.plateType = plateTypes[i];
             // Every plate follows the one before it (TrayPlate itself skips index 0); food parked on a temporal plate is
-            // brought back to its station only from such plates, the always-shown first one included.
+            // brought back to its station only from such plates.
             plate.isDinamicallyPositioned = true;
-            if (i == 0)
+            if (i == plateTypes.Length - 1)
             {
                 ((TemporalTrayPlate)plate).isAllwaysVisible = true;
             }

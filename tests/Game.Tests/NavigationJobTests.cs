@@ -234,6 +234,9 @@ public class NavigationJobTests : IDisposable
         Assert.Equal(new[] { left.foodGameObject }, G.foodManager.sceneFoods.ToArray());
         Assert.True(G.trayManager.IsOpen());
         Assert.Equal(TrayPlateType.Temporal, taken.trayFood.trayPlate.plateType);
+        // The tray scrolls to its left end, where that plate shows.
+        GameRunner.Frames(60);
+        Assert.InRange(On(G.trayManager.GetTrayCamera(taken.trayFood.trayPlate.gameObject.layer), taken.trayFood.trayPlate.transform.position).x, 0f, Screen.width);
 
         Tap(On(main, counter.StationTypeToSelectStationTool(StationType.Cutting).touchCollider.bounds.center));
         Assert.True(Reached(StationType.Cutting));
