@@ -9,7 +9,9 @@ public static class RollingUtils
 
     /// <summary>
     /// The four corners of the area's roll bounds on the mat surface (local y = 0), in rollRoot
-    /// space and in cyclic order, so neighbouring indices share an edge.
+    /// space and in cyclic order, so neighbouring indices share an edge. The order runs clockwise
+    /// seen from above the surface (+z towards +x), as ConeRollShape.FindCenterCorner reads it: a
+    /// cone around the lower neighbour of the grabbed corner rolls clockwise.
     /// </summary>
     public static Vector3[] GetRollerCorners(RollingArea area, Transform rollRoot)
     {
@@ -31,9 +33,9 @@ public static class RollingUtils
         return new Vector3[]
         {
             new Vector3(minX, 0f, minZ),
-            new Vector3(maxX, 0f, minZ),
+            new Vector3(minX, 0f, maxZ),
             new Vector3(maxX, 0f, maxZ),
-            new Vector3(minX, 0f, maxZ)
+            new Vector3(maxX, 0f, minZ)
         };
     }
 

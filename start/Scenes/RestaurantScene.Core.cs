@@ -220,11 +220,12 @@ public static partial class RestaurantScene
         fm.defaultFoodBehaviour.collisionEffect = b.Effect("foodCollision");
         fm.defaultFoodBitMesh = new[] { Placeholder.CubeMesh("FoodBit") };
         fm.defaultFoodBitColors = new[] { Color.white };
-        // The cone roll's ready-made outline (a cylinder roll's is computed from its mesh): seen from the side, its tip at
-        // the roll's pivot and its mouth a sheet's width (1.2) along +y; a clockwise roll gets it mirrored.
+        // The cone roll's ready-made outline (a cylinder roll's is computed from its mesh): the cone a counter-clockwise roll
+        // makes of the roll mat's 1.3 x 1.2 sheet, seen from the camera, lies under its pivot (-y) with its tip 0.9 along +x
+        // and its mouth 0.65 wide at the -x end; a clockwise roll gets it mirrored.
         HullData coneHull = ScriptableObject.CreateInstance<HullData>();
         coneHull.name = "ConeRollHull";
-        coneHull.paths = new[] { new HullPath(new[] { Vector2.zero, new Vector2(0.3f, 1.2f), new Vector2(-0.3f, 1.2f) }) };
+        coneHull.paths = new[] { new HullPath(new[] { new Vector2(0.9f, -0.05f), new Vector2(-0.4f, 0f), new Vector2(-0.75f, -0.65f), new Vector2(0f, -0.65f) }) };
         fm.bakedHullDatas = new[] { new FoodManager.BakedHullData { rollShape = RollingTool.RollShape.Cone, hullData = coneHull } };
 
         // Scene food: a 2D body and collider on the root, the mesh on a graphics child (the pivot SceneFood lerps).

@@ -148,17 +148,25 @@ public class RollShapeJobTests
         GoTo(StationType.RollMat);
         RollingArea area = PullSheetAndAddRice();
         Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
-
-        // From near the mat's near left corner across it.
         Vector2 from = Screen(area.transform.TransformPoint(new Vector3(-0.6f, -0.5f, 0f)));
-        Vector2 to = Screen(area.transform.TransformPoint(new Vector3(0.6f, 0.6f, 0f)));
-        GameRunner.Drag(from, to, 30);
+
+        // A cone roll from near the mat's near left corner starts unrolled: a short drag rolls back.
+        GameRunner.Drag(from, Screen(area.transform.TransformPoint(new Vector3(-0.45f, -0.45f, 0f))), 10);
+        GameRunner.Frames(120);
+        Assert.Equal(2, Layers(area).Count);
+        Assert.Empty(Game.foodManager.sceneFoods);
+
+        // Across the mat, held at the far corner while the roll catches up with the finger.
+        GameRunner.DragAndHold(from, Screen(area.transform.TransformPoint(new Vector3(0.6f, 0.6f, 0f))), 30, 30);
         Assert.True(GameRunner.Until(() => Game.foodManager.sceneFoods.Exists(f => f.foodInstance.isRoll), 120));
 
         Food roll = Game.foodManager.sceneFoods.Find(f => f.foodInstance.isRoll);
         Assert.Equal(RollingTool.RollShape.Cone, roll.foodInstance.rollShape);
+        // The sheet is wrapped into a body that stands off the mat, not left flat.
+        Assert.True(roll.foodInstance.displayMesh.bounds.size.z > 0.3f, "depth " + roll.foodInstance.displayMesh.bounds.size.z);
         Assert.True(Assert.Single(roll.foodInstance.hullPaths).Length >= 3);
         Assert.True(roll.polygonArea > 0.1f, "area " + roll.polygonArea);
+        Assert.False(area.HaveLayers());
     }
 
     [Fact]
