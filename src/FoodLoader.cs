@@ -221,7 +221,7 @@ public class FoodLoader : MonoBehaviour
     {
         if (_renderers == null)
         {
-            _renderers = gameObject.GetComponentsInChildren<UnityEngine.Renderer>();
+            _renderers = gameObject.GetComponentsInChildren<UnityEngine.Renderer>(true);
         }
 
         // Rotation is cleared for the measurement so the bounds fit the unrotated item; only the

@@ -119,6 +119,25 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
         Assert.Equal(2, (int)Field(fridge, "_selectedRow"));
 
+        // An octopus from this row; three rows round, its row is the one of the six not live. Dragged up onto the
+        // fridge, the piece turns the drum back and goes into its box.
+        FoodBox octopus = Box("OCTOPUS");
+        TapAt(main, octopus.transform.position);
+        GameRunner.Frames(60);
+        for (int i = 0; i < 3; i++)
+        {
+            GameRunner.Drag(new Vector2(1024, 700), new Vector2(1024, 1100), 8);
+            Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
+        }
+        Assert.Equal(5, (int)Field(fridge, "_selectedRow"));
+        TrayFood octopusPiece = g.foodManager.trayFoods.Find(f => f.foodInstance.blueprint.Type == FoodType.OCTOPUS);
+        from = g.trayManager.GetTrayCamera(octopusPiece.gameObject.layer).WorldToScreenPoint(octopusPiece.trayPlate.transform.position);
+        GameRunner.Drag(from, new Vector2(1024, 1000), 30);
+        Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
+        Assert.Equal(3, Count(octopus));
+        Assert.Equal(3, g.foodManager.trayFoods.Count);
+        Assert.True(octopusPiece == null);
+
         // A sideways swipe above the boxes passes the touch on: the counter comes in and the empty box refills.
         GameRunner.Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
         Assert.True(GameRunner.Until(() => g.stationManager.station.type == StationType.FoodPreparation, 120));
