@@ -375,6 +375,12 @@ public static partial class RestaurantScene
         rollCurves.riceSplashAnimationCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
         rollCurves.rollingProgressCurve = AnimationCurve.Linear(0f, 0f, 3f, 3f);
         rollCurves.rollingProgressionCompletionCurve = AnimationCurve.Constant(0f, 1f, 1f);
+        // The finished roll hops to the mat's end pose in 0.4 s with a small jump off the mat (the rotation offset curve
+        // is left empty: no extra turn); a cone roll turns about the cone as it completes.
+        rollCurves.rollFinniehedMovePositionCurve = AnimationCurve.EaseInOut(0f, 0f, 0.4f, 1f);
+        rollCurves.rollFinniehedMoveRotationCurve = AnimationCurve.EaseInOut(0f, 0f, 0.4f, 1f);
+        rollCurves.rollFinniehedMoveJumpCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.2f, 0.1f), new Keyframe(0.4f, 0f));
+        rollCurves.rollingMovementConeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
         // A roll completes after travelling 1 unit (CylinderRollShape), so the sheet is a little deeper than that.
         Mesh sheetMesh = SheetMesh("RollSheet", 1.3f, 1.2f, 13, 12);
@@ -396,7 +402,8 @@ public static partial class RestaurantScene
         area.rollAreaPivot = Node(a, "RollAreaPivot");
         area.rollRoot = Node(area.rollAreaPivot, "RollRoot");
         area.rollRoot.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-        area.rollEndRotation = Node(a, "RollEndRotation", new Vector3(0f, 0.7f, -0.05f));
+        // The finished roll hops here, on the mat's far side: inside the roll bounds, or the mat sends it to the tray.
+        area.rollEndRotation = Node(a, "RollEndRotation", new Vector3(0f, 0.45f, -0.05f));
         area.rollEndRotation.localRotation = Quaternion.Euler(-90f, 0f, 0f);
         area.rollHidingFoodQuad = Visual(a, "RollHidingFoodQuad", Vector3.zero, Vector3.one).transform;
         area.rollHidingFoodQuad.GetComponent<MeshFilter>().sharedMesh = Placeholder.QuadMesh("RollHidingFoodQuad");

@@ -63,6 +63,16 @@ public class RollShapeJobTests
         return area;
     }
 
+    /// <summary>The finished roll hops to the mat's end pose: its turn, and its place on the mat (it stands off the mat
+    /// by the roll's own offset).</summary>
+    static void AssertHopsToTheEndPose(RollingArea area, Food roll)
+    {
+        GameRunner.Frames(40);
+        Assert.True(Quaternion.Angle(roll.transform.rotation, area.rollEndRotation.rotation) < 1f);
+        Vector3 off = area.transform.InverseTransformPoint(roll.transform.position) - area.transform.InverseTransformPoint(area.rollEndRotation.position);
+        Assert.True(new Vector2(off.x, off.y).magnitude < 0.01f, "off the end pose by " + off);
+    }
+
     [Fact]
     public void PullingASheetTappingTheDispenserAndPressingRiceStackLayersOnTheMat()
     {
@@ -132,6 +142,7 @@ public class RollShapeJobTests
 
         Food roll = Game.foodManager.sceneFoods.Find(f => f.foodInstance.isRoll);
         Assert.Equal(RollingTool.RollShape.Cylinder, roll.foodInstance.rollShape);
+        AssertHopsToTheEndPose(area, roll);
         Assert.Equal(FoodType.NORI_SHEET, roll.foodInstance.blueprint.Type);
         // The rice layer, the cucumber filling and the inner base layer a cylinder with fillings gets.
         Assert.Equal(3, roll.foodInstance.foodAttachments.Count);
@@ -162,6 +173,7 @@ public class RollShapeJobTests
 
         Food roll = Game.foodManager.sceneFoods.Find(f => f.foodInstance.isRoll);
         Assert.Equal(RollingTool.RollShape.Cone, roll.foodInstance.rollShape);
+        AssertHopsToTheEndPose(area, roll);
         // The sheet is wrapped into a body that stands off the mat, not left flat.
         Assert.True(roll.foodInstance.displayMesh.bounds.size.z > 0.3f, "depth " + roll.foodInstance.displayMesh.bounds.size.z);
         Assert.True(Assert.Single(roll.foodInstance.hullPaths).Length >= 3);
