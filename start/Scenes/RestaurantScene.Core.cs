@@ -625,8 +625,8 @@ public partial class RestaurantBuild
     }
 
     /// <summary>Gives every empty sound slot of an audio hub group a silent asset named after the field; arrays get
-    /// four (the gas loops are indexed by gas level 0..3).</summary>
-    public void FillSounds(object group)
+    /// four (the gas loops are indexed by gas level 0..3). The guests' packs put their name before the field's.</summary>
+    public void FillSounds(object group, string prefix = "")
     {
         if (group == null)
         {
@@ -635,21 +635,22 @@ public partial class RestaurantBuild
         foreach (FieldInfo field in group.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             object value = field.GetValue(group);
+            string name = prefix + field.Name;
             if (field.FieldType == typeof(SAEffect) && value == null)
             {
-                field.SetValue(group, Effect(field.Name));
+                field.SetValue(group, Effect(name));
             }
             else if (field.FieldType == typeof(SALoop) && value == null)
             {
-                field.SetValue(group, Loop(field.Name));
+                field.SetValue(group, Loop(name));
             }
             else if (field.FieldType == typeof(SAEffect[]) && (value == null || ((SAEffect[])value).Length == 0))
             {
-                field.SetValue(group, new[] { Effect(field.Name + 0), Effect(field.Name + 1), Effect(field.Name + 2), Effect(field.Name + 3) });
+                field.SetValue(group, new[] { Effect(name + 0), Effect(name + 1), Effect(name + 2), Effect(name + 3) });
             }
             else if (field.FieldType == typeof(SALoop[]) && (value == null || ((SALoop[])value).Length == 0))
             {
-                field.SetValue(group, new[] { Loop(field.Name + 0), Loop(field.Name + 1), Loop(field.Name + 2), Loop(field.Name + 3) });
+                field.SetValue(group, new[] { Loop(name + 0), Loop(name + 1), Loop(name + 2), Loop(name + 3) });
             }
         }
     }

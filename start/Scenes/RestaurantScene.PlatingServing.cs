@@ -1,7 +1,7 @@
 // The restaurant builder's plating, serving and guests part: the PlatePresentation and Serving main stations (turntable,
 // plate switching, stickers, conveyor belt, plate stack), the photo capture, the guests with their animators, chair, door
 // and walking paths.
-// Reads from the other parts: b.root, b.game, b.mainCamera, b.guiCamera, b.guiManager, b.curves, b.restaurantAudio,
+// Reads from the other parts: b.root, b.game, b.mainCamera, b.guiCamera, b.guiManager, b.curves,
 // b.Effect/Loop. Stations sit 2 units apart at x = -2i (Door 0, Fridge -2, FoodPreparation -4): plating is at -6,
 // serving at -8, each built under its StationView (RestaurantScene.cs) with its camera 5 units in front (view -z, world
 // +z), looking along world -z. World-placed content (paths, spots, door, conveyor, photo cameras) uses world axes:
@@ -36,8 +36,6 @@ static class PlatingServingBuilder
 
     public static void Build(RestaurantBuild b)
     {
-        FillSoundSlots(b, b.restaurantAudio.presentation);
-        FillSoundSlots(b, b.restaurantAudio.serving);
         // Dragging the top plate switches it only through this curve (drag amount to path progress); empty, a drag never switches.
         if (b.curves.plating.plateSwitchLiftDragCurve.length == 0)
         {
@@ -666,7 +664,7 @@ static class PlatingServingBuilder
         pack.handImpacts = pack.handImpacts ?? new CharacterAudioPack.HandImpacts();
         foreach (object group in new object[] { pack.locomotion, pack.idle, pack.entrance, pack.plateServing, pack.tasting, pack.exiting, pack.handImpacts })
         {
-            FillSoundSlots(b, group, characterName + "_");
+            b.FillSounds(group, characterName + "_");
         }
         return pack;
     }
@@ -986,25 +984,6 @@ static class PlatingServingBuilder
         throw new System.MissingFieldException(target.GetType().Name, field);
     }
 
-    /// <summary>Gives every empty SAEffect/SALoop slot of a sound group a silent sound named after the slot.</summary>
-    static void FillSoundSlots(RestaurantBuild b, object group, string prefix = "")
-    {
-        foreach (FieldInfo field in group.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            if (field.GetValue(group) != null)
-            {
-                continue;
-            }
-            if (field.FieldType == typeof(SAEffect))
-            {
-                field.SetValue(group, b.Effect(prefix + field.Name));
-            }
-            else if (field.FieldType == typeof(SALoop))
-            {
-                field.SetValue(group, b.Loop(prefix + field.Name));
-            }
-        }
-    }
 }
 
 public partial class RestaurantBuild

@@ -2,8 +2,7 @@
 // condiments, and the Fridge main station with its drum of rows, compartments and food boxes.
 // The fridge station's objects are built under its StationView like every station's (RestaurantScene.cs), in the view's
 // space: camera pose on local -z looking along local +z (world -z). The tray rig keeps world axes.
-// Reads from the other parts: b.root, b.game, b.cameraManager, b.curves, b.restaurantAudio, b.Blueprint/Effect/Loop.
-using System.Reflection;
+// Reads from the other parts: b.root, b.game, b.cameraManager, b.curves, b.Blueprint.
 using UnityEngine;
 
 public static partial class RestaurantScene
@@ -47,8 +46,6 @@ public static partial class RestaurantScene
     {
         BuildTray(b);
         BuildFridge(b);
-        FillAudioGroup(b, b.restaurantAudio.tray);
-        FillAudioGroup(b, b.restaurantAudio.fridge);
 
         // The tray and temporal plates move by these curves; empty ones would leave them where they start.
         AnimationCurveHub.Tray curves = b.curves.tray;
@@ -488,27 +485,6 @@ public static partial class RestaurantScene
             }
         }
         return set;
-    }
-
-    /// <summary>Gives every empty sound slot of an audio hub group a silent asset named after the field.</summary>
-    static void FillAudioGroup(RestaurantBuild b, object group)
-    {
-        foreach (FieldInfo field in group.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            object value = field.GetValue(group);
-            if (field.FieldType == typeof(SAEffect) && value == null)
-            {
-                field.SetValue(group, b.Effect(field.Name));
-            }
-            else if (field.FieldType == typeof(SALoop) && value == null)
-            {
-                field.SetValue(group, b.Loop(field.Name));
-            }
-            else if (field.FieldType == typeof(SAEffect[]) && (value == null || ((SAEffect[])value).Length == 0))
-            {
-                field.SetValue(group, new[] { b.Effect(field.Name) });
-            }
-        }
     }
 }
 
