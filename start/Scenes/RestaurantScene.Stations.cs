@@ -825,7 +825,6 @@ public static partial class RestaurantScene
         FoodShaperHose shaperHose = Placeholder.Child<FoodShaperHose>(t, "FoodShaperHose");
         shaperHose.path = NodeSpline(shaperHose.transform, "Path", Vector3.zero, new Vector3(-0.6f, 0.4f, 0.05f), new Vector3(-0.35f, 0.6f, 0.05f), new Vector3(-0.1f, 0.45f, 0.05f));
         shaperHose.hosePivot = HoseSegments(shaperHose.transform, 0.1f);
-        shaperHose.bulgeAnimationCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
 
         panel.panelControls = new ShapeToolGUI[] { extrudeLever, girthLever, twistLever, fullShapeButton, riceButton, flag, selector };
         tool.controlPanel = panel;

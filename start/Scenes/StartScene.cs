@@ -164,9 +164,6 @@ public static class StartScene
         SinRotateObject signRock = sign.AddComponent<SinRotateObject>();
         signRock.rotationMagnitude = 5f;
         signRock.rotateInAxis = new Vector3(0f, 0f, 1f);
-        // SimplyTouch's collider button on the sign: it registers its touch handler, but nothing enables it or listens.
-        sign.AddComponent<BoxCollider>();
-        sign.AddComponent<STColliderButton>();
 
         GameObject lantern = Placeholder.Child(null, "Lantern", new Vector3(3f, 2f, 11.5f));
         lantern.transform.localScale = new Vector3(0.5f, 0.8f, 0.5f);
