@@ -190,8 +190,6 @@ public class FridgeTrayJobTests : System.IDisposable
         TargetJoint2D joint = food.GetComponent<TargetJoint2D>();
         Assert.NotNull(food.dragger);
         Assert.True(joint != null && joint.enabled && joint.maxForce == 500f);
-        // J30: the low-quality physics filter does not pass on this device, so the food keeps continuous collisions.
-        Assert.Equal(CollisionDetectionMode2D.Continuous, food.foodRigidbody.collisionDetectionMode);
         Assert.True(main.WorldToScreenPoint(food.transform.position).x > start.x + 300f);
         Input.SimulateTouch(0, TouchPhase.Ended, end);
         GameRunner.Frames(30);

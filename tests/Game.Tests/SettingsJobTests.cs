@@ -194,18 +194,21 @@ public class SettingsJobTests
         Assert.False(debug.HUD.activeSelf);
     }
 
-    // J30: the device filters apply once, from the resource, when the start screen sets up: none passes on this
-    // device, so the higher settings win over what the intro had set; the restaurant does not apply them again.
+    // J30: the device filters apply once, from the resource, when the start screen sets up: the low-quality physics
+    // filter, set to this device's model, passes, the others do not, so the higher settings win over what the intro had
+    // set; the restaurant does not apply them again, and its new scene food has discrete collisions.
     [Fact]
     public void DeviceFiltersApplyOnceFromTheirResource()
     {
         GameRunner.Load("Intro");
+        GameObject resource = (GameObject)Resources.Load("DeviceLockFilterManager");
+        resource.GetComponent<DeviceLockFilterManager>().lowQualityPhysicsFilter.deviceModels = new[] { SystemInfo.deviceModel };
         Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().name == "Start", 60));
         GameRunner.Frames(2);
         Assert.Single(Object.FindObjectsOfType<DeviceLockFilterManager>());
         Assert.Equal(4, QualitySettings.antiAliasing);
         Assert.Equal(60, Application.targetFrameRate);
-        Assert.Equal(8, Physics2D.velocityIterations);
+        Assert.Equal(4, Physics2D.velocityIterations);
 
         QualitySettings.antiAliasing = 2;
         SceneManager.LoadScene("Restaurant");
@@ -213,6 +216,10 @@ public class SettingsJobTests
         Assert.NotNull(RootBehaviour<Game>.Instance);
         Assert.Single(Object.FindObjectsOfType<DeviceLockFilterManager>());
         Assert.Equal(2, QualitySettings.antiAliasing);
+        GameRunner.TakeFromFridge(FoodType.TUNA);
+        GameRunner.GoToSubStation(StationType.RollMat);
+        Food food = GameRunner.DragOutOfTray(RootBehaviour<Game>.Instance.foodManager.trayFoods[0], new Vector2(1024, 900));
+        Assert.Equal(CollisionDetectionMode2D.Discrete, food.foodRigidbody.collisionDetectionMode);
     }
 
     // J30: a proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1).
