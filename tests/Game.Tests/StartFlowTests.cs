@@ -23,7 +23,10 @@ public class StartFlowTests
         Assert.Equal(new[] { "Loader", "Restaurant" }, loaded);
         Assert.Equal("Restaurant", SceneManager.GetActiveScene().name);
         Assert.True(RootBehaviour<Game>.Instance != null);
-        Assert.Same(logic.transitionsHub, RootBehaviour<Game>.Instance.transitionsHub);
+        FadeQuad fade = RootBehaviour<Game>.Instance.guiManager.fadeQuad;
+        GameRunner.Frames(1);
+        Assert.True(fade.IsFading());
+        Assert.Equal(FadeQuad.lastFadeColor, fade.GetCurrentColor());
     }
 
     // J2: the back key on the start screen quits the game, but not once play was tapped and the screen fades out.
