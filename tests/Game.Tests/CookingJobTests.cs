@@ -97,7 +97,7 @@ public class CookingJobTests
     /// <summary>The restaurant loaded and a food brought from the fridge and tapped out of the tray: it comes in just above
     /// the cutting board's middle. (A drag cannot set it down here: at a station with gravity a held food rises within a
     /// second to 2 units above the finger, FoodManager.grabbingVerticalOffset, more than this view's height.) There is no contact solver to stop it on the board, so it starts to
-    /// fall at once: the tests act on it right away.</summary>
+    /// fall at once: the tests act on it right away or, once it has fallen, tap it back into the tray and out again.</summary>
     Food FoodOnTheCuttingBoard()
     {
         GameRunner.Load("Restaurant");
