@@ -140,7 +140,8 @@ public class SettingsJobTests
     }
 
     // J29: a five-finger hold shows the HUD; its buttons toggle the FPS counter (with FoodManager's counts drawn) and
-    // the logger, the marketing panel's toggle renders the guests alone on green; Q and A held together hide it again.
+    // the logger, the marketing panel's toggle renders the guests alone on green, and its Food Anim hides the HUD and
+    // plays the chosen food reaction on the seated guest; Q and A held together show it again.
     [Fact]
     public void FiveFingerHoldShowsTheDebugHudWhoseButtonsToggleWhatTheyName()
     {
@@ -183,6 +184,13 @@ public class SettingsJobTests
         GameRunner.Click("Toggle Chroma");
         Assert.Equal(mask, main.cullingMask);
         Assert.Equal(LayerMask.NameToLayer("Default"), guest.gameObject.layer);
+        Character seated = RootBehaviour<Game>.Instance.characterManager.GetActiveCharacter();
+        Assert.True(GameRunner.Until(() => seated.IsAtServing(), 1500));
+        GameRunner.Click("Food reaction", 3);
+        GameRunner.Click("Food Anim");
+        GameRunner.Frames(10);
+        Assert.False(debug.HUD.activeSelf);
+        Assert.Equal(3, seated.characterAnimator.animator.GetInteger("normalReactionSelection"));
 
         Input.SimulateKey(KeyCode.Q, true);
         Input.SimulateKey(KeyCode.A, true);
@@ -190,8 +198,8 @@ public class SettingsJobTests
         Input.SimulateKey(KeyCode.Q, false);
         Input.SimulateKey(KeyCode.A, false);
         GameRunner.Frames(1);
-        Assert.False(DebugManager.isHudActive);
-        Assert.False(debug.HUD.activeSelf);
+        Assert.True(DebugManager.isHudActive);
+        Assert.True(debug.HUD.activeSelf);
     }
 
     // J30: the device filters apply once, from the resource, when the start screen sets up: the low-quality physics
