@@ -140,7 +140,8 @@ public class SettingsJobTests
     }
 
     // J29: a five-finger hold shows the HUD; its buttons toggle the FPS counter (with FoodManager's counts drawn) and
-    // the logger, the marketing panel's toggle renders the guests alone on green; Q and A held together hide it again.
+    // the logger, the marketing panel's toggle renders the guests alone on green, and its Food Anim hides the HUD and
+    // plays the chosen food reaction on the seated guest; Q and A held together show it again.
     [Fact]
     public void FiveFingerHoldShowsTheDebugHudWhoseButtonsToggleWhatTheyName()
     {
@@ -183,6 +184,13 @@ public class SettingsJobTests
         GameRunner.Click("Toggle Chroma");
         Assert.Equal(mask, main.cullingMask);
         Assert.Equal(LayerMask.NameToLayer("Default"), guest.gameObject.layer);
+        Character seated = RootBehaviour<Game>.Instance.characterManager.GetActiveCharacter();
+        Assert.True(GameRunner.Until(() => seated.IsAtServing(), 1500));
+        GameRunner.Click("Food reaction", 3);
+        GameRunner.Click("Food Anim");
+        GameRunner.Frames(10);
+        Assert.False(debug.HUD.activeSelf);
+        Assert.Equal(3, seated.characterAnimator.animator.GetInteger("normalReactionSelection"));
 
         Input.SimulateKey(KeyCode.Q, true);
         Input.SimulateKey(KeyCode.A, true);
@@ -190,22 +198,25 @@ public class SettingsJobTests
         Input.SimulateKey(KeyCode.Q, false);
         Input.SimulateKey(KeyCode.A, false);
         GameRunner.Frames(1);
-        Assert.False(DebugManager.isHudActive);
-        Assert.False(debug.HUD.activeSelf);
+        Assert.True(DebugManager.isHudActive);
+        Assert.True(debug.HUD.activeSelf);
     }
 
-    // J30: the device filters apply once, from the resource, when the start screen sets up: none passes on this
-    // device, so the higher settings win over what the intro had set; the restaurant does not apply them again.
+    // J30: the device filters apply once, from the resource, when the start screen sets up: the low-quality physics
+    // filter, set to this device's model, passes, the others do not, so the higher settings win over what the intro had
+    // set; the restaurant does not apply them again, and its new scene food has discrete collisions.
     [Fact]
     public void DeviceFiltersApplyOnceFromTheirResource()
     {
         GameRunner.Load("Intro");
+        GameObject resource = (GameObject)Resources.Load("DeviceLockFilterManager");
+        resource.GetComponent<DeviceLockFilterManager>().lowQualityPhysicsFilter.deviceModels = new[] { SystemInfo.deviceModel };
         Assert.True(GameRunner.Until(() => SceneManager.GetActiveScene().name == "Start", 60));
         GameRunner.Frames(2);
         Assert.Single(Object.FindObjectsOfType<DeviceLockFilterManager>());
         Assert.Equal(4, QualitySettings.antiAliasing);
         Assert.Equal(60, Application.targetFrameRate);
-        Assert.Equal(8, Physics2D.velocityIterations);
+        Assert.Equal(4, Physics2D.velocityIterations);
 
         QualitySettings.antiAliasing = 2;
         SceneManager.LoadScene("Restaurant");
@@ -213,6 +224,10 @@ public class SettingsJobTests
         Assert.NotNull(RootBehaviour<Game>.Instance);
         Assert.Single(Object.FindObjectsOfType<DeviceLockFilterManager>());
         Assert.Equal(2, QualitySettings.antiAliasing);
+        GameRunner.TakeFromFridge(FoodType.TUNA);
+        GameRunner.GoToSubStation(StationType.RollMat);
+        Food food = GameRunner.DragOutOfTray(RootBehaviour<Game>.Instance.foodManager.trayFoods[0], new Vector2(1024, 900));
+        Assert.Equal(CollisionDetectionMode2D.Discrete, food.foodRigidbody.collisionDetectionMode);
     }
 
     // J30: a proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1).
