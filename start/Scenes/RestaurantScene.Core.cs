@@ -151,15 +151,17 @@ public static partial class RestaurantScene
 
         b.limits = ScriptableObject.CreateInstance<StationLimitsHub>();
         b.limits.name = "StationLimitsHub";
-        // A food's area is its collider's (auto mass). The 0.3 placeholder square (0.09) stands for a game food of
-        // ~0.6, so the area limits are 0.15 of the code's defaults (also RollingArea.ingredientsAreaLimit): a cut in
-        // half leaves two pieces that stay, a thin sliver is thrown away.
+        // A food's area is its collider's (auto mass). The fridge's foods are 0.3 placeholder squares (0.09), so the
+        // limits on pieces are 0.15 of the code's defaults (also RollingArea.ingredientsAreaLimit): a cut in half leaves
+        // two pieces that stay, a thin sliver is thrown away.
         b.limits.minFoodArea = 0.015f;
-        // The stations where food lies whole or cut send their oldest food to the tray once their food covers a full
-        // screen (fullScreenAreaCoverage, scaled likewise: more than three whole foods) or passes 20 pieces. The roll mat
-        // and the shaper keep their own limits: what they make (a roll with its fillings, the food in the machine with
-        // its extruded part) can cover more than that and would be sent off as it is made.
-        b.limits.fullScreenAreaCoverage = 0.3f;
+        // The stations where food lies whole or cut send their oldest food to the tray once their food covers more than
+        // fullScreenAreaCoverage or passes 20 pieces. That area is not scaled to the pieces: the roll mat's sheet is
+        // built at the code's own scale, so a roll alone covers up to ~0.66 (a cone; a cylinder ~0.34). One unit holds
+        // a roll alone, or eleven whole pieces. The roll mat and the shaper keep their own limits: what they make (a
+        // roll with its fillings, the food in the machine with its extruded part) can cover more than that and would
+        // be sent off as it is made.
+        b.limits.fullScreenAreaCoverage = 1f;
         b.limits.stationLimits = Array.ConvertAll(new[] { StationType.FoodPreparation, StationType.Cutting, StationType.HotPlate },
             type => new StationLimitsHub.StationLimit { station = type, maxSceneFoodAreaCoverage = 1f, maxSceneFoodCount = 20 });
 

@@ -855,7 +855,10 @@ public static partial class RestaurantScene
         FryingStation station = NewStation<FryingStation>(b, "HotPlateStation", StationType.HotPlate, StationSetupType.SubStation, new Vector3(-9f, -10f, 0f), 3f);
         Transform t = StationView(station);
         station.gravity = Vector3.zero;
+        // Food in the pan slides and turns to a stop; at the code's angular drag a roll let go with a turn spins its
+        // ends out of the pan.
         station.linearDrag = 2f;
+        station.angularDrag = 2f;
         station.tableRenderer = Visual(t, "Table", new Vector3(0f, 0f, 0.1f), new Vector3(2.2f, 1.6f, 0.05f));
         // Drawn before the geometry queue so food renders over it, as RollingStation sets its tables (FryingStation only
         // pushes this table's depth).
@@ -871,15 +874,15 @@ public static partial class RestaurantScene
         Transform p = pan.transform;
         pan.tool = ToolType.FryingTool;
         pan.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-        pan.touchCollider = Box(p, "TouchCollider", Vector3.zero, new Vector3(1.2f, 0.05f, 1.2f));
+        pan.touchCollider = Box(p, "TouchCollider", Vector3.zero, new Vector3(1.8f, 0.05f, 1.8f));
         pan.fryingPanWorldPivot = Node(t, "PanWorldPivot");
         pan.fryingPanGraphics = Node(t, "PanGraphics");
-        pan.fryingPanRenderer = Visual(pan.fryingPanGraphics, "Pan", new Vector3(0f, 0f, 0.02f), new Vector3(1f, 1f, 0.04f));
-        pan.flamesRenderer = Visual(pan.fryingPanGraphics, "Flames", new Vector3(0f, 0f, 0.06f), new Vector3(0.8f, 0.8f, 0.01f));
-        pan.panHeatRenderer = Visual(pan.fryingPanGraphics, "PanHeat", new Vector3(0f, 0f, 0.01f), new Vector3(0.9f, 0.9f, 0.01f));
+        pan.fryingPanRenderer = Visual(pan.fryingPanGraphics, "Pan", new Vector3(0f, 0f, 0.02f), new Vector3(1.5f, 1.5f, 0.04f));
+        pan.flamesRenderer = Visual(pan.fryingPanGraphics, "Flames", new Vector3(0f, 0f, 0.06f), new Vector3(1.2f, 1.2f, 0.01f));
+        pan.panHeatRenderer = Visual(pan.fryingPanGraphics, "PanHeat", new Vector3(0f, 0f, 0.01f), new Vector3(1.35f, 1.35f, 0.01f));
         pan.fireRenderers = new Renderer[] { pan.fryingPanRenderer, pan.flamesRenderer, pan.panHeatRenderer };
         CircleCollider2D panCollider = pan.fryingPanGraphics.gameObject.AddComponent<CircleCollider2D>();
-        panCollider.radius = 0.5f;
+        panCollider.radius = 0.75f;
         panCollider.isTrigger = true;
         pan.fryingPanCollider = panCollider;
         pan.fryingPanGraphics.gameObject.AddComponent<FryingPanCollisionInterceptor>().fryingPan = pan;
@@ -906,9 +909,10 @@ public static partial class RestaurantScene
         pan.audioController = pan.gameObject.AddComponent<FryingPanAudioController>();
         station.fryingPan = pan;
         // The pan's reach is its own radius (graphics and collider); the serialized default, 3, is wider than the view.
-        pan.panRadius = 0.5f;
+        // It holds a cone roll, the largest food the roll mat makes (1.7 long).
+        pan.panRadius = 0.75f;
         // The pan's volume: condiment drops entering it oil the pan (FryingStation.OnCondimentParticleEnter).
-        BoxCollider oilTrigger = Box(pan.fryingPanGraphics, "OilTrigger", Vector3.zero, new Vector3(1f, 1f, 1f));
+        BoxCollider oilTrigger = Box(pan.fryingPanGraphics, "OilTrigger", Vector3.zero, new Vector3(1.5f, 1.5f, 1f));
         oilTrigger.isTrigger = true;
         station.particleColliders = new Collider[] { oilTrigger };
         // The oil's size follows its amount (0..2, FryingPanOil's cap); an empty curve would keep it at size zero.

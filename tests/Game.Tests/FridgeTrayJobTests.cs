@@ -1,5 +1,6 @@
 // Jobs J7-J10 (issue 7 items 4-7): the fridge, food moved in a station, the tray and the trash, played through touches.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -310,22 +311,24 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(FoodType.SHRIMP, Assert.Single(g.foodManager.trayFoods).foodInstance.blueprint.Type);
     }
 
-    // J8's station limit: the food in the pan may cover one screen (StationLimitsHub); the fourth piece dragged out of
-    // the tray into it passes that and sends the oldest piece in the pan back to the temporal plate.
+    // J8's station limit: the food in the pan may cover one unit (StationLimitsHub), eleven whole pieces; the twelfth
+    // piece dragged out of the tray into it passes that and sends the oldest piece in the pan back to the temporal plate.
     [Fact]
     public void StationSendsItsOldestFoodBackToTheTrayPastItsLimit()
     {
-        Game g = TakeFoodTo(StationType.HotPlate, FoodType.TUNA, FoodType.CUCUMBER, FoodType.OCTOPUS, FoodType.NORI_SHEET);
+        // The three pieces of each of four boxes.
+        Game g = TakeFoodTo(StationType.HotPlate, new[] { FoodType.TUNA, FoodType.SALMON, FoodType.SHRIMP, FoodType.CUCUMBER }
+            .SelectMany(type => Enumerable.Repeat(type, 3)).ToArray());
         Vector3 pan = g.cameraManager.mainCamera.WorldToScreenPoint(Object.FindObjectOfType<FryingPan>().transform.position);
         List<FoodInstance> dragged = new List<FoodInstance>();
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < 12; i++)
         {
             TrayFood trayFood = g.foodManager.trayFoods[g.foodManager.trayFoods.Count - 1];
             dragged.Add(trayFood.foodInstance);
             GameRunner.DragOutOfTray(trayFood, pan);
-            Assert.Equal(i < 3 ? i + 1 : 3, g.foodManager.sceneFoods.Count);
+            Assert.Equal(i < 11 ? i + 1 : 11, g.foodManager.sceneFoods.Count);
         }
-        Assert.Equal(dragged.GetRange(1, 3), g.foodManager.sceneFoods.ConvertAll(f => f.foodInstance));
+        Assert.Equal(dragged.GetRange(1, 11), g.foodManager.sceneFoods.ConvertAll(f => f.foodInstance));
         TrayFood back = Assert.Single(g.foodManager.trayFoods);
         Assert.Same(dragged[0], back.foodInstance);
         Assert.Equal(TrayPlateType.Temporal, back.trayPlate.plateType);

@@ -152,14 +152,17 @@ public static class GameRunner
     }
 
     /// <summary>From the Door or the fridge the player swipes left above the boxes, which steps on to the counter, and
-    /// taps the sub-station's tool there, which opens it.</summary>
+    /// taps the sub-station's tool there (at the counter, only the tap), which opens it.</summary>
     public static void GoToSubStation(StationType subStation)
     {
         Game g = RootBehaviour<Game>.Instance;
         StationManager sm = g.stationManager;
-        Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
-        Assert.True(Until(() => sm.type == StationType.FoodPreparation && !sm.IsTransitioning(), 240));
-        Frames(10);
+        if (sm.type != StationType.FoodPreparation)
+        {
+            Drag(new Vector2(1600, 1400), new Vector2(400, 1400), 6);
+            Assert.True(Until(() => sm.type == StationType.FoodPreparation && !sm.IsTransitioning(), 240));
+            Frames(10);
+        }
         ToolGUISelectStation tool = ((FoodPreparationStation)sm.station).StationTypeToSelectStationTool(subStation);
         Vector2 at = ScreenPoint(g.cameraManager.mainCamera, tool.touchCollider.bounds.center);
         Tap(at.x, at.y);

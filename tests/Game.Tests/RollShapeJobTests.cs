@@ -153,6 +153,51 @@ public class RollShapeJobTests
         Assert.Empty(exceptions);
     }
 
+    // J11 on a roll: a cone roll, the largest food the mat makes, goes back to the counter with the player (parked on
+    // the temporal plate). At the hot plate it lies alone in the pan for ten seconds, dropped a little below the pan's
+    // middle (the pan is wide enough) and, on a second visit, a little above it (it does not spin its way out). Then it
+    // is dragged out of the tray onto the cutting board, where it lies alone too, and a knife swipe through it cuts it
+    // into two roll pieces, each with its tuna filling.
+    [Fact]
+    public void ARollLiesInThePanAndOnTheCuttingBoardIsCutIntoRollPiecesThatKeepTheirFilling()
+    {
+        List<string> exceptions = CollectExceptions();
+        TakeFoodTo(StationType.RollMat, FoodType.TUNA);
+        RollingArea area = PullSheetAndAddRice();
+        GameRunner.DragOutOfTray(Assert.Single(Game.foodManager.trayFoods), Screen(area.rollRoot.position + area.rollRoot.up * 0.05f));
+        Assert.True(GameRunner.Until(() => !area.riceButton.IsUsing(), 300));
+        GameRunner.DragAndHold(Screen(area.transform.TransformPoint(new Vector3(-0.6f, -0.5f, 0f))), Screen(area.transform.TransformPoint(new Vector3(0.6f, 0.6f, 0f))), 30, 30);
+        Assert.True(GameRunner.Until(() => Game.foodManager.sceneFoods.Exists(f => f.foodInstance.isRoll), 120));
+        GameRunner.Frames(40);
+
+        float[] aboveThePansMiddle = { -0.1f, 0.1f };
+        for (int i = 0; i < 3; i++)
+        {
+            GameRunner.Key(KeyCode.Escape);
+            Assert.True(GameRunner.Until(() => Game.stationManager.type == StationType.FoodPreparation && !Game.stationManager.IsTransitioning(), 300));
+            TrayFood parked = Assert.Single(Game.foodManager.trayFoods);
+            FoodInstance roll = parked.foodInstance;
+            Assert.True(roll.isRoll);
+            GameRunner.GoToSubStation(i < 2 ? StationType.HotPlate : StationType.Cutting);
+            Vector3 plate = Game.trayManager.GetTrayCamera(parked.trayPlate.gameObject.layer).WorldToScreenPoint(parked.trayPlate.transform.position);
+            GameRunner.DragAndHold(plate, i < 2 ? Screen(UnityEngine.Object.FindObjectOfType<FryingPan>().transform.position + new Vector3(0f, aboveThePansMiddle[i], 0f)) : new Vector2(1024, 900), 10, 60);
+            Food placed = roll.foodGameObject;
+            GameRunner.Frames(i < 2 ? 600 : 0);
+            Assert.Same(placed, Assert.Single(Game.foodManager.sceneFoods));
+        }
+        Vector3 at = Game.foodManager.sceneFoods[0].transform.position;
+        GameRunner.Drag(Screen(at + new Vector3(0f, 0.4f, 0f)), Screen(at - new Vector3(0f, 0.4f, 0f)), 4);
+        Assert.Equal(2, Game.foodManager.sceneFoods.Count);
+        foreach (Food piece in Game.foodManager.sceneFoods)
+        {
+            Assert.True(piece.foodInstance.isRoll);
+            Assert.False(piece.foodInstance.isWhole);
+            Assert.Equal(Game.foodManager.sceneFoods[0].foodInstance.cutPiecesGroupID, piece.foodInstance.cutPiecesGroupID);
+            Assert.Contains(piece.foodInstance.foodAttachments, a => a.connectedPoint.ownerInstance.blueprint.Type == FoodType.TUNA);
+        }
+        Assert.Empty(exceptions);
+    }
+
     [Fact]
     public void DraggingFromACornerOfTheMatRollsAConeWithAnOutlineAndAnArea()
     {
