@@ -90,7 +90,7 @@ public class CookingJobTests
     /// <summary>A tap on the tray food's plate: the food comes into the station above its spawn point.</summary>
     static void TapOutOfTray(TrayFood trayFood)
     {
-        Vector3 plate = G.trayManager.GetTrayCamera(trayFood.trayPlate.gameObject.layer).WorldToScreenPoint(trayFood.trayPlate.transform.position);
+        Vector2 plate = GameRunner.PlateOnScreen(trayFood.trayPlate);
         GameRunner.Tap(plate.x, plate.y);
     }
 

@@ -102,7 +102,7 @@ public class FridgeTrayJobTests : System.IDisposable
 
         // The avocado lies on top of the temporal plate; dragged up onto the fridge it flies back into its place in its box.
         TrayFood avocadoPiece = g.foodManager.trayFoods.Find(f => f.foodInstance.blueprint.Type == FoodType.AVOCADO);
-        Vector3 from = g.trayManager.GetTrayCamera(avocadoPiece.gameObject.layer).WorldToScreenPoint(avocadoPiece.trayPlate.transform.position);
+        Vector3 from = GameRunner.PlateOnScreen(avocadoPiece.trayPlate);
         Vector3 to = main.WorldToScreenPoint(avocado.transform.position);
         GameRunner.Drag(from, to, 30);
         GameRunner.Frames(10);
@@ -132,7 +132,7 @@ public class FridgeTrayJobTests : System.IDisposable
         }
         Assert.Equal(5, (int)Field(fridge, "_selectedRow"));
         TrayFood octopusPiece = g.foodManager.trayFoods.Find(f => f.foodInstance.blueprint.Type == FoodType.OCTOPUS);
-        from = g.trayManager.GetTrayCamera(octopusPiece.gameObject.layer).WorldToScreenPoint(octopusPiece.trayPlate.transform.position);
+        from = GameRunner.PlateOnScreen(octopusPiece.trayPlate);
         GameRunner.Drag(from, new Vector2(1024, 1000), 30);
         Assert.True(GameRunner.Until(() => !fridge.IsScrolling(), 120));
         Assert.Equal(3, Count(octopus));
@@ -181,11 +181,6 @@ public class FridgeTrayJobTests : System.IDisposable
         return g;
     }
 
-    static Vector3 PlateOnScreen(TrayManager tm, TrayPlate plate)
-    {
-        return tm.GetTrayCamera(plate.gameObject.layer).WorldToScreenPoint(plate.transform.position);
-    }
-
     // J8: on the roll mat a drag moves the food with the target joint the dragger adds with its own settings; a tap
     // with the tray open throws it into the tray.
     [Fact]
@@ -194,7 +189,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Game g = TakeFoodTo(StationType.RollMat, FoodType.TUNA);
         Camera main = g.cameraManager.mainCamera;
         TrayFood tuna = g.foodManager.trayFoods[0];
-        GameRunner.Drag(PlateOnScreen(g.trayManager, tuna.trayPlate), new Vector2(1024, 900), 30);
+        GameRunner.Drag(GameRunner.PlateOnScreen(tuna.trayPlate), new Vector2(1024, 900), 30);
         GameRunner.Frames(60);
         Food food = Assert.Single(g.foodManager.sceneFoods);
 
@@ -254,7 +249,7 @@ public class FridgeTrayJobTests : System.IDisposable
         GameRunner.Frames(30);
 
         TrayFood salmon = g.foodManager.trayFoods[0];
-        GameRunner.Drag(PlateOnScreen(tm, salmon.trayPlate), new Vector2(1024, 900), 30);
+        GameRunner.Drag(GameRunner.PlateOnScreen(salmon.trayPlate), new Vector2(1024, 900), 30);
         GameRunner.Frames(60);
         Assert.Empty(g.foodManager.trayFoods);
         Food food = Assert.Single(g.foodManager.sceneFoods);
@@ -280,14 +275,14 @@ public class FridgeTrayJobTests : System.IDisposable
         TapAt(tm.trayCamera, can.transform.position);
         Assert.True(tm.IsTrashModeActive());
         TrayFood shrimp = g.foodManager.trayFoods[2];
-        GameRunner.Tap(PlateOnScreen(tm, shrimp.trayPlate).x, PlateOnScreen(tm, shrimp.trayPlate).y);
+        GameRunner.Tap(GameRunner.PlateOnScreen(shrimp.trayPlate).x, GameRunner.PlateOnScreen(shrimp.trayPlate).y);
         Assert.True(GameRunner.Until(() => shrimp == null, 180));
         Assert.Equal(foods - 1, g.foodManager.GetFoodCount());
         Assert.Equal(1, (int)Field(can, "_foodCount"));
 
         GameRunner.Frames(30);
         TrayFood salmon = g.foodManager.trayFoods[1];
-        GameRunner.Drag(PlateOnScreen(tm, salmon.trayPlate), tm.trayCamera.WorldToScreenPoint(can.transform.position), 30);
+        GameRunner.Drag(GameRunner.PlateOnScreen(salmon.trayPlate), tm.trayCamera.WorldToScreenPoint(can.transform.position), 30);
         Assert.False(tm.IsTrashModeActive());
         Assert.True(GameRunner.Until(() => salmon == null, 180));
         Assert.Equal(foods - 2, g.foodManager.GetFoodCount());
@@ -301,7 +296,7 @@ public class FridgeTrayJobTests : System.IDisposable
     {
         Game g = TakeFoodTo(StationType.RollMat, FoodType.SALMON, FoodType.SHRIMP);
         TrayPlate plate = g.foodManager.trayFoods[0].trayPlate;
-        Vector3 at = PlateOnScreen(g.trayManager, plate);
+        Vector3 at = GameRunner.PlateOnScreen(plate);
         GameRunner.Tap(at.x, at.y);
         GameRunner.Frames(30);
         Assert.Equal(FoodType.SHRIMP, Assert.Single(g.foodManager.sceneFoods).foodInstance.blueprint.Type);

@@ -94,6 +94,12 @@ public static class GameRunner
         return new Vector2(p.x, p.y);
     }
 
+    /// <summary>The tray plate's screen point, as the tray camera of its layer shows it.</summary>
+    public static Vector2 PlateOnScreen(TrayPlate plate)
+    {
+        return ScreenPoint(RootBehaviour<Game>.Instance.trayManager.GetTrayCamera(plate.gameObject.layer), plate.transform.position);
+    }
+
     /// <summary>At the Door the player taps the tray button, which opens the fridge; for each type he swipes the drum up
     /// until that box's row is in front and taps the box, one piece into the tray. Ends at the fridge.</summary>
     public static void TakeFromFridge(params FoodType[] types)
@@ -177,7 +183,7 @@ public static class GameRunner
     {
         Game g = RootBehaviour<Game>.Instance;
         FoodInstance instance = trayFood.foodInstance;
-        Vector2 from = ScreenPoint(g.trayManager.GetTrayCamera(trayFood.trayPlate.gameObject.layer), trayFood.trayPlate.transform.position);
+        Vector2 from = PlateOnScreen(trayFood.trayPlate);
         Input.SimulateTouch(0, TouchPhase.Began, from);
         Frames(1);
         for (int i = 1; i <= steps; i++)

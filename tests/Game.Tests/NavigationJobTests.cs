@@ -87,7 +87,7 @@ public class NavigationJobTests : IDisposable
     /// then on to the point, where the finger stays down.</summary>
     static void PullOutOfTray(TrayFood food, Vector2 to)
     {
-        Vector2 from = On(G.trayManager.GetTrayCamera(food.trayPlate.gameObject.layer), food.trayPlate.transform.position);
+        Vector2 from = GameRunner.PlateOnScreen(food.trayPlate);
         Vector2 above = new Vector2(from.x, from.y + 300f);
         Input.SimulateTouch(0, TouchPhase.Began, from);
         GameRunner.Frames(1);
@@ -178,7 +178,7 @@ public class NavigationJobTests : IDisposable
         StationNavigationCornerButtons arrows = G.guiManager.stationNavigationCornerButtons;
         TakePiecesToTheCounter(1);
         FoodInstance food = G.foodManager.trayFoods[0].foodInstance;
-        Tap(On(G.trayManager.GetTrayCamera(food.trayFood.trayPlate.gameObject.layer), food.trayFood.trayPlate.transform.position));
+        Tap(GameRunner.PlateOnScreen(food.trayFood.trayPlate));
         GameRunner.Frames(60);
         Assert.Equal(new[] { food.foodGameObject }, G.foodManager.sceneFoods.ToArray());
         float x = food.transform.position.x;
@@ -236,7 +236,7 @@ public class NavigationJobTests : IDisposable
         Assert.Equal(TrayPlateType.Temporal, taken.trayFood.trayPlate.plateType);
         // The tray scrolls to its left end, where that plate shows.
         GameRunner.Frames(60);
-        Assert.InRange(On(G.trayManager.GetTrayCamera(taken.trayFood.trayPlate.gameObject.layer), taken.trayFood.trayPlate.transform.position).x, 0f, Screen.width);
+        Assert.InRange(GameRunner.PlateOnScreen(taken.trayFood.trayPlate).x, 0f, Screen.width);
 
         Tap(On(main, counter.StationTypeToSelectStationTool(StationType.Cutting).touchCollider.bounds.center));
         Assert.True(Reached(StationType.Cutting));

@@ -179,8 +179,7 @@ public class RollShapeJobTests
             FoodInstance roll = parked.foodInstance;
             Assert.True(roll.isRoll);
             GameRunner.GoToSubStation(i < 2 ? StationType.HotPlate : StationType.Cutting);
-            Vector3 plate = Game.trayManager.GetTrayCamera(parked.trayPlate.gameObject.layer).WorldToScreenPoint(parked.trayPlate.transform.position);
-            GameRunner.DragAndHold(plate, i < 2 ? Screen(UnityEngine.Object.FindObjectOfType<FryingPan>().transform.position + new Vector3(0f, aboveThePansMiddle[i], 0f)) : new Vector2(1024, 900), 10, 60);
+            GameRunner.DragAndHold(GameRunner.PlateOnScreen(parked.trayPlate), i < 2 ? Screen(UnityEngine.Object.FindObjectOfType<FryingPan>().transform.position + new Vector3(0f, aboveThePansMiddle[i], 0f)) : new Vector2(1024, 900), 10, 60);
             Food placed = roll.foodGameObject;
             GameRunner.Frames(i < 2 ? 600 : 0);
             Assert.Same(placed, Assert.Single(Game.foodManager.sceneFoods));
@@ -278,7 +277,6 @@ public class RollShapeJobTests
         // From the Door the tray button opens the fridge; a tap on the tuna box, a swipe to the counter, its
         // shaping tool, and the tray opened there.
         TakeFoodTo(StationType.FoodShaping, FoodType.TUNA);
-        TrayManager tray = Game.trayManager;
         ShaperTool tool = (ShaperTool)Game.toolManager.ToolTypeToTool(ToolType.ShaperTool);
         ShapeMachine machine = tool.shapeMachine;
 
@@ -291,7 +289,7 @@ public class RollShapeJobTests
 
         // One finger pulls the tuna out of the tray and holds it over the suction box.
         TrayFood tuna = Assert.Single(Game.foodManager.trayFoods);
-        Vector2 from = tray.GetTrayCamera(tuna.gameObject.layer).WorldToScreenPoint(tuna.trayPlate.transform.position);
+        Vector2 from = GameRunner.PlateOnScreen(tuna.trayPlate);
         Vector2 suctionBox = Screen(machine.suctionCollider.bounds.center);
         Input.SimulateTouch(0, TouchPhase.Began, from);
         GameRunner.Frames(1);

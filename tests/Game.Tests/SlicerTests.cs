@@ -16,35 +16,37 @@ public class SlicerTests
         indices.AddRange(new[] { start, start + 2, start + 1, start, start + 3, start + 2 });
     }
 
-    static void Cube(out List<Vector3> vertices, out List<int> indices, out List<Vector3> normals, out List<Vector2> uvs, out List<Color32> colors)
+    /// <summary>A unit cube round the origin sliced by the plane through the horizontal line at height y; the cube's
+    /// triangle index count comes out beside the slicer's output.</summary>
+    static MeshSlicerOutput SliceCubeAt(float y, out int cubeIndexCount)
     {
-        vertices = new List<Vector3>();
-        indices = new List<int>();
-        normals = new List<Vector3>();
+        var vertices = new List<Vector3>();
+        var indices = new List<int>();
+        var normals = new List<Vector3>();
         AddFace(vertices, indices, normals, Vector3.up, Vector3.right, Vector3.forward);
         AddFace(vertices, indices, normals, Vector3.down, Vector3.forward, Vector3.right);
         AddFace(vertices, indices, normals, Vector3.right, Vector3.forward, Vector3.up);
         AddFace(vertices, indices, normals, Vector3.left, Vector3.up, Vector3.forward);
         AddFace(vertices, indices, normals, Vector3.forward, Vector3.up, Vector3.right);
         AddFace(vertices, indices, normals, Vector3.back, Vector3.right, Vector3.up);
-        uvs = new List<Vector2>();
-        colors = new List<Color32>();
+        var uvs = new List<Vector2>();
+        var colors = new List<Color32>();
         foreach (Vector3 vertex in vertices)
         {
             uvs.Add(new Vector2(vertex.x + 0.5f, vertex.y + 0.5f));
             colors.Add(new Color32(255, 255, 255, 255));
         }
+        cubeIndexCount = indices.Count;
+        return Slicer.SliceMesh(vertices, indices, uvs, normals, colors,
+            new Vector3(-1f, y, 0f), new Vector3(1f, y, 0f), true, false,
+            new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), Vector2.zero, Vector2.one);
     }
 
     [Fact]
     public void SliceMeshCutsACubeIntoTwoPiecesOnEitherSideOfThePlane()
     {
-        Cube(out var vertices, out var indices, out var normals, out var uvs, out var colors);
-
         // A horizontal cut through the middle: the plane y = 0.1.
-        MeshSlicerOutput output = Slicer.SliceMesh(vertices, indices, uvs, normals, colors,
-            new Vector3(-1f, 0.1f, 0f), new Vector3(1f, 0.1f, 0f), true, false,
-            new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), Vector2.zero, Vector2.one);
+        MeshSlicerOutput output = SliceCubeAt(0.1f, out _);
 
         Assert.True(output.indicesACount > 0 && output.indicesBCount > 0);
         Assert.Equal(output.verticesACount, Slicer.sliceA.vertices.Count);
@@ -58,16 +60,12 @@ public class SlicerTests
     [Fact]
     public void SliceMeshWithALineThatMissesTheCubeLeavesItWholeOnOneSide()
     {
-        Cube(out var vertices, out var indices, out var normals, out var uvs, out var colors);
-
         // The plane y = 2 lies above the whole cube.
-        MeshSlicerOutput output = Slicer.SliceMesh(vertices, indices, uvs, normals, colors,
-            new Vector3(-1f, 2f, 0f), new Vector3(1f, 2f, 0f), true, false,
-            new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), Vector2.zero, Vector2.one);
+        MeshSlicerOutput output = SliceCubeAt(2f, out int cubeIndexCount);
 
         // Side B keeps every triangle; side A gets none, and fewer than 3 vertices (only the unused cap
         // centre), which is what SlicingTool.IsInvalidCut refuses.
-        Assert.Equal(indices.Count, output.indicesBCount);
+        Assert.Equal(cubeIndexCount, output.indicesBCount);
         Assert.Equal(0, output.indicesACount);
         Assert.InRange(output.verticesACount, 0, 2);
     }
