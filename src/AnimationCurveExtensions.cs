@@ -76,11 +76,11 @@ public class QuaternionAnimationCurve
 
     public Quaternion Evaluate(float t, float sign = 1f)
     {
-        // Infinite t becomes twice the cached duration, keeping its sign. _duration stays -1 until
-        // GetDuration or EvaluateNormalized caches it.
+        // Infinite t becomes twice the cached duration, keeping its sign. The duration is cached
+        // here if GetDuration or EvaluateNormalized has not cached it yet.
         if (t == Mathf.Infinity || t == Mathf.NegativeInfinity)
         {
-            t = Mathf.Sign(t) * _duration * 2f;
+            t = Mathf.Sign(t) * GetDuration() * 2f;
         }
 
         // The sign applies only to axes whose alternateSign flag is set, so -1 mirrors just those.
