@@ -59,7 +59,7 @@ public class AudioManager
         if (screenPos.z < 0)
         {
           //Mirror the pan, as it's behind us
-          screenPos = -screenPos;
+          screenPos.x = Screen.width - screenPos.x;
         }
         // A volume of 0 or below falls back to BaseVolume, so passing 0 cannot mute; the default
         // -1 selects BaseVolume.
@@ -81,7 +81,7 @@ public class AudioManager
         if (screenPos.z < 0)
         {
           //Mirror the pan, as it's behind us
-          screenPos = -screenPos;
+          screenPos.x = Screen.width - screenPos.x;
         }
         return SingleBehaviour<SimplyAudio>.Instance.PlayEffectSetPan(effect, volume > 0 ? volume : effect.BaseVolume, GetPan(screenPos.x), pitch);
       }
@@ -249,7 +249,7 @@ public class AudioManager
     if (screenPos.z < 0)
     {
       //Mirror the pan, as it's behind us
-      screenPos = -screenPos;
+      screenPos.x = Screen.width - screenPos.x;
     }
     float pan = AudioManager.GetPan(screenPos.x);
     return PlayLoop(effect, source, pan, volumeMultiplier, pitch);
