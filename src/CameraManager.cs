@@ -98,9 +98,9 @@ public class CameraManager : MasterBehaviour
 		ResetCameraPosition();
 
 		Vector3 currentPosition = _zoomPivot.localPosition;
-		// The offset is given in world space and converted into the pivot's local space before it
-		// is added to localPosition.
-		AnimateZoom(currentPosition, currentPosition + _zoomPivot.InverseTransformVector(offset), zoomIn, resetAnimationTime);
+		// The offset is given in world space and converted into the space of the pivot's parent
+		// before it is added to localPosition.
+		AnimateZoom(currentPosition, currentPosition + ToPivotParentSpace(offset), zoomIn, resetAnimationTime);
 	}
 
 	public void ZoomFrom(Vector3 offset, bool zoomIn = true, bool resetAnimationTime = true)
@@ -108,7 +108,13 @@ public class CameraManager : MasterBehaviour
 		ResetCameraPosition();
 
 		Vector3 currentPosition = _zoomPivot.localPosition;
-		AnimateZoom(currentPosition + _zoomPivot.InverseTransformVector(offset), currentPosition, zoomIn, resetAnimationTime);
+		AnimateZoom(currentPosition + ToPivotParentSpace(offset), currentPosition, zoomIn, resetAnimationTime);
+	}
+
+	private Vector3 ToPivotParentSpace(Vector3 worldOffset)
+	{
+		Transform parent = _zoomPivot.parent;
+		return parent != null ? parent.InverseTransformVector(worldOffset) : worldOffset;
 	}
 
     public void AnimateZoom(Vector3 startPos, Vector3 endPos, bool zoomIn = true, bool resetAnimationTime = true)
