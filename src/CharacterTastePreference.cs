@@ -212,10 +212,15 @@ public class CharacterTastePreference : CharacterTastePreferenceBase {
             for (int j = 0; j < effects.Length; j++)
             {
                 FoodEffect effect = effects[j];
-                // Both arrays are indexed by the enum value, so each food's affectances and
-                // foodAffectanceLimits must list one entry per FoodEffect in enum order.
+                // The food's affectances are indexed by the enum value, one per FoodEffect; limits
+                // are looked up by foodEffect, and an effect without a limit row is skipped.
                 float amt = aff[(int)effect].amount;
-                float limit = foodAffectanceLimits[(int)effect].amount;
+                FoodAffectance limitRow = GetLimit(effect);
+                if (limitRow == null)
+                {
+                    continue;
+                }
+                float limit = limitRow.amount;
                 // Reaching the limit exactly already counts as over.
                 if (amt >= limit)
                 {
