@@ -247,6 +247,7 @@ public class CircularMesh : MasterBehaviour {
 
 		if(detail != _previousDetail || circleSize != _previousCircleSize) // regenerate _points, _colors since they need to change
 		{
+			this.circleSize = circleSize;
 			SetPoints(detail); 
 			colorsGenRebuild = true;
 		}
