@@ -49,11 +49,14 @@ public class CondimentsTray : SubTray
 		float spreadMaxX = spreadCollider.bounds.max.x;
 
 		// Width of the current layout. With a single condiment, or all at one x, this is zero and
-		// the divide below gives NaN, so the lerp is invalid.
+		// the condiments are left where they are.
 		float areaRange = Mathf.Abs(condimentsMinX - condimentsMaxX);
 
 		for (int i = 0; i < _condiments.Length; i++)
 		{
+			if (areaRange <= 0f)
+				continue;
+
 			Condiment condiment = _condiments[i];
 			Vector3 condimentPos = condiment.transform.position;
 
