@@ -280,6 +280,7 @@ public class ConveyorBelt : MasterBehaviour
             _turntableConveyorBeltAnimationEndTime = 1f;
             _conveyorCurve = _turntableDeliveredCurve;
             _conveyorRotationCurve = _turntableDeliveredRotationCurve;
+            _turntableConveyorAnimationDuration = _conveyorCurve.Duration();
             _isMovingBackTurntable = true;
             _canTryDeliverServingPlate = false;
 
