@@ -132,7 +132,7 @@ using System.Collections;
 		public Text Text(string label, string text, string panelID = null)
 		{
 			Text ui = CreateUI<Text>(label, this.text, FindPanelTransformWithID(panelID));	
-			ui.text = label;
+			ui.text = text;
 			return ui;
 		}
 
@@ -173,7 +173,7 @@ using System.Collections;
 			lateUpdate = false;
 		}
 
-		public void LateUdpate()
+		public void LateUpdate()
 		{
 			update = false;
 			lateUpdate = true;
