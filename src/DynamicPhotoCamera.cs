@@ -52,7 +52,7 @@ public class DynamicPhotoCamera : PhotoCamera {
             }
 
             pushBackAmount = Mathf.Clamp(pushBackAmount, 0, maxMoveBackAmount);
-            transform.localPosition = _initPosition - (transform.forward * pushBackAmount * moveBackAmount);
+            transform.localPosition = _initPosition - (transform.localRotation * Vector3.forward * pushBackAmount * moveBackAmount);
         }
     }
 }
