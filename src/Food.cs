@@ -211,13 +211,14 @@ public class Food : SceneFood
         if (index >= 0)
         {
             _subFoodColliders.RemoveAt(index);
-            polygonCollider.pathCount--;
             
             for (int i = index; i < _subFoodColliders.Count; ++i)
             {
                 SubFoodCollider otherCollider = _subFoodColliders[i];
-                polygonCollider.SetPath(otherCollider.pathCount, otherCollider.foodInstance.hullPaths[0]);
+                // The path, already moved into root local space, comes down from the slot above.
+                polygonCollider.SetPath(otherCollider.pathCount, polygonCollider.GetPath(otherCollider.pathCount + 1));
             }
+            polygonCollider.pathCount--;
         }
     }
 
@@ -558,10 +559,10 @@ public class Food : SceneFood
 
                     var rot = _fryingPanCurves.fryingPanFoodRotationJump.Evaluate(_fakeJumpAnimationTime);
                     var axis = _fakeJumpAxis;
-                    // At zero velocity the axis magnitude is zero and the divide gives a
-                    // non-finite axis.
+                    // At zero velocity the axis magnitude is zero, so the axis is left at zero
+                    // rather than divided.
                     var axisMag = axis.magnitude;
-                    axis /= axisMag;
+                    if (axisMag > 0f) axis /= axisMag;
                     var axis01 = new Vector3(axis.y, -axis.x, 0f);
                     var axis02 = Vector3.forward;
 
