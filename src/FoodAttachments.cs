@@ -56,7 +56,7 @@ public class FoodAttachmentPoint
             var norm = localNormal;
             if (ownerInstance.foodGameObject == null)
             {
-                norm = ownerInstance.transform.TransformDirection(norm);
+                norm = ownerInstance.localToWorldMatrix.MultiplyVector(norm);
             }
 
             return Mathf.Atan2(norm.y, norm.x);
