@@ -166,10 +166,10 @@ public class FoodGrid : MasterBehaviour
 
         position = gridTransform.InverseTransformPoint(position);
 
-        // Shifting by half the grid minus half a cell makes cell centres land on whole multiples
-        // of the cell size, so truncation picks a cell. Example: size 10, 3 cells gives an offset
-        // of 3.33; local x of -3.33 becomes 0, which is cell 0.
-        Vector3 size = gridSize * 0.5f - (_cellSize * 0.5f);
+        // Shifting by half the grid makes cell edges land on whole multiples of the cell size, so
+        // truncation picks a cell. Example: size 10, 3 cells gives an offset of 5; local x of
+        // -3.33 becomes 1.67, which is cell 0.
+        Vector3 size = gridSize * 0.5f;
         position += size;
 
         // Casting to int truncates toward zero, so slightly negative values also fall into cell 0.
@@ -894,9 +894,8 @@ public class FoodGridCell
 
     public void CleanNull()
     {
-        // Stacks with fewer than two entries are left as they are, even if their only entry is
-        // null.
-        if (platingFoodStack == null || platingFoodStack.Count < 2)
+        // Empty stacks are left as they are.
+        if (platingFoodStack == null || platingFoodStack.Count == 0)
         {
             return;
         }
