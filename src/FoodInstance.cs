@@ -463,7 +463,7 @@ public class FoodInstance
 
         // Remove old attachments
         RemoveAttachmentPoint(attachRemovePoint);
-        RemoveAttachmentPoint(otherAttachRemovePoint);
+        otherFoodInstance.RemoveAttachmentPoint(otherAttachRemovePoint);
     }
 
     private void RemoveAttachmentPoint(FoodAttachmentPoint attachmentPoint)
