@@ -166,6 +166,8 @@ public class FoodLoader : MonoBehaviour
         _disappearStartRotation  = transform.rotation;
         _disappearStartPosition  = transform.position;
         _disappearStartScale     = transform.localScale;
+
+        enabled = true;
     }
 
     /// <summary>
