@@ -688,7 +688,7 @@ public class FoodManager : MasterBehaviour
         food.polygonCollider.gameObject.layer = _filterLayer;
         if(radius > 0)
         {
-            size = Physics2D.CircleCastNonAlloc(ray.origin, 2, ray.direction,
+            size = Physics2D.CircleCastNonAlloc(ray.origin, radius, ray.direction,
                 _raycastResults, 100, _filterLayerMask);
             raycastHit2D = _raycastResults[0];
         }
