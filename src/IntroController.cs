@@ -54,18 +54,23 @@ public class IntroController : MonoBehaviour
         _waitingForVideo = true;
 
         // PlayIntroMovie may pause the app while the video plays, so resuming with the flag set
-        // also loads the next scene, possibly in addition to the load below.
+        // loads the next scene instead of the load below.
         MelreDor.Facade.PlayIntroMovie(clipName);
 
         yield return new WaitForEndOfFrame();
 
-        LoadNextScene();
+        if (_waitingForVideo)
+        {
+            _waitingForVideo = false;
+            LoadNextScene();
+        }
     }
 
     void OnApplicationPause(bool pause)
     {
         if (_waitingForVideo && pause == false)
         {
+            _waitingForVideo = false;
             LoadNextScene();
         }
     }
