@@ -85,8 +85,9 @@ public class LineGUI
 		this.startWidth = startWidth;
 		this.endWidth = endWidth;
 		
-		// Start is set before end, so the start vertices use the old end point for direction,
-		// while the end vertices use the new start.
+		// Both points are stored first, so each end builds its side offset from the new positions.
+		_startPoint = startPosition;
+		_endPoint = endPosition;
 		SetStartPoint(startPosition);
 		SetEndPoint(endPosition);
 		UpdateUv(uvOffset);
@@ -96,6 +97,7 @@ public class LineGUI
 	public void UpdateLine(Vector3 startPosition, Vector3 endPosition, float width)
 	{
 		startWidth = width;
+		endWidth = width;
 		
 		// These fields are set first so that SetStartPoint builds its side offset from the new end
 		// point, not the previous one.
