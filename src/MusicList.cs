@@ -31,8 +31,8 @@ public class MusicList
 
     MusicItem result = music[_currentListIndex];
 
-    // The flag is false only when a clip exists and was not loaded, and its load starts here. A
-    // null or already loaded clip sets it true.
+    // The flag is true only when there is no clip. A clip that was not loaded starts its load
+    // here.
     if(result.clip != null && result.clip.loadState != AudioDataLoadState.Loaded)
     {
       _currentIndexIsSilent = false;
@@ -40,7 +40,7 @@ public class MusicList
     }
     else
     {
-      _currentIndexIsSilent = true;
+      _currentIndexIsSilent = result.clip == null;
     }
     
     return result;
@@ -65,7 +65,7 @@ public class MusicList
     }
     else
     {
-      _currentIndexIsSilent = true;
+      _currentIndexIsSilent = result.clip == null;
     }
 
     return result;
