@@ -264,6 +264,9 @@ public class PhotoCaptureController : MonoBehaviour
         _platingCaptureDropShadowCamera.targetTexture = shadowRenderTexture;
         _platingCaptureDropShadowCamera.RenderWithShader(_dropShadowPostProcessShader, null);
         RenderTexture.active = shadowRenderTexture;
+        if (_shadowTex != null) {
+            Destroy(_shadowTex);
+        }
         _shadowTex = new Texture2D(shadowRenderTexture.width, shadowRenderTexture.height, TextureFormat.ARGB32, false);
         _shadowTex.ReadPixels(new Rect(0, 0, _shadowTex.width, _shadowTex.height), 0, 0);
         _shadowTex.Apply();
