@@ -524,7 +524,10 @@ public class PlateStack : MasterBehaviour
 	{
 		//Save off the current manipulated plate
 		_fallingPlate = plate;
-		_foodStacksOnPlate = foodstacks;
+		if (_foodStacksOnPlate == null)
+			_foodStacksOnPlate = new List<Meal.FoodStack>();
+		if (foodstacks != null)
+			_foodStacksOnPlate.AddRange (foodstacks);
 
 		//Init fall
 		_fallingPlateStartPosition = plate.instanceTransform.position;
@@ -608,8 +611,8 @@ public class PlateStack : MasterBehaviour
 
 	void ClearStack_Internal ()
 	{
-		// Only the food from the last added plate is tracked, because each AddPlateToStack call
-		// replaces the list.
+		// The food from every plate added since the last clear is tracked, because each
+		// AddPlateToStack call appends to the list.
 		if (_foodStacksOnPlate != null && _foodStacksOnPlate.Count > 0)
 		{
 			//Remove from visual parent on clearing food
