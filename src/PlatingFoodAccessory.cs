@@ -569,15 +569,14 @@ public class PlatingFoodAccessory : MonoBehaviour
         // pulls it down while it shrinks.
         _velocity = Vector3.up * 3f + Vector3.right * UnityEngine.Random.Range(-1f, 1f);
 
-        // The unlink runs before the children are told to disappear. The child loop indexes
-        // _attachedAccessories, which children may modify through DetachAccessory while the loop
-        // runs.
+        // The unlink runs before the children are told to disappear. The child loop runs backward,
+        // as each child removes itself from _attachedAccessories through DetachAccessory.
         if (attachedToFood != null) attachedToFood.RemoveAccessory(this);
         if (attachedToAccessory != null) attachedToAccessory.DetachAccessory(this);
 
         if (_attachedAccessories != null)
         {
-            for (int i = 0; i < _attachedAccessories.Count; i++)
+            for (int i = _attachedAccessories.Count - 1; i >= 0; i--)
             {
                 _attachedAccessories[i].Disappear(false);
             }
@@ -684,6 +683,12 @@ public class PlatingFoodAccessory : MonoBehaviour
             if (_lifeState == LifeState.Dragged || _lifeState == LifeState.Placed)
             {
                 Disappear(true);
+                if (!_wasPlaced) _accessoryBox.AppearNextAccessory();
+                selectionGui.Disappear();
+                _isRotatingScaling = false;
+                _draggedAccessoryChildren = null;
+                _positionTouch = null;
+                _interactionState = InteractionState.None;
                 return;
             }
         }
