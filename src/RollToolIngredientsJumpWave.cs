@@ -40,10 +40,9 @@ public class RollToolIngredientsJumpWave
 	{
 		_startPos = startPosition;
 		_targetPos = _startPos + direction * distance;
-		// SetNormalAndPosition takes the normal first, but this overload passes the start position
-		// as the normal and the direction as the point.
-		_wavePlane.SetNormalAndPosition(_startPos, direction);
-		_waveStartPlane.SetNormalAndPosition(_startPos, direction);
+		// SetNormalAndPosition takes the normal first, then a point on the plane.
+		_wavePlane.SetNormalAndPosition(direction, _startPos);
+		_waveStartPlane.SetNormalAndPosition(direction, _startPos);
 		_waveTime = 0f;
 	}
 
@@ -54,8 +53,8 @@ public class RollToolIngredientsJumpWave
 		// If the start and target are equal, the normalized direction is zero and the planes have
 		// no valid normal.
 		Vector3 normalized = (_targetPos - _startPos).normalized;
-		_wavePlane.SetNormalAndPosition(_startPos, normalized);
-		_waveStartPlane.SetNormalAndPosition(_startPos, normalized);
+		_wavePlane.SetNormalAndPosition(normalized, _startPos);
+		_waveStartPlane.SetNormalAndPosition(normalized, _startPos);
 		_waveTime = 0f;
 	}
 
