@@ -289,8 +289,8 @@ public static class RollingConeIngredientsSubComponent
 
         float extentX = ingredientBounds.extents.x;
         float extentY = ingredientBounds.extents.y;
-        // Z reuses the Y extent, so the sort ranks only the X and Y sizes.
-        float extentZ = ingredientBounds.extents.y;
+        // Z reuses the smaller of the X and Y extents, so the sort ranks only the X and Y sizes.
+        float extentZ = Mathf.Min(extentX, extentY);
 
         float[] extents = new float[] { extentX, extentY, extentZ };
         Array.Sort(extents);
