@@ -179,7 +179,7 @@ public static class RollingConeMeshSubComponent
                 }
                 else
                 {
-                    newVertecies[j] = mv.vertices[j] - offsetToCenter;
+                    newVertecies[j] = (bake ? localToParentMatrix.MultiplyPoint3x4(localPointInRollerSpace) : mv.vertices[j]) - offsetToCenter;
                 }
 
                 if (bake)
