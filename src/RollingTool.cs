@@ -692,7 +692,7 @@ public class RollingTool : Tool
         // The finger is projected on the surface and clamped into the touch collider box, so
         // dragging off the mat keeps the last edge position. This reads _touch rather than the
         // parameter, so it is only meaningful for the rolling touch.
-        Vector3 touchWorldPos = rollingArea.touchCollider.bounds.ClosestPoint(_touch.ScreenPositionOnPlane(_surfacePlane));
+        Vector3 touchWorldPos = _touchBounds.ClosestPoint(_touch.ScreenPositionOnPlane(_surfacePlane));
         Vector3 touchLocalPos = _origPosRot.InverseTransformPoint(touchWorldPos);
 
         Vector3 dirVector = touchLocalPos - _touchStartPos;
@@ -904,7 +904,6 @@ public class RollingTool : Tool
 
     public override void Deselect()
     {
-        _rollIngredients.Clear();
         TriggerRollback();
     }
 
