@@ -99,12 +99,15 @@ public class RollingToolRattleObject : SubComponent
 		_rattleAngle = ((angle >= 0f) ? angle : rattleDefaultAngle);
 		_rattleDuration = ((duration >= 0f) ? duration : rattleDefaultDuration);
 		_shadowDistance = ((shadowDistance >= 0f) ? shadowDistance : shadowDefaultDistance);
-		// The current pose is captured as the rest pose. If a rattle is restarted mid-swing, the
-		// new rest pose is the tilted one.
-		_origLocalRotation = rattlePivot.localRotation;
-		if (rattleShadowPivot != null)
+		// The current pose is captured as the rest pose when idle. If a rattle is restarted
+		// mid-swing, the rest pose of the running rattle is kept.
+		if (_rattleTime < 0f)
 		{
-			_oriShadowLocalPosition = rattleShadowPivot.localPosition;
+			_origLocalRotation = rattlePivot.localRotation;
+			if (rattleShadowPivot != null)
+			{
+				_oriShadowLocalPosition = rattleShadowPivot.localPosition;
+			}
 		}
 		_rattleTime = 0f;
 		_randomOffset = UnityEngine.Random.value;
