@@ -36,7 +36,8 @@ public class ServingStation : Station
 		// tells the plate stack that serving has ended.
 		if (_stationManager.station.type == type)
 		{
-			if(_characterManager.GetActiveCharacter ().IsAtServing ())
+			Character activeCharacter = _characterManager.GetActiveCharacter ();
+			if(activeCharacter != null && activeCharacter.IsAtServing ())
 			{
 				ShowCharacterButton (true, false);
 			}
