@@ -273,6 +273,7 @@ public class ShadowManager : SingleBehaviour<ShadowManager>
             yRotationFactor = 0.3f;
 
             useMainShadowRendering = true;
+            _shadowRenderer.enabled = !_shadowManager.useStencilShadows;
             keepScale = false;
             setShadowScale = false;
             shadow.gameObject.SetActive(true);
