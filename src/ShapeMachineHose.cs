@@ -579,7 +579,7 @@ public class ShapeMachineHose : ShapeToolGUI {
 			// time 0..1 maps across the fake links first, then the physics links. factor is the
 			// position inside one link. For example, with 10 links, time 0.35 gives link 3 at 0.5
 			// of the way along it.
-			int index = Utils.Clamp(Mathf.FloorToInt(totalElements * time), 0, totalElements);
+			int index = Utils.Clamp(Mathf.FloorToInt(totalElements * time), 0, totalElements - 1);
 			int arrayIndex;
 			ChainUnit[] arrayToUse;
 			if(index >= _fakeChainUnits.Length) {
