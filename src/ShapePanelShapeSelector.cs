@@ -302,7 +302,7 @@ public class ShapePanelShapeSelector : ShapeToolGUI
             int index;
             // The first half of the faces show the following shapes, and the rest wrap backward to
             // show the preceding ones.
-            if (i < this.shapes.blueprints.Length * 0.5f)
+            if (i < this._shapeButtons.Length * 0.5f)
             {
                 index = (_shapeIndex + i) % this.shapes.blueprints.Length;
             }
