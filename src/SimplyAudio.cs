@@ -503,10 +503,9 @@ public class SimplyAudio : SingleBehaviour<SimplyAudio>
         while (src == null && count < effectSrcPool.Length)
         {
             count++;
-            // Advancing modulo Length - 1 keeps the index in 0..Length-2, so the last pool slot is
-            // never handed out. With 10 sources the index walks 1..8, 0, 1... and a pool of one
-            // source gives a modulo of zero.
-            effectSrcPoolI = (effectSrcPoolI + 1) % (effectSrcPool.Length - 1);
+            // Advancing modulo Length keeps the index in 0..Length-1, so every pool slot is
+            // handed out in turn.
+            effectSrcPoolI = (effectSrcPoolI + 1) % effectSrcPool.Length;
 
             SASource testsrc = effectSrcPool[effectSrcPoolI];
 
@@ -522,7 +521,7 @@ public class SimplyAudio : SingleBehaviour<SimplyAudio>
         // sound can still be cut off when the pool is full.
         if (src == null)
         {
-            effectSrcPoolI = (effectSrcPoolI + 1) % (effectSrcPool.Length - 1);
+            effectSrcPoolI = (effectSrcPoolI + 1) % effectSrcPool.Length;
             src = effectSrcPool[effectSrcPoolI];
         }
 
