@@ -145,7 +145,7 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
             // touches submitted this frame.
             activeTouch.Clear();
 
-            if (proxy.Update())
+            if (proxy != null && proxy.Update())
             {
                 // While any UI object is selected in the EventSystem, every touch is released and
                 // no delegate is called.
@@ -429,7 +429,7 @@ public class SimplyTouch : SingleBehaviour<SimplyTouch>
     public static Vector3 ScreenPositionAtZ(Vector3 touchPos, float z)
     {
         // The depth passed in is the camera's z minus the given z, which gives the distance from
-        // the camera only when the camera looks along +z.
+        // the camera only when the camera looks along -z.
         return Instance.MainCamera.ScreenToWorldPoint(new Vector3(touchPos.x, touchPos.y, Instance.MainCamera.transform.position.z - z));
     }
 
