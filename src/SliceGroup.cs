@@ -78,9 +78,9 @@ public class SliceGroup
         }
         this.vertices.Add(vertex);
         this.verticesHashed[this.verticesIt] = hashed;
-        // verticesCacheIt is never advanced here, so a new entry overwrites slot 0 and only that
-        // slot is searched.
-        this.verticesCache[this.verticesCacheIt] = this.verticesIt;
+        // verticesCacheIt is advanced here, so each new entry takes the next slot and is searched
+        // by later calls.
+        this.verticesCache[this.verticesCacheIt++] = this.verticesIt;
         this.verticesIt++;
         return (this.verticesIt - 1);
     }
