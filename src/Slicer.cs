@@ -336,7 +336,7 @@ public static class Slicer
 
                 } else {
                     t1 = ( v10 - v00 ).magnitude / d1;
-                    t2 = ( v11 - v01 ).magnitude / d0;
+                    t2 = ( v11 - v02 ).magnitude / d0;
 
                     uv0 = UVs[ i0 ];
                     uv1 = UVs[ i1 ];
