@@ -348,5 +348,9 @@ public class SpinningPlate : MasterBehaviour
 	public void ResetToInitValues()
 	{
 		plateTransform.localRotation = _initPlateLocalRotation;
+		_spinAngle = 0f;
+		_yRot = Quaternion.identity;
+		_currentTouchAngle = 0f;
+		_currentTouchAngleSmooth = 0f;
     }
 }
