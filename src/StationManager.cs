@@ -44,8 +44,7 @@ public class StationManager : MasterBehaviour
             if (stations == null || stations.Length == 0)
                 HookStationsAutomatically();
 
-            // arrayIndex is the position inside the current stations array;
-            // SelectStationWithDeltaIndex steps from it, so it must match the array order.
+            // arrayIndex is the position inside the initial stations array, in array order.
             for (int i = 0; i < stations.Length; i++)
                 stations[i].arrayIndex = i;
 
@@ -191,7 +190,7 @@ public class StationManager : MasterBehaviour
             stations = stationGroup.stations;
         }
 
-        if (!stationGroup.showBackButton)
+        if (stationGroup != null && !stationGroup.showBackButton)
         {
             // The back wall extends when there was no previous group or it had no back button.
             var extendBackWall = prevStationGroup == null || !prevStationGroup.showBackButton;
@@ -463,7 +462,7 @@ public class StationManager : MasterBehaviour
                     deltaIndex = 2;
 
             // Clamped to the array ends: stepping back from index 0 reselects index 0.
-            Station newStation = stations[Mathf.Clamp(station.arrayIndex + deltaIndex, 0, stations.Length - 1)];
+            Station newStation = stations[Mathf.Clamp(Array.IndexOf(stations, station) + deltaIndex, 0, stations.Length - 1)];
             if (newStation != null)
                 Select(newStation.type);
         }
@@ -741,12 +740,12 @@ public class StationGroup
     public Station[] stations = new Station[0];
 
     /// <summary>
-    /// Acts only when the enabled state changes; with matchStation only the station of the given
-    /// type is activated.
+    /// Acts when the enabled state changes, or on every call for an enabled group with matchStation;
+    /// with matchStation only the station of the given type is activated.
     /// </summary>
     public void SetEnabled(bool enabled, StationType stationType)
     {
-        if (_isEnabled != enabled)
+        if (_isEnabled != enabled || (enabled && matchStation))
         {
             for (int i = 0; i < stations.Length; i++)
             {
@@ -754,7 +753,7 @@ public class StationGroup
                 bool stationEnabled = enabled && (!matchStation || station.type == stationType);
                 if (stationEnabled != station.gameObject.activeSelf)
                 {
-                    if (enabled)
+                    if (stationEnabled)
                         station.OnStationEnable();
                     else
                         station.OnStationDisable();
