@@ -495,9 +495,10 @@ public class TrayFood : MonoBehaviour {
 				var camRotSmth = Quaternion.Inverse(camera.transform.rotation) * target.rotation;
 				lerpFromTrayEndRotation = _trayManager.trayCamera.transform.rotation * camRotSmth;
 
-				var pos = Utils.MemberWiseLerp(lerpFromTrayStartPosition, lerpFromTrayEndPosition, posCurve.Evaluate(lerpFromTrayAnimationTime));
-				var rotation = Quaternion.LerpUnclamped(lerpFromTrayStartRotation, lerpFromTrayEndRotation, rotationCurve.Evaluate(lerpFromTrayAnimationTime));
-				var scale = Vector3.LerpUnclamped(lerpFromTrayStartScale, lerpFromTrayEndScale, _scaleCurve.Evaluate(lerpFromTrayAnimationTime));
+				var curveTime = lerpFromTrayAnimationTime * _lerpFromTrayBaseAnimationDuration / lerpFromTrayAnimationDuration;
+				var pos = Utils.MemberWiseLerp(lerpFromTrayStartPosition, lerpFromTrayEndPosition, posCurve.Evaluate(curveTime));
+				var rotation = Quaternion.LerpUnclamped(lerpFromTrayStartRotation, lerpFromTrayEndRotation, rotationCurve.Evaluate(curveTime));
+				var scale = Vector3.LerpUnclamped(lerpFromTrayStartScale, lerpFromTrayEndScale, _scaleCurve.Evaluate(curveTime));
 				transform.SetPositionAndRotation(pos, rotation);
 				transform.localScale = scale;
 				if (lerpFromTrayAnimationTime > lerpFromTrayAnimationDuration)
@@ -633,7 +634,7 @@ public class TrayFood : MonoBehaviour {
 			float closestFactor = float.MaxValue;
 			while (lerpFromTrayAnimationTime < lerpFromTrayAnimationDuration * 0.8f)
 			{
-				var scale = Mathf.Lerp(lerpFromTrayStartScale.x, lerpFromTrayEndScale.x, _scaleCurve.Evaluate(lerpFromTrayAnimationTime));
+				var scale = Mathf.Lerp(lerpFromTrayStartScale.x, lerpFromTrayEndScale.x, _scaleCurve.Evaluate(lerpFromTrayAnimationTime * _lerpFromTrayBaseAnimationDuration / lerpFromTrayAnimationDuration));
 				var factor = Mathf.Abs(scale - seed);
 				if (factor > closestFactor)
 				{
