@@ -63,9 +63,9 @@ public class TrayPlate : MasterBehaviour
 			TrayPlate trayPlate = this._trayManager.GetTrayPlate(this.plateIndex - 1);
 			if (trayPlate != null)
 			{
-				// Uses the original scale rather than the current size, so this returns the rest
+				// Uses the rest size of 1 rather than the current size, so this returns the rest
 				// position the plate will settle at.
-				Vector3 position = trayPlate.transform.localPosition + this._originalOffset * this._originalScale.x;
+				Vector3 position = trayPlate.transform.localPosition + this._originalOffset;
 				return trayPlate.transform.parent.TransformPoint(position);
 			}
 		}
