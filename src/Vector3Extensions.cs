@@ -12,7 +12,7 @@ public static class Vector3Extensions {
         return Mathf.Sqrt(a.x*a.x + a.z*a.z);
     }
 
-    public static void Insert(this Vector3 b, Vector2 a) {
+    public static void Insert(this ref Vector3 b, Vector2 a) {
         b.x = a.x;
         b.y = a.y;
     }
