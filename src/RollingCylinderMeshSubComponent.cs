@@ -192,7 +192,7 @@ public static class RollingCylinderMeshSubComponent
                 }
                 else
                 {
-                    newVertecies[hh] = meshValues.vertices[hh] - (offsetDelta);
+                    newVertecies[hh] = (bake ? toLocal.MultiplyPoint3x4(worldVertexPos) : meshValues.vertices[hh]) - (offsetDelta);
                 }
 
                 if (bake)
