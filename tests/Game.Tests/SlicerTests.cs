@@ -58,6 +58,24 @@ public class SlicerTests
     }
 
     [Fact]
+    public void TheCutVerticesTakeTheUVsBetweenTheirEdgesCorners()
+    {
+        // The cube's UVs follow its x and y, so a vertex cut on any edge has the UV of its own place.
+        SliceCubeAt(0.1f, out _);
+
+        foreach (SliceGroup slice in new[] { Slicer.sliceA, Slicer.sliceB })
+        {
+            Assert.True(slice.cutVerticesIt > 0);
+            for (int i = 0; i < slice.cutVerticesIt; i++)
+            {
+                Vector3 vertex = slice.vertices[slice.cutVertices[i]];
+                Vector2 uv = slice.UVs[slice.cutVertices[i]];
+                Assert.True((uv - new Vector2(vertex.x + 0.5f, vertex.y + 0.5f)).magnitude < 1e-4f, vertex + " has UV " + uv);
+            }
+        }
+    }
+
+    [Fact]
     public void SliceMeshWithALineThatMissesTheCubeLeavesItWholeOnOneSide()
     {
         // The plane y = 2 lies above the whole cube.
