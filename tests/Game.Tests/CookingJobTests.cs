@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Cooking jobs (J11 slice, J16 fry, J17 condiments), each from a food taken out of the fridge as a player does.
+// Cooking jobs (slicing, frying, condiments), each from a food taken out of the fridge as a player does.
 public class CookingJobTests
 {
     static Game G => RootBehaviour<Game>.Instance;
@@ -228,7 +228,7 @@ public class CookingJobTests
         Assert.Equal(food.displayMesh.vertexCount, food.displayMesh.colors32.Length);
     }
 
-    // J11/J10: a cut piece whose area (its collider's, read from its body's auto mass) is below
+    // A cut piece whose area (its collider's, read from its body's auto mass) is below
     // StationLimitsHub.minFoodArea is thrown away by SlicingTool.CheckMinArea; the larger piece stays.
     [Fact]
     public void SwipingTheKnifeNearAFoodsEdgeThrowsTheThinSliverAway()

@@ -1,4 +1,4 @@
-// Jobs J7-J10 (issue 7 items 4-7): the fridge, food moved in a station, the tray and the trash, played through touches.
+// The fridge, food moved in a station, the tray and the trash, played through touches.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -64,7 +64,7 @@ public class FridgeTrayJobTests : System.IDisposable
         return g;
     }
 
-    // J7: from the Door the tray button opens the fridge; a swipe turns the drum, taps take pieces, a drag from the
+    // From the Door the tray button opens the fridge; a swipe turns the drum, taps take pieces, a drag from the
     // tray back onto the fridge returns one, a tap under the boxes turns the drum, and the emptied box refills once the
     // player has gone on to the counter.
     [Fact]
@@ -146,7 +146,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(3, Count(avocado));
     }
 
-    // J9: a piece flicked from its box has had no plate. Released over the tray it lands on the nearer of the topper and
+    // A piece flicked from its box has had no plate. Released over the tray it lands on the nearer of the topper and
     // condiment plates (here the condiment plate); released short of the tray, where the scene and the fridge refuse
     // it, on the topper plate.
     [Theory]
@@ -181,7 +181,7 @@ public class FridgeTrayJobTests : System.IDisposable
         return g;
     }
 
-    // J8: on the roll mat a drag moves the food with the target joint the dragger adds with its own settings; a tap
+    // On the roll mat a drag moves the food with the target joint the dragger adds with its own settings; a tap
     // with the tray open throws it into the tray.
     [Fact]
     public void FoodIsDraggedOnTheMatAndTappedBackIntoTheTray()
@@ -219,7 +219,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(TrayPlateType.Temporal, back.trayPlate.plateType);
     }
 
-    // J9: away from the Door and the fridge, swipes over the tray and its button open and close it, the switcher swaps
+    // Away from the Door and the fridge, swipes over the tray and its button open and close it, the switcher swaps
     // plates and condiments, and food pulled up out of the tray becomes food of the station in view.
     [Fact]
     public void TrayOpensClosesSwitchesAndLetsFoodOut()
@@ -261,7 +261,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.InRange(seen.y, 0f, 1f);
     }
 
-    // J10: a press on the trash can turns trash mode on; a tap on tray food then throws it away, and food dragged onto
+    // A press on the trash can turns trash mode on; a tap on tray food then throws it away, and food dragged onto
     // the can goes too. Each is destroyed and fills the can.
     [Fact]
     public void TrashCanTakesTappedAndDroppedFood()
@@ -289,7 +289,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(2, (int)Field(can, "_foodCount"));
     }
 
-    // J8's limit: the roll mat holds only so much food (RollingArea.ingredientsAreaLimit); a second piece tapped out
+    // The roll mat holds only so much food (RollingArea.ingredientsAreaLimit); a second piece tapped out
     // of the tray sends the older one back.
     [Fact]
     public void MatSendsItsOldestFoodBackToTheTrayPastItsLimit()
@@ -306,7 +306,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(FoodType.SHRIMP, Assert.Single(g.foodManager.trayFoods).foodInstance.blueprint.Type);
     }
 
-    // J8's station limit: the food in the pan may cover one unit (StationLimitsHub), eleven whole pieces; the twelfth
+    // A station's limit: the food in the pan may cover one unit (StationLimitsHub), eleven whole pieces; the twelfth
     // piece dragged out of the tray into it passes that and sends the oldest piece in the pan back to the temporal plate.
     [Fact]
     public void StationSendsItsOldestFoodBackToTheTrayPastItsLimit()
@@ -329,7 +329,7 @@ public class FridgeTrayJobTests : System.IDisposable
         Assert.Equal(TrayPlateType.Temporal, back.trayPlate.plateType);
     }
 
-    // J9's limit: past maxTrayFoodCount (100) tray foods the first one of the fullest temporal plate is scaled away.
+    // The tray's limit: past maxTrayFoodCount (100) tray foods the first one of the fullest temporal plate is scaled away.
     [Fact]
     public void TrayPastItsLimitScalesTheFirstFoodAway()
     {

@@ -1,4 +1,4 @@
-// Jobs J4-J6 of the restaurant: stepping between the main stations, zooming into a tool station and back, and the
+// The restaurant's navigation: stepping between the main stations, zooming into a tool station and back, and the
 // door's first-visit tutorial with its fridge reminders, driven by touches and keys as a player gives them.
 using System;
 using System.Reflection;
@@ -118,7 +118,7 @@ public class NavigationJobTests : IDisposable
         Assert.True(GameRunner.Until(() => !G.guiManager.fadeQuad.IsFading(), 300));
     }
 
-    // J4: a swipe to the left on the door's view steps right past the fridge to the counter; the corner arrows step
+    // A swipe to the left on the door's view steps right past the fridge to the counter; the corner arrows step
     // one station either way; the back key at a main station other than the door steps left.
     [Fact]
     public void SwipesArrowsAndTheBackKeyStepBetweenTheMainStations()
@@ -168,7 +168,7 @@ public class NavigationJobTests : IDisposable
         Assert.True(Reached(StationType.FoodPreparation));
     }
 
-    // J4: food lying untouched at the counter (here tapped out of the tray; food the player has touched since the last
+    // Food lying untouched at the counter (here tapped out of the tray; food the player has touched since the last
     // zoom stays, by the game's rule) is parked on a temporal tray plate when the player steps to the next station,
     // and comes back where it was parked when he returns. (With no contact physics the food keeps falling meanwhile.)
     [Fact]
@@ -198,7 +198,7 @@ public class NavigationJobTests : IDisposable
         Assert.True(Vector3.Distance(parked, food.transform.position) < 0.01f);
     }
 
-    // J5: food dropped on a tool of the counter fades and zooms into its station with that food, while the food left
+    // Food dropped on a tool of the counter fades and zooms into its station with that food, while the food left
     // lying on the counter is parked on the tray; the back button returns, the tool's food going onto the tray and the
     // parked food coming back. A tap on a tool opens its station too.
     [Fact]
@@ -245,7 +245,7 @@ public class NavigationJobTests : IDisposable
         Assert.Equal(StationType.Cutting, sm.prevStation.type);
     }
 
-    // J6: on a first visit the home button shows after 10 s and the tray opens after 20 s, which takes the player to
+    // On a first visit the home button shows after 10 s and the tray opens after 20 s, which takes the player to
     // the fridge and counts one tutorial run; back at the door, the fridge reminder comes after 15 s.
     [Fact]
     public void FirstVisitShowsHomeThenOpensTheFridgeAndLaterVisitsRemindOfIt()

@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The presentation station's jobs: arranging food on the plate (J18), switching and scrapping plates (J19), stickers (J20) and
-// the photo (J25), reached by swiping on from the fridge, where the player has tapped the food into the tray.
+// The presentation station's jobs: arranging food on the plate, switching and scrapping plates, stickers and the
+// photo, reached by swiping on from the fridge, where the player has tapped the food into the tray.
 public class PlatingJobTests
 {
     static Game G { get { return RootBehaviour<Game>.Instance; } }
@@ -49,7 +49,7 @@ public class PlatingJobTests
         GameRunner.Frames(1);
     }
 
-    // ---------------------------------------------------------------- J18
+    // ---------------------------------------------------------------- arranging food
 
     [Fact]
     public void TrayFoodDraggedOntoThePlateLandsInTheCellUnderTheFingerAndOthersStackOnItUpToTheStackHeight()
@@ -121,7 +121,7 @@ public class PlatingJobTests
         Assert.Equal(StationType.PlatePresentation, G.stationManager.type);
     }
 
-    // ---------------------------------------------------------------- J19
+    // ---------------------------------------------------------------- plates
 
     [Fact]
     public void DraggingTheTopPlateSwitchesThePlateAndItsGridAndATapScrapsTheTopPlate()
@@ -156,7 +156,7 @@ public class PlatingJobTests
         Assert.Same(wood, switching.GetCurrentFoodGrid());
     }
 
-    // ---------------------------------------------------------------- J20
+    // ---------------------------------------------------------------- stickers
 
     static PlatingFoodAccessory ShownSticker(PlatingFoodAccessoryBox box)
     {
@@ -250,7 +250,7 @@ public class PlatingJobTests
         Assert.InRange(foods[4].GetAccessoriesCount(), 1, PlatingTool.MaxAccessoriesOnFood);
     }
 
-    // ---------------------------------------------------------------- J25
+    // ---------------------------------------------------------------- the photo
 
     static string Album { get { return Path.Combine(Application.persistentDataPath, "Album", "Telvelix Kitchen Sushi"); } }
 

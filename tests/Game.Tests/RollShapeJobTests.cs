@@ -153,8 +153,8 @@ public class RollShapeJobTests
         Assert.Empty(exceptions);
     }
 
-    // J11 on a roll: a cone roll, the largest food the mat makes, goes back to the counter with the player (parked on
-    // the temporal plate). At the hot plate it lies alone in the pan for ten seconds, dropped a little below the pan's
+    // A roll fried and cut: a cone roll, the largest food the mat makes, goes back to the counter with the player
+    // (parked on the temporal plate). At the hot plate it lies alone in the pan for ten seconds, dropped a little below the pan's
     // middle (the pan is wide enough) and, on a second visit, a little above it (it does not spin its way out). Then it
     // is dragged out of the tray onto the cutting board, where it lies alone too, and a knife swipe through it cuts it
     // into two roll pieces, each with its tuna filling.

@@ -1,5 +1,5 @@
-// The serving jobs played from the restaurant's start: guests arriving and sitting (J22), a dish served and eaten bite by
-// bite (J21), the change-customer button (J23) and poking the guest (J24).
+// The serving jobs played from the restaurant's start: guests arriving and sitting, a dish served and eaten bite by bite,
+// the change-customer button and poking the guest.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -162,7 +162,7 @@ public class ServingJobTests
         return reactions;
     }
 
-    // J21: one guest served three dishes: one of foods it loves, one of a fridge food it won't eat, and a third; the plate
+    // One guest served three dishes: one of foods it loves, one of a fridge food it won't eat, and a third; the plate
     // reaction and the bites' reactions follow its tastes, and its stack holds the three plates while it stays seated.
     [Fact]
     public void AGuestReactsToADishItLovesAndOneItWontEatAndItsStackHoldsThreePlates()
@@ -229,7 +229,7 @@ public class ServingJobTests
         Assert.True(next.IsInRestaurant());
     }
 
-    // J23: the change-customer button pressed while the guest chews between bites: it puts its plate, the food left on it,
+    // The change-customer button pressed while the guest chews between bites: it puts its plate, the food left on it,
     // away on the stack, leaves, and the next guest comes, sits and is served.
     [Fact]
     public void ChangingTheGuestBetweenBitesPutsThePlateAwayAndTheNextGuestIsServed()

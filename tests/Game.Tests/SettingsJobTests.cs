@@ -1,5 +1,5 @@
-// Jobs J1 (intro), J26 (music and radio), J27 (vegan mode), J28 (music setting), J29 (debug menu), J30 (device
-// settings and memory), played through the start's scene builders.
+// The intro, music and radio, vegan mode, the music setting, the debug menu, and device settings and memory, played
+// through the start's scene builders.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -11,7 +11,7 @@ public class SettingsJobTests
     const string MusicSetting = "music_enabled";
     const string VeganSetting = "vegan_food_enabled";
 
-    // J1: the clip follows the screen size, the SDK stand-in is asked to play it, then the start scene loads.
+    // The clip follows the screen size, the SDK stand-in is asked to play it, then the start scene loads.
     [Theory]
     [InlineData(2048, 1536, "Intro_HD.mp4")]
     [InlineData(1280, 720, "Intro_High.mp4")]
@@ -35,7 +35,7 @@ public class SettingsJobTests
         Assert.Contains("Intro movie (not played): " + clip, logs);
     }
 
-    // J26: the start screen plays its list; in the restaurant the radio plays station 0, and a tap on it at the
+    // The start screen plays its list; in the restaurant the radio plays station 0, and a tap on it at the
     // FoodPreparation counter moves to station 1: the player plays its clip, the dial follows, beats emit notes.
     [Fact]
     public void StartMusicThenATapOnTheRadioMovesToTheNextStation()
@@ -76,7 +76,7 @@ public class SettingsJobTests
         Assert.InRange(radio.noteParticles.particleCount, 1, beats);
     }
 
-    // J28: with music_enabled 0 the start screen stays silent, and the restaurant's radio is hidden and ignores taps.
+    // With music_enabled 0 the start screen stays silent, and the restaurant's radio is hidden and ignores taps.
     [Fact]
     public void MusicDisabledKeepsTheGameSilentAndHidesTheRadio()
     {
@@ -105,7 +105,7 @@ public class SettingsJobTests
         }
     }
 
-    // J27: the fridge's filter keeps one content set by the setting and destroys the other; the foods the fridge
+    // The fridge's filter keeps one content set by the setting and destroys the other; the foods the fridge
     // offers are the kept set's, and its sign's mesh is swapped for the vegan one.
     [Theory]
     [InlineData(true)]
@@ -139,7 +139,7 @@ public class SettingsJobTests
         }
     }
 
-    // J29: a five-finger hold shows the HUD; its buttons toggle the FPS counter (with FoodManager's counts drawn) and
+    // A five-finger hold shows the HUD; its buttons toggle the FPS counter (with FoodManager's counts drawn) and
     // the logger, the marketing panel's toggle renders the guests alone on green, and its Food Anim hides the HUD and
     // plays the chosen food reaction on the seated guest; Q and A held together show it again.
     [Fact]
@@ -202,7 +202,7 @@ public class SettingsJobTests
         Assert.True(debug.HUD.activeSelf);
     }
 
-    // J30: the device filters apply once, from the resource, when the start screen sets up: the low-quality physics
+    // The device filters apply once, from the resource, when the start screen sets up: the low-quality physics
     // filter, set to this device's model, passes, the others do not, so the higher settings win over what the intro had
     // set; the restaurant does not apply them again, and its new scene food has discrete collisions.
     [Fact]
@@ -230,7 +230,7 @@ public class SettingsJobTests
         Assert.Equal(CollisionDetectionMode2D.Discrete, food.foodRigidbody.collisionDetectionMode);
     }
 
-    // J30: a proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1).
+    // A proxy texture loads the highest resolution whose filter passes on this device (an iPad4,1).
     [Theory]
     [InlineData("iPad4", "iPad", "high")]
     [InlineData("iPad5", "iPad4", "medium")]
@@ -252,7 +252,7 @@ public class SettingsJobTests
         Assert.Equal("proxy_" + expected, proxy.GetTexture().name);
     }
 
-    // J30: the low-memory event releases FoodManager's hull-rendering texture.
+    // The low-memory event releases FoodManager's hull-rendering texture.
     [Fact]
     public void LowMemoryReleasesTheFoodManagersMemory()
     {

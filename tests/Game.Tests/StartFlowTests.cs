@@ -29,7 +29,7 @@ public class StartFlowTests
         Assert.Equal(FadeQuad.lastFadeColor, fade.GetCurrentColor());
     }
 
-    // J2: the back key on the start screen quits the game, but not once play was tapped and the screen fades out.
+    // The back key on the start screen quits the game, but not once play was tapped and the screen fades out.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
