@@ -163,10 +163,10 @@ public class CharacterRenderer : CharacterSubComponent
         if (watchPivot != null && watchPrefab != null)
         {
             // Parented to the pivot so offset, rotation and scale below are local to it.
-            var obj = UnityEngine.Object.Instantiate(watchPrefab, watchPivot);
-            obj.transform.localPosition = watchOffset;
-            obj.transform.localRotation = Quaternion.Euler(watchRotation);
-            obj.transform.localScale = watchScale;
+            var watch = UnityEngine.Object.Instantiate(watchPrefab, watchPivot);
+            watch.transform.localPosition = watchOffset;
+            watch.transform.localRotation = Quaternion.Euler(watchRotation);
+            watch.transform.localScale = watchScale;
         }
     }
 

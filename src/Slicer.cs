@@ -60,10 +60,10 @@ public static class Slicer
 	{
 		Vector3 dir   = end - start;
 		Vector3 pointInPlane = GetPointInPlane( plane );
-		float num       = Vector3.Dot( plane.normal, ( pointInPlane - start ) );
-		float num2      = Vector3.Dot( plane.normal, dir );
+		float distanceAlongNormal = Vector3.Dot( plane.normal, ( pointInPlane - start ) );
+		float dirAlongNormal      = Vector3.Dot( plane.normal, dir );
 		
-		return start + ( num / num2 ) * dir;
+		return start + ( distanceAlongNormal / dirAlongNormal ) * dir;
 	}
 
 	public static Vector3 GetPointInPlane( Plane plane )
