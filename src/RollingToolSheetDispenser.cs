@@ -90,8 +90,8 @@ public class RollingToolSheetDispenser : ToolGUI
 
 	public bool IsUsing()
 	{
-		bool flag = _touch != null;
-		return flag || _addingToWorkArea;
+		bool hasTouch = _touch != null;
+		return hasTouch || _addingToWorkArea;
 	}
 
 	public override void Setup()
@@ -137,24 +137,24 @@ public class RollingToolSheetDispenser : ToolGUI
 		base.Tick();
 		if (_touch != null)
 		{
-			Vector3 b = Utils.IntersectRay(_touchPlane, _touch.ToRay());
-			Vector3 a = b - _startTouchPos;
+			Vector3 touchPos = Utils.IntersectRay(_touchPlane, _touch.ToRay());
+			Vector3 dragOffset = touchPos - _startTouchPos;
 			// Only drag along _pulloutDirection (world left) counts. Dragging the other way gives
 			// a negative distance.
-			Vector3 a2 = Vector3.Project(a, _pulloutDirection);
-			float num = Vector3.Dot(_pulloutDirection, a2);
-			float time = _distanceToPullCurve.Evaluate(num);
-			bool flag = num > _pulldistance;
-			float value = _pullOutToBlendCurve.Evaluate(time);
-			float value2 = _pullOutToSpeedCurve.Evaluate(time);
+			Vector3 pullOffset = Vector3.Project(dragOffset, _pulloutDirection);
+			float dragDistance = Vector3.Dot(_pulloutDirection, pullOffset);
+			float time = _distanceToPullCurve.Evaluate(dragDistance);
+			bool isPullCommitted = dragDistance > _pulldistance;
+			float pullBlend = _pullOutToBlendCurve.Evaluate(time);
+			float pullSpeed = _pullOutToSpeedCurve.Evaluate(time);
 			// Once a pull is committed, this touch no longer drives the blend or the sound.
 			if (!_touchUsedToAddingToWorkArea)
 			{
 				SetIsPullingOut(!_touch.Tapped);
-				SetPullOutBlend(value, value2);
+				SetPullOutBlend(pullBlend, pullSpeed);
 				_rollingTool.audioController.SheetDispenserTouchUpdate(_touch, time, topSheet.GetCurrentFoodType());
 			}
-			if (flag && !_touchUsedToAddingToWorkArea)
+			if (isPullCommitted && !_touchUsedToAddingToWorkArea)
 			{
 				_touchUsedToAddingToWorkArea = true;
 				TriggerAddToWorkArea();
@@ -198,42 +198,42 @@ public class RollingToolSheetDispenser : ToolGUI
 		{
 			AnimatorStateInfo currentAnimatorStateInfo = topSheet.animator.GetCurrentAnimatorStateInfo(0);
 			AnimatorStateInfo nextAnimatorStateInfo = topSheet.animator.GetNextAnimatorStateInfo(0);
-			float num = 0f;
+			float addProgress = 0f;
 			// The current state wins over the next state, because it is checked second. The modulo
 			// keeps only the fractional loop progress.
 			if (nextAnimatorStateInfo.shortNameHash == _addToWorkAreaStateID)
 			{
-				num = nextAnimatorStateInfo.normalizedTime % 1f;
+				addProgress = nextAnimatorStateInfo.normalizedTime % 1f;
 			}
 			if (currentAnimatorStateInfo.shortNameHash == _addToWorkAreaStateID)
 			{
-				num = currentAnimatorStateInfo.normalizedTime % 1f;
+				addProgress = currentAnimatorStateInfo.normalizedTime % 1f;
 			}
 			_topSheetTargetHeight = _rollingArea.GetCurrentTopHeight();
-			float time = _addSheetToWorkspaceTimeHeightCurve.Evaluate(num);
+			float time = _addSheetToWorkspaceTimeHeightCurve.Evaluate(addProgress);
 			// The top sheet is lifted toward the current roll top height as the add-to-area
 			// animation plays.
-			float num2 = Mathf.Lerp(0f, _topSheetTargetHeight, time);
-			topSheet.sheetTransform.localPosition = _topSheetStartLocalPosition + Vector3.up * num2;
+			float topSheetHeight = Mathf.Lerp(0f, _topSheetTargetHeight, time);
+			topSheet.sheetTransform.localPosition = _topSheetStartLocalPosition + Vector3.up * topSheetHeight;
 			// The bottom sheets rise at most 0.01 units, in step with the top sheet.
-			float num3 = Mathf.Lerp(0f, 0.01f, time);
+			float bottomSheetHeight = Mathf.Lerp(0f, 0.01f, time);
 			for (int i = 0; i < bottomSheets.Length; i++)
 			{
-				RollingToolSheetDispenserTopSheet rollingToolSheetDispenserTopSheet = bottomSheets[i];
-				rollingToolSheetDispenserTopSheet.sheetTransform.localPosition = _bottomSheetStartLocalPositions[i] + Vector3.up * num3;
+				RollingToolSheetDispenserTopSheet bottomSheet = bottomSheets[i];
+				bottomSheet.sheetTransform.localPosition = _bottomSheetStartLocalPositions[i] + Vector3.up * bottomSheetHeight;
 			}
 			bottomSheetExtra.gameObject.SetActive(time > 0f);
-			float num4 = 0f;
+			float switchProgress = 0f;
 			if (nextAnimatorStateInfo.shortNameHash == _switchStackStateID)
 			{
-				num4 = nextAnimatorStateInfo.normalizedTime % 1f;
+				switchProgress = nextAnimatorStateInfo.normalizedTime % 1f;
 			}
 			if (currentAnimatorStateInfo.shortNameHash == _switchStackStateID)
 			{
-				num4 = currentAnimatorStateInfo.normalizedTime % 1f;
+				switchProgress = currentAnimatorStateInfo.normalizedTime % 1f;
 			}
-			float b = _switchStackShadowScaleCurve.Evaluate(num4);
-			shadowPivot.localScale = _shadowOrigScale * b;
+			float shadowScale = _switchStackShadowScaleCurve.Evaluate(switchProgress);
+			shadowPivot.localScale = _shadowOrigScale * shadowScale;
 		}
 	}
 
@@ -255,9 +255,9 @@ public class RollingToolSheetDispenser : ToolGUI
 		{
 			// The stacks show the blueprints that follow the top one. With 3 blueprints and top
 			// index 2, the stacks show 0, 1, 0 and so on.
-			int num = (_topLayerBlueprintIndex + i + 1) % rollLayerBlueprints.Length;
-			RollLayerBlueprint rollLayerBlueprint2 = rollLayerBlueprints[num];
-			stacks[i].SetLayer(rollLayerBlueprint2);
+			int stackBlueprintIndex = (_topLayerBlueprintIndex + i + 1) % rollLayerBlueprints.Length;
+			RollLayerBlueprint stackBlueprint = rollLayerBlueprints[stackBlueprintIndex];
+			stacks[i].SetLayer(stackBlueprint);
 		}
 	}
 
@@ -286,8 +286,8 @@ public class RollingToolSheetDispenser : ToolGUI
 		topSheet.sheetTransform.localPosition = _topSheetStartLocalPosition;
 		for (int i = 0; i < bottomSheets.Length; i++)
 		{
-			RollingToolSheetDispenserTopSheet rollingToolSheetDispenserTopSheet = bottomSheets[i];
-			rollingToolSheetDispenserTopSheet.sheetTransform.localPosition = _bottomSheetStartLocalPositions[i];
+			RollingToolSheetDispenserTopSheet bottomSheet = bottomSheets[i];
+			bottomSheet.sheetTransform.localPosition = _bottomSheetStartLocalPositions[i];
 		}
 		_addingToWorkArea = false;
 	}
