@@ -39,10 +39,10 @@ public class RollingToolRiceButton : ShapePanelControlButton
 	/// </summary>
 	public bool IsUsing()
 	{
-		bool flag = hose.IsUsedByRollingTool();
-		bool flag2 = riceSplash.IsUsing();
-		bool flag3 = _animationTime > 0f;
-		return flag || flag2 || flag3;
+		bool isHoseInUse = hose.IsUsedByRollingTool();
+		bool isSplashing = riceSplash.IsUsing();
+		bool isTilting = _animationTime > 0f;
+		return isHoseInUse || isSplashing || isTilting;
 	}
 
 	public override void Init()
