@@ -56,9 +56,9 @@ public class RollingToolRiceSplash : MasterBehaviour
 			// evaluated at that phase.
 			float time = _animationCurve.Evaluate(_animationTime);
 			topPivot.transform.localScale = new Vector3(1f, _topPivotScaleCurve.Evaluate(time), 1f);
-			float num = _blendValueCurve.Evaluate(time);
+			float blendPhase = _blendValueCurve.Evaluate(time);
 			// A phase of 0 gives a blend weight of 100, and a phase of 1 gives 0.
-			float blendShapeWeight = Mathf.Lerp(100f, 0f, num);
+			float blendShapeWeight = Mathf.Lerp(100f, 0f, blendPhase);
 			blender.SetBlendShapeWeight(0, blendShapeWeight);
 			blender.enabled = true;
 			if (_animationTime >= _animationDuration)
