@@ -66,28 +66,28 @@ public class RollToolIngredientsJumpWave
 			float time = _waveProgressAnimation.Evaluate(_waveTime);
 			// LerpUnclamped lets the progress curve overshoot past the target or go back behind
 			// the start.
-			Vector3 vector = Vector3.LerpUnclamped(_startPos, _targetPos, time);
+			Vector3 waveFrontPos = Vector3.LerpUnclamped(_startPos, _targetPos, time);
 			Vector3 normal = _wavePlane.normal;
 			// The tilt axis is perpendicular to both world forward and the wave normal, so foods
 			// tip toward the direction of travel.
-			Vector3 rhs = Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized;
-			_wavePlane.SetNormalAndPosition(normal, vector);
+			Vector3 tiltAxis = Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized;
+			_wavePlane.SetNormalAndPosition(normal, waveFrontPos);
 			for (int i = 0; i < foods.Count; i++)
 			{
 				Food food = foods[i];
-				float distanceToPoint = _wavePlane.GetDistanceToPoint(food.transform.position);
-				float distanceToPoint2 = _waveStartPlane.GetDistanceToPoint(food.transform.position);
+				float waveDistance = _wavePlane.GetDistanceToPoint(food.transform.position);
+				float startDistance = _waveStartPlane.GetDistanceToPoint(food.transform.position);
 				// The strength depends on distance from the fixed start plane. The height and
 				// angle depend on distance from the moving wave front.
-				float num = _waveStrenghtCurve.Evaluate(distanceToPoint2);
-				float z = _waveHeightCurve.Evaluate(distanceToPoint) * num;
+				float strength = _waveStrenghtCurve.Evaluate(startDistance);
+				float hopHeight = _waveHeightCurve.Evaluate(waveDistance) * strength;
 				Vector3 localPosition = food.meshFilter.transform.localPosition;
 				// Only the mesh child's local z changes, so the food's own transform and physics
 				// are left alone.
-				localPosition.z = z;
+				localPosition.z = hopHeight;
 				food.meshFilter.transform.localPosition = localPosition;
-				Vector3 axis = food.meshFilter.transform.InverseTransformVector(rhs);
-				float angle = _waveRotationtCurve.Evaluate(distanceToPoint) * num;
+				Vector3 axis = food.meshFilter.transform.InverseTransformVector(tiltAxis);
+				float angle = _waveRotationtCurve.Evaluate(waveDistance) * strength;
 				Quaternion localRotation = Quaternion.AngleAxis(angle, axis);
 				food.meshFilter.transform.localRotation = localRotation;
 			}
@@ -97,10 +97,10 @@ public class RollToolIngredientsJumpWave
 			{
 				_waveTime = -1f;
 			}
-			Debug.DrawRay(vector, _wavePlane.normal, Color.blue);
-			Debug.DrawRay(vector, Vector3.forward, Color.blue);
-			Debug.DrawRay(vector, Vector3.Cross(_wavePlane.normal, Vector3.forward).normalized, Color.red);
-			Debug.DrawRay(vector, Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized, Color.green);
+			Debug.DrawRay(waveFrontPos, _wavePlane.normal, Color.blue);
+			Debug.DrawRay(waveFrontPos, Vector3.forward, Color.blue);
+			Debug.DrawRay(waveFrontPos, Vector3.Cross(_wavePlane.normal, Vector3.forward).normalized, Color.red);
+			Debug.DrawRay(waveFrontPos, Vector3.Cross(Vector3.forward, _wavePlane.normal).normalized, Color.green);
 		}
 	}
 }
