@@ -60,19 +60,19 @@ public class RollingToolRattleObject : SubComponent
 			// This divides by _rattleDuration, so a duration of 0 passed to Rattle would give an
 			// infinite time step.
 			_rattleTime += Time.deltaTime / _rattleDuration;
-			float t = _rattleInstensityCurve.Evaluate(_rattleTime) * _rattleIntensity;
+			float currentIntensity = _rattleInstensityCurve.Evaluate(_rattleTime) * _rattleIntensity;
 			// The random offset is set on each Rattle call, so rattles that start in the same
 			// frame swing out of phase.
-			float f = Time.time * _rattleFrequency + _randomOffset;
-			// The sin/cos pair moves the tilt around a circle in the XZ plane. With t = 1 and
-			// angle 5, the tilt reaches 5 degrees on each axis.
-			Vector3 a = new Vector3(Mathf.Sin(f) * t, 0f, Mathf.Cos(f) * t);
-			Quaternion quaternion = Quaternion.Euler(a * _rattleAngle);
-			Quaternion localRotation = quaternion * _origLocalRotation;
+			float swingPhase = Time.time * _rattleFrequency + _randomOffset;
+			// The sin/cos pair moves the tilt around a circle in the XZ plane. With currentIntensity = 1
+			// and angle 5, the tilt reaches 5 degrees on each axis.
+			Vector3 tiltOffset = new Vector3(Mathf.Sin(swingPhase) * currentIntensity, 0f, Mathf.Cos(swingPhase) * currentIntensity);
+			Quaternion tiltRotation = Quaternion.Euler(tiltOffset * _rattleAngle);
+			Quaternion localRotation = tiltRotation * _origLocalRotation;
 			rattlePivot.localRotation = localRotation;
 			if (rattleShadowPivot != null)
 			{
-				rattleShadowPivot.localPosition = _oriShadowLocalPosition + a * _shadowDistance;
+				rattleShadowPivot.localPosition = _oriShadowLocalPosition + tiltOffset * _shadowDistance;
 			}
 			// When the rattle ends, the rotation and shadow are set back to the values captured at
 			// its start, so no drift builds up.
