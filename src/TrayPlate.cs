@@ -31,9 +31,9 @@ public class TrayPlate : MasterBehaviour
 		}
 		if (this.highlightRenderer != null)
 		{
-			MeshFilter component = this.highlightRenderer.GetComponent<MeshFilter>();
+			MeshFilter meshFilter = this.highlightRenderer.GetComponent<MeshFilter>();
 			this._mesh = this._trayManager.highlightMesh.GetMesh();
-			component.sharedMesh = this._mesh;
+			meshFilter.sharedMesh = this._mesh;
 			this._highlightPropertyBlock = new MaterialPropertyBlock();
 			this._alphaID = Shader.PropertyToID("_Alpha");
 			this._CutoutZID = Shader.PropertyToID("_Cutout");
@@ -94,34 +94,34 @@ public class TrayPlate : MasterBehaviour
 		// loop time so the loop stops smoothly.
 		this._hoveringWeight = Mathf.MoveTowards(this._hoveringWeight, (!(this._hoveringTrayFood != null)) ? 0f : 1f, Time.deltaTime * 5f);
 		this._hoveringLoopAnimationTime += Time.deltaTime * this._hoveringWeight;
-		Quaternion quaternion = this._originalRotation;
-		bool flag = false;
+		Quaternion pivotRotation = this._originalRotation;
+		bool isBouncing = false;
 		if (this._reactToFoodBounceAnimationTime >= 0f)
 		{
 			this._reactToFoodBounceAnimationTime += Time.deltaTime;
-			flag = true;
+			isBouncing = true;
 			if (this._reactToFoodBounceAnimationTime > this._reactToFoodBounceAnimationDuration)
 			{
 				this._reactToFoodBounceAnimationTime = -1f;
 			}
 			else
 			{
-				quaternion *= Quaternion.Euler(Vector3.Scale(this._reactToFoodBounceFactor, this._trayCurves.foodBouncePlateReactionRotationCurve.Evaluate(this._reactToFoodBounceAnimationTime, 1f)));
+				pivotRotation *= Quaternion.Euler(Vector3.Scale(this._reactToFoodBounceFactor, this._trayCurves.foodBouncePlateReactionRotationCurve.Evaluate(this._reactToFoodBounceAnimationTime, 1f)));
 			}
 		}
 		// The pivot rotation is written only while a bounce runs. On the frame it ends, it is
 		// reset to the original rotation.
-		if (flag)
+		if (isBouncing)
 		{
-			this._graphicsPivot.localRotation = quaternion;
+			this._graphicsPivot.localRotation = pivotRotation;
 		}
 		if (this._shadowAnimationTime >= 0f)
 		{
 			this._shadowAnimationTime += Game.deltaTime;
-			float time = this._shadowAnimationCurve.Evaluate(this._shadowAnimationTime);
+			float shadowProgress = this._shadowAnimationCurve.Evaluate(this._shadowAnimationTime);
 			Vector3 shadowOriginalScale = this._shadowOriginalScale;
-			shadowOriginalScale.x = Mathf.LerpUnclamped(this._shadowStartScale.x, this._shadowScaleTarget.x, time);
-			shadowOriginalScale.z = Mathf.LerpUnclamped(this._shadowStartScale.z, this._shadowScaleTarget.z, time);
+			shadowOriginalScale.x = Mathf.LerpUnclamped(this._shadowStartScale.x, this._shadowScaleTarget.x, shadowProgress);
+			shadowOriginalScale.z = Mathf.LerpUnclamped(this._shadowStartScale.z, this._shadowScaleTarget.z, shadowProgress);
 			this.shadowPivot.localScale = shadowOriginalScale;
 			if (this._shadowAnimationTime >= this._shadowAnimationDuration)
 			{
@@ -148,9 +148,9 @@ public class TrayPlate : MasterBehaviour
 			this._highlightAppearAnimationTime += Game.deltaTime;
 			this._highlightScale = Vector3.LerpUnclamped(this._highlightStartAnimationScale, this._highlightOriginalScale, this._trayCurves.highlightAppearScaleCurve.Evaluate(this._highlightAppearAnimationTime));
 			this.highlightRenderer.transform.localScale = this._highlightScale;
-			float num2 = this._highlightAppearAnimationTime / this._highlightAppearAnimationDuration;
-			float num3 = this._trayCurves.highlightAppearRotationCurve.Evaluate(num2);
-			this._highlightAlpha = Mathf.LerpUnclamped(this._highlightStartAnimationAlpha, this._highlightOriginalAlpha, this._trayCurves.highlightAppearAlphaCurve.Evaluate(num2));
+			float appearProgress = this._highlightAppearAnimationTime / this._highlightAppearAnimationDuration;
+			float appearAngle = this._trayCurves.highlightAppearRotationCurve.Evaluate(appearProgress);
+			this._highlightAlpha = Mathf.LerpUnclamped(this._highlightStartAnimationAlpha, this._highlightOriginalAlpha, this._trayCurves.highlightAppearAlphaCurve.Evaluate(appearProgress));
 			// Past its duration the appear animation keeps running as a rotation loop. The
 			// property block is no longer refreshed, so alpha holds at its last set value.
 			if (this._highlightAppearAnimationTime < this._highlightAppearAnimationDuration)
@@ -159,19 +159,19 @@ public class TrayPlate : MasterBehaviour
 			}
 			else
 			{
-				num3 += this._trayCurves.highlightAppearRotationLoopCurve.Evaluate(this._highlightAppearAnimationTime - this._highlightAppearAnimationDuration);
+				appearAngle += this._trayCurves.highlightAppearRotationLoopCurve.Evaluate(this._highlightAppearAnimationTime - this._highlightAppearAnimationDuration);
 			}
-			this.highlightRenderer.transform.localRotation = this._highlightOriginalRotation * Quaternion.Euler(0f, 0f, num3);
+			this.highlightRenderer.transform.localRotation = this._highlightOriginalRotation * Quaternion.Euler(0f, 0f, appearAngle);
 		}
 		else if (this._highlightDisappearAnimationTime >= 0f)
 		{
 			this._highlightDisappearAnimationTime += Game.deltaTime;
-			float num4 = this._highlightDisappearAnimationTime / this._highlightDisappearAnimationDuration;
+			float disappearProgress = this._highlightDisappearAnimationTime / this._highlightDisappearAnimationDuration;
 			Vector3 localScale = this._highlightScale * this._trayCurves.highlightDisappearScaleCurve.Evaluate(this._highlightDisappearAnimationTime);
 			this.highlightRenderer.transform.localScale = localScale;
-			float z = this._trayCurves.highlightDisappearRotationCurve.Evaluate(num4);
-			this.highlightRenderer.transform.localRotation = this._highlightOriginalRotation * Quaternion.Euler(0f, 0f, z);
-			this._highlightAlpha = this._highlightStartAnimationAlpha * this._trayCurves.highlightDisappearAlphaCurve.Evaluate(num4);
+			float disappearAngle = this._trayCurves.highlightDisappearRotationCurve.Evaluate(disappearProgress);
+			this.highlightRenderer.transform.localRotation = this._highlightOriginalRotation * Quaternion.Euler(0f, 0f, disappearAngle);
+			this._highlightAlpha = this._highlightStartAnimationAlpha * this._trayCurves.highlightDisappearAlphaCurve.Evaluate(disappearProgress);
 			this.UpdateHighlightRendering();
 			// Once the disappear animation finishes, the object is deactivated and the state
 			// returns to idle (-1).
@@ -241,7 +241,7 @@ public class TrayPlate : MasterBehaviour
 	protected virtual void UpdateFoodPositions()
 	{
 		int count = this.trayFoods.Count;
-		float num = (float)count / this.maxFoodPerPlate;
+		float fillRatio = (float)count / this.maxFoodPerPlate;
 		// A time of -1 means idle and 0 means freshly triggered. AddTrayFood adds a 0.4 delay so
 		// the new dish can land first, while RemoveFood sets the offset to -1 so the restack
 		// starts at once.
@@ -258,7 +258,7 @@ public class TrayPlate : MasterBehaviour
 				// motion never jumps.
 				if (this._foodCountTransitionAnimationTime == 0f)
 				{
-					float b = this._trayCurves.trayFoodShadowStrengthBasedOnAmountCurve.Evaluate(num);
+					float shadowStrength = this._trayCurves.trayFoodShadowStrengthBasedOnAmountCurve.Evaluate(fillRatio);
 					for (int i = 0; i < this.trayFoods.Count; i++)
 					{
 						TrayFood trayFood = this.trayFoods[i];
@@ -270,57 +270,57 @@ public class TrayPlate : MasterBehaviour
 						// The distribution curves are keyed by distance from the top, not by
 						// index. With 5 foods and a maximum of 20, the top (i = 4) gets 0 and the
 						// bottom (i = 0) gets 0.2, so the newest food always sits in the top slot.
-						float num4 = (float)(count - 1 - i) / this.maxFoodPerPlate;
-						trayFood.trayFoodCountTargetScale = this.trayFoods[i].originalScale * this._trayCurves.foodCountChangeTrayFoodOverallScaleBasedOnAmountCurve.Evaluate(num4);
+						float distanceFromTop = (float)(count - 1 - i) / this.maxFoodPerPlate;
+						trayFood.trayFoodCountTargetScale = this.trayFoods[i].originalScale * this._trayCurves.foodCountChangeTrayFoodOverallScaleBasedOnAmountCurve.Evaluate(distanceFromTop);
 						if (this.plateType != TrayPlateType.Normal)
 						{
-							float d = this._trayCurves.trayFoodTemporaryPlateOffsetDistributionCurve.Evaluate(num4);
-							float num6 = this._trayCurves.trayFoodTemporaryPlateHorizontalOffsetDistributionCurve.Evaluate(num4);
-							float num7 = Mathf.Abs(trayFood.meshRenderer.bounds.size.x);
-							float b2 = Mathf.Lerp(1f, 0.9f, Mathf.Abs(num6));
+							float offsetDistribution = this._trayCurves.trayFoodTemporaryPlateOffsetDistributionCurve.Evaluate(distanceFromTop);
+							float horizontalDistribution = this._trayCurves.trayFoodTemporaryPlateHorizontalOffsetDistributionCurve.Evaluate(distanceFromTop);
+							float foodWidth = Mathf.Abs(trayFood.meshRenderer.bounds.size.x);
+							float spreadScale = Mathf.Lerp(1f, 0.9f, Mathf.Abs(horizontalDistribution));
 							if (trayFood.foodInstance.blueprint.Type == FoodType.URCHIN)
 							{
-								num7 *= 1.5f;
+								foodWidth *= 1.5f;
 							}
-							if (num4 > 0f)
+							if (distanceFromTop > 0f)
 							{
 								// Wider foods get less horizontal spread. The factor falls from 1
 								// at width 0.4 to 0.5 at width 0.6 (Lerp clamps outside that
-								// range), and the top food (num4 == 0) is exempt.
-								num6 *= Mathf.Lerp(1f, 0.5f, (num7 - 0.4f) / 0.2f);
+								// range), and the top food (distanceFromTop == 0) is exempt.
+								horizontalDistribution *= Mathf.Lerp(1f, 0.5f, (foodWidth - 0.4f) / 0.2f);
 							}
-							trayFood.trayFoodCountTargetScale *= b2;
-							float num8 = this._trayCurves.trayFoodTemporaryPlateHorizontalOffsetNormalPlateBasedOnAmountCurve.Evaluate(num);
-							float d2 = this._trayCurves.trayFoodTemporaryPlateVerticalOffsetNormalPlateBasedOnAmountCurve.Evaluate(num);
+							trayFood.trayFoodCountTargetScale *= spreadScale;
+							float horizontalAmount = this._trayCurves.trayFoodTemporaryPlateHorizontalOffsetNormalPlateBasedOnAmountCurve.Evaluate(fillRatio);
+							float verticalAmount = this._trayCurves.trayFoodTemporaryPlateVerticalOffsetNormalPlateBasedOnAmountCurve.Evaluate(fillRatio);
 							// Foods alternate sides by index: even indices go left (-1) and odd go
 							// right (+1), so neighbours fan out both ways.
-							float num9 = (float)((i % 2 != 1) ? -1 : 1);
-							trayFood.trayFoodCountTargetOffset = num9 * num6 * num8;
+							float side = (float)((i % 2 != 1) ? -1 : 1);
+							trayFood.trayFoodCountTargetOffset = side * horizontalDistribution * horizontalAmount;
 							// This is how far the food's extent plus its offset passes 0.5. When
 							// it overflows, the food is pulled back toward centre by at most 75%
 							// of its offset and shrunk to as little as 0.6 of its scale at 0.15
 							// overflow.
-							float num10 = Mathf.Abs(trayFood.trayFoodCountTargetOffset) + num7 - 0.5f;
-							if (num10 > 0f && num4 > 0f)
+							float overflow = Mathf.Abs(trayFood.trayFoodCountTargetOffset) + foodWidth - 0.5f;
+							if (overflow > 0f && distanceFromTop > 0f)
 							{
-								num10 = Mathf.Min(num10, Mathf.Abs(trayFood.trayFoodCountTargetOffset) * 0.75f);
-								trayFood.trayFoodCountTargetOffset += -num9 * num10;
-								trayFood.trayFoodCountTargetScale *= Mathf.Lerp(1f, 0.6f, num10 / 0.15f);
+								overflow = Mathf.Min(overflow, Mathf.Abs(trayFood.trayFoodCountTargetOffset) * 0.75f);
+								trayFood.trayFoodCountTargetOffset += -side * overflow;
+								trayFood.trayFoodCountTargetScale *= Mathf.Lerp(1f, 0.6f, overflow / 0.15f);
 							}
-							trayFood.trayFoodCountTargetVerticalOffset = d2 * d;
-							trayFood.trayFoodRotationTarget = Quaternion.Euler(((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodTemporaryPlateRotationDistributionCurve.Evaluate(num4), 0f, (float)((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodTemporaryPlateRotationDistributionCurve.Evaluate(num4));
+							trayFood.trayFoodCountTargetVerticalOffset = verticalAmount * offsetDistribution;
+							trayFood.trayFoodRotationTarget = Quaternion.Euler(((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodTemporaryPlateRotationDistributionCurve.Evaluate(distanceFromTop), 0f, (float)((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodTemporaryPlateRotationDistributionCurve.Evaluate(distanceFromTop));
 						}
 						else
 						{
-							float d3 = this._trayCurves.trayFoodOffsetDistributionCurve.Evaluate(num4);
-							float num11 = this._trayCurves.trayFoodHorizontalOffsetDistributionCurve.Evaluate(num4);
-							float num12 = this._trayCurves.trayFoodHorizontalOffsetNormalPlateBasedOnAmountCurve.Evaluate(num);
-							float d4 = this._trayCurves.trayFoodVerticalOffsetNormalPlateBasedOnAmountCurve.Evaluate(num);
-							trayFood.trayFoodCountTargetOffset = (float)((i % 2 != 1) ? -1 : 1) * num11 * num12;
-							trayFood.trayFoodCountTargetVerticalOffset = d4 * d3;
-							trayFood.trayFoodRotationTarget = Quaternion.Euler(0f, ((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodRotationDistributionCurve.Evaluate(num4), (float)((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodRotationDistributionCurve.Evaluate(num4));
+							float offsetDistribution = this._trayCurves.trayFoodOffsetDistributionCurve.Evaluate(distanceFromTop);
+							float horizontalDistribution = this._trayCurves.trayFoodHorizontalOffsetDistributionCurve.Evaluate(distanceFromTop);
+							float horizontalAmount = this._trayCurves.trayFoodHorizontalOffsetNormalPlateBasedOnAmountCurve.Evaluate(fillRatio);
+							float verticalAmount = this._trayCurves.trayFoodVerticalOffsetNormalPlateBasedOnAmountCurve.Evaluate(fillRatio);
+							trayFood.trayFoodCountTargetOffset = (float)((i % 2 != 1) ? -1 : 1) * horizontalDistribution * horizontalAmount;
+							trayFood.trayFoodCountTargetVerticalOffset = verticalAmount * offsetDistribution;
+							trayFood.trayFoodRotationTarget = Quaternion.Euler(0f, ((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodRotationDistributionCurve.Evaluate(distanceFromTop), (float)((i % 2 != 0) ? 1 : -1) * this._trayCurves.trayFoodRotationDistributionCurve.Evaluate(distanceFromTop));
 						}
-						trayFood.trayFoodShadowTarget = b * this._trayCurves.trayFoodShadowStrengthDistributionCurve.Evaluate(num4);
+						trayFood.trayFoodShadowTarget = shadowStrength * this._trayCurves.trayFoodShadowStrengthDistributionCurve.Evaluate(distanceFromTop);
 					}
 				}
 				this._foodCountTransitionAnimationTime += Game.deltaTime;
@@ -333,138 +333,138 @@ public class TrayPlate : MasterBehaviour
 		Vector3 targetPosition = this.GetTargetPosition();
 		targetPosition.z += 0.5f;
 		this._highlightIsLerpingFood = false;
-		float num13 = this._foodCountTransitionAnimationTime / this._foodCountTransitionAnimationDuration;
-		Vector3 vector = this._foodCountTransitionAnimationCurves.Evaluate(this._foodCountTransitionAnimationTime);
-		float time = this._trayCurves.foodCountChangeTrayFoodShadowTransitionCurve.Evaluate(num13);
+		float transitionProgress = this._foodCountTransitionAnimationTime / this._foodCountTransitionAnimationDuration;
+		Vector3 transitionBlend = this._foodCountTransitionAnimationCurves.Evaluate(this._foodCountTransitionAnimationTime);
+		float shadowProgress = this._trayCurves.foodCountChangeTrayFoodShadowTransitionCurve.Evaluate(transitionProgress);
 		// Only the top maxFoodPerPlate foods get depth slots. With 20 visible and 23 on the plate,
 		// the surplus is 3, so index 3 sits at depth 0 and the three below it get negative depths.
-		int num14 = count - (int)this.maxFoodPerPlate;
-		if (num14 < 0)
+		int surplusCount = count - (int)this.maxFoodPerPlate;
+		if (surplusCount < 0)
 		{
-			num14 = 0;
+			surplusCount = 0;
 		}
 		// This is the plate's current bounce rotation relative to its rest pose. It is applied on
 		// top of each food's rotation so stacked foods tilt with the plate.
-		Quaternion quaternion = this._graphicsPivot.localRotation * Quaternion.Inverse(this._originalRotation);
+		Quaternion plateTilt = this._graphicsPivot.localRotation * Quaternion.Inverse(this._originalRotation);
 		// Walks from the top of the stack down, so index j is the stack position and the newest
 		// food is handled first; foods held by a dragger are skipped and left to the drag.
 		for (int j = this.trayFoods.Count - 1; j >= 0; j--)
 		{
-			TrayFood trayFood2 = this.trayFoods[j];
-			if (!(trayFood2.dragger != null))
+			TrayFood stackedFood = this.trayFoods[j];
+			if (!(stackedFood.dragger != null))
 			{
-				if (!(trayFood2 == null))
+				if (!(stackedFood == null))
 				{
-					Vector3 vector2 = targetPosition;
-					int num15 = j - num14;
-					vector2.z += this.GetDepth(num15);
+					Vector3 slotPosition = targetPosition;
+					int depthIndex = j - surplusCount;
+					slotPosition.z += this.GetDepth(depthIndex);
 					// Lerping starts only once the time is above 0. During the delay or when idle,
 					// the foods keep their last offsets, shadow and rotation.
 					if (this._foodCountTransitionAnimationTime > 0f)
 					{
-						trayFood2.trayFoodCountOffset = Mathf.LerpUnclamped(trayFood2.trayFoodCountStartOffset, trayFood2.trayFoodCountTargetOffset, vector.x);
-						trayFood2.trayFoodCountVerticalOffset = Mathf.LerpUnclamped(trayFood2.trayFoodCountStartVerticalOffset, trayFood2.trayFoodCountTargetVerticalOffset, vector.x);
-						trayFood2.trayFoodShadow = Mathf.Lerp(trayFood2.trayFoodShadowStart, trayFood2.trayFoodShadowTarget, time);
-						trayFood2.trayFoodRotation = Quaternion.Lerp(trayFood2.trayFoodRotationStart, trayFood2.trayFoodRotationTarget, vector.x);
+						stackedFood.trayFoodCountOffset = Mathf.LerpUnclamped(stackedFood.trayFoodCountStartOffset, stackedFood.trayFoodCountTargetOffset, transitionBlend.x);
+						stackedFood.trayFoodCountVerticalOffset = Mathf.LerpUnclamped(stackedFood.trayFoodCountStartVerticalOffset, stackedFood.trayFoodCountTargetVerticalOffset, transitionBlend.x);
+						stackedFood.trayFoodShadow = Mathf.Lerp(stackedFood.trayFoodShadowStart, stackedFood.trayFoodShadowTarget, shadowProgress);
+						stackedFood.trayFoodRotation = Quaternion.Lerp(stackedFood.trayFoodRotationStart, stackedFood.trayFoodRotationTarget, transitionBlend.x);
 					}
-					if (trayFood2.trayFoodShadowChanged)
+					if (stackedFood.trayFoodShadowChanged)
 					{
-						trayFood2.foodInstance.SetShadowStrength(trayFood2.trayFoodShadow);
-						MaterialPropertyBlock propertyBlock = trayFood2.foodInstance.GetPropertyBlock();
-						trayFood2.meshRenderer.SetPropertyBlock(propertyBlock);
+						stackedFood.foodInstance.SetShadowStrength(stackedFood.trayFoodShadow);
+						MaterialPropertyBlock propertyBlock = stackedFood.foodInstance.GetPropertyBlock();
+						stackedFood.meshRenderer.SetPropertyBlock(propertyBlock);
 					}
-					Vector3 a = new Vector3(trayFood2.trayFoodCountOffset, trayFood2.trayFoodCountVerticalOffset, 0f);
-					Quaternion b2 = trayFood2.trayFoodRotation;
+					Vector3 countOffset = new Vector3(stackedFood.trayFoodCountOffset, stackedFood.trayFoodCountVerticalOffset, 0f);
+					Quaternion stackRotation = stackedFood.trayFoodRotation;
 					// Dynamically positioned plates snap the food rotation at once, because 10000
 					// * 20 saturates the Lerp. Other plates ease it at 20 * deltaTime per frame.
-					float t = (!this.isDinamicallyPositioned) ? Time.deltaTime : 10000f;
-					Vector3 a2 = vector2 + a;
-					Quaternion quaternion2 = trayFood2.GetOriginalTrayRotation() * b2;
-					trayFood2.lerpedRotation = Quaternion.Lerp(trayFood2.lerpedRotation, quaternion2, t * 20f);
-					quaternion2 = quaternion * trayFood2.lerpedRotation;
-					if (trayFood2.lerpFromStationAnimationTime >= 0f)
+					float rotationStep = (!this.isDinamicallyPositioned) ? Time.deltaTime : 10000f;
+					Vector3 foodPosition = slotPosition + countOffset;
+					Quaternion foodRotation = stackedFood.GetOriginalTrayRotation() * stackRotation;
+					stackedFood.lerpedRotation = Quaternion.Lerp(stackedFood.lerpedRotation, foodRotation, rotationStep * 20f);
+					foodRotation = plateTilt * stackedFood.lerpedRotation;
+					if (stackedFood.lerpFromStationAnimationTime >= 0f)
 					{
-						float num16 = trayFood2.lerpFromStationAnimationTime;
-						Vector3 position = trayFood2.transform.position;
+						float jumpTime = stackedFood.lerpFromStationAnimationTime;
+						Vector3 position = stackedFood.transform.position;
 						// On the first frame of a jump, the start pose is recorded and the jump
 						// height is scaled. A food starting h above the target gets Lerp(0.2, 1,
 						// h), clamped at h = 1, and one starting below gets 0.8.
-						if (num16 == 0f)
+						if (jumpTime == 0f)
 						{
-							trayFood2.lerpFromStationStartPosition = position;
-							trayFood2.lerpFromStationStartRotation = trayFood2.transform.rotation;
-							trayFood2.lerpStartScale = trayFood2.transform.localScale;
-							trayFood2.lerpFromStationScaleAnimationTime = 0f;
-							trayFood2._lerpBetweenTrayAndSceneAnimationTime = -1f;
-							float num17 = position.y - targetPosition.y;
-							trayFood2.lerpFromStationJumpScaleFactor = ((num17 >= 0f) ? Mathf.Lerp(0.2f, 1f, num17) : 0.8f);
+							stackedFood.lerpFromStationStartPosition = position;
+							stackedFood.lerpFromStationStartRotation = stackedFood.transform.rotation;
+							stackedFood.lerpStartScale = stackedFood.transform.localScale;
+							stackedFood.lerpFromStationScaleAnimationTime = 0f;
+							stackedFood._lerpBetweenTrayAndSceneAnimationTime = -1f;
+							float heightAboveTarget = position.y - targetPosition.y;
+							stackedFood.lerpFromStationJumpScaleFactor = ((heightAboveTarget >= 0f) ? Mathf.Lerp(0.2f, 1f, heightAboveTarget) : 0.8f);
 							if (this._trayManager.IsAnimating() || this._trayManager.platesTray.IsAnimating())
 							{
 								// A negative factor marks a jump made while the tray is moving.
 								// The y branch below then switches to the transition curve, and
 								// the bounce curve is applied with inverted, halved strength.
-								trayFood2.lerpFromStationJumpScaleFactor *= -0.5f;
+								stackedFood.lerpFromStationJumpScaleFactor *= -0.5f;
 							}
 						}
-						num16 -= trayFood2.lerpFromStationStartOffsetTime;
-						Vector3 lerpFromStationStartPosition = trayFood2.lerpFromStationStartPosition;
-						Vector3 vector3 = a2;
-						vector3.x = Mathf.LerpUnclamped(lerpFromStationStartPosition.x, a2.x, this._trayCurves.foodJumpToPlateCurve.x.Evaluate(num16));
-						float num18 = this._trayCurves.foodJumpToPlateCurve.y.Evaluate(num16);
-						if (trayFood2.lerpFromStationJumpScaleFactor > 0f)
+						jumpTime -= stackedFood.lerpFromStationStartOffsetTime;
+						Vector3 lerpFromStationStartPosition = stackedFood.lerpFromStationStartPosition;
+						Vector3 jumpPosition = foodPosition;
+						jumpPosition.x = Mathf.LerpUnclamped(lerpFromStationStartPosition.x, foodPosition.x, this._trayCurves.foodJumpToPlateCurve.x.Evaluate(jumpTime));
+						float jumpHeight = this._trayCurves.foodJumpToPlateCurve.y.Evaluate(jumpTime);
+						if (stackedFood.lerpFromStationJumpScaleFactor > 0f)
 						{
-							num18 *= trayFood2.lerpFromStationJumpScaleFactor;
+							jumpHeight *= stackedFood.lerpFromStationJumpScaleFactor;
 						}
 						else
 						{
-							num18 = this._trayCurves.foodJumpToPlateCurveWhileTrayTransitionCurve.Evaluate(num16);
+							jumpHeight = this._trayCurves.foodJumpToPlateCurveWhileTrayTransitionCurve.Evaluate(jumpTime);
 						}
 						// Height is the larger of a straight climb toward the target over the
 						// first 0.2 time units and the start height plus the jump arc, so the food
 						// never dips below its start on the way up.
-						vector3.y = Mathf.Max(Mathf.Lerp(lerpFromStationStartPosition.y, a2.y, num16 / 0.2f), lerpFromStationStartPosition.y + num18);
+						jumpPosition.y = Mathf.Max(Mathf.Lerp(lerpFromStationStartPosition.y, foodPosition.y, jumpTime / 0.2f), lerpFromStationStartPosition.y + jumpHeight);
 						// Landing is detected once past 0.1 time units and at or below the target.
 						// The plate reacts only on the first landing frame; after that, the bounce
 						// time keeps accumulating.
-						if (num16 > 0.1f && vector3.y <= a2.y)
+						if (jumpTime > 0.1f && jumpPosition.y <= foodPosition.y)
 						{
-							if (trayFood2.lerpFromStationBounceAnimationTime == 0f)
+							if (stackedFood.lerpFromStationBounceAnimationTime == 0f)
 							{
-								Vector3 vector4 = trayFood2.lerpFromStationStartPosition - targetPosition;
-								this.ReactToBounce(new Vector3(vector4.y, -vector4.x, 0f));
+								Vector3 startOffset = stackedFood.lerpFromStationStartPosition - targetPosition;
+								this.ReactToBounce(new Vector3(startOffset.y, -startOffset.x, 0f));
 							}
-							trayFood2.lerpFromStationBounceAnimationTime += Time.deltaTime;
+							stackedFood.lerpFromStationBounceAnimationTime += Time.deltaTime;
 						}
-						vector3.y += this._trayCurves.foodJumpToPlateBounceCurve.Evaluate(trayFood2.lerpFromStationBounceAnimationTime) * trayFood2.lerpFromStationJumpScaleFactor;
-						float num19 = this._trayCurves.foodJumpToPlateRotationCurve.Evaluate(num16);
+						jumpPosition.y += this._trayCurves.foodJumpToPlateBounceCurve.Evaluate(stackedFood.lerpFromStationBounceAnimationTime) * stackedFood.lerpFromStationJumpScaleFactor;
+						float rotationProgress = this._trayCurves.foodJumpToPlateRotationCurve.Evaluate(jumpTime);
 						// Rotation curve values above 1 are overshoot. That overshoot is scaled by
 						// the jump factor so low jumps wobble less.
-						if (num19 > 1f)
+						if (rotationProgress > 1f)
 						{
-							num19 = 1f + (num19 - 1f) * trayFood2.lerpFromStationJumpScaleFactor;
+							rotationProgress = 1f + (rotationProgress - 1f) * stackedFood.lerpFromStationJumpScaleFactor;
 						}
-						quaternion2 = Quaternion.LerpUnclamped(trayFood2.lerpFromStationStartRotation, quaternion2, num19);
-						a2 = vector3;
-						trayFood2.lerpFromStationAnimationTime += Game.deltaTime * trayFood2.lerpFromStationStartSpeed;
+						foodRotation = Quaternion.LerpUnclamped(stackedFood.lerpFromStationStartRotation, foodRotation, rotationProgress);
+						foodPosition = jumpPosition;
+						stackedFood.lerpFromStationAnimationTime += Game.deltaTime * stackedFood.lerpFromStationStartSpeed;
 						// The highlight stays on while any food is within its first 0.4 time units
 						// of a jump. The flag is reset every frame above and OR-ed across all
 						// foods.
-						this._highlightIsLerpingFood = (this._highlightIsLerpingFood || num16 < 0.4f);
+						this._highlightIsLerpingFood = (this._highlightIsLerpingFood || jumpTime < 0.4f);
 						// Fires exactly once, on the frame that crosses 0.3 time units, so the
 						// impact hook and collision sound are not repeated.
-						if (num16 < 0.3f && num16 + Game.deltaTime >= 0.3f)
+						if (jumpTime < 0.3f && jumpTime + Game.deltaTime >= 0.3f)
 						{
 							this.OnFoodImpactPlate();
-							RootBehaviour<Game>.Instance.foodAudioController.PlayCollisionEffect(trayFood2.foodInstance, DateTime.Now, 1f, 0.15f);
+							RootBehaviour<Game>.Instance.foodAudioController.PlayCollisionEffect(stackedFood.foodInstance, DateTime.Now, 1f, 0.15f);
 						}
 						// The jump ends after 0.7 time units, after which the food follows the
 						// regular stack pose.
-						if (num16 > 0.7f)
+						if (jumpTime > 0.7f)
 						{
-							trayFood2.lerpFromStationAnimationTime = -1f;
+							stackedFood.lerpFromStationAnimationTime = -1f;
 						}
 					}
-					trayFood2.transform.SetPositionAndRotation(a2, quaternion2);
+					stackedFood.transform.SetPositionAndRotation(foodPosition, foodRotation);
 				}
 			}
 		}
@@ -514,8 +514,8 @@ public class TrayPlate : MasterBehaviour
 		// triggered above even when the food is rejected.
 		for (int i = 0; i < this.trayFoods.Count; i++)
 		{
-			TrayFood trayFood2 = this.trayFoods[i];
-			if (trayFood2.foodInstance == trayFood.foodInstance)
+			TrayFood existingFood = this.trayFoods[i];
+			if (existingFood.foodInstance == trayFood.foodInstance)
 			{
 				return;
 			}
@@ -640,7 +640,7 @@ public class TrayPlate : MasterBehaviour
 	{
 		// A change of touch with the same food restarts or ends the hover by whether the touch is
 		// null. The final else branch there is unreachable.
-		bool flag = hoveringTouch != this._hoveringTouch;
+		bool touchChanged = hoveringTouch != this._hoveringTouch;
 		this._hoveringTouch = hoveringTouch;
 		if (this._hoveringTrayFood != trayFood)
 		{
@@ -658,7 +658,7 @@ public class TrayPlate : MasterBehaviour
 			}
 			this._hoveringTrayFood = trayFood;
 		}
-		else if (flag)
+		else if (touchChanged)
 		{
 			if (hoveringTouch != null)
 			{
