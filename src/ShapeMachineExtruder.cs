@@ -76,11 +76,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 
 	public void OnStationUpdate()
 	{
-		bool flag = this.noFoodIndication.IsShowing();
-		bool flag2 = this.shaperTool.shapeMachine.HasFood();
+		bool isShowingNoFood = this.noFoodIndication.IsShowing();
+		bool hasFood = this.shaperTool.shapeMachine.HasFood();
 		// This only hides the no-food flag, and only when it is showing while the food state
 		// differs. The eyes show it again on wake-up.
-		if (flag != flag2 && flag)
+		if (isShowingNoFood != hasFood && isShowingNoFood)
 		{
 			this.noFoodIndication.Hide();
 		}
@@ -117,14 +117,14 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			{
 				this.SetState(ShapeMachineExtruder.ShapeMachineState.Happy);
 			}
-			bool flag3 = false;
+			bool isHoldingState = false;
 			if (this._state == ShapeMachineExtruder.ShapeMachineState.Happy || this._state == ShapeMachineExtruder.ShapeMachineState.Wink)
 			{
 				// Happy and Wink are held for 0.9 s before the machine can settle into Idle,
 				// NoFood or Sleeping.
-				flag3 = (Time.time - this._startStateTime < 0.9f);
+				isHoldingState = (Time.time - this._startStateTime < 0.9f);
 			}
-			if (!flag3)
+			if (!isHoldingState)
 			{
 				// Food wins over everything else. With no food, the machine shows NoFood while the
 				// machine is shaping and sleeps otherwise.
@@ -320,10 +320,10 @@ public class ShapeMachineExtruder : ShapeToolGUI
 					// The previous mood sound fades over 0.1 s only when the new state has its own
 					// sound. States without one leave the old sound playing.
 					SingleBehaviour<SimplyAudio>.Instance.FadeOutEffectByPlayId(this._effectID, 0.1f);
-					SASource sasource = AudioManager.PlayEffect(effect, this.machinePan, -1f, -1f);
-					if (null != sasource)
+					SASource source = AudioManager.PlayEffect(effect, this.machinePan, -1f, -1f);
+					if (null != source)
 					{
-						this._effectID = sasource.PlayID;
+						this._effectID = source.PlayID;
 					}
 				}
 			}
@@ -512,49 +512,49 @@ public class ShapeMachineExtruder : ShapeToolGUI
 
 		public override void OnStationUpdate()
 		{
-			float num = this._twistInfo.value - this._springTwistValue;
-			float num2 = this._springTwistValue;
+			float delta = this._twistInfo.value - this._springTwistValue;
+			float prevTwistValue = this._springTwistValue;
 			// Min(1, ...) caps damping at a full stop, so a long frame can't reverse the spring's
 			// direction.
 			this._springTwistSpeed -= this._springTwistSpeed * Mathf.Min(1f, this.nozzleTwistAnimationSpringDamp * Game.clampedSmoothDeltaTime);
-			this._springTwistSpeed += num * Game.clampedSmoothDeltaTime * this.nozzleTwistAnimationSpringFactor;
-			float num3 = 12f;
-			this._springTwistSpeed = Mathf.Clamp(this._springTwistSpeed, -num3, num3);
+			this._springTwistSpeed += delta * Game.clampedSmoothDeltaTime * this.nozzleTwistAnimationSpringFactor;
+			float maxTwistSpeed = 12f;
+			this._springTwistSpeed = Mathf.Clamp(this._springTwistSpeed, -maxTwistSpeed, maxTwistSpeed);
 			this._springTwistValue += this._springTwistSpeed * Game.clampedSmoothDeltaTime;
 			// Twist 0..1 maps to -90..90 degrees. The lerp is unclamped, so spring overshoot past
 			// 0 or 1 rotates past those angles.
-			Quaternion b = Quaternion.AngleAxis(Mathf.LerpUnclamped(-90f, 90f, this._springTwistValue), Vector3.forward);
-			this.rotationGroup.localRotation = this._startRotation * b;
+			Quaternion twistRotation = Quaternion.AngleAxis(Mathf.LerpUnclamped(-90f, 90f, this._springTwistValue), Vector3.forward);
+			this.rotationGroup.localRotation = this._startRotation * twistRotation;
 			// The twist moved this frame, divided by 0.1 and clamped to [-1, 1], drives the body's
 			// twist reaction. Example: a step of 0.05 gives 0.5.
-			float num4 = Mathf.Clamp((this._springTwistValue - num2) / 0.1f, -1f, 1f);
-			this._extruder.body.ReactToTwist(num4);
-			float b2 = Mathf.Lerp(0.01f, -0.01f, this._girthInfo.value);
-			float num5 = Mathf.Lerp(this.nozzleMinScale, this.nozzleMaxScale, this._girthInfo.value);
-			float num6 = Mathf.Lerp(0.9f, 1.05f, this._girthInfo.value);
+			float twistVelocity = Mathf.Clamp((this._springTwistValue - prevTwistValue) / 0.1f, -1f, 1f);
+			this._extruder.body.ReactToTwist(twistVelocity);
+			float girthOffset = Mathf.Lerp(0.01f, -0.01f, this._girthInfo.value);
+			float targetScale = Mathf.Lerp(this.nozzleMinScale, this.nozzleMaxScale, this._girthInfo.value);
+			float screwScaleFactor = Mathf.Lerp(0.9f, 1.05f, this._girthInfo.value);
 			// The girth target is smoothed before the spring, so a sudden girth jump doesn't kick
 			// the nozzle at full force.
-			this._scaleLerpedTarget = Mathf.Lerp(this._scaleLerpedTarget, num5, Game.deltaTime * 10f);
-			num5 = this._scaleLerpedTarget;
-			num = num5 - this._scaleAnimationValue;
+			this._scaleLerpedTarget = Mathf.Lerp(this._scaleLerpedTarget, targetScale, Game.deltaTime * 10f);
+			targetScale = this._scaleLerpedTarget;
+			delta = targetScale - this._scaleAnimationValue;
 			this._scaleAnimationSpeed -= this._scaleAnimationSpeed * Mathf.Min(1f, this.nozzleScaleAnimationSpringDamp * Game.clampedSmoothDeltaTime);
-			this._scaleAnimationSpeed += num * Game.clampedSmoothDeltaTime * this.nozzleScaleAnimationSpringFactor;
+			this._scaleAnimationSpeed += delta * Game.clampedSmoothDeltaTime * this.nozzleScaleAnimationSpringFactor;
 			this._scaleAnimationSpeed = Mathf.Clamp(this._scaleAnimationSpeed, -this.nozzleScaleAnimationSpringMaxSpeed, this.nozzleScaleAnimationSpringMaxSpeed);
 			this._scaleAnimationValue += this._scaleAnimationSpeed * Game.clampedSmoothDeltaTime;
-			float num7 = Mathf.Clamp(this._scaleAnimationValue, this.nozzleMinScale, this.nozzleMaxScale);
-			if (num7 != this._scaleAnimationValue)
+			float clampedScale = Mathf.Clamp(this._scaleAnimationValue, this.nozzleMinScale, this.nozzleMaxScale);
+			if (clampedScale != this._scaleAnimationValue)
 			{
-				this._scaleAnimationSpeed = num7 - this._scaleAnimationValue;
+				this._scaleAnimationSpeed = clampedScale - this._scaleAnimationValue;
 				// Bounce off the scale limit. The overshoot, reversed, becomes the new step. The
 				// value is pushed back by half that step, and the step is turned back into a
 				// per-second speed. Example: max 1.3 and value 1.4 give a step of -0.1, a value of
 				// 1.25 and a speed of -0.1/dt.
-				this._scaleAnimationValue = num7 + this._scaleAnimationSpeed * 0.5f;
+				this._scaleAnimationValue = clampedScale + this._scaleAnimationSpeed * 0.5f;
 				this._scaleAnimationSpeed /= Game.clampedSmoothDeltaTime;
 			}
-			num = num5 - this._scaleYAnimationValue;
+			delta = targetScale - this._scaleYAnimationValue;
 			this._scaleYAnimationSpeed -= this._scaleYAnimationSpeed * Mathf.Min(1f, this.nozzleScaleYAnimationSpringDamp * Game.clampedSmoothDeltaTime);
-			this._scaleYAnimationSpeed += num * Game.clampedSmoothDeltaTime * this.nozzleScaleYAnimationSpringFactor;
+			this._scaleYAnimationSpeed += delta * Game.clampedSmoothDeltaTime * this.nozzleScaleYAnimationSpringFactor;
 			this._scaleYAnimationSpeed = Mathf.Clamp(this._scaleYAnimationSpeed, -5f, 5f);
 			this._scaleYAnimationValue += this._scaleYAnimationSpeed * Game.clampedSmoothDeltaTime;
 			// Scale values under 0.01 are set to 0.1 and values over 4 are held at 4. Either way
@@ -570,26 +570,26 @@ public class ShapeMachineExtruder : ShapeToolGUI
 				this._scaleYAnimationSpeed = 0f;
 			}
 			Vector3 localScale = this.scaleGroup.localScale;
-			Vector3 vector = this._startScale;
-			vector.x *= this._scaleAnimationValue;
-			vector.y *= this._scaleAnimationValue;
-			vector.z *= this._scaleYAnimationValue;
+			Vector3 scale = this._startScale;
+			scale.x *= this._scaleAnimationValue;
+			scale.y *= this._scaleAnimationValue;
+			scale.z *= this._scaleYAnimationValue;
 			if (this._reactionToShapeChangeRetractAnimationTime >= 0f)
 			{
 				this._reactionToShapeChangeRetractAnimationTime += Game.deltaTime;
-				float t = this._curves.nozzleReactToShapeChangeRetractTimeCurve.Evaluate(this._reactionToShapeChangeRetractAnimationTime);
-				this._reactionToShapeChangeScale = this._curves.nozzleReactToShapeChangeRetractScaleCurve.EvaluateXXY(t, 1f);
+				float retractTime = this._curves.nozzleReactToShapeChangeRetractTimeCurve.Evaluate(this._reactionToShapeChangeRetractAnimationTime);
+				this._reactionToShapeChangeScale = this._curves.nozzleReactToShapeChangeRetractScaleCurve.EvaluateXXY(retractTime, 1f);
 				// What is left of an interrupted appear animation fades out linearly over the
 				// retract. That way a shape change during an appear blends instead of snapping.
-				float x = Mathf.Lerp(1f, 0f, this._reactionToShapeChangeRetractAnimationTime / this._reactionToShapeChangeRetractAnimationDuration);
-				this._reactionToShapeChangeScale += this._reactionToShapeAppearScale * x;
-				vector += this._reactionToShapeChangeScale;
-				Vector3 shapeNozzleStartScale = this._shapeNozzleStartScale;
-				this._reactionToShapeChangeNozzleShapeScale = this._curves.nozzleShapeReactToShapeChangeRetractScaleCurve.Evaluate(t);
-				float num8;
-				shapeNozzleStartScale.y = (num8 = this._reactionToShapeChangeNozzleShapeAppearScale * this._reactionToShapeChangeNozzleShapeScale);
-				shapeNozzleStartScale.x = num8;
-				this.shapeNozzleTransform.localScale = shapeNozzleStartScale;
+				float appearFade = Mathf.Lerp(1f, 0f, this._reactionToShapeChangeRetractAnimationTime / this._reactionToShapeChangeRetractAnimationDuration);
+				this._reactionToShapeChangeScale += this._reactionToShapeAppearScale * appearFade;
+				scale += this._reactionToShapeChangeScale;
+				Vector3 shapeNozzleScale = this._shapeNozzleStartScale;
+				this._reactionToShapeChangeNozzleShapeScale = this._curves.nozzleShapeReactToShapeChangeRetractScaleCurve.Evaluate(retractTime);
+				float xyScale;
+				shapeNozzleScale.y = (xyScale = this._reactionToShapeChangeNozzleShapeAppearScale * this._reactionToShapeChangeNozzleShapeScale);
+				shapeNozzleScale.x = xyScale;
+				this.shapeNozzleTransform.localScale = shapeNozzleScale;
 				// The nozzle mesh is swapped only when the retract ends, while the nozzle is
 				// shrunk. The appear animation then starts.
 				if (this._reactionToShapeChangeRetractAnimationTime > this._reactionToShapeChangeRetractAnimationDuration)
@@ -611,15 +611,15 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			else if (this._reactionToShapeChangeAppearAnimationTime >= 0f)
 			{
 				this._reactionToShapeChangeAppearAnimationTime += Game.deltaTime;
-				float t2 = this._curves.nozzleReactToShapeChangeAppearTimeCurve.Evaluate(this._reactionToShapeChangeAppearAnimationTime);
-				this._reactionToShapeAppearScale = Vector3.Scale(this._reactionToShapeChangeScale, this._curves.nozzleReactToShapeChangeAppearScaleCurve.EvaluateXXY(t2, 1f));
-				vector += this._reactionToShapeAppearScale;
-				Vector3 shapeNozzleStartScale2 = this._shapeNozzleStartScale;
-				this._reactionToShapeChangeNozzleShapeAppearScale = Mathf.LerpUnclamped(this._shapeNozzleStartScale.x, this._reactionToShapeChangeNozzleShapeScale, this._curves.nozzleShapeReactToShapeChangeAppearScaleCurve.Evaluate(t2));
-				float num9;
-				shapeNozzleStartScale2.y = (num9 = this._reactionToShapeChangeNozzleShapeAppearScale);
-				shapeNozzleStartScale2.x = num9;
-				this.shapeNozzleTransform.localScale = shapeNozzleStartScale2;
+				float appearTime = this._curves.nozzleReactToShapeChangeAppearTimeCurve.Evaluate(this._reactionToShapeChangeAppearAnimationTime);
+				this._reactionToShapeAppearScale = Vector3.Scale(this._reactionToShapeChangeScale, this._curves.nozzleReactToShapeChangeAppearScaleCurve.EvaluateXXY(appearTime, 1f));
+				scale += this._reactionToShapeAppearScale;
+				Vector3 shapeNozzleScale = this._shapeNozzleStartScale;
+				this._reactionToShapeChangeNozzleShapeAppearScale = Mathf.LerpUnclamped(this._shapeNozzleStartScale.x, this._reactionToShapeChangeNozzleShapeScale, this._curves.nozzleShapeReactToShapeChangeAppearScaleCurve.Evaluate(appearTime));
+				float xyScale;
+				shapeNozzleScale.y = (xyScale = this._reactionToShapeChangeNozzleShapeAppearScale);
+				shapeNozzleScale.x = xyScale;
+				this.shapeNozzleTransform.localScale = shapeNozzleScale;
 				if (this._reactionToShapeChangeAppearAnimationTime > this._reactionToShapeChangeAppearAnimationDuration)
 				{
 					this._reactionToShapeChangeAppearAnimationTime = -1f;
@@ -635,9 +635,9 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			if (this._reactionToFullShapeLoadAnimationTime >= 0f)
 			{
 				this._reactionToFullShapeLoadAnimationTime += Game.deltaTime;
-				float t3 = this._curves.nozzleReactToFullShapeLoadTimeCurve.Evaluate(this._reactionToFullShapeLoadAnimationTime);
-				this._reactionToFullShapeLoadScale = this._curves.nozzleReactToFullShapeLoadScaleCurve.EvaluateXXY(t3, 1f);
-				vector += this._reactionToFullShapeLoadScale;
+				float loadTime = this._curves.nozzleReactToFullShapeLoadTimeCurve.Evaluate(this._reactionToFullShapeLoadAnimationTime);
+				this._reactionToFullShapeLoadScale = this._curves.nozzleReactToFullShapeLoadScaleCurve.EvaluateXXY(loadTime, 1f);
+				scale += this._reactionToFullShapeLoadScale;
 				if (!this._extruder.shaperTool.IsShaping())
 				{
 					this._reactionToFullShapeReleaseAnimationTime = 0f;
@@ -647,48 +647,48 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			else if (this._reactionToFullShapeReleaseAnimationTime >= 0f)
 			{
 				this._reactionToFullShapeReleaseAnimationTime += Game.deltaTime;
-				float t4 = this._curves.nozzleReactToFullShapeReleaseTimeCurve.Evaluate(this._reactionToFullShapeReleaseAnimationTime);
-				vector += Vector3.Scale(this._reactionToFullShapeLoadScale, this._curves.nozzleReactToFullShapeReleaseScaleCurve.EvaluateXXY(t4, 1f));
+				float releaseTime = this._curves.nozzleReactToFullShapeReleaseTimeCurve.Evaluate(this._reactionToFullShapeReleaseAnimationTime);
+				scale += Vector3.Scale(this._reactionToFullShapeLoadScale, this._curves.nozzleReactToFullShapeReleaseScaleCurve.EvaluateXXY(releaseTime, 1f));
 				if (this._reactionToFullShapeReleaseAnimationTime > this._reactionToFullShapeReleaseAnimationDuration)
 				{
 					this._reactionToFullShapeReleaseAnimationTime = -1f;
 				}
 			}
-			float num10 = 0.75f;
+			float minScale = 0.75f;
 			// Scale in x and y never goes below 0.75, even with reaction offsets added.
-			vector.x = ((vector.x < num10) ? num10 : vector.x);
-			vector.y = ((vector.y < num10) ? num10 : vector.y);
-			this.scaleGroup.localScale = vector;
-			float num11 = this._screwStartScale.x * num6;
-			this.screwTransform.localScale = new Vector3(num11, num11, this._screwStartScale.z);
-			float num12 = localScale.x - vector.x;
+			scale.x = ((scale.x < minScale) ? minScale : scale.x);
+			scale.y = ((scale.y < minScale) ? minScale : scale.y);
+			this.scaleGroup.localScale = scale;
+			float screwScale = this._screwStartScale.x * screwScaleFactor;
+			this.screwTransform.localScale = new Vector3(screwScale, screwScale, this._screwStartScale.z);
+			float scaleChange = localScale.x - scale.x;
 			// The body reaction fires only while the current scale differs from the girth target.
-			float num13 = Mathf.Abs(localScale.x - this._startScale.x * num5);
-			if (num13 > 0f)
+			float scaleError = Mathf.Abs(localScale.x - this._startScale.x * targetScale);
+			if (scaleError > 0f)
 			{
-				num12 = Mathf.Clamp(num12 / 0.1f, -1f, 1f);
-				this._extruder.body.ReactToScale(num12);
+				scaleChange = Mathf.Clamp(scaleChange / 0.1f, -1f, 1f);
+				this._extruder.body.ReactToScale(scaleChange);
 			}
-			Vector3 a = this._nozzleStartPosition;
-			a.z += b2;
-			this.nozzleTransform.localPosition = Vector3.Lerp(this.nozzleTransform.localPosition, a, Game.deltaTime * 10f);
-			float num14 = this._twistInfo.value;
-			float num15 = Mathf.Lerp(-0.14f, 0f, num14);
-			num15 += b2;
-			num15 = Mathf.Max(num15, -0.14f);
-			num = num15 - this._nozzleOffsetAnimationValue;
+			Vector3 nozzlePosition = this._nozzleStartPosition;
+			nozzlePosition.z += girthOffset;
+			this.nozzleTransform.localPosition = Vector3.Lerp(this.nozzleTransform.localPosition, nozzlePosition, Game.deltaTime * 10f);
+			float twist = this._twistInfo.value;
+			float targetOffset = Mathf.Lerp(-0.14f, 0f, twist);
+			targetOffset += girthOffset;
+			targetOffset = Mathf.Max(targetOffset, -0.14f);
+			delta = targetOffset - this._nozzleOffsetAnimationValue;
 			this._nozzleOffsetAnimationSpeed -= this._nozzleOffsetAnimationSpeed * Mathf.Min(1f, Game.clampedSmoothDeltaTime * this.nozzleOffsetAnimationSpringDamp);
-			this._nozzleOffsetAnimationSpeed += num * Game.clampedSmoothDeltaTime * this.nozzleOffsetAnimationSpringFactor;
+			this._nozzleOffsetAnimationSpeed += delta * Game.clampedSmoothDeltaTime * this.nozzleOffsetAnimationSpringFactor;
 			this._nozzleOffsetAnimationSpeed = Mathf.Clamp(this._nozzleOffsetAnimationSpeed, -1f, 1f);
 			this._nozzleOffsetAnimationValue += this._nozzleOffsetAnimationSpeed * Game.clampedSmoothDeltaTime;
 			// Keeps the spring offset within ±0.16 of the start z and kills its speed at the edge.
 			// Example: a distance of 0.2 gives an excess of 0.04, which is taken off.
-			float num16 = this._nozzleOffsetAnimationValue - this._startPosition.z;
-			float num17 = Mathf.Sign(num16);
-			float num18 = num17 * num16 - 0.16f;
-			if (num18 > 0f)
+			float offsetFromStart = this._nozzleOffsetAnimationValue - this._startPosition.z;
+			float direction = Mathf.Sign(offsetFromStart);
+			float excess = direction * offsetFromStart - 0.16f;
+			if (excess > 0f)
 			{
-				this._nozzleOffsetAnimationValue -= num17 * num18;
+				this._nozzleOffsetAnimationValue -= direction * excess;
 				this._nozzleOffsetAnimationSpeed *= 0f;
 			}
 			Vector3 startPosition = this._startPosition;
@@ -834,12 +834,12 @@ public class ShapeMachineExtruder : ShapeToolGUI
 
 		public override void OnStationUpdate()
 		{
-			Color b = this._currentColor;
+			Color color = this._currentColor;
 			if (this._foodAddedAnimationTime >= 0f)
 			{
 				this._foodAddedAnimationTime += Time.deltaTime;
-				Color b2 = this.foodAddedGradient.Evaluate(this._foodAddedAnimationTime);
-				b = Color.Lerp(b, b2, b2.a);
+				Color foodAddedColor = this.foodAddedGradient.Evaluate(this._foodAddedAnimationTime);
+				color = Color.Lerp(color, foodAddedColor, foodAddedColor.a);
 				if (this._foodAddedAnimationTime > this._foodAddedAnimationDuration)
 				{
 					this._foodAddedAnimationTime = -1f;
@@ -848,13 +848,13 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			if (this._noFoodAnimationTime >= 0f)
 			{
 				this._noFoodAnimationTime += Game.deltaTime;
-				Color b3 = this.noFoodIndicationGradient.Evaluate(this.noFoodTimeCurve.Evaluate(this._noFoodAnimationTime));
+				Color noFoodColor = this.noFoodIndicationGradient.Evaluate(this.noFoodTimeCurve.Evaluate(this._noFoodAnimationTime));
 				// The no-food colour ramps in over 0.15 s. After it ends, it fades out over one
 				// curve duration.
-				float num = this._isDoingNoFood ? (this._noFoodAnimationTime / 0.15f) : (1f - this._noFoodAnimationTime / this._noFoodAnimationDuration);
-				num = Mathf.Clamp01(num);
-				b = Color.Lerp(b, b3, num);
-				this._uvTime += Game.deltaTime * num;
+				float noFoodWeight = this._isDoingNoFood ? (this._noFoodAnimationTime / 0.15f) : (1f - this._noFoodAnimationTime / this._noFoodAnimationDuration);
+				noFoodWeight = Mathf.Clamp01(noFoodWeight);
+				color = Color.Lerp(color, noFoodColor, noFoodWeight);
+				this._uvTime += Game.deltaTime * noFoodWeight;
 				if (!this._isDoingNoFood && this._noFoodAnimationTime > this._noFoodAnimationDuration)
 				{
 					this._noFoodAnimationTime = -1f;
@@ -862,7 +862,7 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			}
 			this._materialCache.ForEachMaterial(delegate(Material material)
 			{
-				material.SetColor(this._colorID, b);
+				material.SetColor(this._colorID, color);
 				material.SetColor(this._secondColorID, this._secondColor);
 				material.SetFloat(this._uvTimeID, this._uvTime);
 			});
@@ -959,48 +959,48 @@ public class ShapeMachineExtruder : ShapeToolGUI
 
 		private void WakeUpUpdate()
 		{
-			float wakeUpAnimationTime = this._wakeUpAnimationTime;
+			float prevWakeUpTime = this._wakeUpAnimationTime;
 			this._wakeUpAnimationTime += Game.deltaTime;
-			float num = 0.1f;
+			float timeMark = 0.1f;
 			// For the first 0.1 s the colours fade toward the pre-wake colours. The real wake-up
 			// curve is then offset by that 0.1 s.
-			if (this._wakeUpAnimationTime <= num)
+			if (this._wakeUpAnimationTime <= timeMark)
 			{
-				float t = this._wakeUpAnimationTime / num;
-				this._currentColor = Color.Lerp(this._currentColor, this.beforeWakeUpColor, t);
-				this._secondColor = Color.Lerp(this._secondColor, this.beforeWakeUpBlackColor, t);
+				float fadeProgress = this._wakeUpAnimationTime / timeMark;
+				this._currentColor = Color.Lerp(this._currentColor, this.beforeWakeUpColor, fadeProgress);
+				this._secondColor = Color.Lerp(this._secondColor, this.beforeWakeUpBlackColor, fadeProgress);
 				return;
 			}
 			// The frame that first passes 0.1 s switches the shader from the sleep scroll to the
 			// wake-up texture. It happens once.
-			if (wakeUpAnimationTime <= num)
+			if (prevWakeUpTime <= timeMark)
 			{
 				this._materialCache.SetFloat(this._UVTimeAsScrollFactorID, 0f);
 				this._materialCache.SetTexture(this._mainTexID, this.wakeUpTexture);
 				this._materialCache.SetFloat(this._HackSplitUV, 0f);
 			}
-			wakeUpAnimationTime -= num;
-			float wakeUpAnimationTime2 = this._wakeUpAnimationTime - num;
-			float time = this.wakeUpTimeCurve.Evaluate(wakeUpAnimationTime2);
+			prevWakeUpTime -= timeMark;
+			float wakeUpTime = this._wakeUpAnimationTime - timeMark;
+			float time = this.wakeUpTimeCurve.Evaluate(wakeUpTime);
 			this._currentColor = this.wakeUpGradient.Evaluate(time);
 			this._secondColor = this.wakeUpBlackGradient.Evaluate(time);
 			this._uvTime = this.wakeUpUVTimeCurve.Evaluate(time);
-			num = this._wakeUpAnimationDuration * 0.85f;
+			timeMark = this._wakeUpAnimationDuration * 0.85f;
 			// Edge checks run with the previous and current time, so each event fires once.
 			// Example: with a 2 s curve, the eyes and button 1 come on at 1.7 s and all buttons at
 			// 1.96 s, each after the 0.1 s lead.
-			if (wakeUpAnimationTime < num && wakeUpAnimationTime2 >= num)
+			if (prevWakeUpTime < timeMark && wakeUpTime >= timeMark)
 			{
 				this._extruder.eyes.OpenEyes();
 				this._extruder.buttons.buttons[1].TurnOn();
 			}
-			num = this._wakeUpAnimationDuration * 0.98f;
-			if (wakeUpAnimationTime < num && wakeUpAnimationTime2 >= num)
+			timeMark = this._wakeUpAnimationDuration * 0.98f;
+			if (prevWakeUpTime < timeMark && wakeUpTime >= timeMark)
 			{
 				this._extruder.buttons.buttons[0].TurnOn();
 				this._extruder.buttons.TurnOn();
 			}
-			if (wakeUpAnimationTime2 > this._wakeUpAnimationDuration)
+			if (wakeUpTime > this._wakeUpAnimationDuration)
 			{
 				this.IdleStart();
 			}
@@ -1123,10 +1123,10 @@ public class ShapeMachineExtruder : ShapeToolGUI
 		{
 			if (this._extruder._state != ShapeMachineExtruder.ShapeMachineState.Sleeping)
 			{
-				float num = this._extruder.shaperTool.shapeMachine.GetLastInteractionTime();
+				float lastActivityTime = this._extruder.shaperTool.shapeMachine.GetLastInteractionTime();
 				// An interaction in this frame resets the prompt count and cancels a running
 				// prompt.
-				if (num == Game.time)
+				if (lastActivityTime == Game.time)
 				{
 					this.buttonsPointOfInterest.promptCount = 0;
 					this._promptTimer = -1f;
@@ -1135,11 +1135,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 				{
 					// Idle time is measured from the later of the last interaction and the end of
 					// the last prompt, so prompts don't repeat back to back.
-					if (this._lastPrompTime > num)
+					if (this._lastPrompTime > lastActivityTime)
 					{
-						num = this._lastPrompTime;
+						lastActivityTime = this._lastPrompTime;
 					}
-					if (Game.time - num > this.buttonsPointOfInterest.GetInterval())
+					if (Game.time - lastActivityTime > this.buttonsPointOfInterest.GetInterval())
 					{
 						this.Blink();
 						this._promptTimer = this.buttonsPointOfInterest.GetPromptDuration();
@@ -1244,7 +1244,7 @@ public class ShapeMachineExtruder : ShapeToolGUI
 						this.SetEyeState(this._pendingStateAfterBlink, false);
 					}
 				}
-				float num = 1f;
+				float pupilScale = 1f;
 				if (this._state == ShapeMachineExtruder.ShapeMachineState.Idle)
 				{
 					if (this._girthInfo.value != this._prevGirth)
@@ -1275,7 +1275,7 @@ public class ShapeMachineExtruder : ShapeToolGUI
 						this._girthReactionTimer -= Time.deltaTime;
 						this._lerpedGirth = Mathf.Lerp(this._lerpedGirth, this._prevGirth, Game.deltaTime * 20f);
 						// Girth 0..1 scales the pupil from 0.5 to 1.2.
-						num = Mathf.Lerp(0.5f, 1.2f, this._lerpedGirth);
+						pupilScale = Mathf.Lerp(0.5f, 1.2f, this._lerpedGirth);
 						if (this._girthReactionTimer < 0f)
 						{
 							this._girthStartReactionDelay = -1f;
@@ -1285,14 +1285,14 @@ public class ShapeMachineExtruder : ShapeToolGUI
 						}
 					}
 				}
-				Vector3 a = Vector3.Scale(this._startScale, new Vector3(num, num, 1f));
-				Vector3 localScale = Vector3.Lerp(this.eyePupil.localScale, a, Game.deltaTime * ((this._girthReactionTimer <= 0f) ? 10f : 20f));
+				Vector3 targetScale = Vector3.Scale(this._startScale, new Vector3(pupilScale, pupilScale, 1f));
+				Vector3 localScale = Vector3.Lerp(this.eyePupil.localScale, targetScale, Game.deltaTime * ((this._girthReactionTimer <= 0f) ? 10f : 20f));
 				this.eyePupil.localScale = localScale;
-				Vector3 vector = this._startPosition;
+				Vector3 targetPosition = this._startPosition;
 				if (this._state == ShapeMachineExtruder.ShapeMachineState.Idle)
 				{
 					// The look radius is 0.03 at zero girth and shrinks to 0.006 at full girth.
-					float b = 0.03f * Mathf.Lerp(1f, 0.2f, this._girthInfo.value);
+					float lookRadius = 0.03f * Mathf.Lerp(1f, 0.2f, this._girthInfo.value);
 					if (this._twistInfo.value != this._prevTwist)
 					{
 						this._prevTwist = this._twistInfo.value;
@@ -1320,9 +1320,9 @@ public class ShapeMachineExtruder : ShapeToolGUI
 						this._lerpedTwist = Mathf.Lerp(this._lerpedTwist, this._prevTwist, Game.deltaTime * 5f);
 						// Twist 0..1 sweeps the look angle from 90 to -90 degrees, converted to
 						// radians for Sin and Cos.
-						float f = Mathf.LerpAngle(90f, -90f, this._lerpedTwist) * 0.017453292f;
-						vector.x += Mathf.Sin(f) * b;
-						vector.y += Mathf.Cos(f) * b;
+						float lookAngle = Mathf.LerpAngle(90f, -90f, this._lerpedTwist) * 0.017453292f;
+						targetPosition.x += Mathf.Sin(lookAngle) * lookRadius;
+						targetPosition.y += Mathf.Cos(lookAngle) * lookRadius;
 						if (this._twistReactionTimer < 0f)
 						{
 							this._twistStartReactionDelay = -1f;
@@ -1330,11 +1330,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 					}
 					else if (this._extruder.eyes.IsDoingPrompt())
 					{
-						vector.x += this._extruder.eyes.buttonsPointOfInterest.lookAtOffset.x;
-						vector.y += this._extruder.eyes.buttonsPointOfInterest.lookAtOffset.y;
+						targetPosition.x += this._extruder.eyes.buttonsPointOfInterest.lookAtOffset.x;
+						targetPosition.y += this._extruder.eyes.buttonsPointOfInterest.lookAtOffset.y;
 					}
 				}
-				this.eyePupil.localPosition = Vector3.Slerp(this.eyePupil.localPosition, vector, Game.deltaTime * ((this._twistReactionTimer > 0f) ? 20f : 10f));
+				this.eyePupil.localPosition = Vector3.Slerp(this.eyePupil.localPosition, targetPosition, Game.deltaTime * ((this._twistReactionTimer > 0f) ? 20f : 10f));
 			}
 
 			public void OpenEyes()
@@ -1485,9 +1485,9 @@ public class ShapeMachineExtruder : ShapeToolGUI
 
 		public override void OnStationUpdate()
 		{
-			bool flag = false;
-			Vector3 a = Vector3.zero;
-			Quaternion a2 = Quaternion.identity;
+			bool isReacting = false;
+			Vector3 bodyOffset = Vector3.zero;
+			Quaternion bodyRotation = Quaternion.identity;
 			if (this._isReactingToScaleDetector != this._isReactingToScale)
 			{
 				if (!this._isReactingToScaleDetector)
@@ -1504,16 +1504,16 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			}
 			if (this._reactionToScaleAnimationTime >= 0f)
 			{
-				flag = true;
+				isReacting = true;
 				this._reactionToScaleAnimationTime += Game.deltaTime;
 				if (!this._isReactingToScale && this._reactionToScaleAnimationTime > this._reactionToScaleAnimationDuration)
 				{
 					this._reactionToScaleAnimationTime = -1f;
 				}
 				this._reactionToScaleSpeed = Mathf.Lerp(this._reactionToScaleSpeed, this._reactionToScaleSpeedTarget, Time.deltaTime * 10f);
-				float t = this._reactionToScaleAnimationCurve.Evaluate(this._reactionToScaleAnimationTime);
-				a += this._reactionToScaleOffsetCurve.Evaluate(t, this._reactionToScaleSpeed);
-				a2 *= Quaternion.Euler(this._reactionToScaleRotationCurve.Evaluate(t, this._reactionToScaleSpeed));
+				float scaleTime = this._reactionToScaleAnimationCurve.Evaluate(this._reactionToScaleAnimationTime);
+				bodyOffset += this._reactionToScaleOffsetCurve.Evaluate(scaleTime, this._reactionToScaleSpeed);
+				bodyRotation *= Quaternion.Euler(this._reactionToScaleRotationCurve.Evaluate(scaleTime, this._reactionToScaleSpeed));
 			}
 			// Detectors are cleared after each update, so a reaction lasts only while ReactToScale
 			// or ReactToTwist is called every frame.
@@ -1532,29 +1532,29 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			}
 			if (this._reactionToTwistAnimationTime >= 0f)
 			{
-				flag = true;
+				isReacting = true;
 				this._reactionToTwistAnimationTime += Game.deltaTime;
 				if (!this._isReactingToTwist && this._reactionToTwistAnimationTime > this._reactionToTwistAnimationDuration)
 				{
 					this._reactionToTwistAnimationTime = -1f;
 				}
 				this._reactionToTwistSpeed = Mathf.Lerp(this._reactionToTwistSpeed, this._reactionToTwistSpeedTarget, Time.deltaTime * 10f);
-				float t2 = this._reactionToTwistAnimationCurve.Evaluate(this._reactionToTwistAnimationTime);
-				a += this._reactionToTwistOffsetCurve.Evaluate(t2, this._reactionToTwistSpeed);
-				a2 *= Quaternion.Euler(this._reactionToTwistRotationCurve.Evaluate(t2, this._reactionToTwistSpeed));
+				float twistTime = this._reactionToTwistAnimationCurve.Evaluate(this._reactionToTwistAnimationTime);
+				bodyOffset += this._reactionToTwistOffsetCurve.Evaluate(twistTime, this._reactionToTwistSpeed);
+				bodyRotation *= Quaternion.Euler(this._reactionToTwistRotationCurve.Evaluate(twistTime, this._reactionToTwistSpeed));
 			}
 			this._isReactingToTwistDetector = false;
 			if (this._reactionToShapeChangeRetractAnimationTime >= 0f)
 			{
 				this._reactionToShapeChangeRetractAnimationTime += Game.deltaTime;
-				float t3 = this._curves.nozzleReactToShapeChangeRetractTimeCurve.Evaluate(this._reactionToShapeChangeRetractAnimationTime);
-				this._reactionToShapeChangeOffset = this._curves.bodyOffsetDueToShapeChangeRetractCurve.Evaluate(t3, 1f);
-				this._reactionToShapeChangeRotation = this._curves.bodyRotationDueToShapeChangeRetractCurve.Evaluate(t3, 1f);
-				float x = Mathf.Lerp(1f, 0f, this._reactionToShapeChangeRetractAnimationTime / this._reactionToShapeChangeRetractAnimationDuration);
-				this._reactionToShapeChangeOffset += this._reactionToShapeAppearOffset * x;
-				this._reactionToShapeChangeRotation += this._reactionToShapeAppearRotation * x;
-				a += this._reactionToShapeChangeOffset;
-				a2 *= Quaternion.Euler(this._reactionToShapeChangeRotation);
+				float retractTime = this._curves.nozzleReactToShapeChangeRetractTimeCurve.Evaluate(this._reactionToShapeChangeRetractAnimationTime);
+				this._reactionToShapeChangeOffset = this._curves.bodyOffsetDueToShapeChangeRetractCurve.Evaluate(retractTime, 1f);
+				this._reactionToShapeChangeRotation = this._curves.bodyRotationDueToShapeChangeRetractCurve.Evaluate(retractTime, 1f);
+				float appearFade = Mathf.Lerp(1f, 0f, this._reactionToShapeChangeRetractAnimationTime / this._reactionToShapeChangeRetractAnimationDuration);
+				this._reactionToShapeChangeOffset += this._reactionToShapeAppearOffset * appearFade;
+				this._reactionToShapeChangeRotation += this._reactionToShapeAppearRotation * appearFade;
+				bodyOffset += this._reactionToShapeChangeOffset;
+				bodyRotation *= Quaternion.Euler(this._reactionToShapeChangeRotation);
 				if (this._reactionToShapeChangeRetractAnimationTime > this._reactionToShapeChangeRetractAnimationDuration)
 				{
 					this._reactionToShapeChangeAppearAnimationTime = 0f;
@@ -1564,11 +1564,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			else if (this._reactionToShapeChangeAppearAnimationTime >= 0f)
 			{
 				this._reactionToShapeChangeAppearAnimationTime += Game.deltaTime;
-				float t4 = this._curves.nozzleReactToShapeChangeAppearTimeCurve.Evaluate(this._reactionToShapeChangeAppearAnimationTime);
-				this._reactionToShapeAppearOffset = Vector3.Scale(this._reactionToShapeChangeOffset, this._curves.bodyOffsetDueToShapeChangeAppearCurve.Evaluate(t4, 1f));
-				this._reactionToShapeAppearRotation = Vector3.Scale(this._reactionToShapeChangeRotation, this._curves.bodyRotationDueToShapeChangeAppearCurve.Evaluate(t4, 1f));
-				a += this._reactionToShapeAppearOffset;
-				a2 *= Quaternion.Euler(this._reactionToShapeAppearRotation);
+				float appearTime = this._curves.nozzleReactToShapeChangeAppearTimeCurve.Evaluate(this._reactionToShapeChangeAppearAnimationTime);
+				this._reactionToShapeAppearOffset = Vector3.Scale(this._reactionToShapeChangeOffset, this._curves.bodyOffsetDueToShapeChangeAppearCurve.Evaluate(appearTime, 1f));
+				this._reactionToShapeAppearRotation = Vector3.Scale(this._reactionToShapeChangeRotation, this._curves.bodyRotationDueToShapeChangeAppearCurve.Evaluate(appearTime, 1f));
+				bodyOffset += this._reactionToShapeAppearOffset;
+				bodyRotation *= Quaternion.Euler(this._reactionToShapeAppearRotation);
 				if (this._reactionToShapeChangeAppearAnimationTime > this._reactionToShapeChangeAppearAnimationDuration)
 				{
 					this._reactionToShapeChangeAppearAnimationTime = -1f;
@@ -1577,11 +1577,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			if (this._reactToFoodImpactAnimationTime >= 0f)
 			{
 				this._reactToFoodImpactAnimationTime += Game.deltaTime * this._reactToFoodImpactAnimationSpeed;
-				float t5 = this._curves.bodyDueToFoodImpactTimeCurve.Evaluate(this._reactToFoodImpactAnimationTime);
-				a += this._curves.bodyOffsetDueToFoodImpactCurve.Evaluate(t5, 1f);
-				Vector3 euler = this._curves.bodyRotationDueToFoodImpactCurve.Evaluate(t5, 1f);
-				euler.z *= this._reactToFoodImpactFactor.x;
-				a2 *= Quaternion.Euler(euler);
+				float impactTime = this._curves.bodyDueToFoodImpactTimeCurve.Evaluate(this._reactToFoodImpactAnimationTime);
+				bodyOffset += this._curves.bodyOffsetDueToFoodImpactCurve.Evaluate(impactTime, 1f);
+				Vector3 impactRotation = this._curves.bodyRotationDueToFoodImpactCurve.Evaluate(impactTime, 1f);
+				impactRotation.z *= this._reactToFoodImpactFactor.x;
+				bodyRotation *= Quaternion.Euler(impactRotation);
 				if (this._reactToFoodImpactAnimationTime > this._reactToFoodImpactAnimationDuration)
 				{
 					this._reactToFoodImpactAnimationTime = -1f;
@@ -1597,11 +1597,11 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			if (this._reactionToFullShapeLoadAnimationTime >= 0f)
 			{
 				this._reactionToFullShapeLoadAnimationTime += Game.deltaTime;
-				float t6 = this._curves.nozzleReactToFullShapeLoadTimeCurve.Evaluate(this._reactionToFullShapeLoadAnimationTime);
-				this._reactionToFullShapeLoadOffset = this._curves.bodyOffsetDueToFullShapeLoadCurve.Evaluate(t6, this._reactionToFullShapeStrength);
-				a += this._reactionToFullShapeLoadOffset;
-				this._reactionToFullShapeLoadRotation = this._curves.bodyRotationDueToFullShapeLoadCurve.Evaluate(t6, this._reactionToFullShapeStrength);
-				a2 *= Quaternion.Euler(this._reactionToFullShapeLoadRotation);
+				float loadTime = this._curves.nozzleReactToFullShapeLoadTimeCurve.Evaluate(this._reactionToFullShapeLoadAnimationTime);
+				this._reactionToFullShapeLoadOffset = this._curves.bodyOffsetDueToFullShapeLoadCurve.Evaluate(loadTime, this._reactionToFullShapeStrength);
+				bodyOffset += this._reactionToFullShapeLoadOffset;
+				this._reactionToFullShapeLoadRotation = this._curves.bodyRotationDueToFullShapeLoadCurve.Evaluate(loadTime, this._reactionToFullShapeStrength);
+				bodyRotation *= Quaternion.Euler(this._reactionToFullShapeLoadRotation);
 				if (!this._extruder.shaperTool.IsShaping())
 				{
 					this._reactionToFullShapeReleaseAnimationTime = 0f;
@@ -1611,9 +1611,9 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			else if (this._reactionToFullShapeReleaseAnimationTime >= 0f)
 			{
 				this._reactionToFullShapeReleaseAnimationTime += Game.deltaTime;
-				float t7 = this._curves.nozzleReactToFullShapeReleaseTimeCurve.Evaluate(this._reactionToFullShapeReleaseAnimationTime);
-				a += Vector3.Scale(this._reactionToFullShapeLoadOffset, this._curves.bodyOffsetDueToFullShapeReleaseCurve.Evaluate(t7, this._reactionToFullShapeStrength));
-				a2 *= Quaternion.Euler(Vector3.Scale(this._reactionToFullShapeLoadRotation, this._curves.bodyRotationDueToFullShapeReleaseCurve.Evaluate(t7, this._reactionToFullShapeStrength)));
+				float releaseTime = this._curves.nozzleReactToFullShapeReleaseTimeCurve.Evaluate(this._reactionToFullShapeReleaseAnimationTime);
+				bodyOffset += Vector3.Scale(this._reactionToFullShapeLoadOffset, this._curves.bodyOffsetDueToFullShapeReleaseCurve.Evaluate(releaseTime, this._reactionToFullShapeStrength));
+				bodyRotation *= Quaternion.Euler(Vector3.Scale(this._reactionToFullShapeLoadRotation, this._curves.bodyRotationDueToFullShapeReleaseCurve.Evaluate(releaseTime, this._reactionToFullShapeStrength)));
 				if (this._reactionToFullShapeReleaseAnimationTime > this._reactionToFullShapeReleaseAnimationDuration)
 				{
 					this._reactionToFullShapeReleaseAnimationTime = -1f;
@@ -1621,10 +1621,10 @@ public class ShapeMachineExtruder : ShapeToolGUI
 			}
 			// The body transform is written only while a scale or twist reaction runs. The other
 			// reactions add to it but don't apply it on their own.
-			if (flag)
+			if (isReacting)
 			{
-				this.bodyGroup.localPosition = a;
-				this.bodyGroup.localRotation = a2;
+				this.bodyGroup.localPosition = bodyOffset;
+				this.bodyGroup.localRotation = bodyRotation;
 			}
 		}
 
@@ -1674,13 +1674,13 @@ public class ShapeMachineExtruder : ShapeToolGUI
 				// animation still runs with the previous factor.
 				if (collision.GetContacts(this._contact) > 0)
 				{
-					float t = this._curves.bodyFeedbackDueToFoodImpactBasedOnSpeedCurve.Evaluate(this._contact[0].relativeVelocity.sqrMagnitude);
+					float impactStrength = this._curves.bodyFeedbackDueToFoodImpactBasedOnSpeedCurve.Evaluate(this._contact[0].relativeVelocity.sqrMagnitude);
 					Vector2 point = this._contact[0].point;
-					float num = point.x - this.trans.position.x;
-					float num2 = (num >= 0f) ? 1f : -1f;
+					float offsetX = point.x - this.trans.position.x;
+					float side = (offsetX >= 0f) ? 1f : -1f;
 					// Impact strength comes from contact speed squared. The side of the body sets
 					// the sign, and the distance from centre goes through a curve.
-					this._reactToFoodImpactFactor.x = t * num2 * this._curves.bodyRotDueToFoodImpactFactorCurve.Evaluate(num2 * num);
+					this._reactToFoodImpactFactor.x = impactStrength * side * this._curves.bodyRotDueToFoodImpactFactorCurve.Evaluate(side * offsetX);
 				}
 				this._reactToFoodImpactAnimationTime = 0f;
 			}
