@@ -175,20 +175,20 @@ public class PlateSwitching : MonoBehaviour
 				}
 				// Once the jump has run its full duration the offset is zero, so the plate settles
 				// at its stand position.
-				float num = ((presentationPlate.stackJumpT < _stackJumpDuration) ? _curves.plateSwitchStackJump.Evaluate(presentationPlate.stackJumpT) : 0f);
-				presentationPlate.instanceTransform.position = Vector3.Lerp(presentationPlate.instanceTransform.position, presentationPlate.GetPlateStandPosition() + new Vector3(0f, num), 12f * Time.deltaTime);
+				float jumpOffset = ((presentationPlate.stackJumpT < _stackJumpDuration) ? _curves.plateSwitchStackJump.Evaluate(presentationPlate.stackJumpT) : 0f);
+				presentationPlate.instanceTransform.position = Vector3.Lerp(presentationPlate.instanceTransform.position, presentationPlate.GetPlateStandPosition() + new Vector3(0f, jumpOffset), 12f * Time.deltaTime);
 			}
 		}
 		if (_scrappedPlates.Count > 0)
 		{
 			// The list is walked backwards so RemoveAt and ScrapPlateEnd's Remove don't skip
 			// entries.
-			for (int num2 = _scrappedPlates.Count - 1; num2 > -1; num2--)
+			for (int scrapIndex = _scrappedPlates.Count - 1; scrapIndex > -1; scrapIndex--)
 			{
-				PresentationPlate presentationPlate2 = _scrappedPlates[num2];
+				PresentationPlate presentationPlate2 = _scrappedPlates[scrapIndex];
 				if (presentationPlate2 == null || !(presentationPlate2.scrapPlateT < 1f))
 				{
-					_scrappedPlates.RemoveAt(num2);
+					_scrappedPlates.RemoveAt(scrapIndex);
 					continue;
 				}
 				presentationPlate2.scrapPlateT += Time.deltaTime / scrapNextPlateTime;
@@ -217,8 +217,8 @@ public class PlateSwitching : MonoBehaviour
 				// The early return skips the switch-in and stack updates for one frame.
 				return;
 			}
-			float time = _curves.plateSwitchPreviousPlateRemoveCurve.Evaluate(_previousPlateRemoveT);
-			_previousMainPlate.instanceTransform.localScale = _previousMainPlate.presentationScale * time;
+			float removeScale = _curves.plateSwitchPreviousPlateRemoveCurve.Evaluate(_previousPlateRemoveT);
+			_previousMainPlate.instanceTransform.localScale = _previousMainPlate.presentationScale * removeScale;
 		}
 		if (_isSwitchingInCurrentPlate)
 		{
@@ -251,18 +251,18 @@ public class PlateSwitching : MonoBehaviour
 						_selectedMainPlate.lift = 0f;
 					}
 				}
-				float time2 = _curves.plateSwitchCurrentPlateMoveCurve.Evaluate(_currentPlateTimeOnPath);
-				float time3 = _curves.plateSwitchBounceIn.Evaluate(_bouncePlateInT);
-				Vector3 point2 = plateInPath.GetPoint(time2);
-				Vector3 interpolatedDirectionVector2 = plateInPathDir.GetInterpolatedDirectionVector(time2);
+				float easedPathT = _curves.plateSwitchCurrentPlateMoveCurve.Evaluate(_currentPlateTimeOnPath);
+				float bounceHeight = _curves.plateSwitchBounceIn.Evaluate(_bouncePlateInT);
+				Vector3 point2 = plateInPath.GetPoint(easedPathT);
+				Vector3 interpolatedDirectionVector2 = plateInPathDir.GetInterpolatedDirectionVector(easedPathT);
 				// The turntable offset is blended in along the path, so the plate arrives exactly
 				// at the offset SwitchPlateEnd snaps it to.
-				Vector3 b = _selectedMainPlate.turntableOffset * _currentPlateTimeOnPath;
-				_selectedMainPlate.instanceTransform.position = Vector3.Lerp(point2, spinningPlate.plateTransform.position + b, _curves.plateSwitchSplineInToTurnTableWeightCurve.Evaluate(_currentPlateTimeOnPath)) + new Vector3(0f, _selectedMainPlate.lift + time3);
+				Vector3 blendedTurntableOffset = _selectedMainPlate.turntableOffset * _currentPlateTimeOnPath;
+				_selectedMainPlate.instanceTransform.position = Vector3.Lerp(point2, spinningPlate.plateTransform.position + blendedTurntableOffset, _curves.plateSwitchSplineInToTurnTableWeightCurve.Evaluate(_currentPlateTimeOnPath)) + new Vector3(0f, _selectedMainPlate.lift + bounceHeight);
 				_selectedMainPlate.instanceTransform.localScale = Vector3.Lerp(_selectedMainPlate.scaleOnSelect, _selectedMainPlate.presentationScale, _currentPlateTimeOnPath);
 				Quaternion stackRotation = _selectedMainPlate.stackRotation;
-				Quaternion b2 = Quaternion.Slerp(stackRotation, spinningPlate.plateTransform.rotation, _curves.plateSwitchSplineInToTurnTableRotationWeightCurve.Evaluate(time2));
-				_selectedMainPlate.instanceTransform.rotation = b2;
+				Quaternion blendedRotation = Quaternion.Slerp(stackRotation, spinningPlate.plateTransform.rotation, _curves.plateSwitchSplineInToTurnTableRotationWeightCurve.Evaluate(easedPathT));
+				_selectedMainPlate.instanceTransform.rotation = blendedRotation;
 			}
 		}
 		for (int j = 0; j < _visiblePlateStack.Count; j++)
@@ -275,8 +275,8 @@ public class PlateSwitching : MonoBehaviour
 				{
 					presentationPlate3.appearPlateT = 1f;
 				}
-				float num3 = _curves.plateSwitchNextPlateAppearCurve.Evaluate(presentationPlate3.appearPlateT);
-				presentationPlate3.instanceTransform.localScale = presentationPlate3.stackScale * num3;
+				float appearScale = _curves.plateSwitchNextPlateAppearCurve.Evaluate(presentationPlate3.appearPlateT);
+				presentationPlate3.instanceTransform.localScale = presentationPlate3.stackScale * appearScale;
 			}
 		}
 		if (_plateTouch != null)
@@ -326,20 +326,20 @@ public class PlateSwitching : MonoBehaviour
 		{
 			// While the plate is held it rises along the lift curve and wobbles by up to ±0.2,
 			// scaled by the hold weight. When released it follows the drop curve.
-			float num4 = _curves.plateSwitchLiftFromStackCurve.Evaluate(_liftPlateT) + Mathf.Sin(Time.time * 5f) * 0.2f * _liftDropWeight;
-			float num5 = _curves.plateSwitchDropFromStackCurve.Evaluate(1f - _liftPlateT);
-			_nextPresentationPlate.lift = Mathf.Lerp(num5, num4, _liftDropWeight) * liftAmount;
+			float liftHeight = _curves.plateSwitchLiftFromStackCurve.Evaluate(_liftPlateT) + Mathf.Sin(Time.time * 5f) * 0.2f * _liftDropWeight;
+			float dropHeight = _curves.plateSwitchDropFromStackCurve.Evaluate(1f - _liftPlateT);
+			_nextPresentationPlate.lift = Mathf.Lerp(dropHeight, liftHeight, _liftDropWeight) * liftAmount;
 			// _liftDropWeight blends between the resting stand position and the point on the
 			// in-path that matches the drag progress.
-			Vector3 a = Vector3.Lerp(_nextPresentationPlate.GetPlateStandPosition(), plateInPath.GetPoint(_nextPlateDragT), _liftDropWeight);
+			Vector3 dragPos = Vector3.Lerp(_nextPresentationPlate.GetPlateStandPosition(), plateInPath.GetPoint(_nextPlateDragT), _liftDropWeight);
 			Vector3 interpolatedDirectionVector3 = plateInPathDir.GetInterpolatedDirectionVector(_nextPlateDragT);
-			Quaternion a2 = Quaternion.AngleAxis(Mathf.Sin(Time.time * 5f) * 5f * _liftDropWeight, Vector3.up);
+			Quaternion wobbleRotation = Quaternion.AngleAxis(Mathf.Sin(Time.time * 5f) * 5f * _liftDropWeight, Vector3.up);
 			Vector3 interpolatedDirectionVector4 = plateOutPathDir.GetInterpolatedDirectionVector(_nextPlateDragT);
-			Quaternion b3 = _nextPresentationPlate.stackRotation * Quaternion.LookRotation(Vector3.forward, interpolatedDirectionVector4) * a2;
-			Quaternion b4 = Quaternion.Slerp(b3, spinningPlate.plateTransform.rotation, _curves.plateSwitchSplineInToTurnTableRotationWeightCurve.Evaluate(_nextPlateDragT));
-			_nextPresentationPlate.instanceTransform.position = a + new Vector3(0f, _nextPresentationPlate.lift);
+			Quaternion pathRotation = _nextPresentationPlate.stackRotation * Quaternion.LookRotation(Vector3.forward, interpolatedDirectionVector4) * wobbleRotation;
+			Quaternion targetRotation = Quaternion.Slerp(pathRotation, spinningPlate.plateTransform.rotation, _curves.plateSwitchSplineInToTurnTableRotationWeightCurve.Evaluate(_nextPlateDragT));
+			_nextPresentationPlate.instanceTransform.position = dragPos + new Vector3(0f, _nextPresentationPlate.lift);
 			_nextPresentationPlate.instanceTransform.localScale = Vector3.Lerp(_nextPresentationPlate.stackScale, _nextPresentationPlate.presentationScale, _nextPlateDragT);
-			_nextPresentationPlate.instanceTransform.rotation = Quaternion.Slerp(_nextPresentationPlate.instanceTransform.rotation, b4, 14f * Time.deltaTime);
+			_nextPresentationPlate.instanceTransform.rotation = Quaternion.Slerp(_nextPresentationPlate.instanceTransform.rotation, targetRotation, 14f * Time.deltaTime);
 		}
 		// Once the plate is parented to the turntable it is moved in local space, easing toward
 		// the offset, or 0.05 above it with a wobble while a switch is hinted.
@@ -347,11 +347,11 @@ public class PlateSwitching : MonoBehaviour
 		{
 			if (_hintPlateSwitch)
 			{
-				Vector2 vector = new Vector2(Mathf.Sin(Time.time * 8f) * 2f, Mathf.Sin(Time.time * 6f) * 2f);
-				Quaternion b5 = Quaternion.AngleAxis(vector.x, Vector3.up);
-				Quaternion b6 = Quaternion.AngleAxis(vector.y, Vector3.forward);
+				Vector2 wobbleAngles = new Vector2(Mathf.Sin(Time.time * 8f) * 2f, Mathf.Sin(Time.time * 6f) * 2f);
+				Quaternion yawWobble = Quaternion.AngleAxis(wobbleAngles.x, Vector3.up);
+				Quaternion rollWobble = Quaternion.AngleAxis(wobbleAngles.y, Vector3.forward);
 				_selectedMainPlate.instanceTransform.localPosition = Vector3.Lerp(_selectedMainPlate.instanceTransform.localPosition, _selectedMainPlate.turntableOffset + Vector3.up * 0.05f, 6f * Time.deltaTime);
-				_selectedMainPlate.instanceTransform.localRotation = Quaternion.Slerp(_selectedMainPlate.instanceTransform.localRotation, _selectedMainPlate.initRotation * b5 * b6, 12f * Time.deltaTime);
+				_selectedMainPlate.instanceTransform.localRotation = Quaternion.Slerp(_selectedMainPlate.instanceTransform.localRotation, _selectedMainPlate.initRotation * yawWobble * rollWobble, 12f * Time.deltaTime);
 			}
 			else
 			{
@@ -377,8 +377,8 @@ public class PlateSwitching : MonoBehaviour
 		if (_plateTouch == null)
 		{
 			_plateTouch = touch;
-			SAEffect e = ((_nextPresentationPlate.plateType == PresentationPlate.PlateType.Wood) ? _audio.plateStackTouchDownWood : _audio.plateStackTouchDownPorcelain);
-			AudioManager.PlayEffect(e, touch);
+			SAEffect touchDownEffect = ((_nextPresentationPlate.plateType == PresentationPlate.PlateType.Wood) ? _audio.plateStackTouchDownWood : _audio.plateStackTouchDownPorcelain);
+			AudioManager.PlayEffect(touchDownEffect, touch);
 		}
 	}
 
@@ -390,12 +390,12 @@ public class PlateSwitching : MonoBehaviour
 		{
 			return;
 		}
-		Vector2 vector = touch.Position - touch.PrevPosition;
-		_touchViewportDelta = new Vector2(vector.x / (float)Screen.width, vector.y / (float)Screen.height);
-		_touchReposition.x += vector.x;
+		Vector2 touchDelta = touch.Position - touch.PrevPosition;
+		_touchViewportDelta = new Vector2(touchDelta.x / (float)Screen.width, touchDelta.y / (float)Screen.height);
+		_touchReposition.x += touchDelta.x;
 		// Screen y is subtracted, so dragging right or down both add to the drag amount that feeds
 		// the curve.
-		_touchReposition.y -= vector.y;
+		_touchReposition.y -= touchDelta.y;
 		_touchViewportReposition = new Vector2(_touchReposition.x / (float)Screen.width, _touchReposition.y / (float)Screen.height);
 		_nextPlateDragT = _curves.plateSwitchLiftDragCurve.Evaluate(_touchViewportReposition.x + _touchViewportReposition.y);
 		if (_nextPlateDragT > 0.05f || _touchViewportDelta.x > 0.05f)
@@ -430,17 +430,17 @@ public class PlateSwitching : MonoBehaviour
 
 	private void EndTouch(STTouch touch, bool canSwitchOrScrapPlate = true)
 	{
-		bool flag = false;
+		bool hasSwitched = false;
 		// A drag or a fast sideways flick on release switches the plate. Otherwise a tap that ends
 		// over the stack flicks the top plate away.
 		if (canSwitchOrScrapPlate && (_nextPlateDragT > 0.05f || _touchViewportDelta.x > 0.05f))
 		{
-			flag = SwitchPlate();
+			hasSwitched = SwitchPlate();
 		}
 		_touchViewportDelta = Vector2.zero;
 		_touchReposition = Vector2.zero;
 		_touchViewportReposition = Vector2.zero;
-		if (canSwitchOrScrapPlate && !flag && IsTouchingPlateStack(touch))
+		if (canSwitchOrScrapPlate && !hasSwitched && IsTouchingPlateStack(touch))
 		{
 			ScrapPlate();
 		}
@@ -492,8 +492,8 @@ public class PlateSwitching : MonoBehaviour
 		_scrappedPlates.Remove(scrappedPlate);
 		scrappedPlate.lift = 0f;
 		scrappedPlate.scrapPlateT = 0f;
-		SAEffect e = ((scrappedPlate.plateType == PresentationPlate.PlateType.Porcelain) ? _audio.platePorcelainStackDropPlate : _audio.plateWoodStackDropPlate);
-		AudioManager.PlayEffect(e, scrappedPlate.instanceTransform.position, 0.4f);
+		SAEffect dropEffect = ((scrappedPlate.plateType == PresentationPlate.PlateType.Porcelain) ? _audio.platePorcelainStackDropPlate : _audio.plateWoodStackDropPlate);
+		AudioManager.PlayEffect(dropEffect, scrappedPlate.instanceTransform.position, 0.4f);
 		scrappedPlate.instanceGameObject.SetActive(value: false);
 	}
 
@@ -534,9 +534,9 @@ public class PlateSwitching : MonoBehaviour
 		_platingStation.platingTool.JumpUpAll();
 		_mainFoodGrid.CloneSettingsFromGrid(_selectedMainPlate.foodGrid, false);
 		_platingStation.platingTool.SetStackGridPositions();
-		SAEffect e = ((_selectedMainPlate.plateType == PresentationPlate.PlateType.Porcelain) ? _audio.platePorcelainImpact : _audio.plateWoodImpact);
+		SAEffect impactEffect = ((_selectedMainPlate.plateType == PresentationPlate.PlateType.Porcelain) ? _audio.platePorcelainImpact : _audio.plateWoodImpact);
 		AudioManager.PlayEffect(_audio.plateThrowIn, 0f);
-		AudioManager.PlayEffectDelayed(e, _selectedMainPlate.instanceTransform, -1f, -1f, 0.3f);
+		AudioManager.PlayEffectDelayed(impactEffect, _selectedMainPlate.instanceTransform, -1f, -1f, 0.3f);
 		RemovePreviousPlateStart();
 		AppearBottomPlateStart();
 		// The layer swap makes the plate visible in photos. Refilled stack plates are on the
@@ -600,8 +600,8 @@ public class PlateSwitching : MonoBehaviour
 			presentationPlate2.stackRotation = presentationPlate2.standPositionTransform.rotation;
 			// Example: with 4 stands, i = 3 gives 0.12, so its jump starts at -0.024 s, slightly
 			// after the top plate's.
-			float num = (float)i * 1f / (float)(_stackCount - 1) * 0.12f;
-			presentationPlate2.stackJumpT = (0f - num) * 0.2f;
+			float jumpDelay = (float)i * 1f / (float)(_stackCount - 1) * 0.12f;
+			presentationPlate2.stackJumpT = (0f - jumpDelay) * 0.2f;
 		}
 		presentationPlate.instanceTransform.position = presentationPlate.GetPlateStandPosition();
 		presentationPlate.instanceTransform.localScale = Vector3.zero;
@@ -612,16 +612,16 @@ public class PlateSwitching : MonoBehaviour
 
 	private int GetNextIndex(int fromIndex)
 	{
-		int num = (fromIndex + 1) % presentationPlates.Length;
+		int nextIndex = (fromIndex + 1) % presentationPlates.Length;
 		// -2 can never match a real index, so no plate is skipped when there is no previous plate.
-		int num2 = ((_previousMainPlate != null) ? _previousMainPlate.index : (-2));
+		int previousPlateIndex = ((_previousMainPlate != null) ? _previousMainPlate.index : (-2));
 		// The loop never ends if the modulo wraps around to only the excluded indices, for example
 		// with 2 plates where both are excluded.
-		while (num == _selectedPresentationPlateIndex || num == num2)
+		while (nextIndex == _selectedPresentationPlateIndex || nextIndex == previousPlateIndex)
 		{
-			num = (num + 1) % presentationPlates.Length;
+			nextIndex = (nextIndex + 1) % presentationPlates.Length;
 		}
-		return num;
+		return nextIndex;
 	}
 
 	public PresentationPlate ReleaseCurrentPresentationPlate()
