@@ -141,10 +141,10 @@ public class PlatingFoodDragger : SceneFoodDragger
 
 	protected override void OnTouchStart(STTouch touch)
 	{
-		Vector2 vector = SingleBehaviour<SimplyTouch>.Instance.MainCamera.WorldToScreenPoint(_draggedFood.transform.position);
+		Vector2 foodScreenPos = SingleBehaviour<SimplyTouch>.Instance.MainCamera.WorldToScreenPoint(_draggedFood.transform.position);
 		// Screen-space offset from finger to food, so the food keeps its grab offset instead of
 		// jumping under the finger.
-		_initTouchToFoodDelta = vector - touch.Position;
+		_initTouchToFoodDelta = foodScreenPos - touch.Position;
 		_foodTouchPos = ClampPos(TouchToPos(touch) + new Vector3(0f, _groundingOffset));
 	}
 
@@ -202,16 +202,16 @@ public class PlatingFoodDragger : SceneFoodDragger
 	private Vector3 ClampPos(Vector3 pos)
 	{
 		Vector3 position = _foodGrid.gridTransform.position;
-		Vector3 vector = pos - position;
-		Vector2 value = new Vector2(vector.x, vector.z);
+		Vector3 offsetFromGrid = pos - position;
+		Vector2 horizontalOffset = new Vector2(offsetFromGrid.x, offsetFromGrid.z);
 		// Keeps the item within 1 unit of the grid centre on the horizontal plane; for example, an
 		// offset of (3, 4) becomes (0.6, 0.8).
-		value = Vector2.ClampMagnitude(value, 1f);
-		vector.x = value.x;
-		vector.z = value.y;
-		vector.y = Mathf.Max(vector.y, _platingStation.minHeight);
-		vector.y = Mathf.Min(vector.y, _platingStation.maxHeight);
-		return position + vector;
+		horizontalOffset = Vector2.ClampMagnitude(horizontalOffset, 1f);
+		offsetFromGrid.x = horizontalOffset.x;
+		offsetFromGrid.z = horizontalOffset.y;
+		offsetFromGrid.y = Mathf.Max(offsetFromGrid.y, _platingStation.minHeight);
+		offsetFromGrid.y = Mathf.Min(offsetFromGrid.y, _platingStation.maxHeight);
+		return position + offsetFromGrid;
 	}
 
 	protected override Vector3 TouchToPos(STTouch touch)
@@ -281,32 +281,32 @@ public class PlatingFoodDragger : SceneFoodDragger
 		{
 			_lineGui.EnableRenderer(enable: true, resetVertices: true);
 		}
-		Vector3 vector = position;
-		// Lowest vertex of the food; num is its height above that point, added to the grounding
+		Vector3 lineEndTarget = position;
+		// Lowest vertex of the food; heightAboveBottom is its height above that point, added to the grounding
 		// offset so the bottom, not the pivot, sits on the surface.
-		Vector3 vector2 = _draggedFood.FindClosestVertexPositionFromPosition(_draggedFood.transform.position - new Vector3(0f, 10f));
-		float num = _draggedFood.transform.position.y - vector2.y;
-		Quaternion quaternion = _platingDotInitRotation;
+		Vector3 lowestVertex = _draggedFood.FindClosestVertexPositionFromPosition(_draggedFood.transform.position - new Vector3(0f, 10f));
+		float heightAboveBottom = _draggedFood.transform.position.y - lowestVertex.y;
+		Quaternion dotRotation = _platingDotInitRotation;
 		// A downward sphere cast from 1 unit above finds plated food to stack on; the grid is used
 		// only when nothing is hit.
 		if (Physics.SphereCast(position + new Vector3(0f, 1f), PlatingTool.SphereCastWidth, -Vector3.up, out var hitInfo, 10f, (int)_platingStation.platingFoodMask))
 		{
 			if (hitInfo.collider != null)
 			{
-				vector = hitInfo.point;
+				lineEndTarget = hitInfo.point;
 				BounceHintItem(hitInfo.collider as MeshCollider);
 				_groundingOffset = hitInfo.point.y - _foodGrid.gridTransform.position.y + 0.15f;
 				Vector3 normal = hitInfo.normal;
-				quaternion = Quaternion.AngleAxis(0f, normal) * Quaternion.FromToRotation(Vector3.up, normal);
+				dotRotation = Quaternion.AngleAxis(0f, normal) * Quaternion.FromToRotation(Vector3.up, normal);
 			}
 		}
 		else
 		{
-			Vector3 vector3 = new Vector3(position.x, _foodGrid.transform.position.y, position.z);
-			_closestFoodGridCell = _foodGrid.FindClosestGridCellFromPosition(vector3);
+			Vector3 gridLevelPos = new Vector3(position.x, _foodGrid.transform.position.y, position.z);
+			_closestFoodGridCell = _foodGrid.FindClosestGridCellFromPosition(gridLevelPos);
 			if (_closestFoodGridCell != null)
 			{
-				vector = _closestFoodGridCell.position;
+				lineEndTarget = _closestFoodGridCell.position;
 				if (_closestFoodGridCell.index != _lastGridCellIndex)
 				{
 					SAEffect effect = null;
@@ -337,34 +337,34 @@ public class PlatingFoodDragger : SceneFoodDragger
 			}
 			else
 			{
-				vector.y = _platingStation.spinningPlate.transform.position.y;
+				lineEndTarget.y = _platingStation.spinningPlate.transform.position.y;
 			}
 			_groundingOffset = 0.15f;
 			_lastBouncedFood = null;
 			_lastGridCell = null;
 		}
-		_groundingOffset += num;
-		_linePosEndSmooth = Vector3.Lerp(_linePosEndSmooth, vector, 14f * Time.deltaTime);
+		_groundingOffset += heightAboveBottom;
+		_linePosEndSmooth = Vector3.Lerp(_linePosEndSmooth, lineEndTarget, 14f * Time.deltaTime);
 		_lineGuiUvOffset = (_lineGuiUvOffset + Time.deltaTime * _platingStation.lineUvSpeed) % 1f;
 		_lineGui.UpdateLine(position, _linePosEndSmooth, _lineGuiStartingWidth, _lineGuiEndingWidth, 1f - _lineGuiUvOffset);
 		_platingDotTransform.position = _linePosEndSmooth;
-		_platingDotTransform.rotation = Quaternion.Slerp(_platingDotTransform.rotation, quaternion, 20f * Time.deltaTime);
+		_platingDotTransform.rotation = Quaternion.Slerp(_platingDotTransform.rotation, dotRotation, 20f * Time.deltaTime);
 		_platingDotTransform.localScale = Vector3.Lerp(_platingDotTransform.localScale, _platingDotInitScale + Vector3.one * Mathf.Sin(Time.time * 4f) * 0.04f, 14f * Time.deltaTime);
-		float num2 = 0.6f;
+		float targetDotAlpha = 0.6f;
 		Vector3 origin = _touch.ToRay().origin;
 		Vector3 normalized = (_linePosEndSmooth - origin).normalized;
 		Ray ray = new Ray(origin, normalized);
-		if (Physics.Raycast(ray, out var hitInfo2, 10f, (int)(_platingStation.platingFoodMask | _platingStation.draggedPlatingFoodMask)))
+		if (Physics.Raycast(ray, out var hitInfo2, 10f, _platingStation.platingFoodMask | _platingStation.draggedPlatingFoodMask))
 		{
-			float num3 = Vector3.Distance(origin, _linePosEndSmooth);
+			float dotDistance = Vector3.Distance(origin, _linePosEndSmooth);
 			// Dims the dot to 0.25 alpha when food lies between the camera and the dot, and keeps
 			// it at 0.6 otherwise.
-			if (hitInfo2.distance + 0.01f < num3 - 0.01f)
+			if (hitInfo2.distance + 0.01f < dotDistance - 0.01f)
 			{
-				num2 = 0.25f;
+				targetDotAlpha = 0.25f;
 			}
 		}
-		_smoothDotAlpha = Mathf.Lerp(_smoothDotAlpha, num2, 10f * Time.deltaTime);
+		_smoothDotAlpha = Mathf.Lerp(_smoothDotAlpha, targetDotAlpha, 10f * Time.deltaTime);
 		_platingDotMaterial.SetFloat(_alphaID, _smoothDotAlpha);
 	}
 
@@ -389,8 +389,8 @@ public class PlatingFoodDragger : SceneFoodDragger
 
 	public void BounceHintItem(MeshCollider meshCollider)
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool playStackIndication = false;
+		bool playRemovalSound = false;
 		int foodIndex = 0;
 		// Hints the food the cast hit: it bounces once per new item, and its whole stack is
 		// highlighted on every call.
@@ -403,7 +403,7 @@ public class PlatingFoodDragger : SceneFoodDragger
 				platingFood.BounceHint();
 				if (_touch != null)
 				{
-					flag = true;
+					playStackIndication = true;
 					foodIndex = platingFood.stackIndex;
 				}
 			}
@@ -418,15 +418,15 @@ public class PlatingFoodDragger : SceneFoodDragger
 			}
 			// At least 1, for the dragged item alone; for example, a stack of 4 with a limit of 4
 			// and 2 dragged gives 2 bottom items highlighted for removal.
-			int num2 = Mathf.Max(_platingTool.GetDraggedChildStackCount(), 1);
+			int draggedCount = Mathf.Max(_platingTool.GetDraggedChildStackCount(), 1);
 			int count = platingFood.foodGridCell.platingFoodStack.Count;
-			int num3 = count + num2;
-			if (num3 <= PlatingTool.MaxFoodInStack)
+			int combinedCount = count + draggedCount;
+			if (combinedCount <= PlatingTool.MaxFoodInStack)
 			{
 				continue;
 			}
-			int num4 = Mathf.Max(num3 - PlatingTool.MaxFoodInStack, 1);
-			for (int j = 0; j < num4 && j < count; j++)
+			int removalCount = Mathf.Max(combinedCount - PlatingTool.MaxFoodInStack, 1);
+			for (int j = 0; j < removalCount && j < count; j++)
 			{
 				platingFood.foodGridCell.platingFoodStack[j].HighlightRemoval();
 			}
@@ -434,14 +434,14 @@ public class PlatingFoodDragger : SceneFoodDragger
 			if (_lastGridCell != platingFood.foodGridCell)
 			{
 				_lastGridCell = platingFood.foodGridCell;
-				flag2 = true;
+				playRemovalSound = true;
 			}
 		}
-		if (flag)
+		if (playStackIndication)
 		{
 			_platingTool.PlayStackIndicationSound(foodIndex, base.transform.position);
 		}
-		if (flag2)
+		if (playRemovalSound)
 		{
 			_platingTool.PlayStackRemovalSound(base.transform.position);
 		}
