@@ -684,11 +684,7 @@ public class PlatingFoodAccessory : MonoBehaviour
             {
                 Disappear(true);
                 if (!_wasPlaced) _accessoryBox.AppearNextAccessory();
-                selectionGui.Disappear();
-                _isRotatingScaling = false;
-                _draggedAccessoryChildren = null;
-                _positionTouch = null;
-                _interactionState = InteractionState.None;
+                EndPositionTouch();
                 return;
             }
         }
@@ -800,6 +796,11 @@ public class PlatingFoodAccessory : MonoBehaviour
             }
         }
 
+        EndPositionTouch();
+    }
+
+    private void EndPositionTouch()
+    {
         selectionGui.Disappear();
         _isRotatingScaling = false;
         _draggedAccessoryChildren = null;
