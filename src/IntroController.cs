@@ -61,7 +61,6 @@ public class IntroController : MonoBehaviour
 
         if (_waitingForVideo)
         {
-            _waitingForVideo = false;
             LoadNextScene();
         }
     }
@@ -70,17 +69,18 @@ public class IntroController : MonoBehaviour
     {
         if (_waitingForVideo && pause == false)
         {
-            _waitingForVideo = false;
             LoadNextScene();
         }
     }
 
     /// <summary>
     /// Shader warm-up, a forced GC and a clear to white all happen before the synchronous scene
-    /// load.
+    /// load. Clearing the flag first keeps the resume and the coroutine from both loading.
     /// </summary>
     private void LoadNextScene()
     {
+        _waitingForVideo = false;
+
         if (variantsCollection != null)
         {
             variantsCollection.WarmUp();
