@@ -52,11 +52,8 @@ public class CondimentsTray : SubTray
 		// the condiments are left where they are.
 		float areaRange = Mathf.Abs(condimentsMinX - condimentsMaxX);
 
-		for (int i = 0; i < _condiments.Length; i++)
+		for (int i = 0; areaRange > 0f && i < _condiments.Length; i++)
 		{
-			if (areaRange <= 0f)
-				continue;
-
 			Condiment condiment = _condiments[i];
 			Vector3 condimentPos = condiment.transform.position;
 
