@@ -80,8 +80,15 @@ public class ShapeCreator : MonoBehaviour
 
     if (windingOrder > points.Length / 2)
     {
-      // When uvs are given, this reverses the caller's array in place.
+      // Copies are reversed, the uvs with their points, so the caller's arrays stay as given.
+      points = (Vector2[])points.Clone();
       System.Array.Reverse(points);
+
+      if (uvs != null)
+      {
+        uvs = (Vector3[])uvs.Clone();
+        System.Array.Reverse(uvs);
+      }
     }
 
     var triangulator = new Triangulator(points);

@@ -271,6 +271,24 @@ public class RollShapeJobTests
     }
 
     [Fact]
+    public void AClockwiseOutlineIsReversedWithItsUVsAndTheCallersArraysStayAsGiven()
+    {
+        // A clockwise unit square with each point's uv equal to its place: the shape turns it counter-clockwise.
+        Vector2[] points = { new Vector2(0f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(1f, 0f) };
+        Vector3[] uvs = Array.ConvertAll(points, p => new Vector3(p.x, p.y, 0f));
+        ShapeCreator creator = new GameObject("ShapeCreator").AddComponent<ShapeCreator>();
+        Shape shape = creator.CreateShape(points, uvs, false);
+
+        Assert.Equal(new Vector2(1f, 0f), shape.points[0]);
+        for (int i = 0; i < shape.points.Length; i++)
+        {
+            Assert.Equal(shape.points[i], (Vector2)shape.uvs[i]);
+        }
+        Assert.Equal(new Vector2(0f, 1f), points[1]);
+        Assert.Equal(new Vector3(0f, 1f, 0f), uvs[1]);
+    }
+
+    [Fact]
     public void AFoodHeldOverTheSuctionBoxIsExtrudedByTheLeverInTheSelectedShapeAndComesOutShorter()
     {
         List<string> exceptions = CollectExceptions();
